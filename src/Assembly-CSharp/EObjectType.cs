@@ -1,0 +1,7 @@
+public enum EObjectType
+{
+	Entity,
+	Vegetable,
+	Vein,
+	Prebuild,
+}

@@ -1,0 +1,8 @@
+public enum ESpaceGuideType
+{
+	Default,
+	Star,
+	Planet,
+	Ship,
+	Rocket,
+}

@@ -1,0 +1,6 @@
+public enum EStorageType
+{
+	Default,
+	Fuel,
+	Filtered = 9,
+}

@@ -1,0 +1,7 @@
+public enum EThemeDistribute
+{
+	Default,
+	Birth,
+	Interstellar,
+	Rare,
+}

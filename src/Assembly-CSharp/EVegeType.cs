@@ -1,0 +1,7 @@
+public enum EVegeType
+{
+	Stone,
+	Tree,
+	Ice,
+	Detail = 9,
+}

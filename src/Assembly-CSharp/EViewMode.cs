@@ -1,0 +1,8 @@
+public enum EViewMode
+{
+	Normal,
+	Build,
+	Sail,
+	Globe,
+	Starmap,
+}

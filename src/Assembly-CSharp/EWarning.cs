@@ -1,0 +1,5 @@
+public enum EWarning
+{
+	Null,
+	Fuel,
+}

@@ -1,0 +1,11 @@
+public enum EntitySettingType
+{
+	None,
+	Assembler,
+	Inserter,
+	Ejector,
+	Lab,
+	Station,
+	Gamma,
+	Exchanger,
+}

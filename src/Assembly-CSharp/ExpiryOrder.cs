@@ -1,0 +1,6 @@
+public struct ExpiryOrder
+{
+	public long time;
+
+	public int index;
+}

@@ -1,0 +1,7 @@
+public enum Language
+{
+	zhCN,
+	enUS,
+	frFR,
+	Max,
+}

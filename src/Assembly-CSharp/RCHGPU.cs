@@ -1,0 +1,6 @@
+public struct RCHGPU
+{
+	public int id;
+
+	public float dist;
+}

@@ -1,0 +1,7 @@
+public enum UpdateLogType
+{
+	Features,
+	Changes,
+	Balance,
+	Bugfix,
+}

@@ -1,0 +1,7 @@
+public enum VertType
+{
+	V = 3,
+	VN = 6,
+	VNT = 9,
+	VNTC = 10,
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class BeltDesc : MonoBehaviour
+{
+	public int beltPrototype;
+
+	public int speed;
+}

@@ -1,0 +1,12 @@
+namespace ScenarioRTL
+{
+	public enum ECompare
+	{
+		Greater = 1,
+		GreaterEqual,
+		Equal,
+		NotEqual,
+		LessEqual,
+		Less
+	}
+}

@@ -1,0 +1,14 @@
+namespace ScenarioRTL
+{
+	public enum EFunc
+	{
+		SetTo,
+		Plus,
+		Minus,
+		Multiply,
+		Divide,
+		Mod,
+		Power,
+		XOR
+	}
+}

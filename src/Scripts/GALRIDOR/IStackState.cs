@@ -1,0 +1,9 @@
+namespace GALRIDOR
+{
+	public interface IStackState : IState
+	{
+		void OnPush(IState prevState);
+
+		void OnPop(IState nextState);
+	}
+}

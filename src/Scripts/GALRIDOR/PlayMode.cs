@@ -1,0 +1,10 @@
+namespace GALRIDOR
+{
+	public enum PlayMode
+	{
+		PlayForever,
+		StopWhenForwardToEnding,
+		StopWhenBackToBeginning,
+		BothStop
+	}
+}

@@ -1,0 +1,8 @@
+namespace GALRIDOR
+{
+	public enum RotationSpace
+	{
+		Path,
+		World
+	}
+}

@@ -1,0 +1,9 @@
+namespace GALRIDOR
+{
+	public enum ToggleState
+	{
+		Uninitialized = -1,
+		Off,
+		On
+	}
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace GALRIDOR
+{
+	[Serializable]
+	public struct UnionValueWithType
+	{
+		public BaseValueTypes type;
+
+		public UnionValue union;
+	}
+}

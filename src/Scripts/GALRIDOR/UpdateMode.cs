@@ -1,0 +1,9 @@
+namespace GALRIDOR
+{
+	public enum UpdateMode
+	{
+		Update = 1,
+		LateUpdate,
+		FixedUpdate
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class MeshDataAsset : ScriptableObject
+{
+    public byte[] bytes;
+    public Material[] materials;
+}

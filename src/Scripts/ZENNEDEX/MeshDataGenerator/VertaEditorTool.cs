@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class VertaEditorTool1: MonoBehaviour
+{
+    public Transform generatorGroup;
+    public string meshDataPath;
+}

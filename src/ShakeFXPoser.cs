@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class ShakeFXPoser : CameraPoser
+{
+	public override void Calculate()
+	{
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine.UI;
+using UnityEngine.EventSystems;
+using UnityEngine;
+
+public class SplitterDesc : MonoBehaviour
+{
+   
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class AnimDesc : MonoBehaviour
+{
+    public float prepare_length;
+    public float working_length;
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public abstract class EditorModify
+{
+    public abstract void Undo();
+
+    public abstract void Redo();
+}
