@@ -1,0 +1,161 @@
+// Stand-in for the Unity engine: selectable UI widgets (Button, Toggle, Slider, InputField) that hold values and raise their events.
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+	public class Selectable : UIBehaviour
+	{
+		public bool interactable = true;
+
+		public Graphic targetGraphic;
+	}
+
+	public class Button : Selectable
+	{
+		public class ButtonClickedEvent : UnityEvent
+		{
+		}
+
+		public ButtonClickedEvent onClick = new ButtonClickedEvent();
+	}
+
+	public class Toggle : Selectable
+	{
+		public class ToggleEvent : UnityEvent<bool>
+		{
+		}
+
+		private bool on;
+
+		public ToggleEvent onValueChanged = new ToggleEvent();
+
+		public bool isOn
+		{
+			get
+			{
+				return this.on;
+			}
+			set
+			{
+				if (this.on != value)
+				{
+					this.on = value;
+					this.onValueChanged.Invoke(value);
+				}
+			}
+		}
+
+		public void SetIsOnWithoutNotify(bool value)
+		{
+			this.on = value;
+		}
+	}
+
+	public class Slider : Selectable
+	{
+		public class SliderEvent : UnityEvent<float>
+		{
+		}
+
+		private float current;
+
+		public float minValue;
+
+		public float maxValue = 1f;
+
+		public bool wholeNumbers;
+
+		public SliderEvent onValueChanged = new SliderEvent();
+
+		public float value
+		{
+			get
+			{
+				return this.current;
+			}
+			set
+			{
+				float v = Mathf.Clamp(value, this.minValue, this.maxValue);
+				if (this.wholeNumbers)
+				{
+					v = Mathf.Round(v);
+				}
+				if (v != this.current)
+				{
+					this.current = v;
+					this.onValueChanged.Invoke(v);
+				}
+			}
+		}
+
+		public float normalizedValue
+		{
+			get { return Mathf.InverseLerp(this.minValue, this.maxValue, this.value); }
+			set { this.value = Mathf.Lerp(this.minValue, this.maxValue, value); }
+		}
+	}
+
+	public class InputField : Selectable
+	{
+		public class OnChangeEvent : UnityEvent<string>
+		{
+		}
+
+		public class SubmitEvent : UnityEvent<string>
+		{
+		}
+
+		private string current = "";
+
+		public OnChangeEvent onValueChanged = new OnChangeEvent();
+
+		public SubmitEvent onEndEdit = new SubmitEvent();
+
+		public int characterLimit;
+
+		public bool isFocused;
+
+		public OnChangeEvent onValueChange { get { return this.onValueChanged; } }
+
+		public string text
+		{
+			get
+			{
+				return this.current;
+			}
+			set
+			{
+				string v = value ?? "";
+				if (this.characterLimit > 0 && v.Length > this.characterLimit)
+				{
+					v = v.Substring(0, this.characterLimit);
+				}
+				if (v != this.current)
+				{
+					this.current = v;
+					this.onValueChanged.Invoke(v);
+				}
+			}
+		}
+	}
+
+	public class CanvasScaler : UIBehaviour
+	{
+		public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
+
+		public enum ScreenMatchMode { MatchWidthOrHeight, Expand, Shrink }
+
+		public ScaleMode uiScaleMode;
+
+		public ScreenMatchMode screenMatchMode;
+
+		public Vector2 referenceResolution = new Vector2(800f, 600f);
+
+		public float matchWidthOrHeight;
+
+		public float scaleFactor = 1f;
+
+		public float referencePixelsPerUnit = 100f;
+	}
+}
