@@ -4,4 +4,5 @@ public enum EObjectType
 	Vegetable,
 	Vein,
 	Prebuild,
+	None = 0,
 }

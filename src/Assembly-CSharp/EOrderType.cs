@@ -6,4 +6,5 @@ public enum EOrderType
 	Build,
 	Mine,
 	Remove,
+	None = 0,
 }

@@ -4,4 +4,5 @@ public enum ERenderPlace
 	Starmap,
 	Dysonmap,
 	DemoScene = -1,
+	Spaceport = 0,
 }

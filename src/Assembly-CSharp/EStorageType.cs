@@ -3,4 +3,5 @@ public enum EStorageType
 	Default,
 	Fuel,
 	Filtered = 9,
+	Storage = 0,
 }

@@ -5,4 +5,5 @@ public enum EViewMode
 	Sail,
 	Globe,
 	Starmap,
+	OrbitView = 3,
 }

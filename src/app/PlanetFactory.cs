@@ -842,7 +842,7 @@ public class PlanetFactory
 
     public void DebugEntityGUI()
     {
-        DGUI.Pool<EntityData>("Entities", this.entityPool, this.entityCapacity, this.entityCursor, this.entityRecycle, 0, this.entityRecycleCursor);
+        DGUI.Pool("Entities", this.entityPool, this.entityCapacity, this.entityCursor, this.entityRecycle, 0, this.entityRecycleCursor);
     }
     #endregion
     #region Prebuilds

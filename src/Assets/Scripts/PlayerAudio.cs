@@ -99,8 +99,8 @@ public class PlayerAudio : MonoBehaviour
                         landing_water.volumeMultiplier = Mathf.Clamp01((((float)maxAltitude) / 5.0f) + 0.5f);
                         landing_water.Play();
 
-                        footsteps.PlayFootstepEffect(_isLeft: true, 0f, true);
-                        footsteps.PlayFootstepEffect(_isLeft: false, 0f, true);
+                        footsteps.PlayFootstepEffect(lr: true, 0f, true);
+                        footsteps.PlayFootstepEffect(lr: false, 0f, true);
                     }
                     maxAltitude = 0;
                 }

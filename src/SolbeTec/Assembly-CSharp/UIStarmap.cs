@@ -924,7 +924,7 @@ public class UIStarmap : ManualBehaviour
 		}
 		else
 		{
-			screenCameraController.SetRotationLock(isRotationLock: false);
+			screenCameraController.SetRotationLock(false);
 		}
 	}
 
@@ -936,5 +936,16 @@ public class UIStarmap : ManualBehaviour
 	public void OnQuitButtonClick()
 	{
 		FadeOut();
+	}
+
+	public bool WorldPointIntoScreen(Vector3 worldPoint, out Vector2 anchoredPosition)
+	{
+		Vector3 screenPoint = screenCamera.WorldToScreenPoint(worldPoint);
+		if (screenPoint.z < 0f)
+		{
+			anchoredPosition = Vector2.zero;
+			return false;
+		}
+		return UIRoot.ScreenPointIntoRect(screenPoint, base.transform as RectTransform, out anchoredPosition);
 	}
 }

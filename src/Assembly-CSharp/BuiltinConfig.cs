@@ -1,0 +1,83 @@
+using System;
+using UnityEngine;
+
+public class BuiltinConfig : ScriptableObject
+{
+	public BlackHoleHandler blackHolePrefab;
+
+	public BoxCollider boxColliderPrefab;
+
+	public CapsuleCollider capsuleColliderPrefab;
+
+	public SphereCollider sphereColliderPrefab;
+
+	public BoxGizmo boxGizmoPrefab;
+
+	public BuildingGizmo buildingGizmoPrefab;
+
+	public CircleGizmo circleGizmoPrefab;
+
+	public LineGizmo lineGizmoPrefab;
+
+	public RTSTargetGizmo rtsTargetGizmoPrefab;
+
+	public VFSailEffect sailEffectPrefab;
+
+	public VFWarpEffect warpEffectPrefab;
+
+	public UIItemTip uiItemTipPrefab;
+
+	public AudioSource generalAudioSourcePrefab;
+
+	public Material boxGizmoMat;
+
+	public Material cargoMat;
+
+	public Material circleGizmoMat;
+
+	public Material entitySignMat;
+
+	public Material lineGizmoMat;
+
+	public Material mechaDroneMat;
+
+	public Material powerSystemConnMat;
+
+	public Material powerSystemConnMat2;
+
+	public Material powerSystemConsumerMat;
+
+	public Material powerSystemGenMat;
+
+	public Material powerSystemNodeMat;
+
+	public Material previewGizmoMat;
+
+	public Material previewGizmoMat_Inserter;
+
+	public Material sailBulletMaterial;
+
+	public Material solarSailMaterialFar;
+
+	public Material solarSailMaterialNear;
+
+	public Material[] solidGizmoMats;
+
+	public Mesh cargoMesh;
+
+	public Mesh mechaDroneMesh;
+
+	public Mesh solarSailMesh;
+
+	public Mesh[] solidGizmoMeshes;
+
+	public Texture[] circleTextures;
+
+	public Texture[] lineTextures;
+
+	public Color[] gizmoColors;
+
+	public Gradient dysonSphereSunColors;
+
+	public Gradient dysonSphereEmissionColors;
+}

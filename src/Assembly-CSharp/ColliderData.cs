@@ -1,0 +1,37 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public struct ColliderData
+{
+	public int idType;
+
+	public int link;
+
+	public int objId;
+
+	public EObjectType objType;
+
+	public EColliderUsage usage;
+
+	public EColliderShape shape;
+
+	public Vector3 pos;
+
+	public Quaternion q;
+
+	public Vector3 ext;
+
+	public float radius;
+
+	public ColliderData BindToObject(int _objId, int _prevId, EObjectType _objType, Vector3 _objPos, Quaternion _objRot)
+	{
+		ColliderData result = this;
+		result.objId = _objId;
+		result.link = _prevId;
+		result.objType = _objType;
+		result.pos = _objPos + _objRot * this.pos;
+		result.q = _objRot * this.q;
+		return result;
+	}
+}

@@ -1,0 +1,5 @@
+public enum EBuildCondition
+{
+	Ok,
+	OutOfReach
+}

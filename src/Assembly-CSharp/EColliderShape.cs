@@ -1,0 +1,6 @@
+public enum EColliderShape
+{
+	Box,
+	Capsule,
+	Sphere
+}

@@ -1,0 +1,6 @@
+public enum EColliderUsage
+{
+	Build,
+	Through,
+	Physics
+}

@@ -1,0 +1,9 @@
+public enum ECommand
+{
+	None,
+	Hand,
+	Build,
+	Move,
+	Follow,
+	Mine
+}

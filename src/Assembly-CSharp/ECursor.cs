@@ -1,0 +1,10 @@
+public enum ECursor
+{
+	Default,
+	TargetIn,
+	TargetOut,
+	Ban,
+	Delete,
+	Reform,
+	DysonNodeCreate
+}

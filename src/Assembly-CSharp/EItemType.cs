@@ -1,0 +1,14 @@
+public enum EItemType
+{
+	Unknown,
+	Resource,
+	Material,
+	Component,
+	Product,
+	Logistics,
+	Production,
+	Decoration,
+	Weapon,
+	Matrix,
+	Monster
+}

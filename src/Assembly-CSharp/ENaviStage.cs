@@ -1,0 +1,10 @@
+public enum ENaviStage
+{
+	None,
+	Space,
+	Departure,
+	Approaching,
+	OriginOrbit,
+	AccOrbit,
+	DestOrbit
+}

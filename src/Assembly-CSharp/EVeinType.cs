@@ -1,0 +1,19 @@
+public enum EVeinType : byte
+{
+	None,
+	Iron,
+	Copper,
+	Silicium,
+	Titanium,
+	Stone,
+	Coal,
+	Oil,
+	Fireice,
+	Diamond,
+	Fractal,
+	Crysrub,
+	Grat,
+	Bamboo,
+	Mag,
+	Max
+}

@@ -1,0 +1,9 @@
+using System;
+using UnityEngine;
+
+public class GPGPUConfig : ScriptableObject
+{
+	public ComputeShader DysonSwarmShader;
+
+	public ComputeShader LODCullingShader;
+}

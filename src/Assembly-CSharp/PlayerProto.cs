@@ -1,0 +1,6 @@
+using System;
+
+public class PlayerProto : Proto
+{
+	public string PrefabPath;
+}

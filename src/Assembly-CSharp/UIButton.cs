@@ -1,0 +1,152 @@
+using System;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+public class UIButton : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler
+{
+	public enum TipLevel
+	{
+		Normal,
+		Juicy
+	}
+
+	[Serializable]
+	public class TipSettings
+	{
+		public TipLevel level;
+
+		public int itemId;
+
+		public int corner;
+
+		public float delay;
+
+		public string tipTitle;
+
+		public string tipText;
+	}
+
+	[Serializable]
+	public class Transition
+	{
+		public Graphic target;
+
+		public Color normalColor = Color.white;
+
+		public Color mouseoverColor = Color.white;
+
+		public Color pressedColor = Color.white;
+
+		public Color highlightColor = Color.white;
+	}
+
+	private void Awake()
+	{
+		this.Init();
+	}
+
+	public void Init()
+	{
+		if (this.inited)
+		{
+			return;
+		}
+		this.inited = true;
+		if (this.button == null)
+		{
+			this.button = base.GetComponent<Button>();
+		}
+		if (this.button != null)
+		{
+			this.button.onClick.AddListener(new UnityEngine.Events.UnityAction(this.OnButtonClick));
+		}
+	}
+
+	private void OnButtonClick()
+	{
+		if (this.onClick != null)
+		{
+			this.onClick(this.data);
+		}
+	}
+
+	public void OnPointerDown(PointerEventData eventData)
+	{
+		if (eventData.button == PointerEventData.InputButton.Right && this.onRightClick != null)
+		{
+			this.onRightClick(this.data);
+		}
+	}
+
+	public void OnPointerEnter(PointerEventData eventData)
+	{
+		this.isPointerEnter = true;
+		this.UpdateTip();
+	}
+
+	public void OnPointerExit(PointerEventData eventData)
+	{
+		this.isPointerEnter = false;
+		this.CloseTip();
+	}
+
+	public void UpdateTip()
+	{
+		if (!this.isPointerEnter || this.tips == null || this.tipTransform == null)
+		{
+			return;
+		}
+		Text componentInChildren = this.tipTransform.GetComponentInChildren<Text>(true);
+		if (componentInChildren != null)
+		{
+			componentInChildren.text = (this.tips.itemId > 0) ? LDB.ItemName(this.tips.itemId) : (this.tips.tipTitle.Translate() + "\r\n" + this.tips.tipText.Translate());
+		}
+		this.tipTransform.gameObject.SetActive(true);
+	}
+
+	public void CloseTip()
+	{
+		if (this.tipTransform != null)
+		{
+			this.tipTransform.gameObject.SetActive(false);
+		}
+	}
+
+	public void LateUpdate()
+	{
+		if (this.transitions == null)
+		{
+			return;
+		}
+		bool flag = this.button == null || this.button.interactable;
+		for (int i = 0; i < this.transitions.Length; i++)
+		{
+			UIButton.Transition transition = this.transitions[i];
+			if (transition != null && transition.target != null)
+			{
+				transition.target.color = (this.highlighted ? transition.highlightColor : ((this.isPointerEnter && flag) ? transition.mouseoverColor : transition.normalColor));
+			}
+		}
+	}
+
+	public Button button;
+
+	public int data;
+
+	public bool highlighted;
+
+	public TipSettings tips = new TipSettings();
+
+	public Transition[] transitions = new Transition[0];
+
+	public RectTransform tipTransform;
+
+	public Action<int> onClick;
+
+	public Action<int> onRightClick;
+
+	private bool isPointerEnter;
+
+	private bool inited;
+}

@@ -1,0 +1,105 @@
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class UIGalaxySelect : ManualBehaviour
+{
+	protected override void _OnRegEvent()
+	{
+		if (this.startButton != null)
+		{
+			this.startButton.onClick.AddListener(new UnityEngine.Events.UnityAction(this.OnStartClick));
+		}
+		if (this.cancelButton != null)
+		{
+			this.cancelButton.onClick.AddListener(new UnityEngine.Events.UnityAction(this.OnCancelClick));
+		}
+		if (this.randomButton != null)
+		{
+			this.randomButton.onClick.AddListener(new UnityEngine.Events.UnityAction(this.OnRandomClick));
+		}
+	}
+
+	protected override void _OnUnregEvent()
+	{
+		if (this.startButton != null)
+		{
+			this.startButton.onClick.RemoveAllListeners();
+		}
+		if (this.cancelButton != null)
+		{
+			this.cancelButton.onClick.RemoveAllListeners();
+		}
+		if (this.randomButton != null)
+		{
+			this.randomButton.onClick.RemoveAllListeners();
+		}
+	}
+
+	protected override void _OnOpen()
+	{
+		this.locked = false;
+		this.SetSeed(new System.Random().Next(100000000), this.starCount);
+	}
+
+	public void SetSeed(int seed, int _starCount)
+	{
+		this.starCount = Mathf.Clamp(_starCount, 32, 64);
+		this.gameDesc = new GameDesc();
+		this.gameDesc.SetForNewGame(1, seed, this.starCount, 1, 1f);
+		if (this.seedText != null)
+		{
+			this.seedText.text = seed.ToString("00000000");
+		}
+		if (this.starCountText != null)
+		{
+			this.starCountText.text = this.starCount.ToString();
+		}
+		if (this.clusterText != null)
+		{
+			this.clusterText.text = this.gameDesc.clusterString;
+		}
+	}
+
+	public void OnRandomClick()
+	{
+		this.SetSeed(new System.Random().Next(100000000), this.starCount);
+	}
+
+	public void OnStartClick()
+	{
+		if (this.locked)
+		{
+			return;
+		}
+		this.locked = true;
+		DSPGame.StartGame(this.gameDesc);
+	}
+
+	public void OnCancelClick()
+	{
+		if (this.locked)
+		{
+			return;
+		}
+		UIRoot.instance.OpenMainMenu();
+	}
+
+	public Button startButton;
+
+	public Button cancelButton;
+
+	public Button randomButton;
+
+	public Text seedText;
+
+	public Text starCountText;
+
+	public Text clusterText;
+
+	public int starCount = 64;
+
+	public GameDesc gameDesc;
+
+	private bool locked;
+}

@@ -1,0 +1,289 @@
+using System;
+using UnityEngine;
+
+public class UIGame : ManualBehaviour
+{
+	private ManualBehaviour[] Windows()
+	{
+		return new ManualBehaviour[]
+		{
+			this.techTree,
+			this.dysonmap,
+			this.starmap,
+			this.planetGlobe,
+			this.production,
+			this.tutorialWindow,
+			this.gridSplit,
+			this.buildMenu,
+			this.itemupTips,
+			this.researchQueue,
+			this.escMenu,
+			this.advisorTip,
+			this.tutorialTip
+		};
+	}
+
+	protected override void _OnCreate()
+	{
+		ManualBehaviour[] array = this.Windows();
+		for (int i = 0; i < array.Length; i++)
+		{
+			if (array[i] != null)
+			{
+				array[i]._Create();
+			}
+		}
+	}
+
+	protected override void _OnDestroy()
+	{
+		ManualBehaviour[] array = this.Windows();
+		for (int i = 0; i < array.Length; i++)
+		{
+			if (array[i] != null)
+			{
+				array[i]._Destroy();
+			}
+		}
+	}
+
+	protected override bool _OnInit()
+	{
+		UIGame.viewMode = EViewMode.Normal;
+		ManualBehaviour[] array = this.Windows();
+		for (int i = 0; i < array.Length; i++)
+		{
+			if (array[i] != null)
+			{
+				array[i]._Init(this.data);
+			}
+		}
+		return true;
+	}
+
+	protected override void _OnFree()
+	{
+		ManualBehaviour[] array = this.Windows();
+		for (int i = 0; i < array.Length; i++)
+		{
+			if (array[i] != null)
+			{
+				array[i]._Close();
+				array[i]._Free();
+			}
+		}
+	}
+
+	protected override void _OnOpen()
+	{
+		if (this.canvasGroup != null)
+		{
+			this.canvasGroup.alpha = 1f;
+		}
+		if (this.buildMenu != null)
+		{
+			this.buildMenu._Open();
+		}
+		if (this.researchQueue != null)
+		{
+			this.researchQueue._Open();
+		}
+	}
+
+	protected override void _OnClose()
+	{
+		ManualBehaviour[] array = this.Windows();
+		for (int i = 0; i < array.Length; i++)
+		{
+			if (array[i] != null)
+			{
+				array[i]._Close();
+			}
+		}
+	}
+
+	protected override void _OnUpdate()
+	{
+		if (VFInput.escape && GameMain.isRunning && !GameMain.isPaused)
+		{
+			VFInput.UseEscape();
+			if (this.techTree != null && this.techTree.active)
+			{
+				this.techTree._Close();
+			}
+			else
+			{
+				GameMain.Pause();
+				if (this.escMenu != null)
+				{
+					this.escMenu._Open();
+				}
+			}
+		}
+		if (this.advisorTip != null)
+		{
+			this.advisorTip.Determine();
+		}
+		if (this.tutorialTip != null)
+		{
+			this.tutorialTip.Determine();
+		}
+		ManualBehaviour[] array = this.Windows();
+		for (int i = 0; i < array.Length; i++)
+		{
+			if (array[i] != null)
+			{
+				array[i]._Update();
+			}
+		}
+	}
+
+	protected override void _OnLateUpdate()
+	{
+		ManualBehaviour[] array = this.Windows();
+		for (int i = 0; i < array.Length; i++)
+		{
+			if (array[i] != null)
+			{
+				array[i]._LateUpdate();
+			}
+		}
+	}
+
+	public void OnGameResume()
+	{
+		if (this.escMenu != null)
+		{
+			this.escMenu._Close();
+		}
+	}
+
+	public void On_T_Switch()
+	{
+		if (this.techTree == null)
+		{
+			return;
+		}
+		if (this.techTree.active)
+		{
+			this.techTree._Close();
+		}
+		else
+		{
+			this.techTree._Open();
+		}
+	}
+
+	public void On_M_Switch()
+	{
+		if (UIGame.viewMode == EViewMode.Globe)
+		{
+			UIGame.viewMode = EViewMode.Normal;
+		}
+		else
+		{
+			UIGame.viewMode = EViewMode.Globe;
+		}
+	}
+
+	public void On_V_Switch()
+	{
+		if (this.starmap == null)
+		{
+			return;
+		}
+		if (this.starmap.active)
+		{
+			this.starmap._Close();
+			UIGame.viewMode = EViewMode.Normal;
+		}
+		else
+		{
+			this.starmap._Open();
+			UIGame.viewMode = EViewMode.Starmap;
+		}
+	}
+
+	public void On_Y_Switch()
+	{
+		if (this.dysonmap == null)
+		{
+			return;
+		}
+		if (this.dysonmap.active)
+		{
+			this.dysonmap._Close();
+		}
+		else
+		{
+			this.dysonmap._Open();
+		}
+	}
+
+	public void RequestAdvisorTip(int tipId)
+	{
+		if (this.advisorTip != null)
+		{
+			this.advisorTip.RequestAdvisorTip(tipId);
+		}
+	}
+
+	public void FocusOnReplicate(int itemId)
+	{
+		this.replicateFocusItemId = itemId;
+	}
+
+	public void OpenGridSplit(int count, Vector3 mousePosition)
+	{
+		if (this.gridSplit == null)
+		{
+			return;
+		}
+		this.gridSplit.maxCount = count;
+		this.gridSplit.beginPosition = mousePosition;
+		this.gridSplit._Open();
+	}
+
+	public int CloseGridSplit()
+	{
+		if (this.gridSplit == null || !this.gridSplit.active)
+		{
+			return 0;
+		}
+		int value = this.gridSplit.value;
+		this.gridSplit._Close();
+		return value;
+	}
+
+	public static EViewMode viewMode;
+
+	public CanvasGroup canvasGroup;
+
+	public UIEscMenu escMenu;
+
+	public UITechTree techTree;
+
+	public UIDysonPanel dysonmap;
+
+	public UIStarmap starmap;
+
+	public UIPlanetGlobe planetGlobe;
+
+	public UIProductionStatWindow production;
+
+	public UITutorialWindow tutorialWindow;
+
+	public UIGridSplit gridSplit;
+
+	public UIBuildMenu buildMenu;
+
+	public UIItemup itemupTips;
+
+	public UIResearchQueue researchQueue;
+
+	public UIAdvisorTip advisorTip;
+
+	public UITutorialTip tutorialTip;
+
+	public int replicateFocusItemId;
+}

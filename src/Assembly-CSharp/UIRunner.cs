@@ -1,0 +1,9 @@
+using System;
+
+public static class UIRunner
+{
+	public static void HandleApplicationQuit()
+	{
+		UIMessageBox.CloseAll();
+	}
+}

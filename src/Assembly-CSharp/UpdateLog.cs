@@ -1,0 +1,7 @@
+using System;
+using UnityEngine;
+
+public class UpdateLog : ScriptableObject
+{
+	public UpdateLogEntry[] logs;
+}

@@ -1,0 +1,26 @@
+using System;
+
+public class VegeProto : Proto
+{
+	public EVegeType Type;
+
+	public int ModelIndex;
+
+	public int HpMax;
+
+	public float CircleRadius;
+
+	public int CollideAudio;
+
+	public int MiningTime;
+
+	public int[] MiningItem = new int[0];
+
+	public int[] MiningCount = new int[0];
+
+	public float[] MiningChance = new float[0];
+
+	public int MiningAudio;
+
+	public int MiningEffect;
+}
