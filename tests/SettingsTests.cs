@@ -1,0 +1,71 @@
+namespace Tests;
+
+using System.IO;
+using Xunit;
+
+[Collection("game")]
+public class SettingsTests
+{
+	public SettingsTests()
+	{
+		GameConfig.Init();
+		File.Delete(GameConfig.gameOptionPath);
+		File.Delete(GameConfig.gameXMLOptionPath);
+	}
+
+	[Fact]
+	public void SavedSettingsReadBackWithTheChanges()
+	{
+		GameOption option = default(GameOption);
+		option.SetDefault();
+		option.musicVolume = 0.25f;
+		option.autoSaveTime = 300;
+		option.language = Language.frFR;
+		option.SaveGlobal();
+
+		GameOption loaded = default(GameOption);
+		loaded.LoadGlobal();
+		Assert.Equal(0.25f, loaded.musicVolume);
+		Assert.Equal(300, loaded.autoSaveTime);
+		Assert.Equal(Language.frFR, loaded.language);
+		Assert.True(File.Exists(GameConfig.gameXMLOptionPath));
+	}
+
+	[Fact]
+	public void TheXmlFileServesWhenTheBinaryOneIsBroken()
+	{
+		GameOption option = default(GameOption);
+		option.SetDefault();
+		option.tipLevel = 1;
+		option.SaveGlobal();
+		File.WriteAllBytes(GameConfig.gameOptionPath, new byte[] { 6, 0 });
+
+		GameOption loaded = default(GameOption);
+		loaded.LoadGlobal();
+		Assert.Equal(1, loaded.tipLevel);
+	}
+
+	[Fact]
+	public void MissingOrBrokenSettingsGiveTheDefaults()
+	{
+		GameOption loaded = default(GameOption);
+		loaded.LoadGlobal();
+		Assert.Equal(0.65f, loaded.musicVolume);
+		Assert.Equal(Language.enUS, loaded.language);
+		Assert.True(GameOption.newlyCreated);
+
+		File.WriteAllBytes(GameConfig.gameOptionPath, new byte[] { 1, 2, 3 });
+		File.WriteAllText(GameConfig.gameXMLOptionPath, "<Options><broken>");
+		GameOption broken = default(GameOption);
+		broken.LoadGlobal();
+		Assert.Equal(480, broken.autoSaveTime);
+		Assert.Equal(2, broken.tipLevel);
+
+		BinaryWriter w = new BinaryWriter(File.Create(GameConfig.gameOptionPath));
+		w.Write(5);
+		w.Close();
+		GameOption oldVersion = default(GameOption);
+		oldVersion.LoadGlobal();
+		Assert.Equal(1f, oldVersion.camRotSensX);
+	}
+}

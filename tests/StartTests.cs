@@ -1,0 +1,69 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+[Collection("game")]
+public class StartTests
+{
+	public StartTests()
+	{
+		Host.Start();
+		Directory.CreateDirectory(GameConfig.gameSaveFolder);
+		foreach (string file in Directory.GetFiles(GameConfig.gameSaveFolder))
+		{
+			File.Delete(file);
+		}
+	}
+
+	static bool AtMainMenu()
+	{
+		return UIRoot.instance.uiMainMenu.active && !UIRoot.instance.galaxySelect.active && !UIRoot.instance.uiGame.active && !GameMain.isRunning
+			&& !Engine.objects.Any(o => o.GetComponent<GameLoader>() != null);
+	}
+
+	[Fact]
+	public void ANewGameRunsAndTheEscMenuEndsItBackAtTheMainMenu()
+	{
+		Xunit.Assert.True(Host.Click("newGameButton"));
+		Xunit.Assert.True(UIRoot.instance.galaxySelect.active);
+		Xunit.Assert.True(Host.Click("startButton"));
+		Host.Frames(300);
+		Xunit.Assert.True(GameMain.isRunning);
+		Xunit.Assert.True(UIRoot.instance.uiGame.active);
+		long tick = GameMain.gameTick;
+		Host.Frames(60);
+		Xunit.Assert.Equal(tick + 60, GameMain.gameTick);
+
+		Input.SetKey(KeyCode.Escape, true);
+		Host.Frames(1);
+		Input.SetKey(KeyCode.Escape, false);
+		Xunit.Assert.True(GameMain.isPaused);
+		Xunit.Assert.True(Host.Click("button5"));
+		Host.Frames(5);
+		Xunit.Assert.True(AtMainMenu());
+		Xunit.Assert.Null(DSPGame.Game);
+	}
+
+	[Fact]
+	public void ContinueWithNoSaveLeavesTheMenuAsItIs()
+	{
+		Xunit.Assert.True(Host.Click("continueButton"));
+		Host.Frames(5);
+		Xunit.Assert.True(AtMainMenu());
+	}
+
+	[Fact]
+	public void ABrokenSaveComesBackToTheMenuWithTheMessageBox()
+	{
+		File.WriteAllBytes(GameConfig.gameSaveFolder + "broken" + GameSave.saveExt, new byte[] { 1, 2, 3 });
+		DSPGame.StartGame("broken");
+		Host.Frames(10);
+		UIMessageBox box = Xunit.Assert.Single(UIMessageBox.opened);
+		Xunit.Assert.True(box.gameObject.activeInHierarchy);
+		Xunit.Assert.True(Host.Click("messageButton1"));
+		Host.Frames(2);
+		Xunit.Assert.Empty(UIMessageBox.opened);
+		Xunit.Assert.True(AtMainMenu());
+	}
+}
