@@ -1,0 +1,134 @@
+// Does Unity's part for the game: boots the engine stand-in, builds the first scene, runs frames and feeds input read from standard input.
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+public static class Host
+{
+	static bool started;
+
+	// Boots the engine and builds the game's first scene (once), then runs its first frame: the main menu is open.
+	public static void Start()
+	{
+		if (started)
+			return;
+		started = true;
+		Engine.Boot();
+		Configs configs = Engine.CreateSceneObject("Configs", typeof(Configs)).GetComponent<Configs>();
+		typeof(Configs).GetField("m_freeMode", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(configs, Resources.Load<ModeConfig>("Global/Free Mode"));
+		DSPGame game = Engine.CreateSceneObject("Game", typeof(DSPGame), typeof(FPSController), typeof(UIAutoSave)).GetComponent<DSPGame>();
+		GameMain template = (GameMain)typeof(DSPGame).GetField("gamePrefab", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);
+		typeof(GameMain).GetField("_universeSimulator", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(template, null); // optional: stars are not drawn
+		Engine.CreateSceneObject("Main Camera", typeof(Camera), typeof(GameCamera)).tag = "MainCamera";
+		Engine.CreateSceneObject("EventSystem", typeof(EventSystem));
+		GameObject ui = new GameObject("UI Root");
+		ui.SetActive(false); // woken once whole, as a loaded scene
+		UIRoot root = ui.AddComponent<UIRoot>();
+		Engine.FillSerializedFields(root);
+		Engine.FillSerializedFields(ui.AddComponent<UIRealtimeTip>());
+		// of the in-game windows the scene holds those the start needs (VFInput reads production and tutorialWindow): the others need their full layouts
+		foreach (FieldInfo f in typeof(UIGame).GetFields().Where(f => f.FieldType.IsSubclassOf(typeof(ManualBehaviour)) && !(f.Name is "escMenu" or "production" or "tutorialWindow")))
+		{
+			UnityEngine.Object.DestroyImmediate(((Component)f.GetValue(root.uiGame)).gameObject);
+			f.SetValue(root.uiGame, null);
+		}
+		foreach (ManualBehaviour window in ui.GetComponentsInChildren<ManualBehaviour>(true))
+			window.gameObject.SetActive(false); // the scene keeps its windows closed; UIRoot opens the main menu
+		UIMessageBox box = root.messageBoxPrefab; // its prefab holds three buttons with their texts
+		box.buttons = new Button[3];
+		box.buttonTexts = new Text[3];
+		for (int i = 0; i < 3; i++)
+		{
+			box.buttons[i] = new GameObject("messageButton" + (i + 1), typeof(Button)).GetComponent<Button>();
+			box.buttons[i].transform.SetParent(box.transform, false);
+			box.buttonTexts[i] = new GameObject("text", typeof(Text)).GetComponent<Text>();
+			box.buttonTexts[i].transform.SetParent(box.buttons[i].transform, false);
+		}
+		ui.SetActive(true);
+		Engine.Frame();
+	}
+
+	public static void Frames(int n)
+	{
+		for (int i = 0; i < n && !Engine.quitRequested; i++)
+			Engine.Frame();
+	}
+
+	// Clicks the active Button on the object named name, as a click would: only when interactable. False if there is none.
+	public static bool Click(string name)
+	{
+		Button button = Engine.objects.Where(o => o.name == name && o.activeInHierarchy).Select(o => o.GetComponent<Button>()).FirstOrDefault(b => b != null && b.enabled);
+		if (button != null && button.interactable)
+			button.onClick.Invoke();
+		return button != null;
+	}
+
+	// Each active UI Text by its object's path, then the game clock.
+	public static string[] Screen()
+	{
+		return Engine.objects.Where(o => o.activeInHierarchy).SelectMany(o => o.GetComponents<Text>())
+			.Select(t => PathOf(t.transform) + ": " + (t.text ?? "").Replace("\r\n", " | ").Replace("\n", " | "))
+			.Append(string.Format(CultureInfo.InvariantCulture, "tick {0} time {1:0.00}", GameMain.gameTick, GameMain.gameTime)).ToArray();
+	}
+
+	static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+
+	static void Key(string name, bool down) => Input.SetKey(Enum.Parse<KeyCode>(name, true), down);
+
+	static void Run(string line)
+	{
+		string[] w = line.Trim().Split(' ', 2);
+		string arg = w.Length > 1 ? w[1].Trim() : "";
+		switch (w[0])
+		{
+			case "frames": Frames(int.Parse(arg)); break;
+			case "press": Key(arg, true); Frames(1); Key(arg, false); break;
+			case "hold": Key(arg, true); break;
+			case "release": Key(arg, false); break;
+			case "mouse":
+				float[] p = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
+				Input.SetMousePosition(new Vector3(p[0], p[1], 0f));
+				break;
+			case "click":
+				int b = arg == "" ? 0 : int.Parse(arg);
+				Input.SetMouseButton(b, true);
+				Frames(1);
+				Input.SetMouseButton(b, false);
+				break;
+			case "type": Input.TypeText(arg); break;
+			case "button":
+				if (!Click(arg))
+					Console.WriteLine("no active button " + arg);
+				break;
+			case "screen": Console.WriteLine(string.Join(Environment.NewLine, Screen())); break;
+			case "quit": DSPGame.ExitProgram(); break;
+			case "": break;
+			default: Console.WriteLine("unknown command " + w[0]); break;
+		}
+	}
+
+	public static void Main()
+	{
+		Start();
+		string line;
+		while (!Engine.quitRequested && (line = Console.ReadLine()) != null)
+		{
+			Console.WriteLine("> " + line);
+			try
+			{
+				Run(line);
+			}
+			catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException)
+			{
+				Console.WriteLine("bad command: " + e.Message);
+			}
+		}
+		if (!Engine.quitRequested)
+			DSPGame.ExitProgram();
+		Frames(600);
+	}
+}
