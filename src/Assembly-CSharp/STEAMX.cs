@@ -6,7 +6,7 @@ public static class STEAMX
 	{
 		get
 		{
-			return Environment.UserName;
+			return string.Empty;
 		}
 	}
 }
