@@ -22,20 +22,26 @@ public static class Host
 		typeof(Configs).GetField("m_freeMode", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(configs, Resources.Load<ModeConfig>("Global/Free Mode"));
 		DSPGame game = Engine.CreateSceneObject("Game", typeof(DSPGame), typeof(FPSController), typeof(UIAutoSave)).GetComponent<DSPGame>();
 		GameMain template = (GameMain)typeof(DSPGame).GetField("gamePrefab", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);
-		typeof(GameMain).GetField("_universeSimulator", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(template, null); // optional: stars are not drawn
+		UniverseSimulator universe = (UniverseSimulator)typeof(GameMain).GetField("_universeSimulator", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(template);
+		universe.starPrefab = Resources.Load<StarSimulator>("Universe/Star"); // the prefab assets the scene's universe refers to
+		universe.backgroundStarsPrefab = Resources.Load<Transform>("Universe/Background Stars");
 		Engine.CreateSceneObject("Main Camera", typeof(Camera), typeof(GameCamera)).tag = "MainCamera";
 		Engine.CreateSceneObject("EventSystem", typeof(EventSystem));
 		GameObject ui = new GameObject("UI Root");
 		ui.SetActive(false); // woken once whole, as a loaded scene
+		ui.AddComponent<RectTransform>();
 		UIRoot root = ui.AddComponent<UIRoot>();
 		Engine.FillSerializedFields(root);
 		Engine.FillSerializedFields(ui.AddComponent<UIRealtimeTip>());
-		// of the in-game windows the scene holds those the start needs (VFInput reads production and tutorialWindow): the others need their full layouts
-		foreach (FieldInfo f in typeof(UIGame).GetFields().Where(f => f.FieldType.IsSubclassOf(typeof(ManualBehaviour)) && !(f.Name is "escMenu" or "production" or "tutorialWindow")))
+		// the in-game windows whose code reads a fixed layout are laid out by their prefabs (UI/<type>)
+		foreach (FieldInfo f in typeof(UIGame).GetFields().Where(f => Resources.Load<GameObject>("UI/" + f.FieldType.Name) != null))
 		{
 			UnityEngine.Object.DestroyImmediate(((Component)f.GetValue(root.uiGame)).gameObject);
-			f.SetValue(root.uiGame, null);
+			f.SetValue(root.uiGame, UnityEngine.Object.Instantiate(Resources.Load<GameObject>("UI/" + f.FieldType.Name), root.uiGame.transform).GetComponent(f.FieldType));
 		}
+		// the build menu needs its full layout (its category and item buttons): the scene leaves it out
+		UnityEngine.Object.DestroyImmediate(root.uiGame.buildMenu.gameObject);
+		root.uiGame.buildMenu = null;
 		foreach (ManualBehaviour window in ui.GetComponentsInChildren<ManualBehaviour>(true))
 			window.gameObject.SetActive(false); // the scene keeps its windows closed; UIRoot opens the main menu
 		UIMessageBox box = root.messageBoxPrefab; // its prefab holds three buttons with their texts

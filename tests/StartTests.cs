@@ -25,6 +25,13 @@ public class StartTests
 	[Fact]
 	public void ANewGameRunsAndTheEscMenuEndsItBackAtTheMainMenu()
 	{
+		System.Collections.Generic.List<string> errors = new System.Collections.Generic.List<string>();
+		Application.LogCallback log = (condition, stackTrace, type) =>
+		{
+			if (type == LogType.Exception || type == LogType.Error)
+				errors.Add(condition + "\n" + stackTrace);
+		};
+		Application.logMessageReceived += log;
 		Xunit.Assert.True(Host.Click("newGameButton"));
 		Xunit.Assert.True(UIRoot.instance.galaxySelect.active);
 		Xunit.Assert.True(Host.Click("startButton"));
@@ -43,6 +50,8 @@ public class StartTests
 		Host.Frames(5);
 		Xunit.Assert.True(AtMainMenu());
 		Xunit.Assert.Null(DSPGame.Game);
+		Application.logMessageReceived -= log;
+		Xunit.Assert.Empty(errors);
 	}
 
 	[Fact]
