@@ -192,6 +192,10 @@ public class GameMain : MonoBehaviour
 		GameMain.fullscreenPauseUnlockOneFrame = false;
 		GameMain.gameTick += 1L;
 		this.gameData.GameTick(GameMain.gameTick);
+		if (this._universeSimulator != null)
+		{
+			this._universeSimulator.GameTick(GameMain.gameTime);
+		}
 		if (GameMain.gameScenario != null)
 		{
 			GameMain.gameScenario.GameTick(GameMain.gameTick);

@@ -167,4 +167,34 @@ public static class Maths
 		lat = Math.Asin(Math.Max(-1.0, Math.Min(1.0, pos.y / dist))) * 57.29577951308232;
 		lng = Math.Atan2(pos.x, -pos.z) * 57.29577951308232;
 	}
+
+	public static double Levelize(double f, double level = 1.0, double offset = 0.0)
+	{
+		f = f / level - offset;
+		double num = Math.Floor(f);
+		double num2 = f - num;
+		num2 = (3.0 - num2 - num2) * num2 * num2;
+		return (num + num2 + offset) * level;
+	}
+
+	public static double Levelize2(double f, double level = 1.0, double offset = 0.0)
+	{
+		f = f / level - offset;
+		double num = Math.Floor(f);
+		double num2 = f - num;
+		num2 = (3.0 - num2 - num2) * num2 * num2;
+		num2 = (3.0 - num2 - num2) * num2 * num2;
+		return (num + num2 + offset) * level;
+	}
+
+	public static double Levelize3(double f, double level = 1.0, double offset = 0.0)
+	{
+		f = f / level - offset;
+		double num = Math.Floor(f);
+		double num2 = f - num;
+		num2 = (3.0 - num2 - num2) * num2 * num2;
+		num2 = (3.0 - num2 - num2) * num2 * num2;
+		num2 = (3.0 - num2 - num2) * num2 * num2;
+		return (num + num2 + offset) * level;
+	}
 }

@@ -1,4 +1,5 @@
 using System;
+using UnityEngine;
 
 public class ModelProto : Proto
 {
@@ -14,5 +15,9 @@ public class ModelProto : Proto
 			this.prefabDesc = new PrefabDesc();
 		}
 		this.prefabDesc.modelIndex = this.ID;
+		if (!string.IsNullOrEmpty(this.PrefabPath))
+		{
+			this.prefabDesc.ReadPrefab(Resources.Load<GameObject>(this.PrefabPath));
+		}
 	}
 }

@@ -279,6 +279,8 @@ public class PlanetData
 
 	public PlanetData.VeinGroup[] veinGroups = new PlanetData.VeinGroup[0];
 
+	public int[] veinSpotsSketch;
+
 	public bool loaded;
 
 	public bool factoryLoaded;
@@ -286,6 +288,8 @@ public class PlanetData
 	public int factoryIndex = -1;
 
 	public PlanetRawData data;
+
+	public PlanetAuxData aux;
 
 	public PlanetFactory factory;
 

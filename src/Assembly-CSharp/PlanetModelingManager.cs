@@ -9,6 +9,7 @@ public static class PlanetModelingManager
 		{
 			planet.data = new PlanetRawData(planet.precision, planet.radius);
 			planet.data.CalcVerts();
+			planet.aux = new PlanetAuxData(planet);
 			PlanetAlgorithm planetAlgorithm = PlanetModelingManager.Algorithm(planet);
 			planetAlgorithm.GenerateTerrain(planet.mod_x, planet.mod_y);
 			planetAlgorithm.GenerateVegetables();
@@ -41,10 +42,88 @@ public static class PlanetModelingManager
 
 	public static PlanetAlgorithm Algorithm(PlanetData planet)
 	{
-		PlanetAlgorithm planetAlgorithm = new PlanetAlgorithm();
+		if (PlanetModelingManager.vegeProtos == null)
+		{
+			PlanetModelingManager.PrepareWorks();
+		}
+		ThemeProto themeProto = LDB.themes.Select(planet.theme);
+		int num = 0;
+		if (themeProto != null && themeProto.Algos != null && themeProto.Algos.Length > 0)
+		{
+			num = themeProto.Algos[new System.Random(planet.seed).Next(themeProto.Algos.Length)];
+		}
+		PlanetAlgorithm planetAlgorithm;
+		if (num == 5)
+		{
+			planetAlgorithm = new PlanetAlgorithm5();
+		}
+		else if (num == 6)
+		{
+			planetAlgorithm = new PlanetAlgorithm6();
+		}
+		else if (num == 7)
+		{
+			planetAlgorithm = new PlanetAlgorithm7();
+		}
+		else
+		{
+			planetAlgorithm = new PlanetAlgorithm();
+		}
 		planetAlgorithm.Reset(planet.seed, planet);
 		return planetAlgorithm;
 	}
 
+	public static void PrepareWorks()
+	{
+		VegeProto[] dataArray = LDB.veges.dataArray;
+		int num = 0;
+		for (int i = 0; i < dataArray.Length; i++)
+		{
+			num = Math.Max(num, dataArray[i].ID + 1);
+		}
+		PlanetModelingManager.vegeProtos = new VegeProto[num];
+		PlanetModelingManager.vegeScaleRanges = new Vector4[num];
+		PlanetModelingManager.vegeHps = new short[num];
+		for (int j = 0; j < dataArray.Length; j++)
+		{
+			int id = dataArray[j].ID;
+			PlanetModelingManager.vegeProtos[id] = dataArray[j];
+			PlanetModelingManager.vegeScaleRanges[id] = dataArray[j].ScaleRange;
+			PlanetModelingManager.vegeHps[id] = (short)dataArray[j].HpMax;
+		}
+		VeinProto[] dataArray2 = LDB.veins.dataArray;
+		int num2 = (int)EVeinType.Max;
+		for (int k = 0; k < dataArray2.Length; k++)
+		{
+			num2 = Math.Max(num2, dataArray2[k].ID + 1);
+		}
+		PlanetModelingManager.veinProtos = new VeinProto[num2];
+		PlanetModelingManager.veinModelIndexs = new int[num2];
+		PlanetModelingManager.veinModelCounts = new int[num2];
+		PlanetModelingManager.veinProducts = new int[num2];
+		for (int l = 0; l < dataArray2.Length; l++)
+		{
+			int id2 = dataArray2[l].ID;
+			PlanetModelingManager.veinProtos[id2] = dataArray2[l];
+			PlanetModelingManager.veinModelIndexs[id2] = dataArray2[l].ModelIndex;
+			PlanetModelingManager.veinModelCounts[id2] = dataArray2[l].ModelCount;
+			PlanetModelingManager.veinProducts[id2] = dataArray2[l].MiningItem;
+		}
+	}
+
 	public static Camera heightmapCamera;
+
+	public static VegeProto[] vegeProtos;
+
+	public static Vector4[] vegeScaleRanges;
+
+	public static short[] vegeHps;
+
+	public static VeinProto[] veinProtos;
+
+	public static int[] veinModelIndexs;
+
+	public static int[] veinModelCounts;
+
+	public static int[] veinProducts;
 }

@@ -13,6 +13,7 @@ public class PlanetRawData
 		this.heightData = new ushort[this.dataLength];
 		this.biomoData = new byte[this.dataLength];
 		this.modData = new byte[(this.dataLength + 1) / 2];
+		this.vegeIds = new ushort[this.dataLength];
 		this.vegePool = new VegeData[64];
 		this.veinPool = new VeinData[64];
 		this.vegeCursor = 1;
@@ -47,6 +48,45 @@ public class PlanetRawData
 		num3 = ((num3 < 0) ? 0 : ((num3 >= this.stride) ? (this.stride - 1) : num3));
 		num4 = ((num4 < 0) ? 0 : ((num4 >= this.stride) ? (this.stride - 1) : num4));
 		return num3 * this.stride + num4;
+	}
+
+	public float QueryHeight(Vector3 vpos)
+	{
+		return (float)this.heightData[this.QueryIndex(vpos)] * 0.01f;
+	}
+
+	public int AddVegeData(VegeData vege)
+	{
+		if (this.vegeCursor >= this.vegePool.Length)
+		{
+			Array.Resize<VegeData>(ref this.vegePool, this.vegePool.Length * 2);
+		}
+		vege.id = this.vegeCursor;
+		this.vegePool[this.vegeCursor++] = vege;
+		return vege.id;
+	}
+
+	public int AddVeinData(VeinData vein)
+	{
+		if (this.veinCursor >= this.veinPool.Length)
+		{
+			Array.Resize<VeinData>(ref this.veinPool, this.veinPool.Length * 2);
+		}
+		vein.id = this.veinCursor;
+		this.veinPool[this.veinCursor++] = vein;
+		return vein.id;
+	}
+
+	public void EraseVegetableAtPoint(Vector3 vpos)
+	{
+		Vector3 normalized = vpos.normalized;
+		for (int i = 1; i < this.vegeCursor; i++)
+		{
+			if (this.vegePool[i].id != 0 && (this.vegePool[i].pos.normalized - normalized).sqrMagnitude * this.radius * this.radius < 4f)
+			{
+				this.vegePool[i].SetNull();
+			}
+		}
 	}
 
 	public int GetModLevel(int index)
@@ -104,6 +144,8 @@ public class PlanetRawData
 	public byte[] biomoData;
 
 	public byte[] modData;
+
+	public ushort[] vegeIds;
 
 	public VegeData[] vegePool;
 

@@ -12,19 +12,35 @@ public class PlanetSimulator : MonoBehaviour
 
 	public void UpdateUniversalPosition(Vector3 playerLPos, VectorLF3 playerUPos, Vector3 cameraPos)
 	{
-		if (this.planetData == null || GameMain.data == null)
+		if (this.planetData == null || !this.planetData.loaded)
 		{
 			return;
 		}
-		if (this.planetData == GameMain.localPlanet)
+		PlanetData localPlanet = GameMain.localPlanet;
+		if (this.planetData == localPlanet)
 		{
-			base.transform.position = Vector3.zero;
-			base.transform.rotation = Quaternion.identity;
+			base.transform.localPosition = Vector3.zero;
+			base.transform.localRotation = Quaternion.identity;
+			base.transform.localScale = Vector3.one;
 			return;
 		}
-		Quaternion relativeRot = GameMain.data.relativeRot;
-		base.transform.position = Maths.QInvRotateLF(relativeRot, this.planetData.uPosition - GameMain.data.relativePos);
-		base.transform.rotation = Quaternion.Inverse(relativeRot) * this.planetData.runtimeRotation;
+		VectorLF3 vectorLF = this.planetData.uPosition;
+		Quaternion quaternion = this.planetData.runtimeRotation;
+		if (localPlanet != null)
+		{
+			vectorLF = Maths.QInvRotateLF(localPlanet.runtimeRotation, vectorLF - localPlanet.uPosition);
+			quaternion = Quaternion.Inverse(localPlanet.runtimeRotation) * quaternion;
+		}
+		else
+		{
+			vectorLF -= playerUPos;
+		}
+		Vector3 localPosition;
+		float num;
+		UniverseSimulator.VirtualMapping(vectorLF.x, vectorLF.y, vectorLF.z, cameraPos, out localPosition, out num);
+		base.transform.localPosition = localPosition;
+		base.transform.localRotation = quaternion;
+		base.transform.localScale = new Vector3(num, num, num);
 	}
 
 	public static bool sOptionCastShadow = true;

@@ -206,4 +206,70 @@ public class PrefabDesc
 	public int siloColdFrame;
 
 	public int siloBulletId;
+
+	public void ReadPrefab(GameObject _prefab)
+	{
+		if (_prefab == null)
+		{
+			return;
+		}
+		BeltDesc beltDesc = _prefab.GetComponentInChildren<BeltDesc>(true);
+		SplitterDesc splitterDesc = _prefab.GetComponentInChildren<SplitterDesc>(true);
+		TankDesc tankDesc = _prefab.GetComponentInChildren<TankDesc>(true);
+		AssemblerDesc assemblerDesc = _prefab.GetComponentInChildren<AssemblerDesc>(true);
+		AnimDesc animDesc = _prefab.GetComponentInChildren<AnimDesc>(true);
+		AudioDesc audioDesc = _prefab.GetComponentInChildren<AudioDesc>(true);
+		this.isBelt = (beltDesc != null);
+		if (this.isBelt)
+		{
+			this.beltSpeed = beltDesc.speed;
+		}
+		this.isSplitter = (splitterDesc != null);
+		this.isTank = (tankDesc != null);
+		if (this.isTank)
+		{
+			this.fluidStorageCount = tankDesc.fluidStorageCount;
+		}
+		this.isAssembler = (assemblerDesc != null);
+		if (this.isAssembler)
+		{
+			this.assemblerSpeed = Mathf.RoundToInt(assemblerDesc.speedf * 10000f);
+			this.assemblerRecipeType = assemblerDesc.recipeType;
+		}
+		if (animDesc != null)
+		{
+			this.anim_prepare_length = animDesc.prepare_length;
+			this.anim_working_length = animDesc.working_length;
+		}
+		this.hasAudio = (audioDesc != null);
+		if (this.hasAudio)
+		{
+			this.audioProtoId0 = PrefabDesc.AudioProtoId(audioDesc.audio0);
+			this.audioProtoId1 = PrefabDesc.AudioProtoId(audioDesc.audio1);
+			this.audioProtoId2 = PrefabDesc.AudioProtoId(audioDesc.audio2);
+			this.audioLogic = audioDesc.logic;
+			this.audioRadius0 = audioDesc.radius0;
+			this.audioRadius1 = audioDesc.radius1;
+			this.audioFalloff = audioDesc.falloff;
+			this.audioVolume = audioDesc.volume;
+			this.audioPitch = audioDesc.pitch;
+			this.audioDoppler = audioDesc.doppler;
+		}
+	}
+
+	private static int AudioProtoId(string audioName)
+	{
+		if (!string.IsNullOrEmpty(audioName))
+		{
+			AudioProto[] dataArray = LDB.audios.dataArray;
+			for (int i = 0; i < dataArray.Length; i++)
+			{
+				if (dataArray[i].Name == audioName)
+				{
+					return dataArray[i].ID;
+				}
+			}
+		}
+		return 0;
+	}
 }

@@ -41,9 +41,20 @@ public class StarData
 
 	public void Load()
 	{
+		UniverseSimulator universeSimulator = GameMain.universeSimulator;
+		if (universeSimulator != null)
+		{
+			universeSimulator.SetLocalStar(this);
+		}
 		for (int i = 0; i < this.planetCount; i++)
 		{
 			this.planets[i].Load();
+			if (universeSimulator != null && this.planets[i].gameObject == null)
+			{
+				GameObject gameObject = new GameObject(this.planets[i].displayName);
+				gameObject.transform.SetParent(universeSimulator.transform, false);
+				universeSimulator.SetPlanetSimulator(gameObject.AddComponent<PlanetSimulator>(), this.planets[i]);
+			}
 		}
 		this.loaded = true;
 	}
@@ -85,6 +96,8 @@ public class StarData
 	public float radius;
 
 	public float habitableRadius;
+
+	public float resourceCoef = 1f;
 
 	public float dysonRadius;
 

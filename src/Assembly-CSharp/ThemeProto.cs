@@ -5,6 +5,30 @@ public class ThemeProto : Proto
 {
 	public string MaterialPath;
 
+	public int[] Algos;
+
+	public int[] Vegetables0;
+
+	public int[] Vegetables1;
+
+	public int[] Vegetables2;
+
+	public int[] Vegetables3;
+
+	public int[] Vegetables4;
+
+	public int[] Vegetables5;
+
+	public int[] VeinSpot;
+
+	public float[] VeinCount;
+
+	public float[] VeinOpacity;
+
+	public int[] RareVeins = new int[0];
+
+	public float[] RareSettings = new float[0];
+
 	public Material thumbMat;
 
 	public override void Preload()

@@ -159,6 +159,7 @@ public static class UniverseGen
 		starData.classFactor = (float)(Math.Log10((double)Mathf.Max(starData.temperature, 1000f)) - 3.7) * 4f;
 		starData.color = Mathf.Clamp01((float)(Math.Log10((double)Mathf.Max(starData.temperature, 1000f)) - 3.4) / 1.2f);
 		starData.habitableRadius = Mathf.Sqrt(starData.luminosity);
+		starData.resourceCoef = Mathf.Pow(7f, Mathf.Min(1f, (float)(pos.magnitude / 32.0))) * 0.6f;
 		starData.orbitScaler = Mathf.Clamp(Mathf.Pow(starData.mass, 0.3f), 0.6f, 2.2f);
 		starData.dysonRadius = Mathf.Max(0.1f, starData.habitableRadius * 0.3f);
 		if (type == EStarType.GiantStar)
@@ -306,7 +307,7 @@ public static class UniverseGen
 		EPlanetType.Gas
 	};
 
-	private static readonly int[] themeByType = new int[] { 1, 8, 1, 6, 9, 2 };
+	private static readonly int[] themeByType = new int[] { 1, 9, 1, 6, 10, 2 };
 
 	private static readonly string[] typeNames = new string[]
 	{

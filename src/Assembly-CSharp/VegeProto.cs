@@ -1,4 +1,5 @@
 using System;
+using UnityEngine;
 
 public class VegeProto : Proto
 {
@@ -7,6 +8,8 @@ public class VegeProto : Proto
 	public int ModelIndex;
 
 	public int HpMax;
+
+	public Vector4 ScaleRange;
 
 	public float CircleRadius;
 

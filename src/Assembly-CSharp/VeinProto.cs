@@ -9,6 +9,8 @@ public class VeinProto : Proto
 
 	public int ModelIndex;
 
+	public int ModelCount;
+
 	public float CircleRadius;
 
 	public int MinerBaseModelIndex;

@@ -1,0 +1,11 @@
+using System;
+
+[Serializable]
+public struct HexVectorI
+{
+	public int x;
+
+	public int y;
+
+	public int z;
+}

@@ -1,0 +1,41 @@
+namespace Tests;
+
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+[Collection("game")]
+public class DataTests
+{
+	[Fact]
+	public void ItemsAreSelectedByIdAndBuildingsTakeTheirDescFromTheModelPrefab()
+	{
+		Assert.Null(LDB.items.Select(9999));
+		ItemProto belt = LDB.items.Select(2002);
+		Assert.True(belt.prefabDesc.isBelt);
+		Assert.Equal(2, belt.prefabDesc.beltSpeed);
+		PrefabDesc assembler = LDB.items.Select(2303).prefabDesc;
+		Assert.Equal(7500, assembler.assemblerSpeed);
+		Assert.Equal(ERecipeType.Assemble, assembler.assemblerRecipeType);
+		Assert.True(assembler.hasAudio);
+		Assert.Equal("assembler-work", LDB.audios.Select(assembler.audioProtoId0).Name);
+		Assert.Equal(10000, LDB.items.Select(2106).prefabDesc.fluidStorageCount);
+	}
+
+	[Fact]
+	public void ALanguageSwitchRetranslatesLocalizersAndMissingKeysStayAsTheyAre()
+	{
+		Language before = Localization.language;
+		Localization.language = Language.enUS;
+		GameObject go = new GameObject("label");
+		Text text = go.AddComponent<Text>();
+		go.AddComponent<Localizer>().stringKey = "保存游戏";
+		Localization.language = Language.frFR;
+		Assert.Equal("Sauvegarder la partie", text.text);
+		Localization.language = Language.zhCN;
+		Assert.Equal("保存游戏", text.text);
+		Assert.Equal("没有的键", "没有的键".Translate());
+		Object.DestroyImmediate(go);
+		Localization.language = before;
+	}
+}
