@@ -73,13 +73,16 @@ public static class Host
 		return button != null;
 	}
 
-	// Each active UI Text by its object's path, then the game clock.
+	// Each active UI Text by its object's path, then the text of each immediate-mode GUI control shown, then the game clock.
 	public static string[] Screen()
 	{
 		return Engine.objects.Where(o => o.activeInHierarchy).SelectMany(o => o.GetComponents<Text>())
-			.Select(t => PathOf(t.transform) + ": " + (t.text ?? "").Replace("\r\n", " | ").Replace("\n", " | "))
+			.Select(t => PathOf(t.transform) + ": " + Flat(t.text))
+			.Concat(GUI.shown.Select(s => "GUI " + Flat(s)))
 			.Append(string.Format(CultureInfo.InvariantCulture, "tick {0} time {1:0.00}", GameMain.gameTick, GameMain.gameTime)).ToArray();
 	}
+
+	static string Flat(string text) => (text ?? "").Replace("\r\n", " | ").Replace("\n", " | ");
 
 	static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
 
