@@ -1,9 +1,10 @@
 // Stand-in for the Unity engine: the immediate-mode GUI (GUI, GUILayout, GUISkin, GUIStyle, GUIContent, GUIUtility, TextEditor)
-// and the cursor state. The frame loop runs OnGUI once a frame, after LateUpdate; in that pass the controls take the frame's input:
-// a mouse button pressed and released on a button clicks it, a press in a text control focuses it (elsewhere unfocuses it), typed
-// text, Return and Backspace edit the focused text control at its cursor, a press in a window's drag rect moves the window with
-// the mouse. GUILayout places controls one after another in its groups. Nothing is drawn: the text of each control shown in the
-// last pass is kept in GUI.shown. Text is measured at 0.6 font sizes a character and 1.25 font sizes a line.
+// and the cursor state. The frame loop runs OnGUI once a frame, after LateUpdate; in that pass the controls take the frame's input
+// as it stood when the frame began (as Unity's GUI events do, whatever the frame's code resets): a mouse button pressed and
+// released on a button clicks it, a press in a text control focuses it (elsewhere unfocuses it), typed text, Return and Backspace
+// edit the focused text control at its cursor, a press in a window's drag rect moves the window with the mouse. GUILayout places
+// controls one after another in its groups. Nothing is drawn: the text of each control shown in the last pass is kept in
+// GUI.shown. Text is measured at 0.6 font sizes a character and 1.25 font sizes a line.
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
@@ -249,7 +250,7 @@ namespace UnityEngine
 
 		internal static void EndPass()
 		{
-			if (Input.GetMouseButtonUp(0))
+			if (Input.eventsUp.Contains(KeyCode.Mouse0))
 			{
 				GUIUtility.hotControl = 0;
 			}
@@ -305,11 +306,11 @@ namespace UnityEngine
 			int id = GUI.ControlId();
 			GUI.Show("Button", text);
 			bool inside = position.Contains(GUI.Mouse());
-			if (Input.GetMouseButtonDown(0) && inside)
+			if (Input.eventsDown.Contains(KeyCode.Mouse0) && inside)
 			{
 				GUIUtility.hotControl = id;
 			}
-			if (Input.GetMouseButtonUp(0) && GUIUtility.hotControl == id)
+			if (Input.eventsUp.Contains(KeyCode.Mouse0) && GUIUtility.hotControl == id)
 			{
 				GUIUtility.hotControl = 0;
 				return inside;
@@ -326,7 +327,7 @@ namespace UnityEngine
 				editor.text = text ?? string.Empty;
 				editor.cursorIndex = Mathf.Clamp(editor.cursorIndex, 0, editor.text.Length);
 			}
-			if (Input.GetMouseButtonDown(0))
+			if (Input.eventsDown.Contains(KeyCode.Mouse0))
 			{
 				if (position.Contains(GUI.Mouse()))
 				{
@@ -340,12 +341,12 @@ namespace UnityEngine
 			}
 			if (GUIUtility.keyboardControl == id)
 			{
-				string input = Input.inputString;
-				if (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter))
+				string input = Input.eventsTyped;
+				if (Input.eventsDown.Contains(KeyCode.Return) || Input.eventsDown.Contains(KeyCode.KeypadEnter))
 				{
 					input += "\n";
 				}
-				if (Input.GetKeyDown(KeyCode.Backspace))
+				if (Input.eventsDown.Contains(KeyCode.Backspace))
 				{
 					input += "\b";
 				}
@@ -408,7 +409,7 @@ namespace UnityEngine
 
 		public static void DragWindow(Rect position)
 		{
-			if (Input.GetMouseButtonDown(0) && position.Contains(GUI.Mouse()))
+			if (Input.eventsDown.Contains(KeyCode.Mouse0) && position.Contains(GUI.Mouse()))
 			{
 				GUI.dragWindow = GUI.windowId;
 				GUI.dragFrom = GUI.ScreenMouse();

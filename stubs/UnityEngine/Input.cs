@@ -207,6 +207,20 @@ namespace UnityEngine
 			Input.axes[axisName] = value;
 		}
 
+		// what the frame's GUI events see: the keys, buttons and text of the frame as it began, whatever the frame resets
+		internal static HashSet<KeyCode> eventsDown = new HashSet<KeyCode>();
+
+		internal static HashSet<KeyCode> eventsUp = new HashSet<KeyCode>();
+
+		internal static string eventsTyped = string.Empty;
+
+		internal static void BeginFrame()
+		{
+			Input.eventsDown = new HashSet<KeyCode>(Input.pressed);
+			Input.eventsUp = new HashSet<KeyCode>(Input.released);
+			Input.eventsTyped = Input.typed;
+		}
+
 		internal static void EndFrame()
 		{
 			Input.pressed.Clear();
