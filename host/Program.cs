@@ -25,6 +25,7 @@ public static class Host
 		UniverseSimulator universe = (UniverseSimulator)typeof(GameMain).GetField("_universeSimulator", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(template);
 		universe.starPrefab = Resources.Load<StarSimulator>("Universe/Star"); // the prefab assets the scene's universe refers to
 		universe.backgroundStarsPrefab = Resources.Load<Transform>("Universe/Background Stars");
+		Configs.builtin.spaceCapsulePrefab = Resources.Load<SpaceCapsule>("Effects/Space Capsule"); // the prefab the built-in config asset refers to
 		Engine.CreateSceneObject("Main Camera", typeof(Camera), typeof(GameCamera)).tag = "MainCamera";
 		Engine.CreateSceneObject("EventSystem", typeof(EventSystem));
 		GameObject ui = new GameObject("UI Root");

@@ -36,6 +36,7 @@ public class StartTests
 		Xunit.Assert.True(UIRoot.instance.galaxySelect.active);
 		Xunit.Assert.True(Host.Click("startButton"));
 		Host.Frames(300);
+		TestGame.SkipPrologue();
 		Xunit.Assert.True(GameMain.isRunning);
 		Xunit.Assert.True(UIRoot.instance.uiGame.active);
 		long tick = GameMain.gameTick;

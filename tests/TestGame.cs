@@ -1,6 +1,6 @@
 using UnityEngine;
 
-// Starts a new game from the main menu as a player does (New Game, then the galaxy screen's start), for the tests that need one running.
+// Starts a new game from the main menu as a player does (New Game, then the galaxy screen's start, then the prologue's skip), for the tests that need one running.
 static class TestGame
 {
 	public static void NewGame()
@@ -14,8 +14,23 @@ static class TestGame
 		}
 		Xunit.Assert.True(Host.Click("newGameButton"));
 		Xunit.Assert.True(Host.Click("startButton"));
+		for (int i = 0; i < 600 && !GameMain.isRunning; i++)
+			Host.Frames(1);
+		TestGame.SkipPrologue();
+		Xunit.Assert.True(GameMain.isRunning);
+	}
+
+	// The landing prologue runs first in a new game: its own skip (Esc menu, Skip Prologue) starts the game again on the birth planet.
+	public static void SkipPrologue()
+	{
+		if (GameMain.data.guideRunning)
+		{
+			Input.SetKey(KeyCode.Escape, true);
+			Host.Frames(1);
+			Input.SetKey(KeyCode.Escape, false);
+			Xunit.Assert.True(Host.Click("button2"));
+		}
 		for (int i = 0; i < 600 && !(GameMain.isRunning && GameMain.gameTick > 0); i++)
 			Host.Frames(1);
-		Xunit.Assert.True(GameMain.isRunning);
 	}
 }

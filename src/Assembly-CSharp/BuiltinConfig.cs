@@ -29,6 +29,8 @@ public class BuiltinConfig : ScriptableObject
 
 	public AudioSource generalAudioSourcePrefab;
 
+	public SpaceCapsule spaceCapsulePrefab;
+
 	public Material boxGizmoMat;
 
 	public Material cargoMat;

@@ -14,6 +14,10 @@ public class GameCamera : MonoBehaviour
 		if (this.sailPoser == null)
 		{
 			this.sailPoser = new SailPoser();
+			this.sailPoser.distCurve = new AnimationCurve();
+			this.sailPoser.warpDistCurve = new AnimationCurve();
+			this.sailPoser.warpInFovCurve = new AnimationCurve();
+			this.sailPoser.warpOutFovCurve = new AnimationCurve();
 		}
 		if (this.gameBlender == null)
 		{
@@ -73,7 +77,7 @@ public class GameCamera : MonoBehaviour
 			return;
 		}
 		CameraPose cameraPose;
-		if (mainPlayer.movementState >= EMovementState.Sail)
+		if (mainPlayer.movementState >= EMovementState.Sail || this.sailOverride)
 		{
 			this.SyncSailPoser();
 			this.sailPoser.Calculate();
@@ -154,6 +158,14 @@ public class GameCamera : MonoBehaviour
 	public Transform buildTarget;
 
 	public Transform globeTarget;
+
+	public RTSPoser rtsPoser;
+
+	[NonSerialized]
+	public bool sailOverride;
+
+	[NonSerialized]
+	public int overrideGameMode = -1;
 
 	public Transform rtsTarget;
 

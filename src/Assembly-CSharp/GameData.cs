@@ -39,7 +39,11 @@ public class GameData
 
 	public void StartStandardModeGuide()
 	{
-		this.SkipStandardModeGuide();
+		this.guideMission = new GuideMissionStandardMode();
+		this.guideMission.Init(this);
+		this.guideRunning = true;
+		this.guideComplete = false;
+		this.guideMission.Start();
 	}
 
 	public void SkipStandardModeGuide()
@@ -51,6 +55,44 @@ public class GameData
 		}
 		this.guideRunning = false;
 		this.guideComplete = true;
+		new GuideMissionStandardMode().Skip(this);
+	}
+
+	public void EndStandardModeGuide(bool complete)
+	{
+		if (this.guideMission != null)
+		{
+			this.guideMission.BeforeStartGame();
+			this.guideMission.End();
+			this.guideMission.Free();
+			this.guideMission = null;
+		}
+		this.guideRunning = false;
+		this.guideComplete = complete;
+	}
+
+	public void InitLandingPlace()
+	{
+		if (this.localPlanet == null || this.mainPlayer == null)
+		{
+			return;
+		}
+		Vector3 vector = this.localPlanet.DefaultLandingPos(0.0);
+		this.mainPlayer.movementState = EMovementState.Walk;
+		this.mainPlayer.uVelocity = VectorLF3.zero;
+		this.mainPlayer.uPosition = this.localPlanet.uPosition + Maths.QRotateLF(this.localPlanet.runtimeRotation, vector);
+		this.mainPlayer.uRotation = this.localPlanet.runtimeRotation * Quaternion.LookRotation(Vector3.Cross(vector, Vector3.up).normalized, vector.normalized);
+		this.ArrivePlanet(this.localPlanet);
+	}
+
+	public void ArrivePlanet(PlanetData planet)
+	{
+		this.localPlanet = planet;
+		if (this.mainPlayer != null)
+		{
+			this.mainPlayer.planetId = planet.id;
+		}
+		this.DetermineRelative();
 	}
 
 	public DysonSphere CreateDysonSphere(int starIndex)
@@ -88,7 +130,7 @@ public class GameData
 		this.galaxy.UpdatePoses((double)time / 60.0);
 		if (this.guideRunning && this.guideMission != null)
 		{
-			this.guideMission.GameTick(time);
+			this.guideMission.GameTick();
 		}
 		this.CollectFactories();
 		for (int i = 0; i < this.factoryCount; i++)
@@ -246,6 +288,11 @@ public class GameData
 
 	public void Destroy()
 	{
+		if (this.guideMission != null)
+		{
+			this.guideMission.Free();
+			this.guideMission = null;
+		}
 		if (this.mainPlayer != null)
 		{
 			this.mainPlayer.Free();

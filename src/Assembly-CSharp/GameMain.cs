@@ -190,7 +190,10 @@ public class GameMain : MonoBehaviour
 			return;
 		}
 		GameMain.fullscreenPauseUnlockOneFrame = false;
-		GameMain.gameTick += 1L;
+		if (!this.gameData.guideRunning)
+		{
+			GameMain.gameTick += 1L;
+		}
 		this.gameData.GameTick(GameMain.gameTick);
 		if (this._universeSimulator != null)
 		{

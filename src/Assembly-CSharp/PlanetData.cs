@@ -140,6 +140,19 @@ public class PlanetData
 		return Maths.QInvRotate(rot, -pos).normalized;
 	}
 
+	public Vector3 DefaultLandingPos(double time)
+	{
+		return this.LocalSunDirection(time) * this.realRadius;
+	}
+
+	public void NotifyFactoryLoaded()
+	{
+		if (this.onFactoryLoaded != null)
+		{
+			this.onFactoryLoaded(this);
+		}
+	}
+
 	public static implicit operator bool(PlanetData planet)
 	{
 		return planet != null;
@@ -332,6 +345,8 @@ public class PlanetData
 	public VectorLF3 uPosition;
 
 	public VectorLF3 uPositionNext;
+
+	public event Action<PlanetData> onFactoryLoaded;
 
 	public struct VeinGroup
 	{

@@ -37,7 +37,16 @@ public static class PlanetModelingManager
 			planetFactory.Init(GameMain.data, planet, planet.factoryIndex);
 			GameMain.data.statistics.production.CreateFactoryStat(planet.factoryIndex);
 		}
+		if (planet.factoryModel == null)
+		{
+			GameObject modelObject = new GameObject("Factory Model");
+			modelObject.SetActive(false);
+			planet.factoryModel = modelObject.AddComponent<FactoryModel>();
+			planet.factoryModel.planet = planet;
+			planet.factoryModel.gpuiManager = GameMain.gpuiManager;
+		}
 		planet.factoryLoaded = true;
+		planet.NotifyFactoryLoaded();
 	}
 
 	public static PlanetAlgorithm Algorithm(PlanetData planet)

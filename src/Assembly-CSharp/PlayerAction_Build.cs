@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 public class PlayerAction_Build : PlayerAction
@@ -58,6 +59,7 @@ public class PlayerAction_Build : PlayerAction
 	{
 		this.controller.cmd.state = 0;
 		this.condition = EBuildCondition.Ok;
+		this.buildPreviews.Clear();
 		if (this.player.factory == null || this.controller.mainCamera == null)
 		{
 			return;
@@ -82,6 +84,9 @@ public class PlayerAction_Build : PlayerAction
 		{
 			this.condition = EBuildCondition.OutOfReach;
 		}
+		BuildPreview buildPreview = new BuildPreview();
+		buildPreview.condition = this.condition;
+		this.buildPreviews.Add(buildPreview);
 	}
 
 	public override void GameTick(long timei)
@@ -212,4 +217,6 @@ public class PlayerAction_Build : PlayerAction
 	public int copyProtoId;
 
 	public int copyObjId;
+
+	public List<BuildPreview> buildPreviews = new List<BuildPreview>();
 }

@@ -207,6 +207,8 @@ public class PrefabDesc
 
 	public int siloBulletId;
 
+	public float labAssembleSpeed;
+
 	public void ReadPrefab(GameObject _prefab)
 	{
 		if (_prefab == null)

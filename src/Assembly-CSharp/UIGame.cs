@@ -19,7 +19,8 @@ public class UIGame : ManualBehaviour
 			this.researchQueue,
 			this.escMenu,
 			this.advisorTip,
-			this.tutorialTip
+			this.tutorialTip,
+			this.tutorialManager
 		};
 	}
 
@@ -88,6 +89,10 @@ public class UIGame : ManualBehaviour
 		{
 			this.researchQueue._Open();
 		}
+		if (this.tutorialManager != null)
+		{
+			this.tutorialManager._Open();
+		}
 	}
 
 	protected override void _OnClose()
@@ -120,6 +125,24 @@ public class UIGame : ManualBehaviour
 				}
 			}
 		}
+		EUIPanel euipanel = (EUIPanel)0;
+		if (this.production != null && this.production.active)
+		{
+			euipanel |= EUIPanel.Statistics;
+		}
+		if (this.techTree != null && this.techTree.active)
+		{
+			euipanel |= EUIPanel.TechTree;
+		}
+		if (this.dysonmap != null && this.dysonmap.active)
+		{
+			euipanel |= EUIPanel.DysonEditor;
+		}
+		if (this.starmap != null && this.starmap.active)
+		{
+			euipanel |= EUIPanel.Starmap;
+		}
+		UIGame.uiPanelActiveMask = euipanel;
 		if (this.advisorTip != null)
 		{
 			this.advisorTip.Determine();
@@ -257,6 +280,10 @@ public class UIGame : ManualBehaviour
 
 	public static EViewMode viewMode;
 
+	public static bool viewModeReady;
+
+	public static EUIPanel uiPanelActiveMask;
+
 	public CanvasGroup canvasGroup;
 
 	public UIEscMenu escMenu;
@@ -284,6 +311,8 @@ public class UIGame : ManualBehaviour
 	public UIAdvisorTip advisorTip;
 
 	public UITutorialTip tutorialTip;
+
+	public UITutorialManager tutorialManager;
 
 	public int replicateFocusItemId;
 }

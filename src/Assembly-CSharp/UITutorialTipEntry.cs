@@ -11,6 +11,10 @@ public class UITutorialTipEntry : ManualBehaviour
 		{
 			this.closeButton.onClick.AddListener(new UnityEngine.Events.UnityAction(this.OnCloseClick));
 		}
+		if (this.entryButton != null)
+		{
+			this.entryButton.onClick.AddListener(new UnityEngine.Events.UnityAction(this.OnClick));
+		}
 	}
 
 	protected override void _OnClose()
@@ -36,7 +40,7 @@ public class UITutorialTipEntry : ManualBehaviour
 			TutorialProto tutorialProto = LDB.tutorial.Select(_tutorialId);
 			if (!string.IsNullOrEmpty(overrideText))
 			{
-				this.text.text = overrideText;
+				this.text.text = overrideText.Translate();
 			}
 			else
 			{
@@ -67,6 +71,11 @@ public class UITutorialTipEntry : ManualBehaviour
 		this._Close();
 	}
 
+	public void OnClick()
+	{
+		UIRoot.instance.uiGame.tutorialManager.SuggestTutorial(this.tutorialId);
+	}
+
 	public int tutorialId;
 
 	public int functionId;
@@ -82,6 +91,8 @@ public class UITutorialTipEntry : ManualBehaviour
 	public Color[] colors;
 
 	public Button closeButton;
+
+	public Button entryButton;
 
 	private RectTransform rectTrans;
 }

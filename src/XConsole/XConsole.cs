@@ -637,7 +637,7 @@ public class XConsole : MonoBehaviour
             // recipe work with machine type
             ItemProto machine = machines[(int)recipe.Type];
             // reclac machine numberts if use higher level machine...
-            double asmSpeed = (machine?.prefabDesc.assemblerSpeed / 10000) ?? 0;
+            double asmSpeed = (machine?.prefabDesc.assemblerSpeed / 10000.0) ?? 0;
             if (asmSpeed == 0) asmSpeed = machine?.prefabDesc.labAssembleSpeed ?? 0;
             if (recipe.Type == ERecipeType.Fractionate)
                 asmSpeed = 30;

@@ -78,7 +78,7 @@ public class UITutorial : ManualBehaviour
         {
             currentStep.OnPass(pass);
             int target = this.stepIndex + pass;
-            if (target > this.stepCount)
+            if (target >= this.stepCount)
             {
                 this.Finish();
                 return;

@@ -1,0 +1,6 @@
+using System;
+
+public class BuildPreview
+{
+	public EBuildCondition condition;
+}
