@@ -34,4 +34,13 @@ public struct ColliderData
 		result.q = _objRot * this.q;
 		return result;
 	}
+
+	public ColliderData BindToObject(int _objId, int _prevId, EObjectType _objType, Vector3 _objPos, Quaternion _objRot, Vector3 _objScale)
+	{
+		ColliderData result = this;
+		result.pos = new Vector3(this.pos.x * _objScale.x, this.pos.y * _objScale.y, this.pos.z * _objScale.z);
+		result.ext = new Vector3(this.ext.x * _objScale.x, this.ext.y * _objScale.y, this.ext.z * _objScale.z);
+		result.radius = this.radius * Mathf.Max(_objScale.x, Mathf.Max(_objScale.y, _objScale.z));
+		return result.BindToObject(_objId, _prevId, _objType, _objPos, _objRot);
+	}
 }

@@ -119,9 +119,18 @@ public class GameData
 				this.dysonSpheres[l].GameTick(time);
 			}
 		}
+		PlanetData planet = (this.localPlanet != null && this.localPlanet.factoryLoaded) ? this.localPlanet : null;
+		if (planet != null)
+		{
+			planet.physics.GameTick();
+		}
 		if (this.mainPlayer != null)
 		{
 			this.mainPlayer.GameTick(time);
+		}
+		if (planet != null)
+		{
+			planet.physics.Update();
 		}
 		this.statistics.GameTick(time);
 		this.statistics.AfterTick();

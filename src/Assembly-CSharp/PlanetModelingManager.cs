@@ -36,6 +36,26 @@ public static class PlanetModelingManager
 			PlanetFactory planetFactory = new PlanetFactory();
 			planetFactory.Init(GameMain.data, planet, planet.factoryIndex);
 			GameMain.data.statistics.production.CreateFactoryStat(planet.factoryIndex);
+			for (int i = 1; i < planetFactory.vegeCursor; i++)
+			{
+				ref VegeData vege = ref planetFactory.vegePool[i];
+				VegeProto vegeProto = LDB.veges.Select((int)vege.protoId);
+				ColliderData[] colliders = (vege.id == i && vegeProto != null && vegeProto.prefabDesc != null) ? vegeProto.prefabDesc.colliders : null;
+				for (int j = 0; colliders != null && j < colliders.Length; j++)
+				{
+					vege.colliderId = planet.physics.AddColliderData(colliders[j].BindToObject(i, vege.colliderId, EObjectType.Vegetable, vege.pos, vege.rot, vege.scl));
+				}
+			}
+			for (int i = 1; i < planetFactory.veinCursor; i++)
+			{
+				ref VeinData vein = ref planetFactory.veinPool[i];
+				VeinProto veinProto = LDB.veins.Select((int)vein.type);
+				ColliderData[] colliders = (vein.id == i && veinProto != null && veinProto.prefabDesc != null) ? veinProto.prefabDesc.colliders : null;
+				for (int j = 0; colliders != null && j < colliders.Length; j++)
+				{
+					vein.colliderId = planet.physics.AddColliderData(colliders[j].BindToObject(i, vein.colliderId, EObjectType.Vein, vein.pos, Quaternion.identity));
+				}
+			}
 		}
 		planet.factoryLoaded = true;
 	}

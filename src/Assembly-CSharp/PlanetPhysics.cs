@@ -11,7 +11,7 @@ public class PlanetPhysics
 
 	public RaycastLogic raycastLogic;
 
-	public const int kChunkSide = 16;
+	public const int kChunkSide = 12;
 
 	public const float kChunkSize = 40f;
 
@@ -26,6 +26,10 @@ public class PlanetPhysics
 		for (int i = 0; i < this.colChunks.Length; i++)
 		{
 			this.colChunks[i] = new ColliderContainer();
+		}
+		if (ColliderPool.instance == null)
+		{
+			ColliderPool.Create();
 		}
 		this.raycastLogic = new RaycastLogic(this.planet);
 		this.nearColliderLogic = new NearColliderLogic();
@@ -142,6 +146,14 @@ public class PlanetPhysics
 		if (this.nearColliderLogic != null)
 		{
 			this.nearColliderLogic.GameTick();
+		}
+	}
+
+	public void Update()
+	{
+		if (this.nearColliderLogic != null)
+		{
+			this.nearColliderLogic.Update();
 		}
 	}
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Text.Json;
+using System.Text.Json.Serialization;
 using UnityEngine;
 
 public class ProtoSet<T> where T : Proto, new()
@@ -9,6 +10,12 @@ public class ProtoSet<T> where T : Proto, new()
 	public T[] dataArray;
 
 	protected Dictionary<int, int> dataIndices;
+
+	private static readonly JsonSerializerOptions options = new JsonSerializerOptions
+	{
+		IncludeFields = true,
+		Converters = { new JsonStringEnumConverter() }
+	};
 
 	public void LoadFromResource(string path)
 	{
@@ -76,7 +83,7 @@ public class ProtoSet<T> where T : Proto, new()
 			}
 			else
 			{
-				field.SetValue(obj, jsonProperty.Value.Deserialize(fieldType));
+				field.SetValue(obj, jsonProperty.Value.Deserialize(fieldType, ProtoSet<T>.options));
 			}
 		}
 	}

@@ -7,6 +7,8 @@ public class VegeProto : Proto
 
 	public int ModelIndex;
 
+	public PrefabDesc prefabDesc;
+
 	public int HpMax;
 
 	public Vector4 ScaleRange;

@@ -9,6 +9,8 @@ public class VeinProto : Proto
 
 	public int ModelIndex;
 
+	public PrefabDesc prefabDesc;
+
 	public int ModelCount;
 
 	public float CircleRadius;

@@ -2407,7 +2407,7 @@ public class PlanetFactory
         if (num2 > 0)
         {
             player.controller.actionBuild.NotifyDestruct(objId);
-            player.controller.actionInspect.NotifyObjectDestruct(EObjectType.Entity, num);
+            player.controller.actionInspect.NotifyObjectDestruct(EObjectType.Prebuild, num2);
             this.RemovePrebuildWithComponents(num2);
             if (onDestruct != null)
             {
