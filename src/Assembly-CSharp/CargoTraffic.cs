@@ -206,7 +206,7 @@ public class CargoTraffic
 		this.beltPool[beltId].outputId = outputBeltId;
 	}
 
-	public void AlterBeltConnections(int beltId, int inputId, int outputId, int leftInputId, int rightInputId, bool stopped)
+	public void AlterBeltConnections(int beltId, int outputId, int inputId, int leftInputId, int rightInputId, bool stopped)
 	{
 		if (beltId <= 0 || this.beltPool[beltId].id != beltId)
 		{
