@@ -40,6 +40,14 @@ public class Configs : MonoBehaviour
 		}
 	}
 
+	public static KeyConfig key
+	{
+		get
+		{
+			return (Configs.instance != null) ? Configs.instance.m_key : null;
+		}
+	}
+
 	private static Configs instance;
 
 	[SerializeField]
@@ -50,4 +58,7 @@ public class Configs : MonoBehaviour
 
 	[SerializeField]
 	private GPGPUConfig m_GPGPU;
+
+	[SerializeField]
+	private KeyConfig m_key;
 }

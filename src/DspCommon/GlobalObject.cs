@@ -60,6 +60,7 @@ public class GlobalObject : MonoBehaviour
 
     void LateUpdate()
     {
+        UICursor.EndCursorDetermine();
         UpdateShaderRelativePose();
     }
 

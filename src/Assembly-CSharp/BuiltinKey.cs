@@ -1,0 +1,11 @@
+using System;
+
+[Serializable]
+public class BuiltinKey
+{
+	public int id;
+
+	public string name;
+
+	public CombineKey key;
+}

@@ -1,0 +1,7 @@
+public enum ECombineKeyAction
+{
+	None,
+	DoubleClick,
+	LongPress,
+	Drag
+}
