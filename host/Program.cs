@@ -33,11 +33,16 @@ public static class Host
 		UIRoot root = ui.AddComponent<UIRoot>();
 		Engine.FillSerializedFields(root);
 		Engine.FillSerializedFields(ui.AddComponent<UIRealtimeTip>());
-		// the in-game windows whose code reads a fixed layout are laid out by their prefabs (UI/<type>)
-		foreach (FieldInfo f in typeof(UIGame).GetFields().Where(f => Resources.Load<GameObject>("UI/" + f.FieldType.Name) != null))
+		// the windows whose code reads a fixed layout are laid out by their prefabs (UI/<type>)
+		foreach (Component owner in new Component[] { root, root.uiGame })
 		{
-			UnityEngine.Object.DestroyImmediate(((Component)f.GetValue(root.uiGame)).gameObject);
-			f.SetValue(root.uiGame, UnityEngine.Object.Instantiate(Resources.Load<GameObject>("UI/" + f.FieldType.Name), root.uiGame.transform).GetComponent(f.FieldType));
+			foreach (FieldInfo f in owner.GetType().GetFields().Where(f => Resources.Load<GameObject>("UI/" + f.FieldType.Name) != null))
+			{
+				UnityEngine.Object.DestroyImmediate(((Component)f.GetValue(owner)).gameObject);
+				GameObject window = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("UI/" + f.FieldType.Name), owner.transform);
+				window.name = Resources.Load<GameObject>("UI/" + f.FieldType.Name).name;
+				f.SetValue(owner, window.GetComponent(f.FieldType));
+			}
 		}
 		// the build menu needs its full layout (its category and item buttons): the scene leaves it out
 		UnityEngine.Object.DestroyImmediate(root.uiGame.buildMenu.gameObject);

@@ -206,7 +206,7 @@ public class UIRoot : MonoBehaviour
 
 	public ManualBehaviour saveGameWindow;
 
-	public ManualBehaviour creditsScreen;
+	public UICredits creditsScreen;
 
 	public UIMessageBox messageBoxPrefab;
 

@@ -1,6 +1,8 @@
-// Stand-in for the Unity engine: UnityEvent and UnityAction, lists of listeners invoked in order.
+// Stand-in for the Unity engine: UnityEvent and UnityAction, lists of listeners invoked in order, after the persistent calls that a scene or prefab stores
+// with the event (copied with the object that holds it, unlike the listeners added at run time).
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace UnityEngine.Events
 {
@@ -14,6 +16,8 @@ namespace UnityEngine.Events
 	{
 		internal readonly List<Delegate> listeners = new List<Delegate>();
 
+		internal readonly List<KeyValuePair<UnityEngine.Object, string>> persistentCalls = new List<KeyValuePair<UnityEngine.Object, string>>();
+
 		public void RemoveAllListeners()
 		{
 			this.listeners.Clear();
@@ -21,7 +25,27 @@ namespace UnityEngine.Events
 
 		public int GetPersistentEventCount()
 		{
-			return 0;
+			return this.persistentCalls.Count;
+		}
+
+		internal void InvokePersistent(params object[] args)
+		{
+			foreach (KeyValuePair<UnityEngine.Object, string> call in this.persistentCalls.ToArray())
+			{
+				MethodInfo method = call.Key.GetType().GetMethod(call.Value, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+				method.Invoke(call.Key, (method.GetParameters().Length == 0) ? null : args);
+			}
+		}
+
+		internal UnityEventBase CopyFor(Dictionary<UnityEngine.Object, UnityEngine.Object> map)
+		{
+			UnityEventBase copy = (UnityEventBase)Activator.CreateInstance(this.GetType());
+			foreach (KeyValuePair<UnityEngine.Object, string> call in this.persistentCalls)
+			{
+				UnityEngine.Object target;
+				copy.persistentCalls.Add(new KeyValuePair<UnityEngine.Object, string>(map.TryGetValue(call.Key, out target) ? target : call.Key, call.Value));
+			}
+			return copy;
 		}
 	}
 
@@ -33,6 +57,7 @@ namespace UnityEngine.Events
 
 		public void Invoke()
 		{
+			this.InvokePersistent();
 			foreach (Delegate d in this.listeners.ToArray())
 			{
 				((UnityAction)d)();
@@ -48,6 +73,7 @@ namespace UnityEngine.Events
 
 		public void Invoke(T0 arg0)
 		{
+			this.InvokePersistent(arg0);
 			foreach (Delegate d in this.listeners.ToArray())
 			{
 				((UnityAction<T0>)d)(arg0);
@@ -63,6 +89,7 @@ namespace UnityEngine.Events
 
 		public void Invoke(T0 arg0, T1 arg1)
 		{
+			this.InvokePersistent(arg0, arg1);
 			foreach (Delegate d in this.listeners.ToArray())
 			{
 				((UnityAction<T0, T1>)d)(arg0, arg1);

@@ -133,7 +133,9 @@ namespace UnityEngine
 
 	public sealed class CanvasGroup : Behaviour
 	{
-		public float alpha = 1f;
+		private float alphaValue = 1f;
+
+		public float alpha { get { return this.alphaValue; } set { this.alphaValue = Mathf.Clamp01(value); } }
 
 		public bool interactable = true;
 

@@ -11,17 +11,33 @@ namespace UnityEngine.UI
 		public Graphic targetGraphic;
 	}
 
-	public class Button : Selectable
+	public class Button : Selectable, IPointerClickHandler
 	{
 		public class ButtonClickedEvent : UnityEvent
 		{
 		}
 
 		public ButtonClickedEvent onClick = new ButtonClickedEvent();
+
+		public void OnPointerClick(PointerEventData eventData)
+		{
+			if (eventData.button == PointerEventData.InputButton.Left && this.interactable)
+			{
+				this.onClick.Invoke();
+			}
+		}
 	}
 
-	public class Toggle : Selectable
+	public class Toggle : Selectable, IPointerClickHandler
 	{
+		public void OnPointerClick(PointerEventData eventData)
+		{
+			if (eventData.button == PointerEventData.InputButton.Left && this.interactable)
+			{
+				this.isOn = !this.isOn;
+			}
+		}
+
 		public class ToggleEvent : UnityEvent<bool>
 		{
 		}
