@@ -11,13 +11,23 @@ public static class Host
 {
 	static bool started;
 
+	static MonoBehaviour tool; // the tool's component, when the host was started with a tool's name
+
 	// Boots the engine and builds the game's first scene (once), then runs its first frame: the main menu is open.
-	public static void Start()
+	// Given the name of a tool's MonoBehaviour, builds the tool's scene instead: a main camera, as a new scene holds,
+	// and a GameObject with just that component, its serialized fields as a scene leaves them.
+	public static void Start(string toolName = null)
 	{
 		if (started)
 			return;
 		started = true;
 		Engine.Boot();
+		if (toolName != null)
+		{
+			Engine.CreateSceneObject("Main Camera", typeof(Camera)).tag = "MainCamera";
+			tool = (MonoBehaviour)Engine.CreateSceneObject(toolName, Engine.FindType(toolName)).GetComponent(Engine.FindType(toolName));
+			return; // its first frame (Start) comes with the first frames command, after the fields are set as in the Inspector
+		}
 		Configs configs = Engine.CreateSceneObject("Configs", typeof(Configs)).GetComponent<Configs>();
 		typeof(Configs).GetField("m_freeMode", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(configs, Resources.Load<ModeConfig>("Global/Free Mode"));
 		DSPGame game = Engine.CreateSceneObject("Game", typeof(DSPGame), typeof(FPSController), typeof(UIAutoSave)).GetComponent<DSPGame>();
@@ -85,6 +95,48 @@ public static class Host
 
 	static void Key(string name, bool down) => Input.SetKey(Enum.Parse<KeyCode>(name, true), down);
 
+	static float[] Floats(string s) => s.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(f => float.Parse(f, CultureInfo.InvariantCulture)).ToArray();
+
+	// A member of the tool's component as the Inspector shows it, by its dotted path (planetA.position); given a value, set first.
+	static object Member(string path, string value = null)
+	{
+		object owner = tool;
+		string[] names = path.Split('.');
+		for (int i = 0; ; i++)
+		{
+			const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+			FieldInfo f = owner.GetType().GetField(names[i], flags);
+			PropertyInfo p = f == null ? owner.GetType().GetProperty(names[i], flags) : null;
+			if (f == null && p == null)
+				throw new ArgumentException("no member " + names[i]);
+			Type type = f != null ? f.FieldType : p.PropertyType;
+			if (i == names.Length - 1 && value != null)
+			{
+				float[] v = type == typeof(Vector3) ? Floats(value) : null;
+				object set = v != null ? new Vector3(v[0], v[1], v[2]) : type.IsEnum ? Enum.Parse(type, value, true) : Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
+				if (f != null)
+					f.SetValue(owner, set);
+				else
+					p.SetValue(owner, set);
+			}
+			owner = f != null ? f.GetValue(owner) : p.GetValue(owner);
+			if (i == names.Length - 1)
+				return owner;
+		}
+	}
+
+	// Leaves as the player does: the game through its own exit; a tool's scene as Unity quits, destroying its objects.
+	static void Exit()
+	{
+		if (tool == null)
+		{
+			DSPGame.ExitProgram();
+			return;
+		}
+		Application.Quit();
+		UnityEngine.Object.DestroyImmediate(tool.gameObject);
+	}
+
 	static void Run(string line)
 	{
 		string[] w = line.Trim().Split(' ', 2);
@@ -96,7 +148,7 @@ public static class Host
 			case "hold": Key(arg, true); break;
 			case "release": Key(arg, false); break;
 			case "mouse":
-				float[] p = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
+				float[] p = Floats(arg);
 				Input.SetMousePosition(new Vector3(p[0], p[1], 0f));
 				break;
 			case "click":
@@ -111,15 +163,19 @@ public static class Host
 					Console.WriteLine("no active button " + arg);
 				break;
 			case "screen": Console.WriteLine(string.Join(Environment.NewLine, Screen())); break;
-			case "quit": DSPGame.ExitProgram(); break;
+			case "set" when tool != null:
+				string[] kv = arg.Split(' ', 2);
+				Console.WriteLine(kv[0] + " = " + Member(kv[0], kv.Length > 1 ? kv[1] : "")); break;
+			case "get" when tool != null: Console.WriteLine(arg + " = " + Member(arg)); break;
+			case "quit": Exit(); break;
 			case "": break;
 			default: Console.WriteLine("unknown command " + w[0]); break;
 		}
 	}
 
-	public static void Main()
+	public static void Main(string[] args)
 	{
-		Start();
+		Start(args.Length > 0 ? args[0] : null);
 		string line;
 		while (!Engine.quitRequested && (line = Console.ReadLine()) != null)
 		{
@@ -134,7 +190,7 @@ public static class Host
 			}
 		}
 		if (!Engine.quitRequested)
-			DSPGame.ExitProgram();
+			Exit();
 		Frames(600);
 	}
 }

@@ -72,4 +72,29 @@ namespace UnityEngine
 	public sealed class HideInInspector : Attribute
 	{
 	}
+
+	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
+	public sealed class ColorUsageAttribute : PropertyAttribute
+	{
+		public readonly bool showAlpha;
+
+		public readonly bool hdr;
+
+		public ColorUsageAttribute(bool showAlpha, bool hdr)
+		{
+			this.showAlpha = showAlpha;
+			this.hdr = hdr;
+		}
+	}
+
+	[AttributeUsage(AttributeTargets.Class, Inherited = true, AllowMultiple = true)]
+	public sealed class RequireComponent : Attribute
+	{
+		public Type m_Type0;
+
+		public RequireComponent(Type requiredComponent)
+		{
+			this.m_Type0 = requiredComponent;
+		}
+	}
 }

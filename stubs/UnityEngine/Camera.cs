@@ -17,6 +17,16 @@ namespace UnityEngine
 
 		public float depth;
 
+		public RenderingPath renderingPath = RenderingPath.UsePlayerSettings;
+
+		public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
+
+		public Color backgroundColor = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0f);
+
+		public bool allowHDR = true;
+
+		private float? aspectValue;
+
 		private RenderTexture target;
 
 		private Rect? pixels;
@@ -81,7 +91,11 @@ namespace UnityEngine
 
 		public int pixelHeight { get { return (int)this.pixelRect.height; } }
 
-		public float aspect { get { Rect r = this.pixelRect; return r.height > 0f ? r.width / r.height : 1f; } }
+		public float aspect
+		{
+			get { Rect r = this.pixelRect; return this.aspectValue ?? (r.height > 0f ? r.width / r.height : 1f); }
+			set { this.aspectValue = value; }
+		}
 
 		public Matrix4x4 projectionMatrix
 		{

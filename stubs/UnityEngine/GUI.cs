@@ -22,6 +22,10 @@ namespace UnityEngine
 		{
 		}
 
+		public static void Label(Rect position, string text)
+		{
+		}
+
 		public static void DrawTexture(Rect position, Texture image)
 		{
 		}

@@ -80,6 +80,7 @@ namespace UnityEngine
 				return false;
 			}
 			Vector3[] v = this.sharedMesh.vertices;
+			Vector2[] uv = this.sharedMesh.uv;
 			for (int i = 0; i < v.Length; i++)
 			{
 				v[i] = this.transform.TransformPoint(v[i]);
@@ -116,6 +117,10 @@ namespace UnityEngine
 					hitInfo.distance = t;
 					hitInfo.triangleIndex = (first + i) / 3;
 					hitInfo.barycentricCoordinate = new Vector3(1f - u - w, u, w);
+					if (uv != null && uv.Length == v.Length)
+					{
+						hitInfo.textureCoord = uv[tris[i]] * (1f - u - w) + uv[tris[i + 1]] * u + uv[tris[i + 2]] * w;
+					}
 					hitInfo.collider = this;
 				}
 				first += tris.Length;

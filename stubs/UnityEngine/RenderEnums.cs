@@ -9,7 +9,13 @@ namespace UnityEngine
 
 	public enum FilterMode { Point, Bilinear, Trilinear }
 
-	public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGBAFloat = 20 }
+	public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGHalf = 17, RGBAFloat = 20 }
+
+	public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
+
+	public enum RenderingPath { UsePlayerSettings = -1, VertexLit, Forward, DeferredLighting, DeferredShading }
+
+	public enum CameraClearFlags { Skybox = 1, SolidColor, Depth, Nothing }
 
 	public enum MotionVectorGenerationMode { Camera, Object, ForceNoMotion }
 
@@ -29,4 +35,8 @@ namespace UnityEngine.Rendering
 	public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
 
 	public enum IndexFormat { UInt16, UInt32 }
+
+	public enum LightProbeUsage { Off, BlendProbes, UseProxyVolume = 2, CustomProvided = 4 }
+
+	public enum ReflectionProbeUsage { Off, BlendProbes, BlendProbesAndSkybox, Simple }
 }

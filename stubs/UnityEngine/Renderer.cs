@@ -19,6 +19,12 @@ namespace UnityEngine
 
 		public Bounds bounds;
 
+		public int sortingOrder;
+
+		public UnityEngine.Rendering.LightProbeUsage lightProbeUsage = UnityEngine.Rendering.LightProbeUsage.BlendProbes;
+
+		public UnityEngine.Rendering.ReflectionProbeUsage reflectionProbeUsage = UnityEngine.Rendering.ReflectionProbeUsage.BlendProbes;
+
 		public Material material
 		{
 			get

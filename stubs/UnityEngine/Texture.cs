@@ -12,6 +12,10 @@ namespace UnityEngine
 		public virtual int height { get; set; }
 
 		public FilterMode filterMode = FilterMode.Bilinear;
+
+		public TextureWrapMode wrapMode;
+
+		public Vector2 texelSize { get { return new Vector2(1f / this.width, 1f / this.height); } }
 	}
 
 	public class Texture2D : Texture
@@ -24,6 +28,10 @@ namespace UnityEngine
 		}
 
 		public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height)
+		{
+		}
+
+		public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) : this(width, height)
 		{
 		}
 
@@ -53,6 +61,20 @@ namespace UnityEngine
 		public Color GetPixel(int x, int y)
 		{
 			return this.pixels[Mathf.Clamp(y, 0, this.height - 1) * this.width + Mathf.Clamp(x, 0, this.width - 1)];
+		}
+
+		// bilinear sample at uv (0..1), texel centres at half steps, clamped at the edges
+		public Color GetPixelBilinear(float u, float v)
+		{
+			float x = u * this.width - 0.5f;
+			float y = v * this.height - 0.5f;
+			int x0 = Mathf.FloorToInt(x);
+			int y0 = Mathf.FloorToInt(y);
+			float fx = x - x0;
+			float fy = y - y0;
+			Color bottom = Color.Lerp(this.GetPixel(x0, y0), this.GetPixel(x0 + 1, y0), fx);
+			Color top = Color.Lerp(this.GetPixel(x0, y0 + 1), this.GetPixel(x0 + 1, y0 + 1), fx);
+			return Color.Lerp(bottom, top, fy);
 		}
 
 		public void SetPixel(int x, int y, Color color)

@@ -24,7 +24,7 @@ namespace UniverseBox
         void Generate()
         {
             var texture2d = new Texture2D(size, size);
-            var r = new Random((uint)Time.frameCount);
+            var r = new GALRIDOR.Random((uint)Time.frameCount);
             for (int i = 0; i < size; ++i)
                 for (int j = 0; j < size; ++j)
                     texture2d.SetPixel(j, i, new Color((float)r.Range01(), (float)r.Range01(), (float)r.Range01(), (float)r.Range01()));

@@ -1,0 +1,7 @@
+namespace UniverseBox
+{
+	public enum EBlendMode : short
+	{
+		Additive = 101
+	}
+}

@@ -1,0 +1,9 @@
+namespace UniverseBox
+{
+	public enum EPaintTarget : byte
+	{
+		Main,
+		Level,
+		Distort
+	}
+}
