@@ -14,22 +14,22 @@ public static class Host
 	static MonoBehaviour tool; // the tool's component, when the host was started with a tool's name
 
 	// Boots the engine and builds the game's first scene (once), then runs its first frame: the main menu is open.
-	// Given the name of a tool's MonoBehaviour, builds the tool's scene instead: a main camera, as a new scene holds,
-	// and a GameObject with just that component, its serialized fields as a scene leaves them.
+	// Given the name of a tool's MonoBehaviour, builds the tool's scene instead: the game's configs and a main camera, as
+	// the game's scenes hold, and a GameObject with just that component, its serialized fields as a scene leaves them.
 	public static void Start(string toolName = null)
 	{
 		if (started)
 			return;
 		started = true;
 		Engine.Boot();
+		Configs configs = Engine.CreateSceneObject("Configs", typeof(Configs)).GetComponent<Configs>();
+		typeof(Configs).GetField("m_freeMode", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(configs, Resources.Load<ModeConfig>("Global/Free Mode"));
 		if (toolName != null)
 		{
 			Engine.CreateSceneObject("Main Camera", typeof(Camera)).tag = "MainCamera";
 			tool = (MonoBehaviour)Engine.CreateSceneObject(toolName, Engine.FindType(toolName)).GetComponent(Engine.FindType(toolName));
 			return; // its first frame (Start) comes with the first frames command, after the fields are set as in the Inspector
 		}
-		Configs configs = Engine.CreateSceneObject("Configs", typeof(Configs)).GetComponent<Configs>();
-		typeof(Configs).GetField("m_freeMode", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(configs, Resources.Load<ModeConfig>("Global/Free Mode"));
 		DSPGame game = Engine.CreateSceneObject("Game", typeof(DSPGame), typeof(FPSController), typeof(UIAutoSave)).GetComponent<DSPGame>();
 		GameMain template = (GameMain)typeof(DSPGame).GetField("gamePrefab", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);
 		UniverseSimulator universe = (UniverseSimulator)typeof(GameMain).GetField("_universeSimulator", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(template);
@@ -113,7 +113,8 @@ public static class Host
 			if (i == names.Length - 1 && value != null)
 			{
 				float[] v = type == typeof(Vector3) ? Floats(value) : null;
-				object set = v != null ? new Vector3(v[0], v[1], v[2]) : type.IsEnum ? Enum.Parse(type, value, true) : Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
+				object set = v != null ? new Vector3(v[0], v[1], v[2]) : type.IsEnum ? Enum.Parse(type, value, true)
+					: typeof(UnityEngine.Object).IsAssignableFrom(type) ? Resources.Load(value, type) : Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
 				if (f != null)
 					f.SetValue(owner, set);
 				else

@@ -35,4 +35,22 @@ public class ToolTests
 		Xunit.Assert.Equal(16, layers[1].textureSize);
 		Object.DestroyImmediate(loaded.gameObject);
 	}
+
+	[Fact]
+	public void AVertaBufferSavedToAFileLoadsBackTheSameData()
+	{
+		VertaBuffer saved = new VertaBuffer();
+		saved.Expand(VertType.VNT, 3, 2);
+		for (int i = 0; i < saved.data.Length; i++)
+			saved.data[i] = i * 0.5f;
+		string file = Path.Combine(TestSetup.Folder, "Verta", "drone.verta");
+		saved.SaveToFile(file);
+		VertaBuffer loaded = new VertaBuffer();
+		Xunit.Assert.True(loaded.LoadFromFile(file));
+		Xunit.Assert.Equal(VertType.VNT, loaded.vertexType);
+		Xunit.Assert.Equal(new[] { 3, 2, 27 }, new[] { loaded.vertexCount, loaded.frameCount, loaded.frameStride });
+		Xunit.Assert.Equal(saved.data, loaded.data);
+		Xunit.Assert.False(loaded.LoadFromFile(file + ".missing"));
+		Xunit.Assert.Null(loaded.data);
+	}
 }

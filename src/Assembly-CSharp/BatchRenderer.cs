@@ -20,11 +20,11 @@ public class BatchRenderer
 
 	public int argOffset;
 
-	public ComputeBuffer vertaBuffer;
+	public VertaBuffer vertaBuffer;
 
 	public Bounds bounds;
 
-	public BatchRenderer(Mesh _mesh, Material[] _materials, int _lod, int _capacity, ComputeBuffer _instBuffer, ComputeBuffer _argBuffer, int _argOffset, ComputeBuffer _vertaBuffer)
+	public BatchRenderer(Mesh _mesh, Material[] _materials, int _lod, int _capacity, ComputeBuffer _instBuffer, ComputeBuffer _argBuffer, int _argOffset, VertaBuffer _vertaBuffer)
 	{
 		this.mesh = _mesh;
 		this.materials = new Material[_materials.Length];
@@ -40,13 +40,17 @@ public class BatchRenderer
 		this.vertaBuffer = _vertaBuffer;
 		this.idBuffer = new ComputeBuffer(_capacity, 4, ComputeBufferType.Append);
 		this.bounds = new Bounds(Vector3.zero, new Vector3(100000f, 100000f, 100000f));
+		if (this.vertaBuffer != null)
+		{
+			this.vertaBuffer.SetBufferData();
+		}
 		for (int i = 0; i < this.materials.Length; i++)
 		{
 			this.materials[i].SetBuffer("_IdBuffer", this.idBuffer);
 			this.materials[i].SetBuffer("_InstBuffer", this.instBuffer);
 			if (this.vertaBuffer != null)
 			{
-				this.materials[i].SetBuffer("_VertaBuffer", this.vertaBuffer);
+				this.vertaBuffer.SetToAnimMaterial(this.materials[i]);
 			}
 		}
 	}

@@ -15,7 +15,7 @@ public class PrefabDesc
 
 	public Material[][] lodMaterials;
 
-	public ComputeBuffer[] lodVertas;
+	public VertaBuffer[] lodVertas;
 
 	public float[] lodDistances = new float[]
 	{

@@ -6,6 +6,11 @@ namespace UnityEngine
 	public sealed class AnimationClip : Object
 	{
 		public float length = 1f;
+
+		// a clip's curves are art that did not come with the scripts: a blank clip moves nothing
+		public void SampleAnimation(GameObject go, float time)
+		{
+		}
 	}
 
 	public sealed class AnimationState

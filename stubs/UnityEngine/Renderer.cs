@@ -50,6 +50,35 @@ namespace UnityEngine
 	{
 	}
 
+	// bones are not animated here: a baked mesh is the shared mesh in its bind pose
+	public class SkinnedMeshRenderer : Renderer
+	{
+		public Mesh sharedMesh;
+
+		public void BakeMesh(Mesh mesh)
+		{
+			mesh.Clear();
+			if (this.sharedMesh == null)
+			{
+				return;
+			}
+			mesh.vertices = this.sharedMesh.vertices;
+			mesh.normals = this.sharedMesh.normals;
+			mesh.tangents = this.sharedMesh.tangents;
+			mesh.colors = this.sharedMesh.colors;
+			mesh.uv = this.sharedMesh.uv;
+			mesh.uv2 = this.sharedMesh.uv2;
+			mesh.uv3 = this.sharedMesh.uv3;
+			mesh.uv4 = this.sharedMesh.uv4;
+			mesh.subMeshCount = this.sharedMesh.subMeshCount;
+			for (int i = 0; i < mesh.subMeshCount; i++)
+			{
+				mesh.SetTriangles(this.sharedMesh.GetTriangles(i), i);
+			}
+			mesh.RecalculateBounds();
+		}
+	}
+
 	public class ParticleSystemRenderer : Renderer
 	{
 		public float lengthScale = 2f;
