@@ -296,10 +296,6 @@ namespace UnityEngine
 			GUI.Show("Label", text);
 		}
 
-		public static void Label(Rect position, string text)
-		{
-		}
-
 		public static void DrawTexture(Rect position, Texture image)
 		{
 		}
