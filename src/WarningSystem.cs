@@ -33,7 +33,7 @@ public class WarningSystem
 	// Token: 0x06000D07 RID: 3335 RVA: 0x000B1B5C File Offset: 0x000AFD5C
 	public void SetWarning(EWarning id, int param)
 	{
-		if (id == EWarning.None)
+		if (id == EWarning.Null)
 		{
 			return;
 		}

@@ -63,7 +63,7 @@ public struct FractionateComponent
 			{
 				this.need = itemId;
 				this.product = recipes[i].Results[0];
-				this.produceProb = (float)recipes[i].ResultCounts[0] / (float)recipes[i].ItemCounts[0] * 0.01f;
+				this.produceProb = (float)recipes[i].ResultCounts[0] / (float)recipes[i].ItemCounts[0];
 				return true;
 			}
 		}

@@ -16,6 +16,7 @@ public class GameData
 		this.statistics = new GameStatData();
 		this.statistics.Init(this);
 		this.statistics.SetForNewGame();
+		this.warningSystem = new WarningSystem(this);
 		this.localStar = this.galaxy.StarById(this.galaxy.birthStarId);
 		this.localPlanet = this.galaxy.PlanetById(this.galaxy.birthPlanetId);
 		this.mainPlayer = Player.Create(this, this.gameDesc.playerProto);
@@ -123,6 +124,7 @@ public class GameData
 		{
 			this.mainPlayer.GameTick(time);
 		}
+		this.warningSystem.GameTick(time);
 		this.statistics.GameTick(time);
 		this.statistics.AfterTick();
 		this.DetermineRelative();
@@ -186,6 +188,7 @@ public class GameData
 		this.statistics = new GameStatData();
 		this.statistics.Init(this);
 		this.statistics.Import(r);
+		this.warningSystem = new WarningSystem(this);
 		this.guideComplete = r.ReadBoolean();
 		this.guideRunning = false;
 		this.localStar = this.galaxy.StarById(r.ReadInt32());
@@ -263,6 +266,11 @@ public class GameData
 		{
 			this.statistics.Free();
 		}
+		if (this.warningSystem != null)
+		{
+			this.warningSystem.Free();
+			this.warningSystem = null;
+		}
 		this.localStar = null;
 		this.localPlanet = null;
 	}
@@ -274,6 +282,8 @@ public class GameData
 	public GameHistoryData history;
 
 	public GameStatData statistics;
+
+	public WarningSystem warningSystem;
 
 	public DysonSphere[] dysonSpheres;
 

@@ -49,6 +49,7 @@ public struct LabComponent
 
 	public void SetFunction(bool research, int recpId, int _techId, SignData[] signPool)
 	{
+		int[] matrixKept = this.researchMode ? this.matrixServed : null;
 		this.replicating = false;
 		this.outputing = false;
 		this.time = 0;
@@ -70,7 +71,7 @@ public struct LabComponent
 		{
 			this.techId = _techId;
 			this.needs = new int[6];
-			this.matrixServed = new int[6];
+			this.matrixServed = matrixKept ?? new int[6];
 			return;
 		}
 		RecipeProto recipeProto = (recpId > 0) ? LDB.recipes.Select(recpId) : null;

@@ -55,7 +55,7 @@ public class TechProto : Proto
 
 	public static string[] unlockFunctionNames = new string[]
 	{
-		"", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "",
+		"", "", "", "", "", "", "", "", "", "", "", "", "", "", "",
 		"太阳帆寿命",
 		"太阳帆能量损失",
 		"电离层利用",
