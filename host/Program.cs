@@ -20,7 +20,9 @@ public static class Host
 		Engine.Boot();
 		Configs configs = Engine.CreateSceneObject("Configs", typeof(Configs)).GetComponent<Configs>();
 		typeof(Configs).GetField("m_freeMode", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(configs, Resources.Load<ModeConfig>("Global/Free Mode"));
-		DSPGame game = Engine.CreateSceneObject("Game", typeof(DSPGame), typeof(FPSController), typeof(UIAutoSave)).GetComponent<DSPGame>();
+		typeof(Configs).GetField("m_builtin", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(configs, Resources.Load<BuiltinConfig>("Global/Builtin Config"));
+		typeof(Configs).GetField("m_GPGPU", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(configs, Resources.Load<GPGPUConfig>("Global/GPGPU Config"));
+		DSPGame game = Engine.CreateSceneObject("Game", typeof(DSPGame), typeof(FPSController), typeof(UIAutoSave), typeof(VFPreload)).GetComponent<DSPGame>();
 		GameMain template = (GameMain)typeof(DSPGame).GetField("gamePrefab", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);
 		UniverseSimulator universe = (UniverseSimulator)typeof(GameMain).GetField("_universeSimulator", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(template);
 		universe.starPrefab = Resources.Load<StarSimulator>("Universe/Star"); // the prefab assets the scene's universe refers to

@@ -91,18 +91,18 @@ public class GameData
 			this.guideMission.GameTick(time);
 		}
 		this.CollectFactories();
-		for (int i = 0; i < this.factoryCount; i++)
-		{
-			if (this.factories[i] != null)
-			{
-				this.factories[i].BeforeGameTick(time);
-			}
-		}
 		for (int j = 0; j < this.dysonSpheres.Length; j++)
 		{
 			if (this.dysonSpheres[j] != null)
 			{
 				this.dysonSpheres[j].BeforeGameTick(time);
+			}
+		}
+		for (int i = 0; i < this.factoryCount; i++)
+		{
+			if (this.factories[i] != null)
+			{
+				this.factories[i].BeforeGameTick(time);
 			}
 		}
 		for (int k = 0; k < this.factoryCount; k++)
@@ -126,6 +126,15 @@ public class GameData
 		this.statistics.GameTick(time);
 		this.statistics.AfterTick();
 		this.DetermineRelative();
+	}
+
+	public void OnDraw()
+	{
+		DysonSphere dysonSphere = (this.localStar != null) ? this.dysonSpheres[this.localStar.index] : null;
+		if (dysonSphere != null && DysonSphere.renderPlace == ERenderPlace.Universe)
+		{
+			dysonSphere.DrawModel();
+		}
 	}
 
 	public void Export(BinaryWriter w)

@@ -202,6 +202,14 @@ public class GameMain : MonoBehaviour
 		}
 	}
 
+	private void LateUpdate()
+	{
+		if (this.running && this.gameData != null)
+		{
+			this.gameData.OnDraw();
+		}
+	}
+
 	private void OnDestroy()
 	{
 		if (GameMain.instance == this)

@@ -1,10 +1,16 @@
 using System;
 using UnityEngine;
 
-public static class VFPreload
+public class VFPreload : MonoBehaviour
 {
+	private void Awake()
+	{
+		DysonSphereSegmentRenderer.LoadStatic();
+	}
+
 	public static void Free()
 	{
+		DysonSphereSegmentRenderer.FreeStatic();
 		Resources.UnloadUnusedAssets();
 	}
 }

@@ -1507,7 +1507,7 @@ public class DysonSphere
 		else
 		{
 			this.SetNrdCapacity(128);
-			for (int layerIndex = 0; layerIndex < kMaxLayerCount; layerIndex++)
+			for (int layerIndex = 0; layerIndex < this.layersIdBased.Length; layerIndex++)
 			{
 				DysonSphereLayer dysonSphereLayer2 = this.layersIdBased[layerIndex];
 				if (dysonSphereLayer2 != null)

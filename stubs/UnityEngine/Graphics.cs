@@ -1,4 +1,5 @@
 // Stand-in for the Unity engine: Graphics draw calls (drawing nothing), compute buffers keeping their data and compute shaders.
+// A compute shader asset whose kernels' results the game reads is a subclass doing them on the CPU (OnDispatch, one call a dispatch).
 using System;
 using System.Collections.Generic;
 using UnityEngine.Rendering;
@@ -176,7 +177,7 @@ namespace UnityEngine
 		}
 	}
 
-	public sealed class ComputeShader : Object
+	public class ComputeShader : Object
 	{
 		private readonly List<string> kernels = new List<string>();
 
@@ -218,6 +219,18 @@ namespace UnityEngine
 
 		public void Dispatch(int kernelIndex, int threadGroupsX, int threadGroupsY, int threadGroupsZ)
 		{
+			this.OnDispatch(this.kernels[kernelIndex], threadGroupsX * 64);
+		}
+
+		// runs kernel for the threads 0 .. threadCount-1; the values and buffers set are read by their names
+		protected virtual void OnDispatch(string kernel, int threadCount)
+		{
+		}
+
+		protected T Value<T>(string name)
+		{
+			object value;
+			return this.values.TryGetValue(Shader.PropertyToID(name), out value) ? (T)value : default(T);
 		}
 	}
 }

@@ -177,6 +177,7 @@ public class DysonSphereSegmentRenderer
             }
             protoMeshes = null;
         }
+        staticLoaded = false; nodeProtoCount = frameProtoCount = totalProtoCount = 0;
     }
 
     public static Mesh GetNodeProtoMesh(int protoId)
