@@ -26,7 +26,7 @@ public static class Host
 		UniverseSimulator universe = (UniverseSimulator)typeof(GameMain).GetField("_universeSimulator", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(template);
 		universe.starPrefab = Resources.Load<StarSimulator>("Universe/Star"); // the prefab assets the scene's universe refers to
 		universe.backgroundStarsPrefab = Resources.Load<Transform>("Universe/Background Stars");
-		Engine.CreateSceneObject("Main Camera", typeof(Camera), typeof(GameCamera)).tag = "MainCamera";
+		UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Scene/Game Camera")).GetComponentInChildren<Camera>().tag = "MainCamera";
 		Engine.CreateSceneObject("EventSystem", typeof(EventSystem));
 		GameObject ui = new GameObject("UI Root");
 		ui.SetActive(false); // woken once whole, as a loaded scene

@@ -31,4 +31,35 @@ public class PlayerTests
 		Input.SetKey(KeyCode.W, false);
 		Xunit.Assert.Equal(new[] { "W", "Space", "B" }, new[] { "向前移动", "跳跃", "建造模式" }.Select(n => Configs.key.builtinKeys.First(k => k.name == n).key.ToString()));
 	}
+
+	static float Altitude(Player player)
+	{
+		return player.position.magnitude - player.planetData.realRadius;
+	}
+
+	[Fact]
+	public void TheMechaStandsOnTheBirthPlanetWalksWhereTheCameraLooksJumpsAndTakesOffOnADoubleJump()
+	{
+		TestGame.NewGame();
+		Player player = GameMain.mainPlayer;
+		Xunit.Assert.Same(GameMain.localPlanet, player.planetData);
+		Xunit.Assert.InRange(Altitude(player), -0.5f, 0.5f);
+		Vector3 start = player.position;
+		Input.SetKey(KeyCode.W, true);
+		Host.Frames(60);
+		Input.SetKey(KeyCode.W, false);
+		Vector3 moved = player.position - start;
+		Xunit.Assert.InRange(moved.magnitude, 3f, 7f);
+		Xunit.Assert.True(Vector3.Dot(moved, Camera.main.transform.forward) > 0f);
+		Xunit.Assert.InRange(Altitude(player), -0.5f, 0.5f);
+		Host.Frames(30);
+		Press(KeyCode.Space);
+		Host.Frames(8);
+		Xunit.Assert.Equal(EMovementState.Walk, player.movementState);
+		Xunit.Assert.True(Altitude(player) > 0.5f);
+		Press(KeyCode.Space);
+		Host.Frames(120);
+		Xunit.Assert.Equal(EMovementState.Fly, player.movementState);
+		Xunit.Assert.True(Altitude(player) > 10f);
+	}
 }

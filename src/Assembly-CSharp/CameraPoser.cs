@@ -1,8 +1,7 @@
 using System;
 using UnityEngine;
 
-[Serializable]
-public class CameraPoser
+public class CameraPoser : MonoBehaviour
 {
 	public virtual void Init()
 	{

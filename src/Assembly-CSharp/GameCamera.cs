@@ -6,14 +6,10 @@ public class GameCamera : MonoBehaviour
 	private void Awake()
 	{
 		GameCamera.instance = this;
-		GameCamera.main = base.GetComponent<Camera>();
+		GameCamera.main = base.GetComponentInChildren<Camera>();
 		if (GameCamera.main == null)
 		{
 			GameCamera.main = Camera.main;
-		}
-		if (this.sailPoser == null)
-		{
-			this.sailPoser = new SailPoser();
 		}
 		if (this.gameBlender == null)
 		{
@@ -30,6 +26,11 @@ public class GameCamera : MonoBehaviour
 		}
 	}
 
+	private void LateUpdate()
+	{
+		this.FrameLogic();
+	}
+
 	public void SetReady()
 	{
 		GameCamera.sceneIndex = (DSPGame.IsMenuDemo ? 0 : 1);
@@ -40,12 +41,13 @@ public class GameCamera : MonoBehaviour
 
 	public void ResetAll3rdPersonCameraPoses()
 	{
-		this.generalYaw = 0f;
-		this.generalPitch = 20f;
-		this.generalDist = 12f;
-		this.generalYawWanted = this.generalYaw;
-		this.generalPitchWanted = this.generalPitch;
-		this.generalDistWanted = this.generalDist;
+		this.thirdPersonPoser.ResetVars();
+		Player mainPlayer = GameMain.mainPlayer;
+		if (mainPlayer != null && mainPlayer.cameraTarget != null)
+		{
+			this.followPoser.transform.position = mainPlayer.cameraTarget.position;
+			this.followPoser.transform.rotation = mainPlayer.cameraTarget.rotation;
+		}
 	}
 
 	public void SyncForSailMode()
@@ -58,6 +60,7 @@ public class GameCamera : MonoBehaviour
 	{
 		this.sailPoser.player = GameMain.mainPlayer;
 		this.sailPoser.localPlanet = GameMain.localPlanet;
+		this.sailPoser.targetUPos = GameMain.mainPlayer.uPosition;
 		if (GameMain.data != null)
 		{
 			this.sailPoser.relPos = GameMain.data.relativePos;
@@ -65,6 +68,12 @@ public class GameCamera : MonoBehaviour
 		}
 	}
 
+	private static CameraPose PoseOf(CameraPoser poser)
+	{
+		return new CameraPose(poser.transform.position, poser.transform.rotation, poser.fov, poser.near, poser.far);
+	}
+
+	// runs the posers of the current mode, each from the one before it, and places the main camera at the last one's pose
 	public void FrameLogic()
 	{
 		Player mainPlayer = GameMain.mainPlayer;
@@ -82,28 +91,17 @@ public class GameCamera : MonoBehaviour
 		}
 		else
 		{
-			float num = 0f;
-			float num2 = 0f;
-			if (!VFInput.inFullscreenGUI && VFInput.cameraRTSRotateButton.pressing)
-			{
-				num = VFInput.mouseMoveAxis.x * 5f * GameCamera.camRotSensX;
-				num2 = VFInput.mouseMoveAxis.y * 5f * GameCamera.camRotSensY;
-			}
-			if (!VFInput.inFullscreenGUI)
-			{
-				this.generalDistWanted *= 1f - VFInput.mouseWheel * 0.1f * GameCamera.camZoomSens;
-			}
-			this.generalYawWanted = Mathf.Repeat(this.generalYawWanted + num, 360f);
-			this.generalPitchWanted = Mathf.Clamp(this.generalPitchWanted + num2, -10f, 89f);
-			this.generalDistWanted = Mathf.Clamp(this.generalDistWanted, 4f, 80f);
-			this.generalYaw = Mathf.LerpAngle(this.generalYaw, this.generalYawWanted, 0.2f);
-			this.generalPitch = Mathf.Lerp(this.generalPitch, this.generalPitchWanted, 0.2f);
-			this.generalDist = Mathf.Lerp(this.generalDist, this.generalDistWanted, 0.2f);
-			Vector3 position = mainPlayer.position;
-			Vector3 vector = (position.sqrMagnitude > 0.0001f) ? position.normalized : Vector3.up;
-			Quaternion quaternion = Maths.SphericalRotation(position, this.generalYaw) * Quaternion.Euler(this.generalPitch, 0f, 0f);
-			Vector3 vector2 = position + vector * 1.5f;
-			cameraPose = new CameraPose(vector2 - quaternion * Vector3.forward * this.generalDist, quaternion, 55f, 0.2f, 4000f);
+			this.followPoser.follow = mainPlayer.cameraTarget;
+			this.followPoser.Calculate();
+			this.followPoser.cameraPose = GameCamera.PoseOf(this.followPoser);
+			this.thirdPersonPoser.Calculate();
+			this.thirdPersonPoser.transform.position = this.thirdPersonPoser.cameraPose.position;
+			this.thirdPersonPoser.transform.rotation = this.thirdPersonPoser.cameraPose.rotation;
+			this.collisionPoser.clampRadius = (GameMain.localPlanet != null) ? (GameMain.localPlanet.realRadius + 1f) : 0f;
+			this.collisionPoser.Calculate();
+			this.shakePoser.cameraPose = GameCamera.PoseOf(this.collisionPoser);
+			this.shakePoser.Calculate();
+			cameraPose = this.shakePoser.cameraPose;
 			this.gameBlender.index = 3;
 		}
 		cameraPose.ApplyTo(GameCamera.main);
@@ -147,6 +145,30 @@ public class GameCamera : MonoBehaviour
 
 	public static int captureHeight = 225;
 
+	public float generalDist
+	{
+		get
+		{
+			return this.thirdPersonPoser.dist;
+		}
+	}
+
+	public float generalPitch
+	{
+		get
+		{
+			return -this.thirdPersonPoser.pitch;
+		}
+	}
+
+	public SmoothFollowPoser followPoser;
+
+	public ThirdPersonPoser thirdPersonPoser;
+
+	public SphereCollisionPoser collisionPoser;
+
+	public ShakeFXPoser shakePoser;
+
 	public SailPoser sailPoser;
 
 	public CameraPoseBlender gameBlender;
@@ -159,22 +181,4 @@ public class GameCamera : MonoBehaviour
 
 	[NonSerialized]
 	public bool ready;
-
-	[NonSerialized]
-	public float generalYaw;
-
-	[NonSerialized]
-	public float generalPitch;
-
-	[NonSerialized]
-	public float generalDist;
-
-	[NonSerialized]
-	public float generalYawWanted;
-
-	[NonSerialized]
-	public float generalPitchWanted;
-
-	[NonSerialized]
-	public float generalDistWanted;
 }

@@ -51,6 +51,85 @@ public class GameData
 		}
 		this.guideRunning = false;
 		this.guideComplete = true;
+		this.InitLandingPlace();
+	}
+
+	public void InitLandingPlace()
+	{
+		if (this.localPlanet == null || this.mainPlayer == null)
+		{
+			return;
+		}
+		Vector3 vector = this.localPlanet.DefaultLandingPos(0.0);
+		this.mainPlayer.movementState = EMovementState.Walk;
+		this.mainPlayer.uVelocity = VectorLF3.zero;
+		this.mainPlayer.uPosition = this.localPlanet.uPosition + Maths.QRotateLF(this.localPlanet.runtimeRotation, vector);
+		this.mainPlayer.uRotation = this.localPlanet.runtimeRotation * Quaternion.LookRotation(Vector3.Cross(vector, Vector3.up).normalized, vector.normalized);
+		this.ArrivePlanet(this.localPlanet);
+	}
+
+	public void ArrivePlanet(PlanetData planet)
+	{
+		this.localPlanet = planet;
+		if (this.mainPlayer != null)
+		{
+			this.mainPlayer.planetId = planet.id;
+		}
+		this.DetermineRelative();
+	}
+
+	public void LeavePlanet()
+	{
+		this.localPlanet = null;
+		if (this.mainPlayer != null)
+		{
+			this.mainPlayer.planetId = 0;
+		}
+		this.DetermineRelative();
+	}
+
+	// in space flight the planet (or star) that the player comes near becomes the local one, and stops being it when left behind
+	private void DetermineLocalPlanet()
+	{
+		if (this.mainPlayer == null || !this.mainPlayer.sailing)
+		{
+			return;
+		}
+		VectorLF3 uPosition = this.mainPlayer.uPosition;
+		if (this.localPlanet != null)
+		{
+			if ((uPosition - this.localPlanet.uPosition).magnitude > (double)this.localPlanet.realRadius + 800.0)
+			{
+				this.LeavePlanet();
+			}
+			return;
+		}
+		if (this.mainPlayer.warping)
+		{
+			return;
+		}
+		for (int i = 0; i < this.galaxy.starCount; i++)
+		{
+			StarData star = this.galaxy.stars[i];
+			if (star != this.localStar && (uPosition - star.uPosition).magnitude < 2400000.0)
+			{
+				this.localStar = star;
+				star.Load();
+			}
+		}
+		if (this.localStar == null)
+		{
+			return;
+		}
+		for (int j = 0; j < this.localStar.planetCount; j++)
+		{
+			PlanetData planet = this.localStar.planets[j];
+			if (planet.loaded && (uPosition - planet.uPosition).magnitude < (double)planet.realRadius + 600.0)
+			{
+				this.ArrivePlanet(planet);
+				return;
+			}
+		}
 	}
 
 	public DysonSphere CreateDysonSphere(int starIndex)
@@ -123,6 +202,7 @@ public class GameData
 		{
 			this.mainPlayer.GameTick(time);
 		}
+		this.DetermineLocalPlanet();
 		this.statistics.GameTick(time);
 		this.statistics.AfterTick();
 		this.DetermineRelative();

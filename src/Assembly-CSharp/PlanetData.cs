@@ -140,6 +140,11 @@ public class PlanetData
 		return Maths.QInvRotate(rot, -pos).normalized;
 	}
 
+	public Vector3 DefaultLandingPos(double time)
+	{
+		return this.LocalSunDirection(time) * this.realRadius;
+	}
+
 	public static implicit operator bool(PlanetData planet)
 	{
 		return planet != null;

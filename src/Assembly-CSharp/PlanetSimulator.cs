@@ -8,6 +8,10 @@ public class PlanetSimulator : MonoBehaviour
 		this.planetData = planet;
 		this.planetData.gameObject = base.gameObject;
 		base.gameObject.name = planet.displayName;
+		GameObject terrain = new GameObject("Terrain"); // the terrain's collider: a sphere of the planet's radius stands in for its mesh
+		terrain.layer = 9;
+		terrain.transform.SetParent(base.transform, false);
+		terrain.AddComponent<SphereCollider>().radius = planet.realRadius;
 	}
 
 	public void UpdateUniversalPosition(Vector3 playerLPos, VectorLF3 playerUPos, Vector3 cameraPos)

@@ -1,4 +1,9 @@
-// Stand-in for the Unity engine: colliders, rigid bodies and physics queries; scene queries hit nothing, sphere and mesh colliders can be raycast one by one.
+// Stand-in for the Unity engine: colliders, rigid bodies and physics queries. Queries test the active colliders of the scene by layer
+// (rays hit spheres, boxes and meshes; overlaps test spheres, boxes and capsules); each fixed step moves the awake rigid bodies by their
+// velocity and pushes them out of the solid colliders they enter, taking away the velocity into them.
+using System;
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
 	public class Collider : Component
@@ -12,6 +17,31 @@ namespace UnityEngine
 			hitInfo = default(RaycastHit);
 			return false;
 		}
+
+		// the point itself when it is inside, as Unity gives it
+		public virtual Vector3 ClosestPoint(Vector3 position)
+		{
+			return position;
+		}
+
+		internal virtual bool CanOverlap
+		{
+			get { return true; }
+		}
+
+		// how far a sphere at p of radius r must move to leave this collider
+		internal virtual Vector3 Push(Vector3 p, float r)
+		{
+			Vector3 d = p - this.ClosestPoint(p);
+			float m = d.magnitude;
+			return (m > 1E-06f && m < r) ? d * ((r - m) / m) : Vector3.zero;
+		}
+
+		internal static float MaxScale(Transform t)
+		{
+			Vector3 s = t.lossyScale;
+			return Mathf.Max(Mathf.Abs(s.x), Mathf.Max(Mathf.Abs(s.y), Mathf.Abs(s.z)));
+		}
 	}
 
 	public class BoxCollider : Collider
@@ -19,6 +49,63 @@ namespace UnityEngine
 		public Vector3 center;
 
 		public Vector3 size = Vector3.one;
+
+		public override Vector3 ClosestPoint(Vector3 position)
+		{
+			Vector3 l = this.transform.InverseTransformPoint(position) - this.center;
+			Vector3 h = this.size * 0.5f;
+			return this.transform.TransformPoint(this.center + new Vector3(Mathf.Clamp(l.x, -h.x, h.x), Mathf.Clamp(l.y, -h.y, h.y), Mathf.Clamp(l.z, -h.z, h.z)));
+		}
+
+		public override bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
+		{
+			hitInfo = default(RaycastHit);
+			Vector3 o = this.transform.InverseTransformPoint(ray.origin) - this.center;
+			Vector3 d = this.transform.InverseTransformPoint(ray.origin + ray.direction) - this.center - o;
+			float near = 0f;
+			float far = maxDistance;
+			int axis = -1;
+			for (int i = 0; i < 3; i++)
+			{
+				float h = this.size[i] * 0.5f;
+				if (Mathf.Abs(d[i]) < 1E-09f)
+				{
+					if (o[i] < -h || o[i] > h)
+					{
+						return false;
+					}
+					continue;
+				}
+				float t1 = (-h - o[i]) / d[i];
+				float t2 = (h - o[i]) / d[i];
+				if (t1 > t2)
+				{
+					float t = t1;
+					t1 = t2;
+					t2 = t;
+				}
+				if (t1 > near)
+				{
+					near = t1;
+					axis = i;
+				}
+				far = Mathf.Min(far, t2);
+				if (near > far)
+				{
+					return false;
+				}
+			}
+			Vector3 n = Vector3.zero;
+			if (axis >= 0)
+			{
+				n[axis] = -Mathf.Sign(d[axis]);
+			}
+			hitInfo.point = ray.GetPoint(near);
+			hitInfo.normal = (this.transform.TransformPoint(this.center + n) - this.transform.TransformPoint(this.center)).normalized;
+			hitInfo.distance = near;
+			hitInfo.collider = this;
+			return true;
+		}
 	}
 
 	public class SphereCollider : Collider
@@ -55,6 +142,22 @@ namespace UnityEngine
 			hitInfo.collider = this;
 			return true;
 		}
+
+		public override Vector3 ClosestPoint(Vector3 position)
+		{
+			Vector3 c = this.transform.TransformPoint(this.center);
+			float r = this.radius * Collider.MaxScale(this.transform);
+			return ((position - c).magnitude <= r) ? position : (c + (position - c).normalized * r);
+		}
+
+		internal override Vector3 Push(Vector3 p, float r)
+		{
+			Vector3 c = this.transform.TransformPoint(this.center);
+			Vector3 d = p - c;
+			float m = d.magnitude;
+			float reach = this.radius * Collider.MaxScale(this.transform) + r;
+			return (m > 1E-06f && m < reach) ? d * ((reach - m) / m) : Vector3.zero;
+		}
 	}
 
 	public class CapsuleCollider : Collider
@@ -66,11 +169,36 @@ namespace UnityEngine
 		public float height = 2f;
 
 		public int direction = 1;
+
+		// the ends of the segment that the capsule surrounds, and its radius, in the world
+		internal void Segment(out Vector3 a, out Vector3 b, out float r)
+		{
+			Vector3 axis = Vector3.zero;
+			axis[this.direction] = Mathf.Max(0f, this.height * 0.5f - this.radius);
+			a = this.transform.TransformPoint(this.center - axis);
+			b = this.transform.TransformPoint(this.center + axis);
+			r = this.radius * Collider.MaxScale(this.transform);
+		}
+
+		public override Vector3 ClosestPoint(Vector3 position)
+		{
+			Vector3 a;
+			Vector3 b;
+			float r;
+			this.Segment(out a, out b, out r);
+			Vector3 c = Physics.OnSegment(a, b, position);
+			return ((position - c).magnitude <= r) ? position : (c + (position - c).normalized * r);
+		}
 	}
 
 	public class MeshCollider : Collider
 	{
 		public Mesh sharedMesh;
+
+		internal override bool CanOverlap
+		{
+			get { return false; }
+		}
 
 		public override bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
 		{
@@ -149,7 +277,7 @@ namespace UnityEngine
 		public void AddForce(Vector3 force)
 		{
 			this.sleeping = false;
-			this.velocity += force * (0.02f / this.mass);
+			this.velocity += force * (Time.fixedDeltaTime / this.mass);
 		}
 
 		public void Sleep()
@@ -192,41 +320,147 @@ namespace UnityEngine
 
 	public static class Physics
 	{
+		public static bool queriesHitTriggers = true;
+
+		private static IEnumerable<Collider> Colliders(int layerMask, QueryTriggerInteraction query)
+		{
+			bool triggers = (query == QueryTriggerInteraction.UseGlobal) ? Physics.queriesHitTriggers : (query == QueryTriggerInteraction.Collide);
+			GameObject[] all = Engine.objects.ToArray();
+			for (int i = 0; i < all.Length; i++)
+			{
+				if ((layerMask & (1 << all[i].layer)) == 0 || !all[i].activeInHierarchy)
+				{
+					continue;
+				}
+				Collider[] cs = all[i].GetComponents<Collider>();
+				for (int j = 0; j < cs.Length; j++)
+				{
+					if (cs[j].enabled && (triggers || !cs[j].isTrigger))
+					{
+						yield return cs[j];
+					}
+				}
+			}
+		}
+
+		internal static Vector3 OnSegment(Vector3 a, Vector3 b, Vector3 p)
+		{
+			Vector3 ab = b - a;
+			float len = ab.sqrMagnitude;
+			return (len < 1E-12f) ? a : (a + ab * Mathf.Clamp01(Vector3.Dot(p - a, ab) / len));
+		}
+
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask, QueryTriggerInteraction queryTriggerInteraction)
 		{
 			hitInfo = default(RaycastHit);
-			return false;
+			bool hit = false;
+			foreach (Collider c in Physics.Colliders(layerMask, queryTriggerInteraction))
+			{
+				RaycastHit h;
+				if (c.Raycast(ray, out h, maxDistance) && (!hit || h.distance < hitInfo.distance))
+				{
+					hitInfo = h;
+					hit = true;
+				}
+			}
+			return hit;
 		}
 
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = -5)
 		{
-			hitInfo = default(RaycastHit);
-			return false;
+			return Physics.Raycast(ray, out hitInfo, maxDistance, layerMask, QueryTriggerInteraction.UseGlobal);
 		}
 
 		public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = -5)
 		{
-			return false;
+			RaycastHit hit;
+			return Physics.Raycast(new Ray(origin, direction), out hit, maxDistance, layerMask, QueryTriggerInteraction.UseGlobal);
 		}
 
 		public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = -5, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
 		{
-			return 0;
+			int n = 0;
+			foreach (Collider c in Physics.Colliders(layerMask, queryTriggerInteraction))
+			{
+				if (n < results.Length && c.Raycast(ray, out results[n], maxDistance))
+				{
+					n++;
+				}
+			}
+			return n;
 		}
 
 		public static bool CheckSphere(Vector3 position, float radius, int layerMask = -5, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
 		{
-			return false;
+			return Physics.OverlapSphere(position, radius, layerMask, queryTriggerInteraction).Length > 0;
 		}
 
 		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = -1, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
 		{
-			return new Collider[0];
+			List<Collider> list = new List<Collider>();
+			foreach (Collider c in Physics.Colliders(layerMask, queryTriggerInteraction))
+			{
+				if (c.CanOverlap && (c.ClosestPoint(position) - position).sqrMagnitude <= radius * radius)
+				{
+					list.Add(c);
+				}
+			}
+			return list.ToArray();
 		}
 
 		public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = -1, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
 		{
-			return 0;
+			Collider[] all = Physics.OverlapSphere(position, radius, layerMask, queryTriggerInteraction);
+			int n = Mathf.Min(all.Length, results.Length);
+			Array.Copy(all, results, n);
+			return n;
+		}
+
+		// one fixed step: each awake, unfrozen rigid body moves by its velocity and leaves the solid colliders it enters
+		public static void Simulate(float step)
+		{
+			GameObject[] all = Engine.objects.ToArray();
+			for (int i = 0; i < all.Length; i++)
+			{
+				Rigidbody rb = all[i].activeInHierarchy ? all[i].GetComponent<Rigidbody>() : null;
+				if (rb == null || rb.isKinematic || rb.IsSleeping() || (rb.constraints & RigidbodyConstraints.FreezePosition) == RigidbodyConstraints.FreezePosition)
+				{
+					continue;
+				}
+				rb.position += rb.velocity * step;
+				Vector3 a = rb.position;
+				Vector3 b = a;
+				float r = 0f;
+				CapsuleCollider capsule = all[i].GetComponent<CapsuleCollider>();
+				if (capsule != null)
+				{
+					capsule.Segment(out a, out b, out r);
+				}
+				foreach (Collider c in Physics.Colliders(-1, QueryTriggerInteraction.Ignore))
+				{
+					if (!c.CanOverlap || c.transform.IsChildOf(rb.transform))
+					{
+						continue;
+					}
+					Vector3 push = Vector3.zero;
+					for (int k = 0; k < 3; k++)
+					{
+						Vector3 p = c.Push(Vector3.Lerp(a, b, k * 0.5f), r);
+						if (p.sqrMagnitude > push.sqrMagnitude)
+						{
+							push = p;
+						}
+					}
+					if (push.sqrMagnitude > 0f)
+					{
+						Vector3 n = push.normalized;
+						rb.position += push;
+						a += push;
+						b += push;
+						rb.velocity -= n * Mathf.Min(0f, Vector3.Dot(rb.velocity, n));
+					}
+				}
+			}
 		}
 	}
 }

@@ -294,6 +294,18 @@ namespace UnityEngine
 			}
 		}
 
+		public bool IsChildOf(Transform parent)
+		{
+			for (Transform t = this; t != null; t = t.parentT)
+			{
+				if (t == parent)
+				{
+					return true;
+				}
+			}
+			return false;
+		}
+
 		public Vector3 TransformPoint(Vector3 p)
 		{
 			Vector3 r = this.lp + this.lr * Transform.Mul(this.ls, p);

@@ -105,6 +105,27 @@ namespace UnityEngine
             return Quaternion.AngleAxis(angle, axis) * dirA * mag;
         }
 
+        public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed)
+        {
+            float dt = Time.deltaTime;
+            smoothTime = Mathf.Max(0.0001f, smoothTime);
+            float omega = 2f / smoothTime;
+            float x = omega * dt;
+            float exp = 1f / (1f + x + 0.48f * x * x + 0.235f * x * x * x);
+            Vector3 change = Vector3.ClampMagnitude(current - target, maxSpeed * smoothTime);
+            Vector3 to = target;
+            target = current - change;
+            Vector3 temp = (currentVelocity + omega * change) * dt;
+            currentVelocity = (currentVelocity - omega * temp) * exp;
+            Vector3 output = target + (change + temp) * exp;
+            if (Vector3.Dot(to - current, output - to) > 0f)
+            {
+                output = to;
+                currentVelocity = (dt > 0f) ? (output - to) / dt : Vector3.zero;
+            }
+            return output;
+        }
+
         public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
         {
             Vector3 d = target - current;
