@@ -20,6 +20,7 @@ public static class Host
 		Engine.Boot();
 		Configs configs = Engine.CreateSceneObject("Configs", typeof(Configs)).GetComponent<Configs>();
 		typeof(Configs).GetField("m_freeMode", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(configs, Resources.Load<ModeConfig>("Global/Free Mode"));
+		Configs.builtin.uiButtonTipPrefab = Resources.Load<UIButtonTip>("UI/UIButtonTip");
 		DSPGame game = Engine.CreateSceneObject("Game", typeof(DSPGame), typeof(FPSController), typeof(UIAutoSave)).GetComponent<DSPGame>();
 		GameMain template = (GameMain)typeof(DSPGame).GetField("gamePrefab", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);
 		UniverseSimulator universe = (UniverseSimulator)typeof(GameMain).GetField("_universeSimulator", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(template);
@@ -41,6 +42,10 @@ public static class Host
 				UnityEngine.Object.DestroyImmediate(((Component)f.GetValue(owner)).gameObject);
 				GameObject window = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("UI/" + f.FieldType.Name), owner.transform);
 				window.name = Resources.Load<GameObject>("UI/" + f.FieldType.Name).name;
+				foreach (Component c in window.GetComponentsInChildren<Component>(true))
+				{
+					Engine.FillSerializedFields(c); // what it refers to in the scene
+				}
 				f.SetValue(owner, window.GetComponent(f.FieldType));
 			}
 		}
@@ -69,12 +74,12 @@ public static class Host
 			Engine.Frame();
 	}
 
-	// Clicks the active Button on the object named name, as a click would: only when interactable. False if there is none.
+	// Clicks the active Button or Toggle on the object named name, as a click would: only when interactable. False if there is none.
 	public static bool Click(string name)
 	{
-		Button button = Engine.objects.Where(o => o.name == name && o.activeInHierarchy).Select(o => o.GetComponent<Button>()).FirstOrDefault(b => b != null && b.enabled);
-		if (button != null && button.interactable)
-			button.onClick.Invoke();
+		Selectable button = Engine.objects.Where(o => o.name == name && o.activeInHierarchy).Select(o => o.GetComponent<Selectable>()).FirstOrDefault(b => (b is Button || b is Toggle) && b.enabled);
+		if (button != null)
+			((IPointerClickHandler)button).OnPointerClick(new PointerEventData(EventSystem.current));
 		return button != null;
 	}
 

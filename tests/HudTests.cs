@@ -56,4 +56,39 @@ public class HudTests
 		Xunit.Assert.True(frames < 1000, "at three times the speed the pages take a third of their time: " + frames); // 18 s of pages and 12 s of scrolling
 
 	}
+
+	[Fact]
+	public void TheGameMenuShowsTheResearchOnItsTechButtonAndItsTipAndItsDetailToggles()
+	{
+		TestGame.NewGame();
+		UIGame ui = UIRoot.instance.uiGame;
+		GameHistoryData history = GameMain.history;
+		TechProto tech = LDB.techs.dataArray.First(t => history.CanEnqueueTech(t.ID));
+		Xunit.Assert.True(history.EnqueueTech(tech.ID));
+		TechState state = history.techStates[tech.ID];
+		state.hashUploaded = state.hashNeeded / 4;
+		history.techStates[tech.ID] = state;
+		Host.Frames(90);
+		Xunit.Assert.True(ui.gameMenu.active);
+		Xunit.Assert.Equal(0.25f, ui.gameMenu.techProgress.fillAmount, 2);
+		Xunit.Assert.Same(tech.iconSprite ?? ui.gameMenu.defaultTechIcon, ui.gameMenu.techImage.sprite);
+
+		Input.SetMousePosition(ui.gameMenu.button0.transform.position); // the pointer on the tech button shows its tip
+		Host.Frames(2);
+		Text[] tip = UIRoot.instance.buttonTipTransform.GetComponentsInChildren<Text>();
+		Xunit.Assert.Equal("Tech Tree", tip[0].text);
+		Xunit.Assert.Contains("Researching", tip[1].text);
+		Xunit.Assert.Contains(tech.name, tip[1].text);
+		Input.SetMousePosition(Vector3.zero);
+		Host.Frames(1);
+		Xunit.Assert.Empty(UIRoot.instance.buttonTipTransform.GetComponentsInChildren<Text>());
+
+		bool sign = EntitySignRenderer.showSign;
+		Xunit.Assert.False(Host.Click("sign-button"));
+		Xunit.Assert.True(Host.Click("details-toggle"));
+		Xunit.Assert.True(Host.Click("sign-button"));
+		Host.Frames(1);
+		Xunit.Assert.Equal(!sign, EntitySignRenderer.showSign);
+		Xunit.Assert.Equal(!sign, ui.gameMenu.dfSignButton.highlighted);
+	}
 }

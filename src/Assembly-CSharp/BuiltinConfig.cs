@@ -27,6 +27,8 @@ public class BuiltinConfig : ScriptableObject
 
 	public UIItemTip uiItemTipPrefab;
 
+	public UIButtonTip uiButtonTipPrefab;
+
 	public AudioSource generalAudioSourcePrefab;
 
 	public Material boxGizmoMat;

@@ -22,6 +22,10 @@ public class UIButton : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
 
 		public float delay;
 
+		public Vector2 offset;
+
+		public int width;
+
 		public string tipTitle;
 
 		public string tipText;
@@ -82,7 +86,7 @@ public class UIButton : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
 	public void OnPointerEnter(PointerEventData eventData)
 	{
 		this.isPointerEnter = true;
-		this.UpdateTip();
+		this.enterTime = 0f;
 	}
 
 	public void OnPointerExit(PointerEventData eventData)
@@ -91,30 +95,52 @@ public class UIButton : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
 		this.CloseTip();
 	}
 
+	private void OnDisable()
+	{
+		this.isPointerEnter = false;
+		this.CloseTip();
+	}
+
+	public bool tipShowing
+	{
+		get
+		{
+			return this.tip != null;
+		}
+	}
+
 	public void UpdateTip()
 	{
-		if (!this.isPointerEnter || this.tips == null || this.tipTransform == null)
+		if (this.tip != null)
 		{
-			return;
+			this.tip.SetTip(this.tips.level == UIButton.TipLevel.Juicy, this.TipTitle(), this.tips.tipText, this.tips.corner, this.tips.offset, this.tips.width, base.transform);
 		}
-		Text componentInChildren = this.tipTransform.GetComponentInChildren<Text>(true);
-		if (componentInChildren != null)
-		{
-			componentInChildren.text = (this.tips.itemId > 0) ? LDB.ItemName(this.tips.itemId) : (this.tips.tipTitle.Translate() + "\r\n" + this.tips.tipText.Translate());
-		}
-		this.tipTransform.gameObject.SetActive(true);
+	}
+
+	private string TipTitle()
+	{
+		return (this.tips.itemId > 0) ? LDB.ItemName(this.tips.itemId) : this.tips.tipTitle;
 	}
 
 	public void CloseTip()
 	{
-		if (this.tipTransform != null)
+		if (this.tip != null)
 		{
-			this.tipTransform.gameObject.SetActive(false);
+			UnityEngine.Object.Destroy(this.tip.gameObject);
+			this.tip = null;
 		}
 	}
 
 	public void LateUpdate()
 	{
+		if (this.isPointerEnter && this.tip == null && (!string.IsNullOrEmpty(this.TipTitle()) || !string.IsNullOrEmpty(this.tips.tipText)))
+		{
+			this.enterTime += Time.deltaTime;
+			if (this.enterTime >= this.tips.delay)
+			{
+				this.tip = UIButtonTip.Create(this.tips.level == UIButton.TipLevel.Juicy, this.TipTitle(), this.tips.tipText, this.tips.corner, this.tips.offset, this.tips.width, base.transform);
+			}
+		}
 		if (this.transitions == null)
 		{
 			return;
@@ -140,13 +166,16 @@ public class UIButton : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
 
 	public Transition[] transitions = new Transition[0];
 
-	public RectTransform tipTransform;
 
 	public Action<int> onClick;
 
 	public Action<int> onRightClick;
 
 	private bool isPointerEnter;
+
+	private float enterTime;
+
+	private UIButtonTip tip;
 
 	private bool inited;
 }

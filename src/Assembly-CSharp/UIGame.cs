@@ -19,7 +19,9 @@ public class UIGame : ManualBehaviour
 			this.researchQueue,
 			this.escMenu,
 			this.advisorTip,
-			this.tutorialTip
+			this.tutorialTip,
+			this.functionPanel,
+			this.gameMenu
 		};
 	}
 
@@ -88,6 +90,7 @@ public class UIGame : ManualBehaviour
 		{
 			this.researchQueue._Open();
 		}
+		this.functionPanel._Open();
 	}
 
 	protected override void _OnClose()
@@ -220,6 +223,54 @@ public class UIGame : ManualBehaviour
 		}
 	}
 
+	private static void Switch(ManualBehaviour window)
+	{
+		if (window == null)
+		{
+			return;
+		}
+		if (window.active)
+		{
+			window._Close();
+		}
+		else
+		{
+			window._Open();
+		}
+	}
+
+	public void On_H_Switch()
+	{
+		UIGame.Switch(this.tutorialWindow);
+	}
+
+	public void On_C_Switch()
+	{
+	}
+
+	public void On_F_Switch()
+	{
+	}
+
+	public void On_E_Switch()
+	{
+	}
+
+	public void On_P_Switch()
+	{
+		UIGame.Switch(this.production);
+	}
+
+	public void ToggleVeinDistributionDetail()
+	{
+		this.dfVeinOn = !this.dfVeinOn;
+	}
+
+	public void ToggleStarGuideDetail()
+	{
+		this.dfSpaceGuideOn = !this.dfSpaceGuideOn;
+	}
+
 	public void RequestAdvisorTip(int tipId)
 	{
 		if (this.advisorTip != null)
@@ -286,4 +337,12 @@ public class UIGame : ManualBehaviour
 	public UITutorialTip tutorialTip;
 
 	public int replicateFocusItemId;
+
+	public UIFunctionPanel functionPanel;
+
+	public UIGameMenu gameMenu;
+
+	public bool dfVeinOn;
+
+	public bool dfSpaceGuideOn;
 }

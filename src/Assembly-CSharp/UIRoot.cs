@@ -183,6 +183,11 @@ public class UIRoot : MonoBehaviour
 		Application.Quit();
 	}
 
+	public static Vector2 WorldToScreenPoint(Vector3 worldPoint)
+	{
+		return RectTransformUtility.WorldToScreenPoint(null, worldPoint);
+	}
+
 	public static bool ScreenPointIntoRect(Vector3 screenPoint, RectTransform rect, out Vector2 localPos)
 	{
 		return RectTransformUtility.ScreenPointToLocalPointInRectangle(rect, screenPoint, null, out localPos);
@@ -215,6 +220,10 @@ public class UIRoot : MonoBehaviour
 	public GameObject alwaysOnTopGroup;
 
 	public RectTransform itemTipTransform;
+
+	public RectTransform buttonTipTransform;
+
+	public RectTransform buttonTopTipTransform;
 
 	public bool backToMainMenu;
 }

@@ -104,6 +104,11 @@ namespace UnityEngine
 			return true;
 		}
 
+		public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint)
+		{
+			return cam == null ? (Vector2)worldPoint : (Vector2)cam.WorldToScreenPoint(worldPoint);
+		}
+
 		public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
 		{
 			ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out Vector2 local);
