@@ -27,6 +27,7 @@ public static class Host
 		typeof(Configs).GetField("m_builtin", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(configs, Resources.Load<BuiltinConfig>("Global/Builtin Config"));
 		typeof(Configs).GetField("m_GPGPU", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(configs, Resources.Load<GPGPUConfig>("Global/GPGPU Config"));
 		typeof(Configs).GetField("m_key", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(configs, Resources.Load<KeyConfig>("Global/Builtin Keys"));
+		Configs.builtin.uiButtonTipPrefab = Resources.Load<UIButtonTip>("UI/UIButtonTip");
 		if (toolName != null)
 		{
 			Engine.CreateSceneObject("Main Camera", typeof(Camera)).tag = "MainCamera";
@@ -54,6 +55,10 @@ public static class Host
 				UnityEngine.Object.DestroyImmediate(((Component)f.GetValue(owner)).gameObject);
 				GameObject window = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("UI/" + f.FieldType.Name), owner.transform);
 				window.name = Resources.Load<GameObject>("UI/" + f.FieldType.Name).name;
+				foreach (Component c in window.GetComponentsInChildren<Component>(true))
+				{
+					Engine.FillSerializedFields(c); // what it refers to in the scene
+				}
 				f.SetValue(owner, window.GetComponent(f.FieldType));
 			}
 		}
@@ -82,12 +87,12 @@ public static class Host
 			Engine.Frame();
 	}
 
-	// Clicks the active Button on the object named name, as a click would: only when interactable. False if there is none.
+	// Clicks the active Button or Toggle on the object named name, as a click would: only when interactable. False if there is none.
 	public static bool Click(string name)
 	{
-		Button button = Engine.objects.Where(o => o.name == name && o.activeInHierarchy).Select(o => o.GetComponent<Button>()).FirstOrDefault(b => b != null && b.enabled);
-		if (button != null && button.interactable)
-			button.onClick.Invoke();
+		Selectable button = Engine.objects.Where(o => o.name == name && o.activeInHierarchy).Select(o => o.GetComponent<Selectable>()).FirstOrDefault(b => (b is Button || b is Toggle) && b.enabled);
+		if (button != null)
+			((IPointerClickHandler)button).OnPointerClick(new PointerEventData(EventSystem.current));
 		return button != null;
 	}
 
