@@ -39,6 +39,7 @@ public static class Host
 			UnityEngine.Object.DestroyImmediate(((Component)f.GetValue(root.uiGame)).gameObject);
 			f.SetValue(root.uiGame, UnityEngine.Object.Instantiate(Resources.Load<GameObject>("UI/" + f.FieldType.Name), root.uiGame.transform).GetComponent(f.FieldType));
 		}
+		root.uiGame.starmap.screenCameraController.main = GameCamera.main; // the starmap's camera starts from the scene's main camera
 		// the build menu needs its full layout (its category and item buttons): the scene leaves it out
 		UnityEngine.Object.DestroyImmediate(root.uiGame.buildMenu.gameObject);
 		root.uiGame.buildMenu = null;
@@ -105,6 +106,7 @@ public static class Host
 				Frames(1);
 				Input.SetMouseButton(b, false);
 				break;
+			case "scroll": Input.SetScroll(float.Parse(arg, CultureInfo.InvariantCulture)); Frames(1); break;
 			case "type": Input.TypeText(arg); break;
 			case "button":
 				if (!Click(arg))

@@ -5,4 +5,6 @@ using UnityEngine;
 public class CameraPoseBlender
 {
 	public int index;
+
+	public int immediateBlendFrames;
 }

@@ -53,4 +53,6 @@ public class GalaxyData
 	public int birthPlanetId;
 
 	public AstroPose[] astroPoses;
+
+	public StarGraphNode[] graphNodes;
 }

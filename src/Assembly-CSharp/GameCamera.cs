@@ -65,6 +65,11 @@ public class GameCamera : MonoBehaviour
 		}
 	}
 
+	private void LateUpdate()
+	{
+		this.FrameLogic();
+	}
+
 	public void FrameLogic()
 	{
 		Player mainPlayer = GameMain.mainPlayer;
@@ -79,6 +84,12 @@ public class GameCamera : MonoBehaviour
 			this.sailPoser.Calculate();
 			cameraPose = this.sailPoser.cameraPose;
 			this.gameBlender.index = 4;
+		}
+		else if (this.planetMode)
+		{
+			this.planetPoser.Calculate();
+			cameraPose = this.planetPoser.cameraPose;
+			this.gameBlender.index = 2;
 		}
 		else
 		{
@@ -156,6 +167,15 @@ public class GameCamera : MonoBehaviour
 	public Transform globeTarget;
 
 	public Transform rtsTarget;
+
+	public PlanetPoser planetPoser;
+
+	public RTSPoser rtsPoser;
+
+	public RTSPoser buildPoser;
+
+	[NonSerialized]
+	public bool planetMode;
 
 	[NonSerialized]
 	public bool ready;

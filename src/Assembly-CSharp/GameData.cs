@@ -10,6 +10,8 @@ public class GameData
 		this.galaxy = UniverseGen.CreateGalaxy(this.gameDesc);
 		this.dysonSpheres = new DysonSphere[this.galaxy.starCount];
 		this.AssignFactoryIndices();
+		this.galacticTransport = new GalacticTransport();
+		this.galacticTransport.Init(this);
 		this.history = new GameHistoryData();
 		this.history.Init(this);
 		this.history.SetForNewGame();
@@ -180,6 +182,8 @@ public class GameData
 		GameMain.gameTick = r.ReadInt64();
 		this.galaxy = UniverseGen.CreateGalaxy(this.gameDesc);
 		this.AssignFactoryIndices();
+		this.galacticTransport = new GalacticTransport();
+		this.galacticTransport.Init(this);
 		this.history = new GameHistoryData();
 		this.history.Init(this);
 		this.history.Import(r);
@@ -296,6 +300,8 @@ public class GameData
 	public bool guideComplete;
 
 	public CustomMission guideMission;
+
+	public GalacticTransport galacticTransport;
 
 	public bool disableController;
 

@@ -39,6 +39,10 @@ public abstract class ManualBehaviour : MonoBehaviour
 
 	public void _Open()
 	{
+		if (this.active)
+		{
+			return;
+		}
 		this.active = true;
 		base.gameObject.SetActive(true);
 		this._OnOpen();

@@ -28,6 +28,25 @@ public class PlanetAlgorithm
 	{
 	}
 
+	public static void CalcLandPercent(PlanetData planet)
+	{
+		PlanetRawData data = planet.data;
+		if (data == null)
+		{
+			return;
+		}
+		int num = 0;
+		float num2 = (planet.radius + planet.waterHeight) * 100f;
+		for (int i = 0; i < data.dataLength; i++)
+		{
+			if ((float)data.heightData[i] >= num2)
+			{
+				num++;
+			}
+		}
+		planet.landPercent = (float)num / (float)data.dataLength;
+	}
+
 	public int seed;
 
 	public PlanetData planet;

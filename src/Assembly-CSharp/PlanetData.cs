@@ -281,6 +281,10 @@ public class PlanetData
 
 	public int[] veinSpotsSketch;
 
+	public int[] gasItems;
+
+	public float[] gasSpeeds;
+
 	public bool loaded;
 
 	public bool factoryLoaded;

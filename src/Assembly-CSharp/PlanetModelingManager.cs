@@ -12,6 +12,7 @@ public static class PlanetModelingManager
 			planet.aux = new PlanetAuxData(planet);
 			PlanetAlgorithm planetAlgorithm = PlanetModelingManager.Algorithm(planet);
 			planetAlgorithm.GenerateTerrain(planet.mod_x, planet.mod_y);
+			planet.landPercentDirty = true;
 			planetAlgorithm.GenerateVegetables();
 			planetAlgorithm.GenerateVeins(false);
 		}

@@ -110,4 +110,34 @@ public class StarData
 	public PlanetData[] planets;
 
 	public bool loaded;
+
+	public float systemRadius;
+
+	public long GetResourceAmount(int type)
+	{
+		long num = 0L;
+		for (int i = 0; i < this.planetCount; i++)
+		{
+			num += this.planets[i].veinAmounts[type];
+		}
+		return num;
+	}
+
+	public long GetResourceSpots(int type)
+	{
+		long num = 0L;
+		for (int i = 0; i < this.planetCount; i++)
+		{
+			if (this.planets[i].veinSpotsSketch == null)
+			{
+				PlanetModelingManager.Algorithm(this.planets[i]).GenerateVeins(true);
+			}
+			int[] veinSpotsSketch = this.planets[i].veinSpotsSketch;
+			if (veinSpotsSketch != null && type < veinSpotsSketch.Length)
+			{
+				num += (long)veinSpotsSketch[type];
+			}
+		}
+		return num;
+	}
 }

@@ -29,6 +29,10 @@ public class ThemeProto : Proto
 
 	public float[] RareSettings = new float[0];
 
+	public int[] GasItems = new int[0];
+
+	public float[] GasSpeeds = new float[0];
+
 	public Material thumbMat;
 
 	public override void Preload()

@@ -4,6 +4,16 @@ using UnityEngine.UI;
 
 public class UIGalaxySelect : ManualBehaviour
 {
+	protected override void _OnCreate()
+	{
+		this.starmap._Create();
+	}
+
+	protected override void _OnDestroy()
+	{
+		this.starmap._Destroy();
+	}
+
 	protected override void _OnRegEvent()
 	{
 		if (this.startButton != null)
@@ -39,7 +49,18 @@ public class UIGalaxySelect : ManualBehaviour
 	protected override void _OnOpen()
 	{
 		this.locked = false;
+		this.starmap._Open();
 		this.SetSeed(new System.Random().Next(100000000), this.starCount);
+	}
+
+	protected override void _OnClose()
+	{
+		this.starmap._Close();
+	}
+
+	protected override void _OnLateUpdate()
+	{
+		this.starmap._LateUpdate();
 	}
 
 	public void SetSeed(int seed, int _starCount)
@@ -59,6 +80,7 @@ public class UIGalaxySelect : ManualBehaviour
 		{
 			this.clusterText.text = this.gameDesc.clusterString;
 		}
+		this.starmap.galaxyData = UniverseGen.CreateGalaxy(this.gameDesc);
 	}
 
 	public void OnRandomClick()
@@ -100,6 +122,8 @@ public class UIGalaxySelect : ManualBehaviour
 	public int starCount = 64;
 
 	public GameDesc gameDesc;
+
+	public UIVirtualStarmap starmap;
 
 	private bool locked;
 }

@@ -19,7 +19,13 @@ public class UIGame : ManualBehaviour
 			this.researchQueue,
 			this.escMenu,
 			this.advisorTip,
-			this.tutorialTip
+			this.tutorialTip,
+			this.starDetail,
+			this.planetDetail,
+			this.globemap,
+			this.zoomWatcher,
+			this.spaceGuide,
+			this.sailPanel
 		};
 	}
 
@@ -88,6 +94,9 @@ public class UIGame : ManualBehaviour
 		{
 			this.researchQueue._Open();
 		}
+		this.planetGlobe._Open();
+		this.zoomWatcher._Open();
+		this.spaceGuide._Open();
 	}
 
 	protected override void _OnClose()
@@ -120,6 +129,17 @@ public class UIGame : ManualBehaviour
 				}
 			}
 		}
+		if (!VFInput.inputing && GameMain.isRunning && !GameMain.isPaused)
+		{
+			if (Input.GetKeyDown(KeyCode.V))
+			{
+				this.On_V_Switch();
+			}
+			if (Input.GetKeyDown(KeyCode.M))
+			{
+				this.On_M_Switch();
+			}
+		}
 		if (this.advisorTip != null)
 		{
 			this.advisorTip.Determine();
@@ -135,6 +155,27 @@ public class UIGame : ManualBehaviour
 			{
 				array[i]._Update();
 			}
+		}
+		UIGame.viewMode = this.starmap.active ? EViewMode.Starmap : (this.globemap.active ? EViewMode.Globe : EViewMode.Normal);
+		UIGame.viewModeReady = this.starmap.active ? this.starmap.isFullOpened : this.globemap.modeReady;
+		PlanetData planet = this.starmap.active ? this.starmap.viewPlanet : (this.globemap.active ? GameMain.localPlanet : null);
+		StarData star = (this.starmap.active && planet == null) ? this.starmap.viewStar : null;
+		this.planetDetail.planet = planet;
+		this.starDetail.star = star;
+		UIGame.ShowWindow(this.planetDetail, planet != null);
+		UIGame.ShowWindow(this.starDetail, star != null);
+		UIGame.ShowWindow(this.sailPanel, GameMain.mainPlayer.sailing);
+	}
+
+	private static void ShowWindow(ManualBehaviour window, bool show)
+	{
+		if (show)
+		{
+			window._Open();
+		}
+		else
+		{
+			window._Close();
 		}
 	}
 
@@ -176,32 +217,35 @@ public class UIGame : ManualBehaviour
 
 	public void On_M_Switch()
 	{
-		if (UIGame.viewMode == EViewMode.Globe)
+		if (this.globemap.active)
 		{
-			UIGame.viewMode = EViewMode.Normal;
+			this.globemap.FadeOut();
 		}
-		else
+		else if (GameMain.localPlanet != null && !this.starmap.active)
 		{
-			UIGame.viewMode = EViewMode.Globe;
+			this.globemap.FadeIn();
 		}
 	}
 
 	public void On_V_Switch()
 	{
-		if (this.starmap == null)
-		{
-			return;
-		}
 		if (this.starmap.active)
 		{
-			this.starmap._Close();
-			UIGame.viewMode = EViewMode.Normal;
+			this.starmap.FadeOut();
 		}
 		else
 		{
-			this.starmap._Open();
-			UIGame.viewMode = EViewMode.Starmap;
+			this.OpenStarmapWithCurrentLocation();
 		}
+	}
+
+	public void OpenStarmapWithCurrentLocation()
+	{
+		if (this.globemap.active)
+		{
+			this.globemap.CloseImmediate();
+		}
+		this.starmap.FadeIn();
 	}
 
 	public void On_Y_Switch()
@@ -286,4 +330,22 @@ public class UIGame : ManualBehaviour
 	public UITutorialTip tutorialTip;
 
 	public int replicateFocusItemId;
+
+	public static bool viewModeReady;
+
+	public bool hideAllUI0;
+
+	public bool dfSpaceGuideOn = true;
+
+	public UIStarDetail starDetail;
+
+	public UIPlanetDetail planetDetail;
+
+	public UIGlobemap globemap;
+
+	public UIZoomWatcher zoomWatcher;
+
+	public UISpaceGuide spaceGuide;
+
+	public UISailPanel sailPanel;
 }

@@ -61,6 +61,19 @@ public static class UniverseGen
 			galaxyData.astroPoses[num3].uRotNext = Quaternion.identity;
 			galaxyData.astroPoses[num3].uRadius = starData.physicsRadius;
 		}
+		galaxyData.graphNodes = new StarGraphNode[num];
+		for (int m = 0; m < num; m++)
+		{
+			galaxyData.graphNodes[m] = new StarGraphNode(m);
+			for (int n = 0; n < m; n++)
+			{
+				if ((galaxyData.stars[m].position - galaxyData.stars[n].position).magnitude < 6.0)
+				{
+					galaxyData.graphNodes[m].lines.Add(galaxyData.graphNodes[n]);
+					galaxyData.graphNodes[n].lines.Add(galaxyData.graphNodes[m]);
+				}
+			}
+		}
 		galaxyData.UpdatePoses(0.0);
 		return galaxyData;
 	}
@@ -213,7 +226,7 @@ public static class UniverseGen
 			planetData.number = i + 1;
 			planetData.id = star.id * 100 + i + 1;
 			planetData.seed = random.Next();
-			planetData.name = star.name + " " + UniverseGen.roman[i + 1];
+			planetData.name = star.name + " " + NameGen.roman[i + 1];
 			if (star.id == 1)
 			{
 				num2 = UniverseGen.birthOrbits[i];
@@ -255,6 +268,15 @@ public static class UniverseGen
 				planetData.type = ((random.NextDouble() < 0.5) ? EPlanetType.Gas : EPlanetType.Ice);
 			}
 			planetData.theme = UniverseGen.themeByType[(int)planetData.type];
+			star.systemRadius = Mathf.Max(star.systemRadius, planetData.orbitRadius);
+			ThemeProto themeProto = LDB.themes.Select(planetData.theme);
+			planetData.gasItems = themeProto.GasItems;
+			planetData.gasSpeeds = new float[themeProto.GasSpeeds.Length];
+			System.Random random2 = new System.Random(planetData.seed);
+			for (int j = 0; j < themeProto.GasSpeeds.Length; j++)
+			{
+				planetData.gasSpeeds[j] = themeProto.GasSpeeds[j] * (float)(0.8 + random2.NextDouble() * 0.4);
+			}
 			if (planetData.type == EPlanetType.Gas)
 			{
 				planetData.radius = 80f;
@@ -317,11 +339,6 @@ public static class UniverseGen
 		"沙漠类行星",
 		"冰冻类行星",
 		"气态巨星"
-	};
-
-	private static readonly string[] roman = new string[]
-	{
-		"", "I", "II", "III", "IV", "V", "VI", "VII", "VIII", "IX", "X"
 	};
 
 	private static readonly string[] consonants = new string[]

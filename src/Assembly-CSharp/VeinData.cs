@@ -20,6 +20,8 @@ public struct VeinData
 
 	public int minerCount;
 
+	public static float oilSpeedMultiplier = 4E-05f;
+
 	public int minerId0;
 
 	public int minerId1;

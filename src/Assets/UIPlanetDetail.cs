@@ -115,7 +115,7 @@ public class UIPlanetDetail : ManualBehaviour
                 {
                     int num8 = i + 1;
                     VeinProto veinProto = LDB.veins.Select(num8);
-                    ItemProto itemProto = LDB.items.Select(veinProto.MiningItem);
+                    ItemProto itemProto = (veinProto == null) ? null : LDB.items.Select(veinProto.MiningItem);
                     if (veinProto != null && itemProto != null)
                     {
                         UIResAmountEntry entry = this.GetEntry();
@@ -177,7 +177,7 @@ public class UIPlanetDetail : ManualBehaviour
                 {
                     int num9 = k;
                     VeinProto veinProto2 = LDB.veins.Select(num9);
-                    ItemProto itemProto2 = LDB.items.Select(veinProto2.MiningItem);
+                    ItemProto itemProto2 = (veinProto2 == null) ? null : LDB.items.Select(veinProto2.MiningItem);
                     if (veinProto2 != null && itemProto2 != null && planet.veinAmounts[num9] > 0L)
                     {
                         UIResAmountEntry entry6 = this.GetEntry();

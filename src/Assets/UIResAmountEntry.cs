@@ -98,9 +98,9 @@ public class UIResAmountEntry : MonoBehaviour
         base.gameObject.SetActive(true);
     }
 
-    public void SetObserved(bool _observed)
+    public void SetObserved(bool observed)
     {
-        this.observed = _observed;
+        this.observed = observed;
         this.iconImage.sprite = (this.observed ? this.iconVein : this.iconHide);
         this.iconButton.enabled = (this.observed && this.iconVein != null);
     }

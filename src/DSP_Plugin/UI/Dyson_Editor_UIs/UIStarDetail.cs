@@ -121,7 +121,7 @@ public class UIStarDetail : ManualBehaviour
 		{
 			int num4 = j;
 			VeinProto veinProto = LDB.veins.Select(num4);
-			ItemProto itemProto = LDB.items.Select(veinProto.MiningItem);
+			ItemProto itemProto = (veinProto == null) ? null : LDB.items.Select(veinProto.MiningItem);
 			if (!flag && j >= 7)
 			{
 				continue;
