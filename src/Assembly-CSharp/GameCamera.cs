@@ -89,6 +89,12 @@ public class GameCamera : MonoBehaviour
 			cameraPose = this.sailPoser.cameraPose;
 			this.gameBlender.index = 4;
 		}
+		else if (this.planetMode)
+		{
+			this.planetPoser.Calculate();
+			cameraPose = this.planetPoser.cameraPose;
+			this.gameBlender.index = 2;
+		}
 		else
 		{
 			this.followPoser.follow = mainPlayer.cameraTarget;
@@ -178,6 +184,15 @@ public class GameCamera : MonoBehaviour
 	public Transform globeTarget;
 
 	public Transform rtsTarget;
+
+	public PlanetPoser planetPoser;
+
+	public RTSPoser rtsPoser;
+
+	public RTSPoser buildPoser;
+
+	[NonSerialized]
+	public bool planetMode;
 
 	[NonSerialized]
 	public bool ready;

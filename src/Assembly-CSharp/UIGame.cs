@@ -21,7 +21,13 @@ public class UIGame : ManualBehaviour
 			this.advisorTip,
 			this.tutorialTip,
 			this.functionPanel,
-			this.gameMenu
+			this.gameMenu,
+			this.starDetail,
+			this.planetDetail,
+			this.globemap,
+			this.zoomWatcher,
+			this.spaceGuide,
+			this.sailPanel
 		};
 	}
 
@@ -91,6 +97,9 @@ public class UIGame : ManualBehaviour
 			this.researchQueue._Open();
 		}
 		this.functionPanel._Open();
+		this.planetGlobe._Open();
+		this.zoomWatcher._Open();
+		this.spaceGuide._Open();
 	}
 
 	protected override void _OnClose()
@@ -123,6 +132,17 @@ public class UIGame : ManualBehaviour
 				}
 			}
 		}
+		if (!VFInput.inputing && GameMain.isRunning && !GameMain.isPaused)
+		{
+			if (Input.GetKeyDown(KeyCode.V))
+			{
+				this.On_V_Switch();
+			}
+			if (Input.GetKeyDown(KeyCode.M))
+			{
+				this.On_M_Switch();
+			}
+		}
 		if (this.advisorTip != null)
 		{
 			this.advisorTip.Determine();
@@ -138,6 +158,27 @@ public class UIGame : ManualBehaviour
 			{
 				array[i]._Update();
 			}
+		}
+		UIGame.viewMode = this.starmap.active ? EViewMode.Starmap : (this.globemap.active ? EViewMode.Globe : EViewMode.Normal);
+		UIGame.viewModeReady = this.starmap.active ? this.starmap.isFullOpened : this.globemap.modeReady;
+		PlanetData planet = this.starmap.active ? this.starmap.viewPlanet : (this.globemap.active ? GameMain.localPlanet : null);
+		StarData star = (this.starmap.active && planet == null) ? this.starmap.viewStar : null;
+		this.planetDetail.planet = planet;
+		this.starDetail.star = star;
+		UIGame.ShowWindow(this.planetDetail, planet != null);
+		UIGame.ShowWindow(this.starDetail, star != null);
+		UIGame.ShowWindow(this.sailPanel, GameMain.mainPlayer.sailing);
+	}
+
+	private static void ShowWindow(ManualBehaviour window, bool show)
+	{
+		if (show)
+		{
+			window._Open();
+		}
+		else
+		{
+			window._Close();
 		}
 	}
 
@@ -179,32 +220,35 @@ public class UIGame : ManualBehaviour
 
 	public void On_M_Switch()
 	{
-		if (UIGame.viewMode == EViewMode.Globe)
+		if (this.globemap.active)
 		{
-			UIGame.viewMode = EViewMode.Normal;
+			this.globemap.FadeOut();
 		}
-		else
+		else if (GameMain.localPlanet != null && !this.starmap.active)
 		{
-			UIGame.viewMode = EViewMode.Globe;
+			this.globemap.FadeIn();
 		}
 	}
 
 	public void On_V_Switch()
 	{
-		if (this.starmap == null)
-		{
-			return;
-		}
 		if (this.starmap.active)
 		{
-			this.starmap._Close();
-			UIGame.viewMode = EViewMode.Normal;
+			this.starmap.FadeOut();
 		}
 		else
 		{
-			this.starmap._Open();
-			UIGame.viewMode = EViewMode.Starmap;
+			this.OpenStarmapWithCurrentLocation();
 		}
+	}
+
+	public void OpenStarmapWithCurrentLocation()
+	{
+		if (this.globemap.active)
+		{
+			this.globemap.CloseImmediate();
+		}
+		this.starmap.FadeIn();
 	}
 
 	public void On_Y_Switch()
@@ -344,5 +388,21 @@ public class UIGame : ManualBehaviour
 
 	public bool dfVeinOn;
 
-	public bool dfSpaceGuideOn;
+	public static bool viewModeReady;
+
+	public bool hideAllUI0;
+
+	public bool dfSpaceGuideOn = true;
+
+	public UIStarDetail starDetail;
+
+	public UIPlanetDetail planetDetail;
+
+	public UIGlobemap globemap;
+
+	public UIZoomWatcher zoomWatcher;
+
+	public UISpaceGuide spaceGuide;
+
+	public UISailPanel sailPanel;
 }
