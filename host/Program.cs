@@ -14,8 +14,8 @@ public static class Host
 	static MonoBehaviour tool; // the tool's component, when the host was started with a tool's name
 
 	// Boots the engine and builds the game's first scene (once), then runs its first frame: the main menu is open.
-	// Given the name of a tool's MonoBehaviour, builds the tool's scene instead: the game's configs and a main camera, as
-	// the game's scenes hold, and a GameObject with just that component, its serialized fields as a scene leaves them.
+	// Given the name of a tool's MonoBehaviour, the scene also holds a GameObject with just that component, its serialized
+	// fields as a scene leaves them; its Start comes with the next frame, after its fields are set as in the Inspector.
 	public static void Start(string toolName = null)
 	{
 		if (started)
@@ -24,12 +24,6 @@ public static class Host
 		Engine.Boot();
 		Configs configs = Engine.CreateSceneObject("Configs", typeof(Configs)).GetComponent<Configs>();
 		typeof(Configs).GetField("m_freeMode", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(configs, Resources.Load<ModeConfig>("Global/Free Mode"));
-		if (toolName != null)
-		{
-			Engine.CreateSceneObject("Main Camera", typeof(Camera)).tag = "MainCamera";
-			tool = (MonoBehaviour)Engine.CreateSceneObject(toolName, Engine.FindType(toolName)).GetComponent(Engine.FindType(toolName));
-			return; // its first frame (Start) comes with the first frames command, after the fields are set as in the Inspector
-		}
 		DSPGame game = Engine.CreateSceneObject("Game", typeof(DSPGame), typeof(FPSController), typeof(UIAutoSave)).GetComponent<DSPGame>();
 		GameMain template = (GameMain)typeof(DSPGame).GetField("gamePrefab", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);
 		UniverseSimulator universe = (UniverseSimulator)typeof(GameMain).GetField("_universeSimulator", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(template);
@@ -66,6 +60,8 @@ public static class Host
 		}
 		ui.SetActive(true);
 		Engine.Frame();
+		if (toolName != null)
+			tool = (MonoBehaviour)Engine.CreateSceneObject(toolName, Engine.FindType(toolName)).GetComponent(Engine.FindType(toolName));
 	}
 
 	public static void Frames(int n)
@@ -126,16 +122,12 @@ public static class Host
 		}
 	}
 
-	// Leaves as the player does: the game through its own exit; a tool's scene as Unity quits, destroying its objects.
+	// Leaves through the game's own exit; a tool's object is destroyed first, as Unity destroys a scene's objects when it quits.
 	static void Exit()
 	{
-		if (tool == null)
-		{
-			DSPGame.ExitProgram();
-			return;
-		}
-		Application.Quit();
-		UnityEngine.Object.DestroyImmediate(tool.gameObject);
+		if (tool != null)
+			UnityEngine.Object.DestroyImmediate(tool.gameObject);
+		DSPGame.ExitProgram();
 	}
 
 	static void Run(string line)

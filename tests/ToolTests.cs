@@ -53,4 +53,26 @@ public class ToolTests
 		Xunit.Assert.False(loaded.LoadFromFile(file + ".missing"));
 		Xunit.Assert.Null(loaded.data);
 	}
+
+	[Fact]
+	public void TheShipPathRisesFromItsDockAndReachesTheOtherDockAtItsEnd()
+	{
+		Host.Start();
+		TestShipPath ship = Engine.CreateSceneObject("ship", typeof(TestShipPath)).GetComponent<TestShipPath>();
+		foreach (Transform t in new[] { ship.planetA, ship.planetB, ship.dockA, ship.dockB })
+			t.SetParent(null);
+		ship.planetB.position = new Vector3(20f, 0f, 0f);
+		ship.dockA.position = new Vector3(0f, 1f, 0f);
+		ship.dockB.position = new Vector3(20f, 1f, 0f);
+		ship.dir = 20.0; // one second from dock to dock
+		Host.Frames(1);
+		Xunit.Assert.True((ship.transform.position - ship.dockA.position).magnitude < 0.1f);
+		Host.Frames(4);
+		Xunit.Assert.True(ship.transform.position.y > 1f); // lifting off
+		Host.Frames(60);
+		Xunit.Assert.True(ship.dir < 0.0);
+		Host.Frames(1);
+		Xunit.Assert.True((ship.transform.position - ship.dockB.position).magnitude < 0.5f);
+		Object.DestroyImmediate(ship.gameObject);
+	}
 }

@@ -197,4 +197,10 @@ public static class Maths
 		num2 = (3.0 - num2 - num2) * num2 * num2;
 		return (num + num2 + offset) * level;
 	}
+
+	public static void ForwardUp(Quaternion q, out Vector3 forward, out Vector3 up)
+	{
+		forward = q * Vector3.forward;
+		up = q * Vector3.up;
+	}
 }

@@ -184,4 +184,20 @@ public struct VectorLF3
 	public double y;
 
 	public double z;
+
+	public static VectorLF3 unit_y
+	{
+		get
+		{
+			return new VectorLF3(0.0, 1.0, 0.0);
+		}
+	}
+
+	public static VectorLF3 unit_z
+	{
+		get
+		{
+			return new VectorLF3(0.0, 0.0, 1.0);
+		}
+	}
 }
