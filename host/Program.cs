@@ -24,6 +24,7 @@ public static class Host
 		Engine.Boot();
 		Configs configs = Engine.CreateSceneObject("Configs", typeof(Configs)).GetComponent<Configs>();
 		typeof(Configs).GetField("m_freeMode", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(configs, Resources.Load<ModeConfig>("Global/Free Mode"));
+		typeof(Configs).GetField("m_key", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(configs, Resources.Load<KeyConfig>("Global/Builtin Keys"));
 		DSPGame game = Engine.CreateSceneObject("Game", typeof(DSPGame), typeof(FPSController), typeof(UIAutoSave)).GetComponent<DSPGame>();
 		GameMain template = (GameMain)typeof(DSPGame).GetField("gamePrefab", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);
 		UniverseSimulator universe = (UniverseSimulator)typeof(GameMain).GetField("_universeSimulator", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(template);
@@ -37,11 +38,16 @@ public static class Host
 		UIRoot root = ui.AddComponent<UIRoot>();
 		Engine.FillSerializedFields(root);
 		Engine.FillSerializedFields(ui.AddComponent<UIRealtimeTip>());
-		// the in-game windows whose code reads a fixed layout are laid out by their prefabs (UI/<type>)
-		foreach (FieldInfo f in typeof(UIGame).GetFields().Where(f => Resources.Load<GameObject>("UI/" + f.FieldType.Name) != null))
+		// the windows whose code reads a fixed layout are laid out by their prefabs (UI/<type>)
+		foreach (Component owner in new Component[] { root, root.uiGame })
 		{
-			UnityEngine.Object.DestroyImmediate(((Component)f.GetValue(root.uiGame)).gameObject);
-			f.SetValue(root.uiGame, UnityEngine.Object.Instantiate(Resources.Load<GameObject>("UI/" + f.FieldType.Name), root.uiGame.transform).GetComponent(f.FieldType));
+			foreach (FieldInfo f in owner.GetType().GetFields().Where(f => Resources.Load<GameObject>("UI/" + f.FieldType.Name) != null))
+			{
+				UnityEngine.Object.DestroyImmediate(((Component)f.GetValue(owner)).gameObject);
+				GameObject window = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("UI/" + f.FieldType.Name), owner.transform);
+				window.name = Resources.Load<GameObject>("UI/" + f.FieldType.Name).name;
+				f.SetValue(owner, window.GetComponent(f.FieldType));
+			}
 		}
 		// the build menu needs its full layout (its category and item buttons): the scene leaves it out
 		UnityEngine.Object.DestroyImmediate(root.uiGame.buildMenu.gameObject);
@@ -79,13 +85,16 @@ public static class Host
 		return button != null;
 	}
 
-	// Each active UI Text by its object's path, then the game clock.
+	// Each active UI Text by its object's path, then the text of each immediate-mode GUI control shown, then the game clock.
 	public static string[] Screen()
 	{
 		return Engine.objects.Where(o => o.activeInHierarchy).SelectMany(o => o.GetComponents<Text>())
-			.Select(t => PathOf(t.transform) + ": " + (t.text ?? "").Replace("\r\n", " | ").Replace("\n", " | "))
+			.Select(t => PathOf(t.transform) + ": " + Flat(t.text))
+			.Concat(GUI.shown.Select(s => "GUI " + Flat(s)))
 			.Append(string.Format(CultureInfo.InvariantCulture, "tick {0} time {1:0.00}", GameMain.gameTick, GameMain.gameTime)).ToArray();
 	}
+
+	static string Flat(string text) => (text ?? "").Replace("\r\n", " | ").Replace("\n", " | ");
 
 	static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
 
