@@ -75,4 +75,32 @@ public class ToolTests
 		Xunit.Assert.True((ship.transform.position - ship.dockB.position).magnitude < 0.5f);
 		Object.DestroyImmediate(ship.gameObject);
 	}
+
+	[Fact]
+	public void UndoAfterAModificationRestoresTheValueAndRedoAppliesItAgain()
+	{
+		float radius = 1f;
+		EditorHistory history = new EditorHistory();
+		history.Init();
+		radius = 2f;
+		history.AddAction(new EditorAction(() => radius = 1f, () => radius = 2f, true));
+		history.Init(); // already initialized: the history stays
+		Xunit.Assert.True(history.Undo());
+		Xunit.Assert.Equal(1f, radius);
+		Xunit.Assert.True(history.Redo());
+		Xunit.Assert.Equal(2f, radius);
+		Xunit.Assert.False(history.Redo());
+
+		// an unimportant change after an undo (a selection) is rolled back by redo, which then redoes the undone action
+		history.Undo();
+		int selected = 7;
+		history.AddAction(new EditorAction(() => selected = 0, () => selected = 7, false));
+		Xunit.Assert.True(history.Redo());
+		Xunit.Assert.Equal(new object[] { 2f, 0, 1, 0 }, new object[] { radius, selected, history.undoCount, history.redoCount });
+		Xunit.Assert.True(history.isDirty);
+
+		history.Free();
+		history.Init();
+		Xunit.Assert.Equal(0, history.undoCount);
+	}
 }

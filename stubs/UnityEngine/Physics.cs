@@ -81,6 +81,8 @@ namespace UnityEngine
 			}
 			Vector3[] v = this.sharedMesh.vertices;
 			Vector2[] uv = this.sharedMesh.uv;
+			Vector3 scale = this.transform.lossyScale;
+			bool inverted = scale.x * scale.y * scale.z < 0f; // a mirrored mesh is hit with its triangles' last two corners swapped, as PhysX does
 			for (int i = 0; i < v.Length; i++)
 			{
 				v[i] = this.transform.TransformPoint(v[i]);
@@ -116,10 +118,11 @@ namespace UnityEngine
 					hitInfo.normal = Vector3.Cross(e1, e2).normalized;
 					hitInfo.distance = t;
 					hitInfo.triangleIndex = (first + i) / 3;
-					hitInfo.barycentricCoordinate = new Vector3(1f - u - w, u, w);
+					hitInfo.barycentricCoordinate = inverted ? new Vector3(1f - u - w, w, u) : new Vector3(1f - u - w, u, w);
 					if (uv != null && uv.Length == v.Length)
 					{
-						hitInfo.textureCoord = uv[tris[i]] * (1f - u - w) + uv[tris[i + 1]] * u + uv[tris[i + 2]] * w;
+						Vector3 b = hitInfo.barycentricCoordinate;
+						hitInfo.textureCoord = uv[tris[i]] * b.x + uv[tris[i + 1]] * b.y + uv[tris[i + 2]] * b.z;
 					}
 					hitInfo.collider = this;
 				}

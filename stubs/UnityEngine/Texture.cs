@@ -255,3 +255,11 @@ namespace UnityEngine
 		public Rect rect;
 	}
 }
+
+namespace UnityEngine.U2D
+{
+	// the namespace that scripts name in their usings
+	public class SpriteAtlas : Object
+	{
+	}
+}

@@ -56,7 +56,7 @@ public class EditorHistory
 
             m_MaxLen = length;
 
-            _initialized = false;
+            _initialized = true;
         }
     }
 
@@ -73,7 +73,7 @@ public class EditorHistory
             m_Redos = null;
             m_RedoCaches = null;
             m_MaxLen = 0;
-            _initialized = true;
+            _initialized = false;
         }
     }
 
