@@ -595,4 +595,28 @@ public class CargoTraffic
 			}
 		}
 	}
+
+	public void DebugPathCurve(int pathId)
+	{
+		CargoPath cargoPath = this.GetCargoPath(pathId);
+		if (cargoPath != null && cargoPath.id == pathId)
+		{
+			cargoPath.DrawDebugLine();
+		}
+	}
+
+	public void DebugPathCurves()
+	{
+		for (int i = 1; i < this.pathCursor; i++)
+		{
+			this.DebugPathCurve(i);
+		}
+	}
+
+	public void DebugGUI()
+	{
+		DGUI.Pool("Belts", this.beltPool, this.beltCapacity, this.beltCursor, this.beltRecycle, 0, this.beltRecycleCursor);
+		DGUI.Pool("Splitters", this.splitterPool, this.splitterCapacity, this.splitterCursor, this.splitterRecycle, 0, this.splitterRecycleCursor);
+		DGUI.Pool("Paths", this.pathPool, this.pathCapacity, this.pathCursor, this.pathRecycle, 0, this.pathRecycleCursor);
+	}
 }
