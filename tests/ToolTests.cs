@@ -53,4 +53,54 @@ public class ToolTests
 		Xunit.Assert.False(loaded.LoadFromFile(file + ".missing"));
 		Xunit.Assert.Null(loaded.data);
 	}
+
+	[Fact]
+	public void TheShipPathRisesFromItsDockAndReachesTheOtherDockAtItsEnd()
+	{
+		Host.Start();
+		TestShipPath ship = Engine.CreateSceneObject("ship", typeof(TestShipPath)).GetComponent<TestShipPath>();
+		foreach (Transform t in new[] { ship.planetA, ship.planetB, ship.dockA, ship.dockB })
+			t.SetParent(null);
+		ship.planetB.position = new Vector3(20f, 0f, 0f);
+		ship.dockA.position = new Vector3(0f, 1f, 0f);
+		ship.dockB.position = new Vector3(20f, 1f, 0f);
+		ship.dir = 20.0; // one second from dock to dock
+		Host.Frames(1);
+		Xunit.Assert.True((ship.transform.position - ship.dockA.position).magnitude < 0.1f);
+		Host.Frames(4);
+		Xunit.Assert.True(ship.transform.position.y > 1f); // lifting off
+		Host.Frames(60);
+		Xunit.Assert.True(ship.dir < 0.0);
+		Host.Frames(1);
+		Xunit.Assert.True((ship.transform.position - ship.dockB.position).magnitude < 0.5f);
+		Object.DestroyImmediate(ship.gameObject);
+	}
+
+	[Fact]
+	public void UndoAfterAModificationRestoresTheValueAndRedoAppliesItAgain()
+	{
+		float radius = 1f;
+		EditorHistory history = new EditorHistory();
+		history.Init();
+		radius = 2f;
+		history.AddAction(new EditorAction(() => radius = 1f, () => radius = 2f, true));
+		history.Init(); // already initialized: the history stays
+		Xunit.Assert.True(history.Undo());
+		Xunit.Assert.Equal(1f, radius);
+		Xunit.Assert.True(history.Redo());
+		Xunit.Assert.Equal(2f, radius);
+		Xunit.Assert.False(history.Redo());
+
+		// an unimportant change after an undo (a selection) is rolled back by redo, which then redoes the undone action
+		history.Undo();
+		int selected = 7;
+		history.AddAction(new EditorAction(() => selected = 0, () => selected = 7, false));
+		Xunit.Assert.True(history.Redo());
+		Xunit.Assert.Equal(new object[] { 2f, 0, 1, 0 }, new object[] { radius, selected, history.undoCount, history.redoCount });
+		Xunit.Assert.True(history.isDirty);
+
+		history.Free();
+		history.Init();
+		Xunit.Assert.Equal(0, history.undoCount);
+	}
 }
