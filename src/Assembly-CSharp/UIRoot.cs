@@ -183,6 +183,11 @@ public class UIRoot : MonoBehaviour
 		Application.Quit();
 	}
 
+	public static Vector2 WorldToScreenPoint(Vector3 worldPoint)
+	{
+		return RectTransformUtility.WorldToScreenPoint(null, worldPoint);
+	}
+
 	public static bool ScreenPointIntoRect(Vector3 screenPoint, RectTransform rect, out Vector2 localPos)
 	{
 		return RectTransformUtility.ScreenPointToLocalPointInRectangle(rect, screenPoint, null, out localPos);
@@ -206,7 +211,7 @@ public class UIRoot : MonoBehaviour
 
 	public ManualBehaviour saveGameWindow;
 
-	public ManualBehaviour creditsScreen;
+	public UICredits creditsScreen;
 
 	public UIMessageBox messageBoxPrefab;
 
@@ -215,6 +220,10 @@ public class UIRoot : MonoBehaviour
 	public GameObject alwaysOnTopGroup;
 
 	public RectTransform itemTipTransform;
+
+	public RectTransform buttonTipTransform;
+
+	public RectTransform buttonTopTipTransform;
 
 	public bool backToMainMenu;
 }
