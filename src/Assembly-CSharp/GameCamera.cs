@@ -159,6 +159,14 @@ public class GameCamera : MonoBehaviour
 		}
 	}
 
+	public float generalYaw
+	{
+		get
+		{
+			return this.thirdPersonPoser.yaw;
+		}
+	}
+
 	public float generalPitch
 	{
 		get
