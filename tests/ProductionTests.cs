@@ -17,25 +17,43 @@ public class ProductionTests
 		return (p * r + east * x + Vector3.Cross(p, east) * z).normalized * r;
 	}
 
-	// Places the item's prebuild and finishes it as the player's build does; returns the entity.
-	static int Build(int itemId, Vector3 pos, int[] veins = null)
+	// Places the item's prebuild as the build action does: a recipe (labs: below zero for research) and the veins under it.
+	static int Place(int itemId, Vector3 pos, int recipeId = 0, int[] veins = null)
 	{
 		PrebuildData prebuild = default(PrebuildData);
 		prebuild.protoId = (short)itemId;
 		prebuild.modelIndex = (short)LDB.items.Select(itemId).ModelIndex;
 		prebuild.pos = pos;
 		prebuild.rot = Maths.SphericalRotation(pos, 0f);
+		prebuild.recipeId = recipeId;
 		if (veins != null)
 		{
 			prebuild.refCount = veins.Length;
 			prebuild.refArr = veins;
 		}
+		return Factory.AddPrebuildDataWithComponents(prebuild);
+	}
+
+	// Finishes the prebuild as the mecha's drones do; returns the entity.
+	static int Finish(int prebuildId)
+	{
 		int built = 0;
 		System.Action<int> onBuild = id => built = id;
 		Factory.onBuild += onBuild;
-		Factory.BuildFinally(GameMain.mainPlayer, Factory.AddPrebuildDataWithComponents(prebuild));
+		Factory.BuildFinally(GameMain.mainPlayer, prebuildId);
 		Factory.onBuild -= onBuild;
 		return built;
+	}
+
+	static int Build(int itemId, Vector3 pos, int recipeId = 0, int[] veins = null) => Finish(Place(itemId, pos, recipeId, veins));
+
+	// A thermal plant burning coal and a tesla tower covering pos.
+	static int PowerAt(Vector3 pos)
+	{
+		int plant = Build(2204, At(8f, 0f, pos));
+		for (int i = 0; i < 5; i++)
+			Factory.InsertInto(plant, 0, 1006);
+		return Build(2201, At(4f, 0f, pos));
 	}
 
 	static int Vein(EVeinType type)
@@ -47,6 +65,84 @@ public class ProductionTests
 	}
 
 	[Fact]
+	public void AnAssemblerMakesItsProductFromItsInputsWithPowerCountedByTheStatisticsAndStopsWithoutIt()
+	{
+		TestGame.NewGame();
+		Vector3 pos = At(0f, 0f);
+		int assembler = Build(2303, pos, 5);
+		int tower = PowerAt(pos);
+		Host.Frames(1);
+		for (int i = 0; i < 4; i++)
+			Assert.True(Factory.InsertInto(assembler, 0, 1101));
+		Host.Frames(40);
+		Assert.Equal(1u, Factory.entityAnimPool[assembler].state);
+		Assert.Equal(1f, Factory.entityAnimPool[assembler].power);
+		Host.Frames(400);
+		AssemblerComponent made = Factory.factorySystem.assemblerPool[Factory.entityPool[assembler].assemblerId];
+		Assert.Equal(new int[] { 4 }, made.produced);
+		Assert.Equal(0u, Factory.entityAnimPool[assembler].state);
+		Assert.Equal(6u, Factory.entitySignPool[assembler].signType);
+		FactoryProductionStat stat = GameMain.statistics.production.factoryStatPool[Factory.index];
+		ProductStat gears = stat.productPool[stat.productIndices[1201]];
+		ProductStat iron = stat.productPool[stat.productIndices[1101]];
+		Assert.Equal(4, gears.total[1]);
+		Assert.Equal(4, gears.total[6]);
+		Assert.Equal(4, iron.total[1 + 7]);
+		Assert.Equal(4L, stat.consumeTotal[1101]);
+		Assert.True(stat.powerPool[0].total[1] > 0L && stat.powerPool[1].total[1] > 0L);
+
+		var stream = new System.IO.MemoryStream();
+		GameMain.statistics.Export(new System.IO.BinaryWriter(stream));
+		stream.Position = 0;
+		GameStatData loaded = new GameStatData();
+		loaded.Init(GameMain.data);
+		loaded.Import(new System.IO.BinaryReader(stream));
+		FactoryProductionStat loadedStat = loaded.production.factoryStatPool[Factory.index];
+		Assert.Equal(4, loadedStat.productPool[loadedStat.productIndices[1201]].total[1]);
+		Assert.Equal(stat.powerPool[1].total[1], loadedStat.powerPool[1].total[1]);
+
+		Factory.RemoveEntityWithComponents(tower);
+		for (int i = 0; i < 4; i++)
+			Assert.True(Factory.InsertInto(assembler, 0, 1101));
+		Host.Frames(200);
+		Assert.Equal(new int[] { 4 }, Factory.factorySystem.assemblerPool[Factory.entityPool[assembler].assemblerId].produced);
+		Assert.Equal(1u, Factory.entitySignPool[assembler].signType);
+	}
+
+	[Fact]
+	public void StackedLabsResearchTheQueuedTechUntilItUnlocksItsRecipeAndTheQueueMovesOn()
+	{
+		TestGame.NewGame();
+		GameHistoryData history = GameMain.history;
+		Assert.True(history.EnqueueTech(1411));
+		Assert.True(history.EnqueueTech(1412));
+		TechState state = history.techStates[1411];
+		state.hashUploaded = state.hashNeeded - 4;
+		history.techStates[1411] = state;
+		Vector3 pos = At(0f, 0f);
+		int lower = Build(2901, pos, -1);
+		int upperPrebuild = Place(2901, pos * 1.02f);
+		Factory.WriteObjectConn(-upperPrebuild, 14, false, lower, 15);
+		int upper = Finish(upperPrebuild);
+		PowerAt(pos);
+		LabComponent[] labs = Factory.factorySystem.labPool;
+		int upperLab = Factory.entityPool[upper].labId;
+		Assert.True(labs[upperLab].researchMode);
+		Host.Frames(1);
+		for (int i = 0; i < 4; i++)
+			Assert.True(Factory.InsertInto(lower, 0, 6001));
+		Host.Frames(20);
+		Assert.Equal(3600, labs[upperLab].matrixServed[0]);
+		Host.Frames(200);
+		Assert.True(history.TechUnlocked(1411));
+		Assert.True(history.RecipeUnlocked(63));
+		Assert.Equal(1412, history.currentTech);
+		Assert.Equal(1412, labs[upperLab].techId);
+		Assert.True(labs[upperLab].matrixServed[0] > 0);
+		Assert.Equal(4L, GameMain.statistics.production.factoryStatPool[Factory.index].hashTotal - history.techStates[1412].hashUploaded);
+	}
+
+	[Fact]
 	public void AMinerMinesTheVeinUnderItUntilItIsGoneAndAPumpDrawsTheOceansWater()
 	{
 		TestGame.NewGame();
@@ -54,7 +150,7 @@ public class ProductionTests
 		Vector3 pos = Factory.veinPool[vein].pos;
 		Factory.veinPool[vein].amount = 3;
 		long planetAmount = GameMain.localPlanet.veinAmounts[(int)EVeinType.Iron];
-		int miner = Build(2301, pos, new int[] { vein });
+		int miner = Build(2301, pos, 0, new int[] { vein });
 		int pump = Build(2306, At(0f, 2f, pos));
 		Build(2203, At(3f, 0f, pos));
 		Build(2203, At(-3f, 0f, pos));
@@ -77,8 +173,8 @@ public class ProductionTests
 		PowerSystem power = Factory.powerSystem;
 		int vein = Vein(EVeinType.Copper);
 		Vector3 pos = Factory.veinPool[vein].pos;
-		int miner1 = Build(2301, pos, new int[] { vein });
-		int miner2 = Build(2301, At(0f, 2f, pos), new int[] { vein });
+		int miner1 = Build(2301, pos, 0, new int[] { vein });
+		int miner2 = Build(2301, At(0f, 2f, pos), 0, new int[] { vein });
 		int tower = Build(2201, At(5f, 0f, pos));
 		Build(2203, At(15f, 0f, pos));
 		Host.Frames(10);

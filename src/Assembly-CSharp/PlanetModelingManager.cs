@@ -31,6 +31,11 @@ public static class PlanetModelingManager
 			planet.physics = new PlanetPhysics(planet);
 			planet.physics.Init();
 		}
+		if (planet.audio == null)
+		{
+			planet.audio = new PlanetAudio(planet);
+			planet.audio.Init();
+		}
 		if (planet.factory == null)
 		{
 			PlanetFactory planetFactory = new PlanetFactory();
