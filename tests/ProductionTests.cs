@@ -167,7 +167,7 @@ public class ProductionTests
 	}
 
 	[Fact]
-	public void ANetworkShortOfGenerationServesPartlyAndAChargedAccumulatorCoversTheGap()
+	public void ANetworkShortOfGenerationServesPartlyAChargedAccumulatorCoversTheGapAndARemovedNodeSplitsIt()
 	{
 		TestGame.NewGame();
 		PowerSystem power = Factory.powerSystem;
@@ -176,11 +176,12 @@ public class ProductionTests
 		int miner1 = Build(2301, pos, 0, new int[] { vein });
 		int miner2 = Build(2301, At(0f, 2f, pos), 0, new int[] { vein });
 		int tower = Build(2201, At(5f, 0f, pos));
-		Build(2203, At(15f, 0f, pos));
+		int link = Build(2201, At(15f, 0f, pos));
+		int wind = Build(2203, At(25f, 0f, pos));
 		Host.Frames(10);
 		int network = power.consumerPool[Factory.entityPool[miner1].powerConId].networkId;
 		Assert.Equal(network, power.consumerPool[Factory.entityPool[miner2].powerConId].networkId);
-		Assert.Equal(network, power.nodePool[Factory.entityPool[tower].powerNodeId].networkId);
+		Assert.Equal(network, power.nodePool[Factory.entityPool[wind].powerNodeId].networkId);
 		Assert.InRange(power.networkServes[network], 0.1f, 0.99f);
 		Assert.True(power.netPool[network].energyServed < power.netPool[network].energyRequired);
 
@@ -190,9 +191,15 @@ public class ProductionTests
 		Assert.Equal(power.netPool[network].energyRequired, power.netPool[network].energyServed);
 		Assert.True(power.accPool[Factory.entityPool[accumulator].powerAccId].curEnergy < 180000000L);
 
+		Factory.RemoveEntityWithComponents(link);
+		Host.Frames(2);
+		int split = power.consumerPool[Factory.entityPool[miner1].powerConId].networkId;
+		Assert.NotEqual(split, power.nodePool[Factory.entityPool[wind].powerNodeId].networkId);
+		Assert.Equal(split, power.nodePool[Factory.entityPool[tower].powerNodeId].networkId);
+		Assert.Equal(0L, power.netPool[split].energyCapacity);
+		Assert.Equal(1f, power.networkServes[split]);
 		Factory.RemoveEntityWithComponents(tower);
 		Host.Frames(2);
-		Assert.NotEqual(network, power.consumerPool[Factory.entityPool[miner1].powerConId].networkId);
 		Assert.Equal(1u, Factory.entitySignPool[miner1].signType);
 	}
 
