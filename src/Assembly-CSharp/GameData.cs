@@ -10,6 +10,8 @@ public class GameData
 		this.galaxy = UniverseGen.CreateGalaxy(this.gameDesc);
 		this.dysonSpheres = new DysonSphere[this.galaxy.starCount];
 		this.AssignFactoryIndices();
+		this.galacticTransport = new GalacticTransport();
+		this.galacticTransport.Init(this);
 		this.history = new GameHistoryData();
 		this.history.Init(this);
 		this.history.SetForNewGame();
@@ -52,6 +54,85 @@ public class GameData
 		}
 		this.guideRunning = false;
 		this.guideComplete = true;
+		this.InitLandingPlace();
+	}
+
+	public void InitLandingPlace()
+	{
+		if (this.localPlanet == null || this.mainPlayer == null)
+		{
+			return;
+		}
+		Vector3 vector = this.localPlanet.DefaultLandingPos(0.0);
+		this.mainPlayer.movementState = EMovementState.Walk;
+		this.mainPlayer.uVelocity = VectorLF3.zero;
+		this.mainPlayer.uPosition = this.localPlanet.uPosition + Maths.QRotateLF(this.localPlanet.runtimeRotation, vector);
+		this.mainPlayer.uRotation = this.localPlanet.runtimeRotation * Quaternion.LookRotation(Vector3.Cross(vector, Vector3.up).normalized, vector.normalized);
+		this.ArrivePlanet(this.localPlanet);
+	}
+
+	public void ArrivePlanet(PlanetData planet)
+	{
+		this.localPlanet = planet;
+		if (this.mainPlayer != null)
+		{
+			this.mainPlayer.planetId = planet.id;
+		}
+		this.DetermineRelative();
+	}
+
+	public void LeavePlanet()
+	{
+		this.localPlanet = null;
+		if (this.mainPlayer != null)
+		{
+			this.mainPlayer.planetId = 0;
+		}
+		this.DetermineRelative();
+	}
+
+	// in space flight the planet (or star) that the player comes near becomes the local one, and stops being it when left behind
+	private void DetermineLocalPlanet()
+	{
+		if (this.mainPlayer == null || !this.mainPlayer.sailing)
+		{
+			return;
+		}
+		VectorLF3 uPosition = this.mainPlayer.uPosition;
+		if (this.localPlanet != null)
+		{
+			if ((uPosition - this.localPlanet.uPosition).magnitude > (double)this.localPlanet.realRadius + 800.0)
+			{
+				this.LeavePlanet();
+			}
+			return;
+		}
+		if (this.mainPlayer.warping)
+		{
+			return;
+		}
+		for (int i = 0; i < this.galaxy.starCount; i++)
+		{
+			StarData star = this.galaxy.stars[i];
+			if (star != this.localStar && (uPosition - star.uPosition).magnitude < 2400000.0)
+			{
+				this.localStar = star;
+				star.Load();
+			}
+		}
+		if (this.localStar == null)
+		{
+			return;
+		}
+		for (int j = 0; j < this.localStar.planetCount; j++)
+		{
+			PlanetData planet = this.localStar.planets[j];
+			if (planet.loaded && (uPosition - planet.uPosition).magnitude < (double)planet.realRadius + 600.0)
+			{
+				this.ArrivePlanet(planet);
+				return;
+			}
+		}
 	}
 
 	public DysonSphere CreateDysonSphere(int starIndex)
@@ -92,18 +173,18 @@ public class GameData
 			this.guideMission.GameTick(time);
 		}
 		this.CollectFactories();
-		for (int i = 0; i < this.factoryCount; i++)
-		{
-			if (this.factories[i] != null)
-			{
-				this.factories[i].BeforeGameTick(time);
-			}
-		}
 		for (int j = 0; j < this.dysonSpheres.Length; j++)
 		{
 			if (this.dysonSpheres[j] != null)
 			{
 				this.dysonSpheres[j].BeforeGameTick(time);
+			}
+		}
+		for (int i = 0; i < this.factoryCount; i++)
+		{
+			if (this.factories[i] != null)
+			{
+				this.factories[i].BeforeGameTick(time);
 			}
 		}
 		for (int k = 0; k < this.factoryCount; k++)
@@ -120,14 +201,33 @@ public class GameData
 				this.dysonSpheres[l].GameTick(time);
 			}
 		}
+		PlanetData planet = (this.localPlanet != null && this.localPlanet.factoryLoaded) ? this.localPlanet : null;
+		if (planet != null)
+		{
+			planet.physics.GameTick();
+		}
 		if (this.mainPlayer != null)
 		{
 			this.mainPlayer.GameTick(time);
 		}
+		if (planet != null)
+		{
+			planet.physics.Update();
+		}
 		this.warningSystem.GameTick(time);
+		this.DetermineLocalPlanet();
 		this.statistics.GameTick(time);
 		this.statistics.AfterTick();
 		this.DetermineRelative();
+	}
+
+	public void OnDraw()
+	{
+		DysonSphere dysonSphere = (this.localStar != null) ? this.dysonSpheres[this.localStar.index] : null;
+		if (dysonSphere != null && DysonSphere.renderPlace == ERenderPlace.Universe)
+		{
+			dysonSphere.DrawModel();
+		}
 	}
 
 	public void Export(BinaryWriter w)
@@ -182,6 +282,8 @@ public class GameData
 		GameMain.gameTick = r.ReadInt64();
 		this.galaxy = UniverseGen.CreateGalaxy(this.gameDesc);
 		this.AssignFactoryIndices();
+		this.galacticTransport = new GalacticTransport();
+		this.galacticTransport.Init(this);
 		this.history = new GameHistoryData();
 		this.history.Init(this);
 		this.history.Import(r);
@@ -306,6 +408,8 @@ public class GameData
 	public bool guideComplete;
 
 	public CustomMission guideMission;
+
+	public GalacticTransport galacticTransport;
 
 	public bool disableController;
 
