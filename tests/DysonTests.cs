@@ -16,6 +16,29 @@ public class DysonTests : System.IDisposable
 		Host.Frames(5);
 	}
 
+	// a building placed on the local planet at dir (in the planet's frame) as the build tool finishes it
+	static int Build(int protoId, Vector3 dir)
+	{
+		PlanetFactory factory = GameMain.localPlanet.factory;
+		Vector3 pos = dir.normalized * factory.planet.realRadius;
+		Quaternion rot = Maths.SphericalRotation(pos, 0f);
+		PrebuildData prebuild = new PrebuildData { protoId = (short)protoId, modelIndex = (short)LDB.items.Select(protoId).ModelIndex, pos = pos, rot = rot, pos2 = pos, rot2 = rot };
+		factory.BuildFinally(GameMain.mainPlayer, factory.AddPrebuildDataWithComponents(prebuild));
+		return factory.entityCursor - 1;
+	}
+
+	// a tesla tower beside dir, and wind turbines beside it when windCount > 0
+	static void Power(Vector3 dir, int windCount)
+	{
+		Vector3 side = Vector3.Cross(dir, Vector3.right).normalized;
+		Vector3 along = Vector3.Cross(dir.normalized, side);
+		Build(2201, dir.normalized + side * 0.02f);
+		for (int i = 0; i < windCount; i++)
+		{
+			Build(2203, dir.normalized + side * 0.03f + along * (i * 0.03f));
+		}
+	}
+
 	static DysonSail[] Sails(DysonSwarm swarm)
 	{
 		DysonSail[] sails = new DysonSail[swarm.sailCursor];
@@ -126,5 +149,83 @@ public class DysonTests : System.IDisposable
 		loaded.Init(GameMain.data, GameMain.localStar);
 		loaded.Import(new BinaryReader(new MemoryStream(old)));
 		Assert.Equal(DysonSphere.kMaxLayerCount, loaded.nrdPool[loaded.FindNode(DysonSphere.kMaxLayerCount, 1).rid].layerId);
+	}
+
+	[Fact]
+	public void AnEjectorWithSailsFiresThemOntoItsOrbitWhereTheyLiveTheirLife()
+	{
+		TestGame.NewGame();
+		PlanetData planet = GameMain.localPlanet;
+		DysonSwarm swarm = GameMain.data.CreateDysonSphere(planet.star.index).swarm;
+		VectorLF3 star = planet.star.uPosition;
+		VectorLF3 target = star + VectorLF3.Cross((VectorLF3)swarm.orbits[1].up, star - planet.uPosition).normalized * swarm.orbits[1].radius;
+		Vector3 dir = Maths.QInvRotate(planet.runtimeRotation, (Vector3)(target - planet.uPosition).normalized);
+		int entity = Build(2311, dir);
+		Power(dir, 6);
+		FactorySystem factorySystem = planet.factory.factorySystem;
+		int id = planet.factory.entityPool[entity].ejectorId;
+		Host.Frames(1);
+		for (int i = 0; i < 3; i++)
+		{
+			Assert.True(planet.factory.InsertInto(entity, 0, 1501));
+		}
+		factorySystem.ejectorPool[id].SetOrbit(1);
+		Host.Frames(60);
+		Assert.Equal(EjectorComponent.ETargetState.OK, factorySystem.ejectorPool[id].targetState);
+		Host.Frames(1200);
+		Assert.Equal(0, factorySystem.ejectorPool[id].bulletCount);
+		Assert.Equal(3, swarm.SailCountOnOrbit(1));
+		foreach (DysonSail sail in Sails(swarm))
+		{
+			Assert.InRange(new Vector3(sail.px, sail.py, sail.pz).magnitude, swarm.orbits[1].radius - 1000f, swarm.orbits[1].radius + 1000f);
+		}
+		Host.Frames((int)(GameMain.history.solarSailLife * 60f));
+		Assert.Equal(0, swarm.sailCount);
+	}
+
+	[Fact]
+	public void ASilosRocketFliesToAPlannedNodeAndBuildsIt()
+	{
+		TestGame.NewGame();
+		PlanetData planet = GameMain.localPlanet;
+		DysonSphere sphere = GameMain.data.CreateDysonSphere(planet.star.index);
+		DysonSphereLayer layer = sphere.layersSorted[0];
+		DysonNode node = layer.nodePool[layer.NewDysonNode(0, (Vector3)(planet.uPosition - planet.star.uPosition).normalized * layer.orbitRadius)];
+		Vector3 dir = new Vector3(0.3f, 1f, 0.2f).normalized;
+		int entity = Build(2312, dir);
+		Power(dir, 10);
+		Host.Frames(1);
+		Assert.True(planet.factory.InsertInto(entity, 0, 1503));
+		bool drawn = false;
+		for (int i = 0; i < 6000 && node.sp == 0; i++)
+		{
+			Host.Frames(1);
+			drawn |= sphere.rocketRenderer.count == 1;
+		}
+		Assert.Equal(1, node.sp);
+		Assert.True(drawn);
+		Assert.Equal(0, planet.factory.factorySystem.siloPool[planet.factory.entityPool[entity].siloId].bulletCount);
+		Assert.Equal(node.spMax - 1, node.spReqOrder);
+		Assert.Equal(0, sphere.rocketRenderer.count);
+	}
+
+	[Fact]
+	public void ARayReceiverFacingTheStarTakesPowerFromTheSwarm()
+	{
+		TestGame.NewGame();
+		PlanetData planet = GameMain.localPlanet;
+		DysonSphere sphere = GameMain.data.CreateDysonSphere(planet.star.index);
+		AddSails(sphere, 700, sphere.swarm.orbits[1].radius, GameMain.gameTick + 100000);
+		Vector3 dir = planet.runtimeLocalSunDirection.normalized;
+		int receiver = Build(2208, dir);
+		int consumer = Build(2311, dir + Vector3.Cross(dir, Vector3.right).normalized * 0.04f);
+		Power(dir, 0);
+		Host.Frames(120);
+		PowerSystem power = planet.factory.powerSystem;
+		Assert.True(sphere.energyReqCurrentTick > 0L);
+		Assert.True(sphere.energyRespCoef > 0f);
+		Assert.True(power.genPool[planet.factory.entityPool[receiver].powerGenId].capacityCurrentTick > 0L);
+		int net = power.consumerPool[planet.factory.entityPool[consumer].powerConId].networkId;
+		Assert.True(net > 0 && power.networkServes[net] > 0f);
 	}
 }

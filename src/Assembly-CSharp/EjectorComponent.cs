@@ -40,6 +40,20 @@ public struct EjectorComponent
 
 	public int[] needs;
 
+	public EjectorComponent.ETargetState targetState;
+
+	public double targetDist;
+
+	public VectorLF3 targetPos;
+
+	public enum ETargetState
+	{
+		None,
+		OK,
+		Blocked,
+		AngleLimit
+	}
+
 	public void SetOrbit(int _orbitId)
 	{
 		this.orbitId = _orbitId;
@@ -57,11 +71,41 @@ public struct EjectorComponent
 			this.needs = new int[6];
 		}
 		this.needs[0] = (this.bulletCount < 20) ? this.bulletId : 0;
-		if (this.direction == 0 && this.bulletCount > 0 && this.orbitId > 0 && swarm != null && astroPoses != null && swarm.OrbitExist(this.orbitId))
+		if (swarm == null || astroPoses == null || !swarm.OrbitEnabled(this.orbitId))
+		{
+			this.targetState = EjectorComponent.ETargetState.None;
+		}
+		else
+		{
+			AstroPose planetPose = astroPoses[this.planetId];
+			VectorLF3 starPos = astroPoses[this.planetId / 100 * 100].uPos;
+			SailOrbit orbit = swarm.orbits[this.orbitId];
+			VectorLF3 muzzle = planetPose.uPos + Maths.QRotateLF(planetPose.uRot, (VectorLF3)(this.localPosN * (this.localAlt + this.muzzleY)));
+			this.targetPos = starPos + VectorLF3.Cross((VectorLF3)orbit.up, starPos - muzzle).normalized * (double)orbit.radius;
+			VectorLF3 toTarget = this.targetPos - muzzle;
+			this.targetDist = toTarget.magnitude;
+			this.localDir = Maths.QInvRotate(planetPose.uRot, (Vector3)(toTarget / this.targetDist));
+			this.targetState = (Vector3.Dot(this.localDir, this.localPosN) < 0.08715574f) ? EjectorComponent.ETargetState.AngleLimit : EjectorComponent.ETargetState.OK;
+			for (int i = this.planetId / 100 * 100 + 1; i < this.planetId / 100 * 100 + DysonSphere.kMaxLayerCount && this.targetState == EjectorComponent.ETargetState.OK; i++)
+			{
+				VectorLF3 toBody = astroPoses[i].uPos - muzzle;
+				double along = (toBody.x * toTarget.x + toBody.y * toTarget.y + toBody.z * toTarget.z) / this.targetDist;
+				if (i != this.planetId && astroPoses[i].uRadius > 1f && along > 0.0 && along < this.targetDist && (toBody - toTarget * (along / this.targetDist)).magnitude < (double)astroPoses[i].uRadius)
+				{
+					this.targetState = EjectorComponent.ETargetState.Blocked;
+				}
+			}
+		}
+		if (this.direction == 0 && this.bulletCount > 0 && this.targetState == EjectorComponent.ETargetState.OK)
 		{
 			this.direction = 1;
 		}
-		if (power < 0.1f || this.direction == 0)
+		else if (this.direction == 1 && this.targetState != EjectorComponent.ETargetState.OK)
+		{
+			this.direction = 0;
+			this.time = 0;
+		}
+		if (this.direction == 0)
 		{
 			animPool[this.entityId].time = 0f;
 			return 0U;
@@ -69,17 +113,16 @@ public struct EjectorComponent
 		this.time += (int)(power * 10000f);
 		if (this.direction == 1 && this.time >= this.chargeSpend)
 		{
-			if (this.bulletCount > 0 && swarm != null && this.orbitId > 0)
-			{
-				SailBullet bullet = default(SailBullet);
-				bullet.uBegin = astroPoses[this.planetId].uPos;
-				bullet.uEnd = astroPoses[this.planetId / 100 * 100].uPos;
-				bullet.maxt = 5f;
-				bullet.t = 0f;
-				swarm.AddBullet(bullet, this.orbitId);
-				this.bulletCount--;
-				consumeRegister[this.bulletId]++;
-			}
+			SailBullet bullet = default(SailBullet);
+			bullet.maxt = (float)(this.targetDist / 5000.0);
+			bullet.lBegin = this.localPosN * (this.localAlt + this.muzzleY);
+			bullet.uBegin = astroPoses[this.planetId].uPos + Maths.QRotateLF(astroPoses[this.planetId].uRot, (VectorLF3)bullet.lBegin);
+			bullet.uEnd = this.targetPos;
+			VectorLF3 starPos = astroPoses[this.planetId / 100 * 100].uPos;
+			bullet.uEndVel = (Vector3)(VectorLF3.Cross(this.targetPos - starPos, (VectorLF3)swarm.orbits[this.orbitId].up).normalized * Math.Sqrt((double)(swarm.dysonSphere.gravity / swarm.orbits[this.orbitId].radius)));
+			swarm.AddBullet(bullet, this.orbitId);
+			this.bulletCount--;
+			consumeRegister[this.bulletId]++;
 			this.direction = -1;
 			this.time = 0;
 		}

@@ -60,7 +60,14 @@ public struct SiloComponent
 			{
 				DysonNode node = sphere.autoNodes[this.autoIndex % sphere.autoNodeCount];
 				this.autoIndex++;
-				if (node != null && sphere.AddDysonRocket(default(DysonRocket), node) > 0)
+				AstroPose pose = sphere.starData.galaxy.astroPoses[this.planetId];
+				DysonRocket rocket = default(DysonRocket);
+				rocket.planetId = this.planetId;
+				rocket.launch = this.localPos.normalized;
+				rocket.uPos = pose.uPos + Maths.QRotateLF(pose.uRot, (VectorLF3)(this.localPos + rocket.launch * 6f));
+				rocket.uVel = Maths.QRotate(pose.uRot, rocket.launch);
+				rocket.uRot = pose.uRot * Quaternion.LookRotation(rocket.launch);
+				if (node != null && sphere.AddDysonRocket(rocket, node) > 0)
 				{
 					this.bulletCount--;
 					consumeRegister[this.bulletId]++;
