@@ -20,6 +20,7 @@ public class PlayerAction_Navigate : PlayerAction
 
     public override void GameTick(long timei)
     {
+        this.navigation.GameTick(timei);
     }
 
     public Mecha mecha;

@@ -331,7 +331,7 @@ public class PlayerNavigation
     {
         int startPlanet = player.planetId;
         int endPlanet = naviAstroId;
-        
+        arriveFactor = (float)absoluteDistToTarget;
         if (startPlanet == endPlanet)
         {
             if (endPlanet == 0)
@@ -468,19 +468,15 @@ public class PlayerNavigation
         if (stage == ENaviStage.Departure) stage = ENaviStage.OriginOrbit;
         else if (stage == ENaviStage.Approaching) stage = ENaviStage.DestOrbit;
 
-        // departure stage:
-        if (stage == ENaviStage.OriginOrbit)
+        // departure, acceleration and space stages: head for the target as the sail input does
+        if (stage == ENaviStage.OriginOrbit || stage == ENaviStage.AccOrbit || stage == ENaviStage.Space)
         {
-            // nothing to do
-        }// acceleration stage:
-        else if (stage == ENaviStage.AccOrbit)
-        {
-            // nothing to do
-        }
-        // space stage:
-        else if (stage == ENaviStage.Space)
-        {
-            // nothing to do
+            VectorLF3 toTarget = upos - cpos;
+            VectorLF3 velWanted = toTarget.normalized * Math.Min(maxSailSpeed, toTarget.magnitude * 0.2 + 50);
+            VectorLF3 dvel = (VectorLF3)Vector3.Slerp((Vector3)vpos, (Vector3)velWanted, 0.02f) - vpos;
+            player.controller.actionSail.UseSailEnergy(ref dvel, 0.6);
+            player.uVelocity += dvel;
+            player.controller.actionSail.input_aff_1 = 1.0;
         }
         // approaching stage:
         else if (stage == ENaviStage.DestOrbit)

@@ -62,4 +62,41 @@ public class PlayerTests
 		Xunit.Assert.Equal(EMovementState.Fly, player.movementState);
 		Xunit.Assert.True(Altitude(player) > 10f);
 	}
+
+	[Fact]
+	public void FuelInTheReactorRaisesCoreEnergyFasterThanTheCoreAloneUpToItsCap()
+	{
+		TestGame.NewGame();
+		Mecha mecha = GameMain.mainPlayer.mecha;
+		mecha.coreEnergy = mecha.coreEnergyCap - 2.5e6;
+		Host.Frames(60);
+		double coreOnly = mecha.coreEnergy - (mecha.coreEnergyCap - 2.5e6);
+		mecha.reactorStorage.AddItem(1006, 10, false);
+		double before = mecha.coreEnergy;
+		Host.Frames(60);
+		Xunit.Assert.InRange(coreOnly, 0.99 * mecha.corePowerGen, 1.01 * mecha.corePowerGen);
+		Xunit.Assert.InRange(mecha.coreEnergy - before, 0.99 * (mecha.corePowerGen + mecha.reactorPowerGen), 1.01 * (mecha.corePowerGen + mecha.reactorPowerGen));
+		Xunit.Assert.Equal(1006, mecha.reactorItemId);
+		Xunit.Assert.Equal(9, mecha.reactorStorage.grids.Sum(g => g.count));
+		Host.Frames(60);
+		Xunit.Assert.Equal(mecha.coreEnergyCap, mecha.coreEnergy);
+	}
+
+	[Fact]
+	public void NavigationToAnotherPlanetFliesUpSailsAndLeavesTheBirthPlanet()
+	{
+		TestGame.NewGame();
+		Player player = GameMain.mainPlayer;
+		PlanetData birth = player.planetData;
+		player.mecha.thrusterLevel = 2;
+		PlanetData target = GameMain.localStar.planets.First(p => p != birth);
+		double distance = (target.uPosition - player.uPosition).magnitude;
+		player.navigation.Navigate(target.id, Vector3.up * target.realRadius);
+		Host.Frames(600);
+		Xunit.Assert.True(player.sailing);
+		Xunit.Assert.Null(player.planetData);
+		Xunit.Assert.Null(GameMain.localPlanet);
+		Xunit.Assert.True(player.navigation.navigating);
+		Xunit.Assert.True(player.navigation.absoluteDistToTarget < distance - 1000.0);
+	}
 }

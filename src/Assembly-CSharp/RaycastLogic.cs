@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 public class RaycastLogic
@@ -29,6 +30,144 @@ public class RaycastLogic
 	{
 		this.planet = _planet;
 		this.castAll = new RaycastData[64];
+	}
+
+	// the mouse ray through the main camera, cast against the planet's colliders and its ground; nearest first in castAll
+	public void GameTick()
+	{
+		this.castEntity = default(EntityData);
+		this.castPrebuild = default(PrebuildData);
+		this.castVein = default(VeinData);
+		this.castVege = default(VegeData);
+		this.castCollider = default(ColliderData);
+		this.castHit = default(RCHCPU);
+		this.castObjectPos = Vector3.zero;
+		this.castObjectSize = Vector3.zero;
+		this.castAllCount = 0;
+		PlanetFactory factory = this.planet.factory;
+		if (GameCamera.main == null || factory == null || this.planet != GameMain.localPlanet || !VFInput.inScreen)
+		{
+			return;
+		}
+		Ray ray = GameCamera.main.ScreenPointToRay(Input.mousePosition);
+		float ground = 800f;
+		float b = Vector3.Dot(ray.origin, ray.direction);
+		float c = ray.origin.sqrMagnitude - this.planet.realRadius * this.planet.realRadius;
+		if (b * b - c >= 0f && -b - Mathf.Sqrt(b * b - c) >= 0f && -b - Mathf.Sqrt(b * b - c) < ground)
+		{
+			ground = -b - Mathf.Sqrt(b * b - c);
+			this.castHit.dist = ground;
+			this.castHit.point = ray.GetPoint(ground);
+			this.castHit.normal = this.castHit.point.normalized;
+		}
+		ColliderContainer[] colChunks = this.planet.physics.colChunks;
+		for (int i = 0; i < colChunks.Length; i++)
+		{
+			ColliderData[] colliderPool = colChunks[i].colliderPool;
+			for (int j = 1; j < colChunks[i].cursor; j++)
+			{
+				float dist;
+				Vector3 normal;
+				if (colliderPool[j].idType != 0 && this.castAllCount < this.castAll.Length && RaycastLogic.Cast(ray, ref colliderPool[j], out dist, out normal) && dist < ground)
+				{
+					this.castAll[this.castAllCount].objType = colliderPool[j].objType;
+					this.castAll[this.castAllCount].objId = colliderPool[j].objId;
+					this.castAll[this.castAllCount].rch.dist = dist;
+					this.castAll[this.castAllCount].rch.point = ray.GetPoint(dist);
+					this.castAll[this.castAllCount].rch.normal = normal;
+					this.castAllCount++;
+					if (this.castCollider.idType == 0 || dist < this.castHit.dist)
+					{
+						this.castCollider = colliderPool[j];
+						this.castHit = this.castAll[this.castAllCount - 1].rch;
+					}
+				}
+			}
+		}
+		Array.Sort<RaycastData>(this.castAll, 0, this.castAllCount, Comparer<RaycastData>.Create((RaycastData x, RaycastData y) => x.rch.dist.CompareTo(y.rch.dist)));
+		if (this.castAllCount == 0)
+		{
+			return;
+		}
+		RaycastData first = this.castAll[0];
+		this.castObjectSize = (this.castCollider.shape == EColliderShape.Box) ? (this.castCollider.ext * 2f) : (Vector3.one * (this.castCollider.radius * 2f));
+		switch (first.objType)
+		{
+		case EObjectType.Entity:
+			this.castEntity = factory.entityPool[first.objId];
+			this.castObjectPos = this.castEntity.pos;
+			break;
+		case EObjectType.Prebuild:
+			this.castPrebuild = factory.prebuildPool[first.objId];
+			this.castObjectPos = this.castPrebuild.pos;
+			break;
+		case EObjectType.Vein:
+			this.castVein = factory.veinPool[first.objId];
+			this.castObjectPos = this.castVein.pos;
+			break;
+		case EObjectType.Vegetable:
+			this.castVege = factory.vegePool[first.objId];
+			this.castObjectPos = this.castVege.pos;
+			break;
+		}
+	}
+
+	// a box is cast in its own frame; a sphere or a capsule as the sphere around it
+	private static bool Cast(Ray ray, ref ColliderData collider, out float dist, out Vector3 normal)
+	{
+		dist = 0f;
+		normal = Vector3.zero;
+		if (collider.shape == EColliderShape.Box)
+		{
+			Quaternion inv = Quaternion.Inverse(collider.q);
+			Vector3 o = inv * (ray.origin - collider.pos);
+			Vector3 d = inv * ray.direction;
+			float near = 0f;
+			float far = 800f;
+			int axis = -1;
+			for (int i = 0; i < 3; i++)
+			{
+				if (Mathf.Abs(d[i]) < 1E-09f)
+				{
+					if (Mathf.Abs(o[i]) > collider.ext[i])
+					{
+						return false;
+					}
+					continue;
+				}
+				float t1 = (-collider.ext[i] - o[i]) / d[i];
+				float t2 = (collider.ext[i] - o[i]) / d[i];
+				if (Mathf.Min(t1, t2) > near)
+				{
+					near = Mathf.Min(t1, t2);
+					axis = i;
+				}
+				far = Mathf.Min(far, Mathf.Max(t1, t2));
+				if (near > far)
+				{
+					return false;
+				}
+			}
+			Vector3 n = Vector3.zero;
+			if (axis >= 0)
+			{
+				n[axis] = -Mathf.Sign(d[axis]);
+			}
+			dist = near;
+			normal = collider.q * n;
+			return true;
+		}
+		float r = collider.radius + ((collider.shape == EColliderShape.Capsule) ? collider.ext.magnitude : 0f);
+		Vector3 oc = ray.origin - collider.pos;
+		float b = Vector3.Dot(oc, ray.direction);
+		float disc = b * b - (oc.sqrMagnitude - r * r);
+		if (disc < 0f || -b + Mathf.Sqrt(disc) < 0f)
+		{
+			return false;
+		}
+		dist = Mathf.Max(0f, -b - Mathf.Sqrt(disc));
+		normal = (ray.GetPoint(dist) - collider.pos).normalized;
+		return true;
 	}
 
 	public void Free()

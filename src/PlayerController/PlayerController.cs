@@ -107,6 +107,10 @@ public class PlayerController : MonoBehaviour
 	{
 		this.UpdateEnvironment();
 		this.SetCommandStateHeader();
+		if (this.cmd.raycast != null)
+		{
+			this.cmd.raycast.GameTick();
+		}
 		this.UpdateCommandState();
 		this.GetInput();
 		this.HandleBaseInput();
