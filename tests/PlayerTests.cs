@@ -47,6 +47,7 @@ public class PlayerTests
 		Vector3 start = player.position;
 		Input.SetKey(KeyCode.W, true);
 		Host.Frames(60);
+		Xunit.Assert.True(player.animator.runSlow.weight + player.animator.runFast.weight > 0.9f);
 		Input.SetKey(KeyCode.W, false);
 		Vector3 moved = player.position - start;
 		Xunit.Assert.InRange(moved.magnitude, 3f, 7f);
@@ -61,6 +62,7 @@ public class PlayerTests
 		Host.Frames(120);
 		Xunit.Assert.Equal(EMovementState.Fly, player.movementState);
 		Xunit.Assert.True(Altitude(player) > 10f);
+		Xunit.Assert.True(player.animator.fly.weight > 0.9f);
 	}
 
 	[Fact]
