@@ -10,12 +10,15 @@ public class GameData
 		this.galaxy = UniverseGen.CreateGalaxy(this.gameDesc);
 		this.dysonSpheres = new DysonSphere[this.galaxy.starCount];
 		this.AssignFactoryIndices();
+		this.galacticTransport = new GalacticTransport();
+		this.galacticTransport.Init(this);
 		this.history = new GameHistoryData();
 		this.history.Init(this);
 		this.history.SetForNewGame();
 		this.statistics = new GameStatData();
 		this.statistics.Init(this);
 		this.statistics.SetForNewGame();
+		this.warningSystem = new WarningSystem(this);
 		this.localStar = this.galaxy.StarById(this.galaxy.birthStarId);
 		this.localPlanet = this.galaxy.PlanetById(this.galaxy.birthPlanetId);
 		this.mainPlayer = Player.Create(this, this.gameDesc.playerProto);
@@ -170,18 +173,18 @@ public class GameData
 			this.guideMission.GameTick(time);
 		}
 		this.CollectFactories();
-		for (int i = 0; i < this.factoryCount; i++)
-		{
-			if (this.factories[i] != null)
-			{
-				this.factories[i].BeforeGameTick(time);
-			}
-		}
 		for (int j = 0; j < this.dysonSpheres.Length; j++)
 		{
 			if (this.dysonSpheres[j] != null)
 			{
 				this.dysonSpheres[j].BeforeGameTick(time);
+			}
+		}
+		for (int i = 0; i < this.factoryCount; i++)
+		{
+			if (this.factories[i] != null)
+			{
+				this.factories[i].BeforeGameTick(time);
 			}
 		}
 		for (int k = 0; k < this.factoryCount; k++)
@@ -198,14 +201,33 @@ public class GameData
 				this.dysonSpheres[l].GameTick(time);
 			}
 		}
+		PlanetData planet = (this.localPlanet != null && this.localPlanet.factoryLoaded) ? this.localPlanet : null;
+		if (planet != null)
+		{
+			planet.physics.GameTick();
+		}
 		if (this.mainPlayer != null)
 		{
 			this.mainPlayer.GameTick(time);
 		}
+		if (planet != null)
+		{
+			planet.physics.Update();
+		}
+		this.warningSystem.GameTick(time);
 		this.DetermineLocalPlanet();
 		this.statistics.GameTick(time);
 		this.statistics.AfterTick();
 		this.DetermineRelative();
+	}
+
+	public void OnDraw()
+	{
+		DysonSphere dysonSphere = (this.localStar != null) ? this.dysonSpheres[this.localStar.index] : null;
+		if (dysonSphere != null && DysonSphere.renderPlace == ERenderPlace.Universe)
+		{
+			dysonSphere.DrawModel();
+		}
 	}
 
 	public void Export(BinaryWriter w)
@@ -260,12 +282,15 @@ public class GameData
 		GameMain.gameTick = r.ReadInt64();
 		this.galaxy = UniverseGen.CreateGalaxy(this.gameDesc);
 		this.AssignFactoryIndices();
+		this.galacticTransport = new GalacticTransport();
+		this.galacticTransport.Init(this);
 		this.history = new GameHistoryData();
 		this.history.Init(this);
 		this.history.Import(r);
 		this.statistics = new GameStatData();
 		this.statistics.Init(this);
 		this.statistics.Import(r);
+		this.warningSystem = new WarningSystem(this);
 		this.guideComplete = r.ReadBoolean();
 		this.guideRunning = false;
 		this.localStar = this.galaxy.StarById(r.ReadInt32());
@@ -343,6 +368,11 @@ public class GameData
 		{
 			this.statistics.Free();
 		}
+		if (this.warningSystem != null)
+		{
+			this.warningSystem.Free();
+			this.warningSystem = null;
+		}
 		this.localStar = null;
 		this.localPlanet = null;
 	}
@@ -354,6 +384,8 @@ public class GameData
 	public GameHistoryData history;
 
 	public GameStatData statistics;
+
+	public WarningSystem warningSystem;
 
 	public DysonSphere[] dysonSpheres;
 
@@ -376,6 +408,8 @@ public class GameData
 	public bool guideComplete;
 
 	public CustomMission guideMission;
+
+	public GalacticTransport galacticTransport;
 
 	public bool disableController;
 
