@@ -151,6 +151,14 @@ public class GameCamera : MonoBehaviour
 
 	public static int captureHeight = 225;
 
+	public float generalYaw
+	{
+		get
+		{
+			return this.thirdPersonPoser.yaw;
+		}
+	}
+
 	public float generalDist
 	{
 		get

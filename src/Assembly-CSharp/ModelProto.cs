@@ -28,7 +28,7 @@ public class ModelProto : Proto
 			this.prefabDesc.lodCount = 1;
 			this.prefabDesc.lodMeshes = new Mesh[] { new Mesh() };
 			this.prefabDesc.lodMaterials = new Material[][] { new Material[] { new Material((Shader)null) } };
-			this.prefabDesc.lodVertas = new ComputeBuffer[1];
+			this.prefabDesc.lodVertas = new VertaBuffer[1];
 		}
 	}
 }
