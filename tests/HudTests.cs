@@ -90,5 +90,46 @@ public class HudTests
 		Host.Frames(1);
 		Xunit.Assert.Equal(!sign, EntitySignRenderer.showSign);
 		Xunit.Assert.Equal(!sign, ui.gameMenu.dfSignButton.highlighted);
+		Xunit.Assert.True(Host.Click("mecha-button"));
+		Xunit.Assert.True(ui.mechaWindow.active);
+	}
+
+	[Fact]
+	public void TheEnergyBarFollowsCoreEnergyAndTheMechaWindowOpensOnItsKeyAndDrags()
+	{
+		TestGame.NewGame();
+		UIGame ui = UIRoot.instance.uiGame;
+		Mecha mecha = GameMain.mainPlayer.mecha;
+		mecha.coreEnergy = mecha.coreEnergyCap * 0.1;
+		Host.Frames(2);
+		Image bar = ui.mechaEnergy.GetComponentInChildren<Image>();
+		Xunit.Assert.Equal((float)(mecha.coreEnergy / mecha.coreEnergyCap), bar.fillAmount, 3);
+		Xunit.Assert.Matches(@"^5\.0\d* MJ$", Find("energy-text").GetComponent<Text>().text.Trim()); // a tenth of 50 MJ
+		Xunit.Assert.Equal(mecha.totalEnergyChange > 0 ? 1 : 0, ui.mechaEnergy.GetComponentsInChildren<Image>().Count(i => i.enabled && i.name.StartsWith("arrow")));
+
+		Input.SetKey(KeyCode.C, true);
+		Host.Frames(1);
+		Input.SetKey(KeyCode.C, false);
+		Host.Frames(10);
+		Xunit.Assert.True(ui.mechaWindow.active);
+		Xunit.Assert.Equal("No fuel", Find("propValue5").GetComponent<Text>().text);
+		Xunit.Assert.Equal(mecha.idleDroneCount + " / " + mecha.droneCount, Find("droneCountText").GetComponent<Text>().text);
+
+		Vector3 title = Find("title").transform.position; // dragged by its title bar
+		Vector3 window = ui.mechaWindow.transform.position;
+		Input.SetMousePosition(title);
+		Input.SetMouseButton(0, true);
+		Host.Frames(2);
+		Input.SetMousePosition(title + new Vector3(-200f, -100f, 0f));
+		Host.Frames(60);
+		Input.SetMouseButton(0, false);
+		Host.Frames(60);
+		Xunit.Assert.Equal(window + new Vector3(-200f, -100f, 0f), ui.mechaWindow.transform.position);
+
+		Input.SetKey(KeyCode.Escape, true);
+		Host.Frames(1);
+		Input.SetKey(KeyCode.Escape, false);
+		Xunit.Assert.False(ui.mechaWindow.active);
+		Xunit.Assert.False(GameMain.isPaused);
 	}
 }

@@ -21,7 +21,9 @@ public class UIGame : ManualBehaviour
 			this.advisorTip,
 			this.tutorialTip,
 			this.functionPanel,
-			this.gameMenu
+			this.gameMenu,
+			this.mechaEnergy,
+			this.mechaWindow
 		};
 	}
 
@@ -57,7 +59,7 @@ public class UIGame : ManualBehaviour
 		{
 			if (array[i] != null)
 			{
-				array[i]._Init(this.data);
+				array[i]._Init((array[i] == this.mechaEnergy || array[i] == this.mechaWindow) ? ((GameData)this.data).mainPlayer.mecha : this.data);
 			}
 		}
 		return true;
@@ -91,6 +93,7 @@ public class UIGame : ManualBehaviour
 			this.researchQueue._Open();
 		}
 		this.functionPanel._Open();
+		this.mechaEnergy._Open();
 	}
 
 	protected override void _OnClose()
@@ -114,6 +117,10 @@ public class UIGame : ManualBehaviour
 			{
 				this.techTree._Close();
 			}
+			else if (this.mechaWindow.active)
+			{
+				this.mechaWindow._Close();
+			}
 			else
 			{
 				GameMain.Pause();
@@ -122,6 +129,10 @@ public class UIGame : ManualBehaviour
 					this.escMenu._Open();
 				}
 			}
+		}
+		if (Input.GetKeyDown(KeyCode.C) && !VFInput.inputing && GameMain.isRunning && !GameMain.isPaused)
+		{
+			this.On_C_Switch();
 		}
 		if (this.advisorTip != null)
 		{
@@ -246,6 +257,7 @@ public class UIGame : ManualBehaviour
 
 	public void On_C_Switch()
 	{
+		UIGame.Switch(this.mechaWindow);
 	}
 
 	public void On_F_Switch()
@@ -341,6 +353,10 @@ public class UIGame : ManualBehaviour
 	public UIFunctionPanel functionPanel;
 
 	public UIGameMenu gameMenu;
+
+	public UIMechaEnergy mechaEnergy;
+
+	public UIMechaWindow mechaWindow;
 
 	public bool dfVeinOn;
 
