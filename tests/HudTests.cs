@@ -132,4 +132,34 @@ public class HudTests
 		Xunit.Assert.False(ui.mechaWindow.active);
 		Xunit.Assert.False(GameMain.isPaused);
 	}
+
+	[Fact]
+	public void TheMechaLabTakesTheResearchItemsFromThePackageShowsThemAndResearches()
+	{
+		TestGame.NewGame();
+		UIGame ui = UIRoot.instance.uiGame;
+		GameHistoryData history = GameMain.history;
+		Player player = GameMain.mainPlayer;
+		TechProto tech = LDB.techs.Select(1001);
+		player.package.AddItem(tech.Items[0], 2);
+		player.package.AddItem(tech.Items[1], 2);
+		Xunit.Assert.True(history.EnqueueTech(1001));
+		Host.Frames(60);
+		Xunit.Assert.True(ui.mechaLab.active);
+		UIMechaLabItem[] rows = ui.mechaLab.GetComponentsInChildren<UIMechaLabItem>();
+		Xunit.Assert.Equal(tech.Items, rows.Select(r => r.itemId).OrderBy(i => i));
+		Xunit.Assert.Equal(1, player.package.GetItemCount(tech.Items[0])); // one taken in, a hash a tick uses it up
+		long hashes = history.TechState(1001).hashUploaded;
+		Xunit.Assert.InRange(hashes, 50, 60);
+		int left = 3600 - (int)hashes * tech.ItemPoints[0];
+		Text count = rows[0].GetComponentInChildren<Text>();
+		Xunit.Assert.Equal("0 / " + (tech.ItemPoints[0] * (tech.HashNeeded - hashes) / 3600), count.text);
+		Xunit.Assert.Equal(left / 3600f, rows[0].transform.Find("percent").GetComponent<Image>().fillAmount, 2);
+
+		Xunit.Assert.True(Host.Click("supply-button")); // no more supply: the research stops when the points run out
+		Xunit.Assert.False(history.autoManageLabItems);
+		Host.Frames(600);
+		Xunit.Assert.Equal(1, player.package.GetItemCount(tech.Items[0]));
+		Xunit.Assert.Equal(3600 / tech.ItemPoints[0], history.TechState(1001).hashUploaded);
+	}
 }

@@ -45,6 +45,7 @@ public class GameHistoryData
 		this.logisticShipWarpDrive = false;
 		this.logisticShipWarpSpeedModified = 1200000f;
 		this.logisticShipCarries = 200;
+		this.autoManageLabItems = true;
 		TechProto techProto = LDB.techs.Select(1);
 		if (techProto != null)
 		{
@@ -377,6 +378,7 @@ public class GameHistoryData
 		w.Write(this.logisticShipWarpDrive);
 		w.Write(this.logisticShipWarpSpeedModified);
 		w.Write(this.logisticShipCarries);
+		w.Write(this.autoManageLabItems);
 	}
 
 	public void Import(BinaryReader r)
@@ -424,6 +426,7 @@ public class GameHistoryData
 			this.logisticShipWarpDrive = r.ReadBoolean();
 			this.logisticShipWarpSpeedModified = r.ReadSingle();
 			this.logisticShipCarries = r.ReadInt32();
+			this.autoManageLabItems = r.ReadBoolean();
 		}
 	}
 
@@ -501,4 +504,6 @@ public class GameHistoryData
 	public int logisticShipCarries;
 
 	public event Action<int, int> onTechUnlocked;
+
+	public bool autoManageLabItems;
 }

@@ -23,7 +23,8 @@ public class UIGame : ManualBehaviour
 			this.functionPanel,
 			this.gameMenu,
 			this.mechaEnergy,
-			this.mechaWindow
+			this.mechaWindow,
+			this.mechaLab
 		};
 	}
 
@@ -134,6 +135,7 @@ public class UIGame : ManualBehaviour
 		{
 			this.On_C_Switch();
 		}
+		this.mechaLab.DetermineVisible();
 		if (this.advisorTip != null)
 		{
 			this.advisorTip.Determine();
@@ -357,6 +359,8 @@ public class UIGame : ManualBehaviour
 	public UIMechaEnergy mechaEnergy;
 
 	public UIMechaWindow mechaWindow;
+
+	public UIMechaLab mechaLab;
 
 	public bool dfVeinOn;
 
