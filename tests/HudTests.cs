@@ -162,4 +162,28 @@ public class HudTests
 		Xunit.Assert.Equal(1, player.package.GetItemCount(tech.Items[0]));
 		Xunit.Assert.Equal(3600 / tech.ItemPoints[0], history.TechState(1001).hashUploaded);
 	}
+
+	[Fact]
+	public void AKeyTipSlidesInWhenAnItemIsInHandAndOutWhenItIsPutBack()
+	{
+		TestGame.NewGame();
+		Player player = GameMain.mainPlayer;
+		UIKeyTips tips = UIRoot.instance.uiGame.keyTips;
+		Host.Frames(60);
+		Xunit.Assert.False(tips.putBackKeyInHand.active);
+		int item = LDB.items.dataArray.First(i => i.CanBuild).ID;
+		player.package.AddItem(item, 5);
+		player.SetHandItems(item, 5); // picked up from the package
+		Host.Frames(60);
+		Xunit.Assert.True(tips.putBackKeyInHand.active);
+		Xunit.Assert.Equal("Put back", tips.putBackKeyInHand.GetComponentsInChildren<Text>().Last().text);
+		Xunit.Assert.True(tips.deleteKeyInHand.active); // then the discard key, below it
+		Xunit.Assert.Equal("Delete", tips.deleteKeyInHand.GetComponentsInChildren<Text>().First().text);
+		Xunit.Assert.Equal(-50f, tips.deleteKeyInHand.transform.localPosition.y, 0);
+
+		player.SetHandItems(0, 0);
+		Host.Frames(60);
+		Xunit.Assert.False(tips.putBackKeyInHand.active);
+		Xunit.Assert.False(tips.deleteKeyInHand.active);
+	}
 }

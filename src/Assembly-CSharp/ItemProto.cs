@@ -19,6 +19,8 @@ public class ItemProto : Proto
 
 	public int ModelIndex;
 
+	public int ModelCount;
+
 	public bool IsEntity;
 
 	public bool CanBuild;

@@ -10,7 +10,8 @@ public static class Lerp
 
 	public static float Tween(float a, float b, float speed)
 	{
-		return a + (b - a) * Lerp.Factor(speed);
+		float num = a + (b - a) * Lerp.Factor(speed);
+		return (Mathf.Abs(b - num) < 0.0001f) ? b : num; // arrives
 	}
 
 	public static double Tween(double a, double b, float speed)

@@ -116,5 +116,5 @@ public abstract class ManualBehaviour : MonoBehaviour
 
 	public bool active;
 
-	private bool inited;
+	protected bool inited;
 }

@@ -24,7 +24,9 @@ public class UIGame : ManualBehaviour
 			this.gameMenu,
 			this.mechaEnergy,
 			this.mechaWindow,
-			this.mechaLab
+			this.mechaLab,
+			this.inventory,
+			this.keyTips
 		};
 	}
 
@@ -95,6 +97,7 @@ public class UIGame : ManualBehaviour
 		}
 		this.functionPanel._Open();
 		this.mechaEnergy._Open();
+		this.keyTips._Open();
 	}
 
 	protected override void _OnClose()
@@ -118,9 +121,10 @@ public class UIGame : ManualBehaviour
 			{
 				this.techTree._Close();
 			}
-			else if (this.mechaWindow.active)
+			else if (this.mechaWindow.active || this.inventory.active)
 			{
 				this.mechaWindow._Close();
+				this.inventory._Close();
 			}
 			else
 			{
@@ -134,6 +138,10 @@ public class UIGame : ManualBehaviour
 		if (Input.GetKeyDown(KeyCode.C) && !VFInput.inputing && GameMain.isRunning && !GameMain.isPaused)
 		{
 			this.On_C_Switch();
+		}
+		if (Input.GetKeyDown(KeyCode.E) && !VFInput.inputing && GameMain.isRunning && !GameMain.isPaused)
+		{
+			this.On_E_Switch();
 		}
 		this.mechaLab.DetermineVisible();
 		if (this.advisorTip != null)
@@ -268,6 +276,15 @@ public class UIGame : ManualBehaviour
 
 	public void On_E_Switch()
 	{
+		UIGame.Switch(this.inventory);
+	}
+
+	public bool isAnyFunctionWindowActive
+	{
+		get
+		{
+			return this.inventory.active || this.mechaWindow.active || this.storageWindow.active || (this.production != null && this.production.active);
+		}
 	}
 
 	public void On_P_Switch()
@@ -361,6 +378,12 @@ public class UIGame : ManualBehaviour
 	public UIMechaWindow mechaWindow;
 
 	public UIMechaLab mechaLab;
+
+	public UIInventory inventory;
+
+	public UIStorageWindow storageWindow;
+
+	public UIKeyTips keyTips;
 
 	public bool dfVeinOn;
 
