@@ -90,5 +90,100 @@ public class HudTests
 		Host.Frames(1);
 		Xunit.Assert.Equal(!sign, EntitySignRenderer.showSign);
 		Xunit.Assert.Equal(!sign, ui.gameMenu.dfSignButton.highlighted);
+		Xunit.Assert.True(Host.Click("mecha-button"));
+		Xunit.Assert.True(ui.mechaWindow.active);
+	}
+
+	[Fact]
+	public void TheEnergyBarFollowsCoreEnergyAndTheMechaWindowOpensOnItsKeyAndDrags()
+	{
+		TestGame.NewGame();
+		UIGame ui = UIRoot.instance.uiGame;
+		Mecha mecha = GameMain.mainPlayer.mecha;
+		mecha.coreEnergy = mecha.coreEnergyCap * 0.1;
+		Host.Frames(2);
+		Image bar = ui.mechaEnergy.GetComponentInChildren<Image>();
+		Xunit.Assert.Equal((float)(mecha.coreEnergy / mecha.coreEnergyCap), bar.fillAmount, 3);
+		Xunit.Assert.Matches(@"^5\.0\d* MJ$", Find("energy-text").GetComponent<Text>().text.Trim()); // a tenth of 50 MJ
+		Xunit.Assert.Equal(mecha.totalEnergyChange > 0 ? 1 : 0, ui.mechaEnergy.GetComponentsInChildren<Image>().Count(i => i.enabled && i.name.StartsWith("arrow")));
+
+		Input.SetKey(KeyCode.C, true);
+		Host.Frames(1);
+		Input.SetKey(KeyCode.C, false);
+		Host.Frames(10);
+		Xunit.Assert.True(ui.mechaWindow.active);
+		Xunit.Assert.Equal("No fuel", Find("propValue5").GetComponent<Text>().text);
+		Xunit.Assert.Equal(mecha.idleDroneCount + " / " + mecha.droneCount, Find("droneCountText").GetComponent<Text>().text);
+
+		Vector3 title = Find("title").transform.position; // dragged by its title bar
+		Vector3 window = ui.mechaWindow.transform.position;
+		Input.SetMousePosition(title);
+		Input.SetMouseButton(0, true);
+		Host.Frames(2);
+		Input.SetMousePosition(title + new Vector3(-200f, -100f, 0f));
+		Host.Frames(60);
+		Input.SetMouseButton(0, false);
+		Host.Frames(60);
+		Xunit.Assert.Equal(window + new Vector3(-200f, -100f, 0f), ui.mechaWindow.transform.position);
+
+		Input.SetKey(KeyCode.Escape, true);
+		Host.Frames(1);
+		Input.SetKey(KeyCode.Escape, false);
+		Xunit.Assert.False(ui.mechaWindow.active);
+		Xunit.Assert.False(GameMain.isPaused);
+	}
+
+	[Fact]
+	public void TheMechaLabTakesTheResearchItemsFromThePackageShowsThemAndResearches()
+	{
+		TestGame.NewGame();
+		UIGame ui = UIRoot.instance.uiGame;
+		GameHistoryData history = GameMain.history;
+		Player player = GameMain.mainPlayer;
+		TechProto tech = LDB.techs.Select(1001);
+		player.package.AddItem(tech.Items[0], 2);
+		player.package.AddItem(tech.Items[1], 2);
+		Xunit.Assert.True(history.EnqueueTech(1001));
+		Host.Frames(60);
+		Xunit.Assert.True(ui.mechaLab.active);
+		UIMechaLabItem[] rows = ui.mechaLab.GetComponentsInChildren<UIMechaLabItem>();
+		Xunit.Assert.Equal(tech.Items, rows.Select(r => r.itemId).OrderBy(i => i));
+		Xunit.Assert.Equal(1, player.package.GetItemCount(tech.Items[0])); // one taken in, a hash a tick uses it up
+		long hashes = history.TechState(1001).hashUploaded;
+		Xunit.Assert.InRange(hashes, 50, 60);
+		int left = 3600 - (int)hashes * tech.ItemPoints[0];
+		Text count = rows[0].GetComponentInChildren<Text>();
+		Xunit.Assert.Equal("0 / " + (tech.ItemPoints[0] * (tech.HashNeeded - hashes) / 3600), count.text);
+		Xunit.Assert.Equal(left / 3600f, rows[0].transform.Find("percent").GetComponent<Image>().fillAmount, 2);
+
+		Xunit.Assert.True(Host.Click("supply-button")); // no more supply: the research stops when the points run out
+		Xunit.Assert.False(history.autoManageLabItems);
+		Host.Frames(600);
+		Xunit.Assert.Equal(1, player.package.GetItemCount(tech.Items[0]));
+		Xunit.Assert.Equal(3600 / tech.ItemPoints[0], history.TechState(1001).hashUploaded);
+	}
+
+	[Fact]
+	public void AKeyTipSlidesInWhenAnItemIsInHandAndOutWhenItIsPutBack()
+	{
+		TestGame.NewGame();
+		Player player = GameMain.mainPlayer;
+		UIKeyTips tips = UIRoot.instance.uiGame.keyTips;
+		Host.Frames(60);
+		Xunit.Assert.False(tips.putBackKeyInHand.active);
+		int item = LDB.items.dataArray.First(i => i.CanBuild).ID;
+		player.package.AddItem(item, 5);
+		player.SetHandItems(item, 5); // picked up from the package
+		Host.Frames(60);
+		Xunit.Assert.True(tips.putBackKeyInHand.active);
+		Xunit.Assert.Equal("Put back", tips.putBackKeyInHand.GetComponentsInChildren<Text>().Last().text);
+		Xunit.Assert.True(tips.deleteKeyInHand.active); // then the discard key, below it
+		Xunit.Assert.Equal("Delete", tips.deleteKeyInHand.GetComponentsInChildren<Text>().First().text);
+		Xunit.Assert.Equal(-50f, tips.deleteKeyInHand.transform.localPosition.y, 0);
+
+		player.SetHandItems(0, 0);
+		Host.Frames(60);
+		Xunit.Assert.False(tips.putBackKeyInHand.active);
+		Xunit.Assert.False(tips.deleteKeyInHand.active);
 	}
 }
