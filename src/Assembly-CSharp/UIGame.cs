@@ -20,6 +20,8 @@ public class UIGame : ManualBehaviour
 			this.escMenu,
 			this.advisorTip,
 			this.tutorialTip,
+			this.functionPanel,
+			this.gameMenu,
 			this.starDetail,
 			this.planetDetail,
 			this.globemap,
@@ -94,6 +96,7 @@ public class UIGame : ManualBehaviour
 		{
 			this.researchQueue._Open();
 		}
+		this.functionPanel._Open();
 		this.planetGlobe._Open();
 		this.zoomWatcher._Open();
 		this.spaceGuide._Open();
@@ -264,6 +267,54 @@ public class UIGame : ManualBehaviour
 		}
 	}
 
+	private static void Switch(ManualBehaviour window)
+	{
+		if (window == null)
+		{
+			return;
+		}
+		if (window.active)
+		{
+			window._Close();
+		}
+		else
+		{
+			window._Open();
+		}
+	}
+
+	public void On_H_Switch()
+	{
+		UIGame.Switch(this.tutorialWindow);
+	}
+
+	public void On_C_Switch()
+	{
+	}
+
+	public void On_F_Switch()
+	{
+	}
+
+	public void On_E_Switch()
+	{
+	}
+
+	public void On_P_Switch()
+	{
+		UIGame.Switch(this.production);
+	}
+
+	public void ToggleVeinDistributionDetail()
+	{
+		this.dfVeinOn = !this.dfVeinOn;
+	}
+
+	public void ToggleStarGuideDetail()
+	{
+		this.dfSpaceGuideOn = !this.dfSpaceGuideOn;
+	}
+
 	public void RequestAdvisorTip(int tipId)
 	{
 		if (this.advisorTip != null)
@@ -330,6 +381,12 @@ public class UIGame : ManualBehaviour
 	public UITutorialTip tutorialTip;
 
 	public int replicateFocusItemId;
+
+	public UIFunctionPanel functionPanel;
+
+	public UIGameMenu gameMenu;
+
+	public bool dfVeinOn;
 
 	public static bool viewModeReady;
 
