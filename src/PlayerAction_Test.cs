@@ -8,6 +8,7 @@ public class PlayerAction_Test : PlayerAction
 
     public override void GameTick(long timei)
     {
+        this.Update();
     }
 
     public void Update()

@@ -103,4 +103,26 @@ public class ToolTests
 		history.Init();
 		Xunit.Assert.Equal(0, history.undoCount);
 	}
+
+	[Fact]
+	public void TheTestActionTurnsOnWithShiftF4AndFinishesTheCurrentResearch()
+	{
+		TestGame.NewGame();
+		GameHistoryData history = GameMain.history;
+		Xunit.Assert.True(history.EnqueueTech(1001));
+		Input.SetKey(KeyCode.Keypad6, true);
+		Host.Frames(1);
+		Input.SetKey(KeyCode.Keypad6, false);
+		Xunit.Assert.False(history.TechUnlocked(1001)); // test mode is off
+		Input.SetKey(KeyCode.LeftShift, true);
+		Input.SetKey(KeyCode.F4, true);
+		Host.Frames(1);
+		Input.SetKey(KeyCode.F4, false);
+		Input.SetKey(KeyCode.LeftShift, false);
+		Input.SetKey(KeyCode.Keypad6, true);
+		Host.Frames(1);
+		Input.SetKey(KeyCode.Keypad6, false);
+		Xunit.Assert.True(history.TechUnlocked(1001));
+		Xunit.Assert.Equal(0, history.currentTech);
+	}
 }

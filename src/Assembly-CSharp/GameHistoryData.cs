@@ -335,6 +335,23 @@ public class GameHistoryData
 		this.techQueuePaused = false;
 	}
 
+	public void AddTechHash(long addcnt)
+	{
+		int currentTech = this.currentTech;
+		if (currentTech <= 0)
+		{
+			return;
+		}
+		TechState techState = this.TechState(currentTech);
+		techState.hashUploaded += addcnt;
+		this.techStates[currentTech] = techState;
+		if (techState.hashUploaded >= techState.hashNeeded)
+		{
+			this.UnlockTech(currentTech);
+			this.DequeueTech();
+		}
+	}
+
 	public void Export(BinaryWriter w)
 	{
 		w.Write(1);

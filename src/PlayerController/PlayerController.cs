@@ -34,6 +34,7 @@ public class PlayerController : MonoBehaviour
 		this.actionInspect = new PlayerAction_Inspect();
 		this.actions = new PlayerAction[]
 		{
+			new PlayerAction_Test(),
 			this.actionNavi,
 			this.actionRts,
 			this.actionWalk,
