@@ -140,6 +140,11 @@ public class PlanetData
 		return Maths.QInvRotate(rot, -pos).normalized;
 	}
 
+	public Vector3 DefaultLandingPos(double time)
+	{
+		return this.LocalSunDirection(time) * this.realRadius;
+	}
+
 	public static implicit operator bool(PlanetData planet)
 	{
 		return planet != null;
@@ -280,6 +285,10 @@ public class PlanetData
 	public PlanetData.VeinGroup[] veinGroups = new PlanetData.VeinGroup[0];
 
 	public int[] veinSpotsSketch;
+
+	public int[] gasItems;
+
+	public float[] gasSpeeds;
 
 	public bool loaded;
 

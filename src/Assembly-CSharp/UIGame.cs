@@ -19,7 +19,15 @@ public class UIGame : ManualBehaviour
 			this.researchQueue,
 			this.escMenu,
 			this.advisorTip,
-			this.tutorialTip
+			this.tutorialTip,
+			this.functionPanel,
+			this.gameMenu,
+			this.starDetail,
+			this.planetDetail,
+			this.globemap,
+			this.zoomWatcher,
+			this.spaceGuide,
+			this.sailPanel
 		};
 	}
 
@@ -88,6 +96,10 @@ public class UIGame : ManualBehaviour
 		{
 			this.researchQueue._Open();
 		}
+		this.functionPanel._Open();
+		this.planetGlobe._Open();
+		this.zoomWatcher._Open();
+		this.spaceGuide._Open();
 	}
 
 	protected override void _OnClose()
@@ -120,6 +132,17 @@ public class UIGame : ManualBehaviour
 				}
 			}
 		}
+		if (!VFInput.inputing && GameMain.isRunning && !GameMain.isPaused)
+		{
+			if (Input.GetKeyDown(KeyCode.V))
+			{
+				this.On_V_Switch();
+			}
+			if (Input.GetKeyDown(KeyCode.M))
+			{
+				this.On_M_Switch();
+			}
+		}
 		if (this.advisorTip != null)
 		{
 			this.advisorTip.Determine();
@@ -135,6 +158,27 @@ public class UIGame : ManualBehaviour
 			{
 				array[i]._Update();
 			}
+		}
+		UIGame.viewMode = this.starmap.active ? EViewMode.Starmap : (this.globemap.active ? EViewMode.Globe : EViewMode.Normal);
+		UIGame.viewModeReady = this.starmap.active ? this.starmap.isFullOpened : this.globemap.modeReady;
+		PlanetData planet = this.starmap.active ? this.starmap.viewPlanet : (this.globemap.active ? GameMain.localPlanet : null);
+		StarData star = (this.starmap.active && planet == null) ? this.starmap.viewStar : null;
+		this.planetDetail.planet = planet;
+		this.starDetail.star = star;
+		UIGame.ShowWindow(this.planetDetail, planet != null);
+		UIGame.ShowWindow(this.starDetail, star != null);
+		UIGame.ShowWindow(this.sailPanel, GameMain.mainPlayer.sailing);
+	}
+
+	private static void ShowWindow(ManualBehaviour window, bool show)
+	{
+		if (show)
+		{
+			window._Open();
+		}
+		else
+		{
+			window._Close();
 		}
 	}
 
@@ -176,32 +220,35 @@ public class UIGame : ManualBehaviour
 
 	public void On_M_Switch()
 	{
-		if (UIGame.viewMode == EViewMode.Globe)
+		if (this.globemap.active)
 		{
-			UIGame.viewMode = EViewMode.Normal;
+			this.globemap.FadeOut();
 		}
-		else
+		else if (GameMain.localPlanet != null && !this.starmap.active)
 		{
-			UIGame.viewMode = EViewMode.Globe;
+			this.globemap.FadeIn();
 		}
 	}
 
 	public void On_V_Switch()
 	{
-		if (this.starmap == null)
-		{
-			return;
-		}
 		if (this.starmap.active)
 		{
-			this.starmap._Close();
-			UIGame.viewMode = EViewMode.Normal;
+			this.starmap.FadeOut();
 		}
 		else
 		{
-			this.starmap._Open();
-			UIGame.viewMode = EViewMode.Starmap;
+			this.OpenStarmapWithCurrentLocation();
 		}
+	}
+
+	public void OpenStarmapWithCurrentLocation()
+	{
+		if (this.globemap.active)
+		{
+			this.globemap.CloseImmediate();
+		}
+		this.starmap.FadeIn();
 	}
 
 	public void On_Y_Switch()
@@ -218,6 +265,54 @@ public class UIGame : ManualBehaviour
 		{
 			this.dysonmap._Open();
 		}
+	}
+
+	private static void Switch(ManualBehaviour window)
+	{
+		if (window == null)
+		{
+			return;
+		}
+		if (window.active)
+		{
+			window._Close();
+		}
+		else
+		{
+			window._Open();
+		}
+	}
+
+	public void On_H_Switch()
+	{
+		UIGame.Switch(this.tutorialWindow);
+	}
+
+	public void On_C_Switch()
+	{
+	}
+
+	public void On_F_Switch()
+	{
+	}
+
+	public void On_E_Switch()
+	{
+	}
+
+	public void On_P_Switch()
+	{
+		UIGame.Switch(this.production);
+	}
+
+	public void ToggleVeinDistributionDetail()
+	{
+		this.dfVeinOn = !this.dfVeinOn;
+	}
+
+	public void ToggleStarGuideDetail()
+	{
+		this.dfSpaceGuideOn = !this.dfSpaceGuideOn;
 	}
 
 	public void RequestAdvisorTip(int tipId)
@@ -286,4 +381,28 @@ public class UIGame : ManualBehaviour
 	public UITutorialTip tutorialTip;
 
 	public int replicateFocusItemId;
+
+	public UIFunctionPanel functionPanel;
+
+	public UIGameMenu gameMenu;
+
+	public bool dfVeinOn;
+
+	public static bool viewModeReady;
+
+	public bool hideAllUI0;
+
+	public bool dfSpaceGuideOn = true;
+
+	public UIStarDetail starDetail;
+
+	public UIPlanetDetail planetDetail;
+
+	public UIGlobemap globemap;
+
+	public UIZoomWatcher zoomWatcher;
+
+	public UISpaceGuide spaceGuide;
+
+	public UISailPanel sailPanel;
 }
