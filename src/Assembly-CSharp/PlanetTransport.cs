@@ -88,6 +88,9 @@ public class PlanetTransport
 		}
 		StationComponent stationComponent = new StationComponent();
 		stationComponent.Init(stationId, entityId, pcId, (desc.slotPoses != null) ? desc.slotPoses.Length : 0);
+		stationComponent.planetId = this.planet.id;
+		stationComponent.isStellar = desc.isStellarStation;
+		stationComponent.energyMax = desc.stationMaxEnergyAcc;
 		this.stationPool[stationId] = stationComponent;
 		this.factory.entityPool[entityId].stationId = stationId;
 		return stationComponent;
@@ -121,12 +124,45 @@ public class PlanetTransport
 				stationComponent.storage[i].count -= added;
 			}
 		}
+		int[] counts = { stationComponent.idleDroneCount, stationComponent.idleShipCount };
+		for (int i = 0; i < 2; i++)
+		{
+			int added = package.AddItemStacked(5001 + i, counts[i]);
+			UIItemup.Up(5001 + i, added);
+		}
+		stationComponent.idleDroneCount = 0;
+		stationComponent.idleShipCount = 0;
 		if (stationComponent.warperCount > 0)
 		{
 			int added = package.AddItemStacked(1210, stationComponent.warperCount);
 			UIItemup.Up(1210, added);
 			stationComponent.warperCount -= added;
 		}
+	}
+
+	public void SetStationStorage(int stationId, int storageIdx, int itemId, int itemCountMax, ELogisticStorage localLogic, ELogisticStorage remoteLogic, StorageComponent package)
+	{
+		StationComponent stationComponent = (stationId > 0) ? this.stationPool[stationId] : null;
+		if (stationComponent == null || storageIdx < 0 || storageIdx >= stationComponent.storage.Length)
+		{
+			return;
+		}
+		StationStore[] storage = stationComponent.storage;
+		if (storage[storageIdx].itemId != itemId && storage[storageIdx].count > 0 && package != null)
+		{
+			int added = package.AddItemStacked(storage[storageIdx].itemId, storage[storageIdx].count);
+			UIItemup.Up(storage[storageIdx].itemId, added);
+			storage[storageIdx].count = 0;
+		}
+		if (storage[storageIdx].itemId != itemId)
+		{
+			storage[storageIdx].count = 0;
+			storage[storageIdx].totalOrdered = 0;
+		}
+		storage[storageIdx].itemId = itemId;
+		storage[storageIdx].max = itemCountMax;
+		storage[storageIdx].localLogic = localLogic;
+		storage[storageIdx].remoteLogic = stationComponent.isStellar ? remoteLogic : ELogisticStorage.None;
 	}
 
 	public void GameTickBeforePower(long time, bool isActive)
@@ -137,7 +173,7 @@ public class PlanetTransport
 			StationComponent stationComponent = this.stationPool[i];
 			if (stationComponent != null && stationComponent.id == i && stationComponent.pcId > 0)
 			{
-				consumerPool[stationComponent.pcId].SetRequiredEnergy(true);
+				consumerPool[stationComponent.pcId].SetRequiredEnergy(stationComponent.energy < stationComponent.energyMax);
 			}
 		}
 	}
@@ -145,11 +181,21 @@ public class PlanetTransport
 	public void GameTick(long time, bool isActive)
 	{
 		int[][] entityNeeds = this.factory.entityNeeds;
+		PowerSystem powerSystem = this.factory.powerSystem;
+		GameHistoryData history = this.gameData.history;
 		for (int i = 1; i < this.stationCursor; i++)
 		{
 			StationComponent stationComponent = this.stationPool[i];
 			if (stationComponent != null && stationComponent.id == i)
 			{
+				if (stationComponent.pcId > 0)
+				{
+					PowerConsumerComponent consumer = powerSystem.consumerPool[stationComponent.pcId];
+					float served = (consumer.networkId > 0 && powerSystem.networkServes != null && consumer.networkId < powerSystem.networkServes.Length) ? powerSystem.networkServes[consumer.networkId] : 0f;
+					stationComponent.energy = Math.Min(stationComponent.energyMax, stationComponent.energy + (long)((double)consumer.requiredEnergy * (double)served));
+				}
+				stationComponent.InternalTickLocal(this, history.logisticDroneSpeedModified, history.logisticDroneCarries, StationComponent.kDroneEnergyPerMeter);
+				stationComponent.InternalTickRemote(this.gameData, this.gameData.galaxy.astroPoses, history, StationComponent.kShipEnergyPerMeter);
 				stationComponent.UpdateNeeds();
 				stationComponent.UpdateBelts(this.factory.cargoTraffic);
 				entityNeeds[stationComponent.entityId] = stationComponent.needs;

@@ -99,6 +99,16 @@ public class PrefabDesc
 
 	public bool isStation;
 
+	public bool isStellarStation;
+
+	public int stationMaxItemCount;
+
+	public int stationMaxDroneCount;
+
+	public int stationMaxShipCount;
+
+	public long stationMaxEnergyAcc;
+
 	public bool isEjector;
 
 	public bool isSilo;

@@ -6,5 +6,11 @@ public struct StationStore
 
 	public int count;
 
+	public int totalOrdered;
+
 	public int max;
+
+	public ELogisticStorage localLogic;
+
+	public ELogisticStorage remoteLogic;
 }
