@@ -206,7 +206,7 @@ public class CargoTraffic
 		this.beltPool[beltId].outputId = outputBeltId;
 	}
 
-	public void AlterBeltConnections(int beltId, int inputId, int outputId, int leftInputId, int rightInputId, bool stopped)
+	public void AlterBeltConnections(int beltId, int outputId, int inputId, int leftInputId, int rightInputId, bool stopped)
 	{
 		if (beltId <= 0 || this.beltPool[beltId].id != beltId)
 		{
@@ -594,5 +594,29 @@ public class CargoTraffic
 				cargoPath.outputPath = this.GetCargoPath(cargoPath.outputPathIdForImport);
 			}
 		}
+	}
+
+	public void DebugPathCurve(int pathId)
+	{
+		CargoPath cargoPath = this.GetCargoPath(pathId);
+		if (cargoPath != null && cargoPath.id == pathId)
+		{
+			cargoPath.DrawDebugLine();
+		}
+	}
+
+	public void DebugPathCurves()
+	{
+		for (int i = 1; i < this.pathCursor; i++)
+		{
+			this.DebugPathCurve(i);
+		}
+	}
+
+	public void DebugGUI()
+	{
+		DGUI.Pool("Belts", this.beltPool, this.beltCapacity, this.beltCursor, this.beltRecycle, 0, this.beltRecycleCursor);
+		DGUI.Pool("Splitters", this.splitterPool, this.splitterCapacity, this.splitterCursor, this.splitterRecycle, 0, this.splitterRecycleCursor);
+		DGUI.Pool("Paths", this.pathPool, this.pathCapacity, this.pathCursor, this.pathRecycle, 0, this.pathRecycleCursor);
 	}
 }

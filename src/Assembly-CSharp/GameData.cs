@@ -10,12 +10,15 @@ public class GameData
 		this.galaxy = UniverseGen.CreateGalaxy(this.gameDesc);
 		this.dysonSpheres = new DysonSphere[this.galaxy.starCount];
 		this.AssignFactoryIndices();
+		this.galacticTransport = new GalacticTransport();
+		this.galacticTransport.Init(this);
 		this.history = new GameHistoryData();
 		this.history.Init(this);
 		this.history.SetForNewGame();
 		this.statistics = new GameStatData();
 		this.statistics.Init(this);
 		this.statistics.SetForNewGame();
+		this.warningSystem = new WarningSystem(this);
 		this.localStar = this.galaxy.StarById(this.galaxy.birthStarId);
 		this.localPlanet = this.galaxy.PlanetById(this.galaxy.birthPlanetId);
 		this.mainPlayer = Player.Create(this, this.gameDesc.playerProto);
@@ -51,6 +54,85 @@ public class GameData
 		}
 		this.guideRunning = false;
 		this.guideComplete = true;
+		this.InitLandingPlace();
+	}
+
+	public void InitLandingPlace()
+	{
+		if (this.localPlanet == null || this.mainPlayer == null)
+		{
+			return;
+		}
+		Vector3 vector = this.localPlanet.DefaultLandingPos(0.0);
+		this.mainPlayer.movementState = EMovementState.Walk;
+		this.mainPlayer.uVelocity = VectorLF3.zero;
+		this.mainPlayer.uPosition = this.localPlanet.uPosition + Maths.QRotateLF(this.localPlanet.runtimeRotation, vector);
+		this.mainPlayer.uRotation = this.localPlanet.runtimeRotation * Quaternion.LookRotation(Vector3.Cross(vector, Vector3.up).normalized, vector.normalized);
+		this.ArrivePlanet(this.localPlanet);
+	}
+
+	public void ArrivePlanet(PlanetData planet)
+	{
+		this.localPlanet = planet;
+		if (this.mainPlayer != null)
+		{
+			this.mainPlayer.planetId = planet.id;
+		}
+		this.DetermineRelative();
+	}
+
+	public void LeavePlanet()
+	{
+		this.localPlanet = null;
+		if (this.mainPlayer != null)
+		{
+			this.mainPlayer.planetId = 0;
+		}
+		this.DetermineRelative();
+	}
+
+	// in space flight the planet (or star) that the player comes near becomes the local one, and stops being it when left behind
+	private void DetermineLocalPlanet()
+	{
+		if (this.mainPlayer == null || !this.mainPlayer.sailing)
+		{
+			return;
+		}
+		VectorLF3 uPosition = this.mainPlayer.uPosition;
+		if (this.localPlanet != null)
+		{
+			if ((uPosition - this.localPlanet.uPosition).magnitude > (double)this.localPlanet.realRadius + 800.0)
+			{
+				this.LeavePlanet();
+			}
+			return;
+		}
+		if (this.mainPlayer.warping)
+		{
+			return;
+		}
+		for (int i = 0; i < this.galaxy.starCount; i++)
+		{
+			StarData star = this.galaxy.stars[i];
+			if (star != this.localStar && (uPosition - star.uPosition).magnitude < 2400000.0)
+			{
+				this.localStar = star;
+				star.Load();
+			}
+		}
+		if (this.localStar == null)
+		{
+			return;
+		}
+		for (int j = 0; j < this.localStar.planetCount; j++)
+		{
+			PlanetData planet = this.localStar.planets[j];
+			if (planet.loaded && (uPosition - planet.uPosition).magnitude < (double)planet.realRadius + 600.0)
+			{
+				this.ArrivePlanet(planet);
+				return;
+			}
+		}
 	}
 
 	public DysonSphere CreateDysonSphere(int starIndex)
@@ -119,10 +201,21 @@ public class GameData
 				this.dysonSpheres[l].GameTick(time);
 			}
 		}
+		PlanetData planet = (this.localPlanet != null && this.localPlanet.factoryLoaded) ? this.localPlanet : null;
+		if (planet != null)
+		{
+			planet.physics.GameTick();
+		}
 		if (this.mainPlayer != null)
 		{
 			this.mainPlayer.GameTick(time);
 		}
+		if (planet != null)
+		{
+			planet.physics.Update();
+		}
+		this.warningSystem.GameTick(time);
+		this.DetermineLocalPlanet();
 		this.statistics.GameTick(time);
 		this.statistics.AfterTick();
 		this.DetermineRelative();
@@ -189,12 +282,15 @@ public class GameData
 		GameMain.gameTick = r.ReadInt64();
 		this.galaxy = UniverseGen.CreateGalaxy(this.gameDesc);
 		this.AssignFactoryIndices();
+		this.galacticTransport = new GalacticTransport();
+		this.galacticTransport.Init(this);
 		this.history = new GameHistoryData();
 		this.history.Init(this);
 		this.history.Import(r);
 		this.statistics = new GameStatData();
 		this.statistics.Init(this);
 		this.statistics.Import(r);
+		this.warningSystem = new WarningSystem(this);
 		this.guideComplete = r.ReadBoolean();
 		this.guideRunning = false;
 		this.localStar = this.galaxy.StarById(r.ReadInt32());
@@ -272,6 +368,11 @@ public class GameData
 		{
 			this.statistics.Free();
 		}
+		if (this.warningSystem != null)
+		{
+			this.warningSystem.Free();
+			this.warningSystem = null;
+		}
 		this.localStar = null;
 		this.localPlanet = null;
 	}
@@ -283,6 +384,8 @@ public class GameData
 	public GameHistoryData history;
 
 	public GameStatData statistics;
+
+	public WarningSystem warningSystem;
 
 	public DysonSphere[] dysonSpheres;
 
@@ -305,6 +408,8 @@ public class GameData
 	public bool guideComplete;
 
 	public CustomMission guideMission;
+
+	public GalacticTransport galacticTransport;
 
 	public bool disableController;
 
