@@ -216,6 +216,11 @@ public class FactoryTests : IDisposable
 		Assert.Equal(2, this.Storage(to).GetItemCount(1101));
 		Assert.Equal(0, this.Storage(to).GetItemCount(1102));
 		Assert.Equal(2, this.Storage(from).GetItemCount(1102));
+
+		// a belt built under the pick end of a standing inserter joins it
+		inserter = this.Build(this.Place(2011, this.At(0f, -4f), this.At(0f, -2.8f)));
+		int belt = this.Build(this.BeltLine(this.At(0f, -4f) * (1f + 0.25f / this.factory.planet.realRadius))[0]);
+		Assert.Equal(belt, this.factory.factorySystem.inserterPool[this.factory.entityPool[inserter].inserterId].pickTarget);
 	}
 
 	[Fact]
