@@ -169,33 +169,46 @@ public class FactoryTests : IDisposable
 		this.factory.WriteObjectConn(lower, 15, true, upper, 14);
 		upper = this.Build(upper);
 		Assert.Same(this.Storage(upper), this.Storage(lower).nextStorage);
-		Assert.Equal(2999, this.Storage(lower).AddItem(1101, 2999));
-		Assert.True(this.factory.InsertInto(lower, 0, 1101));
-		Assert.True(this.factory.InsertInto(lower, 0, 1101));
-		Assert.Equal(3000, this.Storage(lower).GetItemCount(1101));
+		this.Storage(lower).SetBans(29);
+		for (int i = 0; i < 101; i++)
+		{
+			Assert.True(this.factory.InsertInto(lower, 0, 1101));
+		}
+		Assert.Equal(100, this.Storage(lower).GetItemCount(1101));
 		Assert.Equal(1, this.Storage(upper).GetItemCount(1101));
 		Assert.Equal(1101, this.factory.PickFrom(lower, 0, 0, null));
 		Assert.Equal(0, this.Storage(upper).GetItemCount(1101));
 
-		int tank = this.Place(2106, this.At(6f, 0f), this.At(6f, 0f));
-		int top = this.Place(2106, this.At(6f, 0f), this.At(6f, 0f));
-		int[] belt = this.BeltLine(this.At(3f, 0f));
-		this.factory.WriteObjectConn(belt[0], 0, true, tank, 0);
-		this.factory.WriteObjectConn(tank, 15, true, top, 14);
-		tank = this.factory.entityPool[this.Build(tank)].tankId;
-		top = this.factory.entityPool[this.Build(top)].tankId;
-		this.Build(belt[0]);
+		int lowerTank = this.Place(2106, this.At(6f, 0f), this.At(6f, 0f));
+		int topTank = this.Place(2106, this.At(6f, 0f), this.At(6f, 0f));
+		int input = this.BeltLine(this.At(3f, 0f))[0];
+		this.factory.WriteObjectConn(input, 0, true, lowerTank, 0);
+		this.factory.WriteObjectConn(lowerTank, 15, true, topTank, 14);
+		lowerTank = this.Build(lowerTank);
+		int tank = this.factory.entityPool[lowerTank].tankId;
+		int top = this.factory.entityPool[this.Build(topTank)].tankId;
+		input = this.Belt(this.Build(input));
 		TankComponent[] tanks = this.factory.factoryStorage.tankPool;
-		Assert.True(this.factory.cargoTraffic.TryInsertItemAtHead(this.Belt(this.factory.entityCursor - 1), 1000));
+		Assert.True(this.factory.cargoTraffic.TryInsertItemAtHead(input, 1000));
 		Host.Frames(30);
 		Assert.Equal(1000, tanks[tank].fluidId);
 		Assert.Equal(1, tanks[tank].currentCount);
 		tanks[tank].currentCount = tanks[tank].fluidStorageCount;
-		Assert.True(this.factory.cargoTraffic.TryInsertItemAtHead(this.Belt(this.factory.entityCursor - 1), 1000));
+		Assert.True(this.factory.cargoTraffic.TryInsertItemAtHead(input, 1000));
 		Host.Frames(30);
 		Assert.Equal(tanks[tank].fluidStorageCount, tanks[tank].currentCount);
 		Assert.Equal(1, tanks[top].currentCount);
 		Assert.Equal(1000, tanks[top].fluidId);
+		tanks[tank].currentCount -= 10;
+		Host.Frames(2);
+		Assert.Equal(0, tanks[top].currentCount);
+		Assert.Equal(tanks[tank].fluidStorageCount - 9, tanks[tank].currentCount);
+
+		int output = this.Place(2001, this.At(9f, 0f), this.At(9f, 0f));
+		this.factory.WriteObjectConn(lowerTank, 1, true, output, 1);
+		output = this.Belt(this.Build(output));
+		Host.Frames(30);
+		Assert.Equal(1000, this.factory.cargoTraffic.GetItemIdAtRear(output));
 	}
 
 	[Fact]
