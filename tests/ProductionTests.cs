@@ -204,6 +204,38 @@ public class ProductionTests
 	}
 
 	[Fact]
+	public void SolarPanelsFollowTheSunAThermalPlantBurnsItsFuelAndARayReceiverDrawsOnTheSwarm()
+	{
+		TestGame.NewGame();
+		PowerSystem power = Factory.powerSystem;
+		Vector3 sun = GameMain.localPlanet.runtimeLocalSunDirection.normalized * GameMain.localPlanet.realRadius;
+		int day = Build(2205, sun);
+		int night = Build(2205, -sun);
+		Build(2202, At(0f, 3f, sun));
+		int plant = Build(2204, At(0f, 6f, sun));
+		Factory.InsertInto(plant, 0, 1006);
+		Factory.InsertInto(plant, 0, 1006);
+		int receiver = Build(2208, At(6f, 0f, sun));
+		DysonSphere sphere = GameMain.data.CreateDysonSphere(GameMain.localStar.index);
+		float radius = sphere.swarm.orbits[1].radius;
+		for (int i = 0; i < 600; i++)
+		{
+			Quaternion at = Quaternion.Euler(0f, i * 0.5f, 0f);
+			Vector3 vel = at * new Vector3(0f, 0f, Mathf.Sqrt(sphere.gravity / radius));
+			sphere.swarm.AddSolarSail(new DysonSail { px = (at * Vector3.right).x * radius, pz = (at * Vector3.right).z * radius, vx = vel.x, vz = vel.z, gs = 1f }, 1, GameMain.gameTick + 100000);
+		}
+		Host.Frames(60);
+		Assert.InRange(power.genPool[Factory.entityPool[day].powerGenId].capacityCurrentTick, (long)(5900f * GameMain.localPlanet.luminosity), (long)(6000f * GameMain.localPlanet.luminosity));
+		Assert.Equal(0L, power.genPool[Factory.entityPool[night].powerGenId].capacityCurrentTick);
+		Assert.Equal(1, power.genPool[Factory.entityPool[plant].powerGenId].fuelCount);
+		Assert.Equal(1L, GameMain.statistics.production.factoryStatPool[Factory.index].consumeTotal[1006]);
+		PowerGeneratorComponent gamma = power.genPool[Factory.entityPool[receiver].powerGenId];
+		Assert.True(sphere.energyReqCurrentTick > 0L && sphere.energyRespCoef > 0f);
+		Assert.True(gamma.warmup > 0f);
+		Assert.InRange(gamma.capacityCurrentTick, (long)(sphere.energyRespCoef * 250000f), (long)(sphere.energyRespCoef * 250000f * 1.02f));
+	}
+
+	[Fact]
 	public void ABuildingWithoutPowerOrFuelShowsItsWarningAndALowMechaRaisesTheWarningText()
 	{
 		TestGame.NewGame();
