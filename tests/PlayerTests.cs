@@ -101,4 +101,106 @@ public class PlayerTests
 		Xunit.Assert.True(player.navigation.navigating);
 		Xunit.Assert.True(player.navigation.absoluteDistToTarget < distance - 1000.0);
 	}
+
+	static void MouseAt(Vector3 world)
+	{
+		Vector3 screen = Camera.main.WorldToScreenPoint(world);
+		Input.SetMousePosition(new Vector3(screen.x, screen.y, 0f));
+		Host.Frames(2);
+	}
+
+	static void Click(int button = 0)
+	{
+		Input.SetMouseButton(button, true);
+		Host.Frames(1);
+		Input.SetMouseButton(button, false);
+		Host.Frames(1);
+	}
+
+	// a point on the ground d metres ahead of the mecha where the camera looks, and the direction to its right
+	static Vector3 Ahead(Player player, float d, out Vector3 right)
+	{
+		Vector3 point = (player.position + Camera.main.transform.forward * d).normalized * player.position.magnitude;
+		right = Vector3.Cross(player.position, point - player.position).normalized;
+		return point;
+	}
+
+	static int Alive(PlanetFactory factory)
+	{
+		return Enumerable.Range(1, factory.prebuildCursor - 1).Count(i => factory.prebuildPool[i].id == i);
+	}
+
+	[Fact]
+	public void BeltsInHandClickedFromAStartToAnEndBecomePrebuildsThatTheDronesBuildIntoAConnectedLine()
+	{
+		TestGame.NewGame();
+		Player player = GameMain.mainPlayer;
+		PlanetFactory factory = player.factory;
+		Host.Frames(60);
+		player.package.AddItem(2001, 20, false);
+		player.SetHandItems(2001, 0, 0);
+		Vector3 right;
+		Vector3 start = Ahead(player, 6f, out right);
+		MouseAt(start);
+		Click();
+		Xunit.Assert.Equal(1, player.controller.cmd.stage);
+		MouseAt(start + right * 6f);
+		Xunit.Assert.InRange(player.controller.actionBuild.buildPreviews.Count, 4, 8);
+		Click();
+		int count = Alive(factory);
+		Xunit.Assert.InRange(count, 4, 8);
+		Xunit.Assert.Equal(20 - count, player.package.GetItemCount(2001));
+		double energy = player.mecha.coreEnergy;
+		Host.Frames(900);
+		Xunit.Assert.Equal(0, Alive(factory));
+		int[] belts = Enumerable.Range(1, factory.entityCursor - 1).Where(i => factory.entityPool[i].id == i && factory.entityPool[i].beltId > 0).Select(i => factory.entityPool[i].beltId).ToArray();
+		Xunit.Assert.Equal(count, belts.Length);
+		Xunit.Assert.Equal(count - 1, belts.Count(b => factory.cargoTraffic.beltPool[b].outputId > 0));
+		Xunit.Assert.True(player.mecha.coreEnergy < energy);
+		Xunit.Assert.Equal(player.mecha.droneCount, player.mecha.idleDroneCount);
+	}
+
+	[Fact]
+	public void AClickPlacesOnlyWhereTheConditionsHoldAndSaysWhichFailsRemoveModeTakesBackAndFoundationPaves()
+	{
+		TestGame.NewGame();
+		Player player = GameMain.mainPlayer;
+		PlanetFactory factory = player.factory;
+		PlayerAction_Build build = player.controller.actionBuild;
+		Host.Frames(60);
+		player.package.AddItem(2101, 1, false);
+		player.SetHandItems(2101, 0, 0);
+		Vector3 right;
+		Vector3 spot = Ahead(player, 6f, out right);
+		MouseAt(spot);
+		Click();
+		Host.Frames(2);
+		Xunit.Assert.Equal(1, Alive(factory));
+		Xunit.Assert.Equal(EBuildCondition.Collide, build.condition);
+		Click();
+		MouseAt(spot + right * 8f);
+		Xunit.Assert.Equal(EBuildCondition.NotEnoughItem, build.condition);
+		Click();
+		Xunit.Assert.Equal(1, Alive(factory));
+		Xunit.Assert.Contains(Host.Screen(), l => l == "UI Root/tipText: Collides with another building | Not enough items");
+
+		player.SetHandItems(0, 0, 0);
+		player.controller.cmd.type = ECommand.Build;
+		player.controller.cmd.mode = -1;
+		MouseAt(spot + player.position.normalized * 0.5f);
+		Click();
+		Xunit.Assert.Equal(0, Alive(factory));
+		Xunit.Assert.Equal(1, player.package.GetItemCount(2101));
+		Click(1);
+		Xunit.Assert.NotEqual(ECommand.Build, player.controller.cmd.type);
+
+		player.package.AddItem(1131, 10, false);
+		player.SetSandCount(1000000);
+		player.SetHandItems(1131, 0, 0);
+		MouseAt(spot - right * 4f);
+		Click();
+		Xunit.Assert.Equal(9, player.package.GetItemCount(1131));
+		Xunit.Assert.True(player.sandCount < 1000000);
+		Xunit.Assert.NotEqual(0, factory.platformSystem.GetReformType(factory.platformSystem.GetReformIndexForPosition(build.reformCenter)));
+	}
 }

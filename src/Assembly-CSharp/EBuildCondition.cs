@@ -1,5 +1,7 @@
 public enum EBuildCondition
 {
 	Ok,
-	OutOfReach
+	OutOfReach,
+	Collide,
+	NotEnoughItem
 }

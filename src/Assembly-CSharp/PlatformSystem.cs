@@ -13,6 +13,7 @@ public class PlatformSystem
 	public PlatformSystem(PlanetData _planet)
 	{
 		this.planet = _planet;
+		this.reformData = new byte[PlatformSystem.kSegment * PlatformSystem.kSegment * 2];
 	}
 
 	public PlatformSystem(PlanetData _planet, bool import)

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 public class PlayerAction_Build : PlayerAction
@@ -8,12 +10,18 @@ public class PlayerAction_Build : PlayerAction
 		this.yaw = 0f;
 		this.condition = EBuildCondition.Ok;
 		this.reformType = 0;
+		this.reformSize = 1;
 		this.veinBuried = false;
 		this.handItemBeforeDestructing = 0;
 		this.lastHandItemId = 0;
 		this.destructing = false;
 		this.copyProtoId = 0;
 		this.copyObjId = 0;
+		this.buildPreviews = new List<BuildPreview>();
+		this.previewPose = new Pose(Vector3.zero, Quaternion.identity);
+		this.snaps = new Vector3[160];
+		this.reformPoints = new Vector3[100];
+		this.reformIndices = new int[100];
 	}
 
 	public override void Free()
@@ -21,6 +29,7 @@ public class PlayerAction_Build : PlayerAction
 		this.copyProtoId = 0;
 		this.copyObjId = 0;
 		this.handItemBeforeDestructing = 0;
+		this.buildPreviews.Clear();
 		base.Free();
 	}
 
@@ -28,6 +37,9 @@ public class PlayerAction_Build : PlayerAction
 	{
 		this.yaw = 0f;
 		this.condition = EBuildCondition.Ok;
+		this.showingAltitude = 0;
+		this.buildPreviews.Clear();
+		this.controller.cmd.stage = 0;
 		this.controller.cmd.state = 0;
 	}
 
@@ -54,34 +66,163 @@ public class PlayerAction_Build : PlayerAction
 		}
 	}
 
+	// each tick in build mode: the previews of what a click would place, at the cursor snapped to the planet's grid, and their conditions
 	public void PrepareBuild()
 	{
+		this.buildPreviews.Clear();
 		this.controller.cmd.state = 0;
 		this.condition = EBuildCondition.Ok;
-		if (this.player.factory == null || this.controller.mainCamera == null)
+		PlanetFactory factory = this.player.factory;
+		RaycastLogic raycast = this.controller.cmd.raycast;
+		this.cursorValid = factory != null && raycast != null && raycast.castHit.dist > 0f;
+		if (!this.cursorValid)
 		{
 			return;
 		}
+		int mode = this.controller.cmd.mode;
 		if (VFInput.rotate.onDown)
 		{
-			this.yaw = Mathf.Repeat(this.yaw + 90f, 360f);
+			if (mode == 2 && this.controller.cmd.stage == 1)
+			{
+				this.path = 1 - this.path;
+			}
+			else
+			{
+				this.yaw = Mathf.Repeat(this.yaw + 90f, 360f);
+			}
 		}
 		if (VFInput.counterRotate.onDown)
 		{
 			this.yaw = Mathf.Repeat(this.yaw - 90f, 360f);
 		}
-		RaycastHit raycastHit;
-		if (!Physics.Raycast(this.controller.mainCamera.ScreenPointToRay(Input.mousePosition), out raycastHit, 800f, 8720, QueryTriggerInteraction.Collide))
+		if (mode == 2)
+		{
+			this.showingAltitude = VFInput.zeroKey.onDown ? 0 : Mathf.Clamp(this.showingAltitude + (VFInput.upArrow.onDown ? 1 : 0) - (VFInput.dnArrow.onDown ? 1 : 0), 0, 10);
+		}
+		if (mode == 4)
+		{
+			this.reformSize = Mathf.Clamp(this.reformSize + (VFInput.reformPlusKey.onDown ? 1 : 0) - (VFInput.reformMinusKey.onDown ? 1 : 0), 1, 10);
+		}
+		Vector3 cursor = this.player.planetData.aux.Snap(raycast.castHit.point, true, false);
+		cursor += cursor.normalized * ((float)this.showingAltitude * 1.3333333f);
+		this.controller.cmd.state = 1;
+		this.controller.cmd.target = cursor;
+		this.controller.cmd.test = raycast.castHit.point;
+		ItemProto itemProto = LDB.items.Select(this.player.inhandItemId);
+		if (itemProto == null || mode <= 0)
 		{
 			return;
 		}
-		this.controller.cmd.state = 1;
-		this.controller.cmd.target = raycastHit.point;
-		this.controller.cmd.test = raycastHit.point;
-		if ((raycastHit.point - this.player.position).magnitude > this.player.mecha.buildArea)
+		if (mode == 4)
 		{
-			this.condition = EBuildCondition.OutOfReach;
+			this.reformCount = this.player.planetData.aux.ReformSnap(raycast.castHit.point, this.reformSize, this.reformType, 0, this.reformPoints, this.reformIndices, factory.platformSystem, out this.reformCenter);
+			this.controller.cmd.target = this.reformCenter;
+			return;
 		}
+		if (itemProto.prefabDesc == null)
+		{
+			return;
+		}
+		Vector3 start = (this.controller.cmd.stage == 1) ? this.dragStart : cursor;
+		if (mode == 2)
+		{
+			int count = this.player.planetData.aux.SnapLineNonAlloc(start, cursor, ref this.path, this.snaps);
+			for (int i = 0; i < count; i++)
+			{
+				Vector3 pos = this.snaps[i].normalized * start.magnitude;
+				Vector3 next = (i + 1 < count) ? this.snaps[i + 1] : (this.snaps[i] + (this.snaps[i] - ((i > 0) ? this.snaps[i - 1] : this.snaps[i])));
+				Vector3 forward = next - this.snaps[i];
+				forward -= pos.normalized * Vector3.Dot(forward, pos.normalized);
+				Quaternion rot = (forward.sqrMagnitude > 0.0001f) ? Quaternion.LookRotation(forward, pos) : Maths.SphericalRotation(pos, this.yaw);
+				this.AddPreview(itemProto, pos, rot, pos, rot);
+			}
+		}
+		else
+		{
+			this.AddPreview(itemProto, start, Maths.SphericalRotation(start, this.yaw), cursor, Maths.SphericalRotation(cursor, this.yaw));
+		}
+		this.DetermineConditions(factory);
+	}
+
+	private void AddPreview(ItemProto itemProto, Vector3 pos, Quaternion rot, Vector3 pos2, Quaternion rot2)
+	{
+		BuildPreview buildPreview = new BuildPreview();
+		buildPreview.item = itemProto;
+		buildPreview.desc = itemProto.prefabDesc;
+		buildPreview.lpos = pos;
+		buildPreview.lrot = rot;
+		buildPreview.lpos2 = pos2;
+		buildPreview.lrot2 = rot2;
+		this.buildPreviews.Add(buildPreview);
+	}
+
+	private void DetermineConditions(PlanetFactory factory)
+	{
+		int items = this.player.inhandItemCount + this.player.package.GetItemCount(this.player.inhandItemId);
+		for (int i = 0; i < this.buildPreviews.Count; i++)
+		{
+			BuildPreview buildPreview = this.buildPreviews[i];
+			if ((buildPreview.lpos - this.player.position).magnitude > this.player.mecha.buildArea)
+			{
+				buildPreview.condition = EBuildCondition.OutOfReach;
+			}
+			else if (this.Collides(factory, buildPreview))
+			{
+				buildPreview.condition = EBuildCondition.Collide;
+			}
+			else if (i >= items)
+			{
+				buildPreview.condition = EBuildCondition.NotEnoughItem;
+			}
+			if (this.condition == EBuildCondition.Ok)
+			{
+				this.condition = buildPreview.condition;
+			}
+		}
+	}
+
+	// the preview's build box against the boxes of the buildings and prebuilds already placed
+	private bool Collides(PlanetFactory factory, BuildPreview buildPreview)
+	{
+		ColliderData box = buildPreview.desc.buildCollider;
+		Vector3 center = buildPreview.lpos + buildPreview.lrot * box.pos;
+		ColliderContainer[] colChunks = factory.planet.physics.colChunks;
+		for (int i = 0; i < colChunks.Length; i++)
+		{
+			for (int j = 1; j < colChunks[i].cursor; j++)
+			{
+				ColliderData other = colChunks[i].colliderPool[j];
+				if (other.idType != 0 && (other.objType == EObjectType.Entity || other.objType == EObjectType.Prebuild) && (other.pos - center).sqrMagnitude < 400f && PlayerAction_Build.Overlap(center, buildPreview.lrot * box.q, box.ext, other.pos, other.q, (other.shape == EColliderShape.Box) ? other.ext : (Vector3.one * other.radius)))
+				{
+					return true;
+				}
+			}
+		}
+		return false;
+	}
+
+	// separating axis test of two oriented boxes (half extents), touching faces apart
+	private static bool Overlap(Vector3 ca, Quaternion qa, Vector3 ea, Vector3 cb, Quaternion qb, Vector3 eb)
+	{
+		Vector3[] a = new Vector3[] { qa * Vector3.right, qa * Vector3.up, qa * Vector3.forward };
+		Vector3[] b = new Vector3[] { qb * Vector3.right, qb * Vector3.up, qb * Vector3.forward };
+		Vector3 d = cb - ca;
+		for (int i = 0; i < 15; i++)
+		{
+			Vector3 axis = (i < 3) ? a[i] : ((i < 6) ? b[i - 3] : Vector3.Cross(a[(i - 6) / 3], b[(i - 6) % 3]));
+			if (axis.sqrMagnitude < 1E-06f)
+			{
+				continue;
+			}
+			axis.Normalize();
+			float ra = Mathf.Abs(Vector3.Dot(a[0], axis)) * ea.x + Mathf.Abs(Vector3.Dot(a[1], axis)) * ea.y + Mathf.Abs(Vector3.Dot(a[2], axis)) * ea.z;
+			float rb = Mathf.Abs(Vector3.Dot(b[0], axis)) * eb.x + Mathf.Abs(Vector3.Dot(b[1], axis)) * eb.y + Mathf.Abs(Vector3.Dot(b[2], axis)) * eb.z;
+			if (Mathf.Abs(Vector3.Dot(d, axis)) >= ra + rb - 0.01f)
+			{
+				return false;
+			}
+		}
+		return true;
 	}
 
 	public override void GameTick(long timei)
@@ -112,50 +253,140 @@ public class PlayerAction_Build : PlayerAction
 	private void BuildTick()
 	{
 		PlanetFactory factory = this.player.factory;
-		if (this.controller.cmd.type != ECommand.Build || this.controller.cmd.mode <= 0 || this.controller.cmd.state <= 0 || factory == null)
+		CommandState cmd = this.controller.cmd;
+		if (cmd.type != ECommand.Build || factory == null || VFInput.shift)
 		{
 			return;
 		}
-		if (!VFInput.rtsConfirm.onDown || VFInput.shift || this.condition != EBuildCondition.Ok)
+		if (VFInput.rtsCancel.onDown && !VFInput.onGUI)
 		{
-			return;
-		}
-		int itemId = this.player.inhandItemId;
-		ItemProto itemProto = LDB.items.Select(itemId);
-		if (itemProto == null || !itemProto.CanBuild)
-		{
-			return;
-		}
-		if (this.player.inhandItemCount <= 0)
-		{
-			int takeId = itemId;
-			int takeCount = 1;
-			this.player.package.TakeTailItems(ref takeId, ref takeCount, false);
-			if (takeId != itemId || takeCount <= 0)
+			if (cmd.stage > 0)
 			{
-				UIRealtimeTip.Popup("物品不足".Translate(), true, 0);
-				return;
+				this.controller.cmd.stage = 0;
 			}
-			this.player.AddHandItemCount_Unsafe(takeCount);
+			else if (cmd.mode > 0)
+			{
+				this.player.SetHandItems(0, 0, 0);
+			}
+			else
+			{
+				this.controller.cmd.type = ECommand.None;
+			}
+			return;
 		}
-		Vector3 pos = this.controller.cmd.target;
-		PrebuildData prebuild = new PrebuildData();
-		prebuild.protoId = (short)itemId;
-		prebuild.pos = pos;
-		prebuild.pos2 = pos;
-		prebuild.rot = Maths.SphericalRotation(pos, this.yaw);
-		prebuild.rot2 = prebuild.rot;
-		if (factory.AddPrebuildDataWithComponents(prebuild) > 0)
+		if (cmd.mode <= 0 || cmd.state <= 0 || !VFInput.rtsConfirm.onDown)
 		{
-			this.player.UseHandItems(1);
-			VFInput.UseRtsConfirm();
+			return;
 		}
+		VFInput.UseRtsConfirm();
+		if (cmd.mode == 4)
+		{
+			this.Reform(factory);
+			return;
+		}
+		if ((cmd.mode == 2 || cmd.mode == 3) && cmd.stage == 0)
+		{
+			this.controller.cmd.stage = 1;
+			this.dragStart = cmd.target;
+			return;
+		}
+		if (this.condition != EBuildCondition.Ok)
+		{
+			UIRealtimeTip.Popup(PlayerAction_Build.ConditionText(this.condition), true, 0);
+			return;
+		}
+		for (int i = 0; i < this.buildPreviews.Count; i++)
+		{
+			BuildPreview buildPreview = this.buildPreviews[i];
+			if (this.player.inhandItemCount > 0)
+			{
+				this.player.UseHandItems(1);
+			}
+			else
+			{
+				int itemId = buildPreview.item.ID;
+				int count = 1;
+				this.player.package.TakeTailItems(ref itemId, ref count, false);
+			}
+			PrebuildData prebuild = default(PrebuildData);
+			prebuild.protoId = (short)buildPreview.item.ID;
+			prebuild.pos = buildPreview.lpos;
+			prebuild.rot = buildPreview.lrot;
+			prebuild.pos2 = buildPreview.lpos2;
+			prebuild.rot2 = buildPreview.lrot2;
+			buildPreview.objId = -factory.AddPrebuildDataWithComponents(prebuild);
+			if (i > 0 && buildPreview.desc.isBelt)
+			{
+				factory.WriteObjectConn(this.buildPreviews[i - 1].objId, 1, true, buildPreview.objId, 0);
+			}
+		}
+		this.controller.cmd.stage = 0;
+	}
+
+	// paints foundation on the cursor's cells: the ground is levelled with sand and each newly paved cell takes one foundation
+	private void Reform(PlanetFactory factory)
+	{
+		PlatformSystem platformSystem = factory.platformSystem;
+		int cells = 0;
+		for (int i = 0; i < this.reformCount; i++)
+		{
+			if (this.reformIndices[i] >= 0 && platformSystem.reformData[this.reformIndices[i]] == 0)
+			{
+				cells++;
+			}
+		}
+		int sand = factory.ComputeFlattenTerrainReform(this.reformPoints, this.reformCenter, (float)this.reformSize * 0.7f, this.reformCount, 3f, 1f);
+		if (this.player.inhandItemCount + this.player.package.GetItemCount(this.player.inhandItemId) < cells)
+		{
+			UIRealtimeTip.Popup(PlayerAction_Build.ConditionText(EBuildCondition.NotEnoughItem), true, 0);
+			return;
+		}
+		if (this.player.sandCount < sand)
+		{
+			UIRealtimeTip.Popup("沙土不足".Translate(), true, 0);
+			return;
+		}
+		factory.FlattenTerrainReform(this.reformCenter, (float)this.reformSize * 0.7f, this.reformSize, this.veinBuried, 3f);
+		this.player.SetSandCount(this.player.sandCount - sand);
+		for (int j = 0; j < this.reformCount; j++)
+		{
+			if (this.reformIndices[j] >= 0 && platformSystem.reformData[this.reformIndices[j]] == 0)
+			{
+				platformSystem.reformData[this.reformIndices[j]] = (byte)(this.reformType + 1);
+				if (this.player.UseHandItems(1) == 0)
+				{
+					int itemId = this.player.inhandItemId;
+					int count = 1;
+					this.player.package.TakeTailItems(ref itemId, ref count, false);
+				}
+			}
+		}
+	}
+
+	public static string ConditionText(EBuildCondition condition)
+	{
+		switch (condition)
+		{
+		case EBuildCondition.OutOfReach:
+			return "超出建造范围".Translate();
+		case EBuildCondition.Collide:
+			return "与其他建筑碰撞".Translate();
+		case EBuildCondition.NotEnoughItem:
+			return "物品不足".Translate();
+		}
+		return string.Empty;
 	}
 
 	private void DestructTick()
 	{
 		PlanetFactory factory = this.player.factory;
 		RaycastLogic raycast = this.controller.cmd.raycast;
+		if (VFInput.rtsCancel.onDown && !VFInput.onGUI)
+		{
+			this.controller.cmd.type = ECommand.None;
+			this.controller.cmd.mode = 0;
+			return;
+		}
 		if (factory == null || raycast == null || !VFInput.rtsConfirm.onDown)
 		{
 			return;
@@ -181,7 +412,7 @@ public class PlayerAction_Build : PlayerAction
 		}
 		if ((pos - this.player.position).magnitude > this.player.mecha.buildArea)
 		{
-			UIRealtimeTip.Popup("距离太远".Translate(), true, 0);
+			UIRealtimeTip.Popup(PlayerAction_Build.ConditionText(EBuildCondition.OutOfReach), true, 0);
 			return;
 		}
 		int destructProtoId = protoId;
@@ -195,11 +426,35 @@ public class PlayerAction_Build : PlayerAction
 
 	public static bool buildTargetAutoMove = true;
 
+	public List<BuildPreview> buildPreviews;
+
+	public Pose previewPose;
+
+	public bool cursorValid;
+
 	public EBuildCondition condition;
 
 	public float yaw;
 
+	public int path;
+
+	public int showingAltitude;
+
+	public Vector3 dragStart;
+
+	private Vector3[] snaps;
+
 	public int reformType;
+
+	public int reformSize;
+
+	public int reformCount;
+
+	public Vector3 reformCenter;
+
+	public Vector3[] reformPoints;
+
+	public int[] reformIndices;
 
 	public bool veinBuried;
 
@@ -212,4 +467,6 @@ public class PlayerAction_Build : PlayerAction
 	public int copyProtoId;
 
 	public int copyObjId;
+
+	public int copyFilterId;
 }
