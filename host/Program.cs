@@ -14,8 +14,8 @@ public static class Host
 	static MonoBehaviour tool; // the tool's component, when the host was started with a tool's name
 
 	// Boots the engine and builds the game's first scene (once), then runs its first frame: the main menu is open.
-	// Given the name of a tool's MonoBehaviour, builds the tool's scene instead: the game's configs and a main camera, as
-	// the game's scenes hold, and a GameObject with just that component, its serialized fields as a scene leaves them.
+	// Given the name of a tool's MonoBehaviour, the scene also holds a GameObject with just that component, its serialized
+	// fields as a scene leaves them; its Start comes with the next frame, after its fields are set as in the Inspector.
 	public static void Start(string toolName = null)
 	{
 		if (started)
@@ -24,20 +24,16 @@ public static class Host
 		Engine.Boot();
 		Configs configs = Engine.CreateSceneObject("Configs", typeof(Configs)).GetComponent<Configs>();
 		typeof(Configs).GetField("m_freeMode", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(configs, Resources.Load<ModeConfig>("Global/Free Mode"));
+		typeof(Configs).GetField("m_builtin", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(configs, Resources.Load<BuiltinConfig>("Global/Builtin Config"));
+		typeof(Configs).GetField("m_GPGPU", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(configs, Resources.Load<GPGPUConfig>("Global/GPGPU Config"));
 		typeof(Configs).GetField("m_key", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(configs, Resources.Load<KeyConfig>("Global/Builtin Keys"));
 		Configs.builtin.uiButtonTipPrefab = Resources.Load<UIButtonTip>("UI/UIButtonTip");
-		if (toolName != null)
-		{
-			Engine.CreateSceneObject("Main Camera", typeof(Camera)).tag = "MainCamera";
-			tool = (MonoBehaviour)Engine.CreateSceneObject(toolName, Engine.FindType(toolName)).GetComponent(Engine.FindType(toolName));
-			return; // its first frame (Start) comes with the first frames command, after the fields are set as in the Inspector
-		}
-		DSPGame game = Engine.CreateSceneObject("Game", typeof(DSPGame), typeof(FPSController), typeof(UIAutoSave)).GetComponent<DSPGame>();
+		DSPGame game = Engine.CreateSceneObject("Game", typeof(DSPGame), typeof(FPSController), typeof(UIAutoSave), typeof(VFPreload)).GetComponent<DSPGame>();
 		GameMain template = (GameMain)typeof(DSPGame).GetField("gamePrefab", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);
 		UniverseSimulator universe = (UniverseSimulator)typeof(GameMain).GetField("_universeSimulator", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(template);
 		universe.starPrefab = Resources.Load<StarSimulator>("Universe/Star"); // the prefab assets the scene's universe refers to
 		universe.backgroundStarsPrefab = Resources.Load<Transform>("Universe/Background Stars");
-		Engine.CreateSceneObject("Main Camera", typeof(Camera), typeof(GameCamera)).tag = "MainCamera";
+		UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Scene/Game Camera")).GetComponentInChildren<Camera>().tag = "MainCamera";
 		Engine.CreateSceneObject("EventSystem", typeof(EventSystem));
 		GameObject ui = new GameObject("UI Root");
 		ui.SetActive(false); // woken once whole, as a loaded scene
@@ -60,6 +56,7 @@ public static class Host
 				f.SetValue(owner, window.GetComponent(f.FieldType));
 			}
 		}
+		root.uiGame.starmap.screenCameraController.main = GameCamera.main; // the starmap's camera starts from the scene's main camera
 		// the build menu needs its full layout (its category and item buttons): the scene leaves it out
 		UnityEngine.Object.DestroyImmediate(root.uiGame.buildMenu.gameObject);
 		root.uiGame.buildMenu = null;
@@ -77,6 +74,8 @@ public static class Host
 		}
 		ui.SetActive(true);
 		Engine.Frame();
+		if (toolName != null)
+			tool = (MonoBehaviour)Engine.CreateSceneObject(toolName, Engine.FindType(toolName)).GetComponent(Engine.FindType(toolName));
 	}
 
 	public static void Frames(int n)
@@ -140,16 +139,12 @@ public static class Host
 		}
 	}
 
-	// Leaves as the player does: the game through its own exit; a tool's scene as Unity quits, destroying its objects.
+	// Leaves through the game's own exit; a tool's object is destroyed first, as Unity destroys a scene's objects when it quits.
 	static void Exit()
 	{
-		if (tool == null)
-		{
-			DSPGame.ExitProgram();
-			return;
-		}
-		Application.Quit();
-		UnityEngine.Object.DestroyImmediate(tool.gameObject);
+		if (tool != null)
+			UnityEngine.Object.DestroyImmediate(tool.gameObject);
+		DSPGame.ExitProgram();
 	}
 
 	static void Run(string line)
@@ -172,6 +167,7 @@ public static class Host
 				Frames(1);
 				Input.SetMouseButton(b, false);
 				break;
+			case "scroll": Input.SetScroll(float.Parse(arg, CultureInfo.InvariantCulture)); Frames(1); break;
 			case "type": Input.TypeText(arg); break;
 			case "button":
 				if (!Click(arg))

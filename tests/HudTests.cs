@@ -173,16 +173,16 @@ public class HudTests
 		Xunit.Assert.False(tips.putBackKeyInHand.active);
 		int item = LDB.items.dataArray.First(i => i.CanBuild).ID;
 		player.package.AddItem(item, 5);
-		player.SetHandItems(item, 5); // picked up from the package
-		Host.Frames(60);
+		player.SetHandItems(item, 5); // picked up from the package: the build tips come too, one after another
+		Host.Frames(180);
 		Xunit.Assert.True(tips.putBackKeyInHand.active);
 		Xunit.Assert.Equal("Put back", tips.putBackKeyInHand.GetComponentsInChildren<Text>().Last().text);
 		Xunit.Assert.True(tips.deleteKeyInHand.active); // then the discard key, below it
 		Xunit.Assert.Equal("Delete", tips.deleteKeyInHand.GetComponentsInChildren<Text>().First().text);
-		Xunit.Assert.Equal(-50f, tips.deleteKeyInHand.transform.localPosition.y, 0);
+		Xunit.Assert.Equal(tips.putBackKeyInHand.transform.localPosition.y - 50f, tips.deleteKeyInHand.transform.localPosition.y, 0);
 
 		player.SetHandItems(0, 0);
-		Host.Frames(60);
+		Host.Frames(90);
 		Xunit.Assert.False(tips.putBackKeyInHand.active);
 		Xunit.Assert.False(tips.deleteKeyInHand.active);
 	}

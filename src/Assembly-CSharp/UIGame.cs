@@ -26,7 +26,13 @@ public class UIGame : ManualBehaviour
 			this.mechaWindow,
 			this.mechaLab,
 			this.inventory,
-			this.keyTips
+			this.keyTips,
+			this.starDetail,
+			this.planetDetail,
+			this.globemap,
+			this.zoomWatcher,
+			this.spaceGuide,
+			this.sailPanel
 		};
 	}
 
@@ -98,6 +104,9 @@ public class UIGame : ManualBehaviour
 		this.functionPanel._Open();
 		this.mechaEnergy._Open();
 		this.keyTips._Open();
+		this.planetGlobe._Open();
+		this.zoomWatcher._Open();
+		this.spaceGuide._Open();
 	}
 
 	protected override void _OnClose()
@@ -135,13 +144,24 @@ public class UIGame : ManualBehaviour
 				}
 			}
 		}
-		if (Input.GetKeyDown(KeyCode.C) && !VFInput.inputing && GameMain.isRunning && !GameMain.isPaused)
+		if (!VFInput.inputing && GameMain.isRunning && !GameMain.isPaused)
 		{
-			this.On_C_Switch();
-		}
-		if (Input.GetKeyDown(KeyCode.E) && !VFInput.inputing && GameMain.isRunning && !GameMain.isPaused)
-		{
-			this.On_E_Switch();
+			if (Input.GetKeyDown(KeyCode.V))
+			{
+				this.On_V_Switch();
+			}
+			if (Input.GetKeyDown(KeyCode.M))
+			{
+				this.On_M_Switch();
+			}
+			if (Input.GetKeyDown(KeyCode.C))
+			{
+				this.On_C_Switch();
+			}
+			if (Input.GetKeyDown(KeyCode.E))
+			{
+				this.On_E_Switch();
+			}
 		}
 		this.mechaLab.DetermineVisible();
 		if (this.advisorTip != null)
@@ -159,6 +179,27 @@ public class UIGame : ManualBehaviour
 			{
 				array[i]._Update();
 			}
+		}
+		UIGame.viewMode = this.starmap.active ? EViewMode.Starmap : (this.globemap.active ? EViewMode.Globe : EViewMode.Normal);
+		UIGame.viewModeReady = this.starmap.active ? this.starmap.isFullOpened : this.globemap.modeReady;
+		PlanetData planet = this.starmap.active ? this.starmap.viewPlanet : (this.globemap.active ? GameMain.localPlanet : null);
+		StarData star = (this.starmap.active && planet == null) ? this.starmap.viewStar : null;
+		this.planetDetail.planet = planet;
+		this.starDetail.star = star;
+		UIGame.ShowWindow(this.planetDetail, planet != null);
+		UIGame.ShowWindow(this.starDetail, star != null);
+		UIGame.ShowWindow(this.sailPanel, GameMain.mainPlayer.sailing);
+	}
+
+	private static void ShowWindow(ManualBehaviour window, bool show)
+	{
+		if (show)
+		{
+			window._Open();
+		}
+		else
+		{
+			window._Close();
 		}
 	}
 
@@ -200,32 +241,35 @@ public class UIGame : ManualBehaviour
 
 	public void On_M_Switch()
 	{
-		if (UIGame.viewMode == EViewMode.Globe)
+		if (this.globemap.active)
 		{
-			UIGame.viewMode = EViewMode.Normal;
+			this.globemap.FadeOut();
 		}
-		else
+		else if (GameMain.localPlanet != null && !this.starmap.active)
 		{
-			UIGame.viewMode = EViewMode.Globe;
+			this.globemap.FadeIn();
 		}
 	}
 
 	public void On_V_Switch()
 	{
-		if (this.starmap == null)
-		{
-			return;
-		}
 		if (this.starmap.active)
 		{
-			this.starmap._Close();
-			UIGame.viewMode = EViewMode.Normal;
+			this.starmap.FadeOut();
 		}
 		else
 		{
-			this.starmap._Open();
-			UIGame.viewMode = EViewMode.Starmap;
+			this.OpenStarmapWithCurrentLocation();
 		}
+	}
+
+	public void OpenStarmapWithCurrentLocation()
+	{
+		if (this.globemap.active)
+		{
+			this.globemap.CloseImmediate();
+		}
+		this.starmap.FadeIn();
 	}
 
 	public void On_Y_Switch()
@@ -387,5 +431,21 @@ public class UIGame : ManualBehaviour
 
 	public bool dfVeinOn;
 
-	public bool dfSpaceGuideOn;
+	public static bool viewModeReady;
+
+	public bool hideAllUI0;
+
+	public bool dfSpaceGuideOn = true;
+
+	public UIStarDetail starDetail;
+
+	public UIPlanetDetail planetDetail;
+
+	public UIGlobemap globemap;
+
+	public UIZoomWatcher zoomWatcher;
+
+	public UISpaceGuide spaceGuide;
+
+	public UISailPanel sailPanel;
 }
