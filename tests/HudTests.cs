@@ -186,4 +186,47 @@ public class HudTests
 		Xunit.Assert.False(tips.putBackKeyInHand.active);
 		Xunit.Assert.False(tips.deleteKeyInHand.active);
 	}
+
+	[Fact]
+	public void TheTipsShowOnTheirOccasions()
+	{
+		TestGame.NewGame();
+		UIFatalErrorTip.ClearError();
+		Debug.LogException(new System.InvalidOperationException("broken")); // an error the log reports
+		Xunit.Assert.True(UIFatalErrorTip.instance.active);
+		Xunit.Assert.StartsWith("InvalidOperationException: broken", UIFatalErrorTip.instance.GetComponentsInChildren<Text>().Last().text);
+		Xunit.Assert.True(GameMain.errored);
+		UIFatalErrorTip.ClearError();
+
+		CanvasGroup hint = Find("cameraRotateTip").GetComponent<CanvasGroup>(); // a right drag brings the middle-button hint
+		Input.SetMousePosition(new Vector3(900f, 500f, 0f));
+		Input.SetMouseButton(1, true);
+		for (int i = 0; i < 10; i++)
+		{
+			Input.SetMousePosition(new Vector3(900f + 20f * i, 500f, 0f));
+			Host.Frames(1);
+		}
+		Input.SetMouseButton(1, false);
+		Host.Frames(30);
+		Xunit.Assert.Equal(1f, hint.alpha);
+		Input.SetMouseButton(2, true);
+		for (int i = 0; i < 5; i++)
+		{
+			Input.SetMousePosition(new Vector3(1080f, 500f + 20f * i, 0f));
+			Host.Frames(1);
+		}
+		Input.SetMouseButton(2, false);
+		Host.Frames(30);
+		Xunit.Assert.Equal(0f, hint.alpha);
+
+		UIRandomTip tip = UIRoot.instance.uiGame.gameMenu.randTipButton0; // the tech tip pops once its delay is over, then fades
+		tip.delay = tip.delayTime;
+		Host.Frames(200);
+		Xunit.Assert.True(tip.active);
+		Xunit.Assert.Equal("Research new technologies here", tip.GetComponentInChildren<Text>().text);
+		Host.Frames(200);
+		Xunit.Assert.False(tip.active);
+
+		UIFatalErrorTip.ClearError();
+	}
 }
