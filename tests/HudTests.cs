@@ -229,4 +229,57 @@ public class HudTests
 
 		UIFatalErrorTip.ClearError();
 	}
+
+	[Fact]
+	public void OptionsApplyWritesSavesAndAppliesTheSettingsAndCancelAndDefaultDoWhatTheySay()
+	{
+		MainMenu();
+		DSPGame.globalOption.SetDefault();
+		UIOptionWindow window = UIRoot.instance.optionWindow;
+		Xunit.Assert.True(Host.Click("optionsButton"));
+		Xunit.Assert.Equal("60", Find("fps").GetComponent<UIComboBox>().text); // the controls show the current settings
+		Xunit.Assert.True(Host.Click("vsync"));
+		Xunit.Assert.True(Host.Click("fps-button"));
+		Xunit.Assert.True(Host.Click("Unlimited"));
+		Xunit.Assert.True(Host.Click("tab-1"));
+		Host.Frames(2);
+		Input.SetMousePosition(Find("music-volume").transform.position + new Vector3(25f, 0f, 0f)); // three quarters along its track
+		Input.SetMouseButton(0, true);
+		Host.Frames(1);
+		Input.SetMouseButton(0, false);
+		Host.Frames(1);
+		Xunit.Assert.Equal("75%", Find("music-volume-text").GetComponent<Text>().text);
+		Xunit.Assert.True(Host.Click("tab-4"));
+		Xunit.Assert.True(Host.Click("language-button"));
+		Xunit.Assert.True(Host.Click("Français"));
+		Host.Frames(1);
+		Xunit.Assert.True(Host.Click("apply-button"));
+		Xunit.Assert.False(window.active);
+		Xunit.Assert.True(DSPGame.globalOption.vSync && FPSController.vSync);
+		Xunit.Assert.Equal(200, FPSController.targetFPS);
+		Xunit.Assert.Equal(0.75f, VFAudio.musicVolume);
+		Xunit.Assert.Equal(Language.frFR, Localization.language);
+		GameOption saved = default(GameOption);
+		saved.LoadGlobal();
+		Xunit.Assert.Equal(200, saved.maxFps);
+		Xunit.Assert.Equal(0.75f, saved.musicVolume);
+		Xunit.Assert.Equal(Language.frFR, saved.language);
+
+		Xunit.Assert.True(Host.Click("optionsButton")); // cancel leaves them
+		Xunit.Assert.Equal("Affichage", Find("tab-0").GetComponentInChildren<Text>().text);
+		Xunit.Assert.True(Host.Click("vsync"));
+		Host.Frames(1);
+		Xunit.Assert.True(Host.Click("cancel-button"));
+		Xunit.Assert.True(DSPGame.globalOption.vSync);
+
+		Xunit.Assert.True(Host.Click("optionsButton")); // the page's default button sets its defaults
+		Xunit.Assert.True(Host.Click("default-button"));
+		Host.Frames(1);
+		Xunit.Assert.True(Host.Click("apply-button"));
+		Xunit.Assert.False(DSPGame.globalOption.vSync);
+		Xunit.Assert.Equal(60, FPSController.targetFPS);
+		Xunit.Assert.Equal(0.75f, DSPGame.globalOption.musicVolume);
+		DSPGame.globalOption.SetDefault();
+		DSPGame.globalOption.Apply();
+	}
 }

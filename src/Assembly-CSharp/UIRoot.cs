@@ -205,7 +205,7 @@ public class UIRoot : MonoBehaviour
 
 	public UIFatalErrorTip fatalErrorTip;
 
-	public ManualBehaviour optionWindow;
+	public UIOptionWindow optionWindow;
 
 	public ManualBehaviour loadGameWindow;
 

@@ -68,8 +68,20 @@ namespace UnityEngine.UI
 		}
 	}
 
-	public class Slider : Selectable
+	public class Slider : Selectable, IPointerDownHandler
 	{
+		// a press on the track moves the handle there
+		public void OnPointerDown(PointerEventData eventData)
+		{
+			RectTransform rect = (RectTransform)this.transform;
+			Vector2 local;
+			RectTransformUtility.ScreenPointToLocalPointInRectangle(rect, eventData.position, null, out local);
+			if (this.interactable && eventData.button == PointerEventData.InputButton.Left)
+			{
+				this.normalizedValue = (local.x - rect.rect.xMin) / rect.rect.width;
+			}
+		}
+
 		public class SliderEvent : UnityEvent<float>
 		{
 		}
