@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -12,13 +13,26 @@ public class StarmapTests
 		Input.SetKey(key, false);
 	}
 
+	static void Click()
+	{
+		Input.SetMouseButton(0, true);
+		Host.Frames(1);
+		Input.SetMouseButton(0, false);
+		Host.Frames(1);
+	}
+
 	static string TextOf(string path)
 	{
 		return Host.Screen().FirstOrDefault(l => l.Contains(path));
 	}
 
+	static bool OnScreen(Vector3 p)
+	{
+		return p.z > 1f && p.x > 100f && p.x < 1800f && p.y > 100f && p.y < 1000f;
+	}
+
 	[Fact]
-	public void TheMapKeyOpensTheStarmapAndHoveringAStarGivesItsNameAndDistance()
+	public void TheMapKeyOpensTheStarmapHoveringAStarGivesItsNameAndDistanceAndAClickViewsIt()
 	{
 		TestGame.NewGame();
 		UIStarmap starmap = UIRoot.instance.uiGame.starmap;
@@ -26,11 +40,8 @@ public class StarmapTests
 		Host.Frames(60);
 		Xunit.Assert.Equal(EViewMode.Starmap, UIGame.viewMode);
 		Xunit.Assert.True(starmap.isFullOpened);
-		UIStarmapStar star = starmap.starUIs.Skip(1).First(s =>
-		{
-			Vector3 p = starmap.screenCamera.WorldToScreenPoint(s.starObject.transform.localPosition);
-			return p.z > 1f && p.x > 100f && p.x < 1800f && p.y > 100f && p.y < 1000f;
-		});
+		Xunit.Assert.Same(GameMain.localPlanet, starmap.viewPlanet);
+		UIStarmapStar star = starmap.starUIs.Skip(1).First(s => OnScreen(starmap.screenCamera.WorldToScreenPoint(s.starObject.transform.localPosition)));
 		Input.SetMousePosition(starmap.screenCamera.WorldToScreenPoint(star.starObject.transform.localPosition));
 		Host.Frames(3);
 		Xunit.Assert.Same(star, starmap.mouseHoverStar);
@@ -38,9 +49,165 @@ public class StarmapTests
 		double ly = ((star.star.uPosition - GameMain.mainPlayer.uPosition).magnitude - star.star.physicsRadius - 100.0) / 2400000.0;
 		Xunit.Assert.Contains(string.Format("{0} | Distance {1:0.00} ly", star.star.typeString, ly), TextOf("cursor-view/text"));
 
+		Click();
+		Host.Frames(30);
+		Xunit.Assert.Same(star.star, starmap.viewStar);
+		Xunit.Assert.EndsWith("starDetail/nameText: " + star.star.displayName, TextOf("starDetail/nameText"));
+		Xunit.Assert.Equal(star.star.planets.Select(p => p.displayName), starmap.planetUIs.Select(p => p.planet.displayName));
+
 		Press(KeyCode.V);
 		Host.Frames(30);
 		Xunit.Assert.False(starmap.active);
+		Xunit.Assert.False(UIRoot.instance.uiGame.starDetail.active);
 		Xunit.Assert.Equal(EViewMode.Normal, UIGame.viewMode);
+	}
+
+	[Fact]
+	public void ThePlanetDetailListsTheBirthPlanetsVeinsKnownByTheObserveLevel()
+	{
+		TestGame.NewGame();
+		UIGame ui = UIRoot.instance.uiGame;
+		PlanetData birth = GameMain.data.galaxy.PlanetById(GameMain.data.galaxy.birthPlanetId);
+		Press(KeyCode.M);
+		Host.Frames(5);
+		Xunit.Assert.True(ui.planetDetail.active);
+		Xunit.Assert.Same(birth, ui.planetDetail.planet);
+		List<UIResAmountEntry> veins = ui.planetDetail.entries.Where(e => e.refId > 0).ToList();
+		int[] expected = Enumerable.Range(1, 6).Concat(Enumerable.Range(7, 8).Where(t => birth.veinAmounts[t] > 0)).ToArray();
+		Xunit.Assert.Equal(expected, veins.Select(e => e.refId));
+		string[] screen = Host.Screen();
+		Xunit.Assert.All(expected, t => Xunit.Assert.Contains(screen, l => l.EndsWith("planetDetail/entry(Clone)/labelText: " + LDB.items.Select(LDB.veins.Select(t).MiningItem).name)));
+		Xunit.Assert.All(veins, e => Xunit.Assert.Equal("Unknown", e.valueString));
+		Xunit.Assert.Contains(screen, l => l.EndsWith("planetDetail/entry(Clone)/valueText: Needs Universe Exploration Lv1"));
+
+		GameMain.history.universeObserveLevel = 1;
+		Host.Frames(30);
+		Xunit.Assert.All(veins.Where(e => e.refId != 7), e => Xunit.Assert.Equal(birth.veinAmounts[e.refId].ToString("#,##0"), e.valueString.Trim()));
+	}
+
+	static string Readout()
+	{
+		int latd, latf, logd, logf;
+		bool north, south, west, east;
+		Maths.GetLatitudeLongitude(GameMain.mainPlayer.position, out latd, out latf, out logd, out logf, out north, out south, out west, out east);
+		return string.Format("{0,2}° | {1,3}°/{2:00}′ | {3:00}′", latd, logd, latf, logf);
+	}
+
+	[Fact]
+	public void TheGlobeKeyShowsThePlanetViewWhoseReadoutFollowsThePlayerAndWheelingOutOpensTheStarmap()
+	{
+		TestGame.NewGame();
+		UIGame ui = UIRoot.instance.uiGame;
+		Press(KeyCode.M);
+		Host.Frames(120);
+		Xunit.Assert.Equal(EViewMode.Globe, UIGame.viewMode);
+		Xunit.Assert.True(UIGame.viewModeReady && GameCamera.instance.planetMode);
+		Xunit.Assert.Equal(GameMain.localPlanet.realRadius * 4f, GameCamera.main.transform.position.magnitude, 1);
+		string readout = Readout();
+		Xunit.Assert.Equal(readout, TextOf("positionText1:").Split(": ")[1] + "/" + TextOf("positionText2:").Split(": ")[1]);
+		Xunit.Assert.EndsWith("planetNameText: " + GameMain.localPlanet.displayName, TextOf("planetNameText"));
+
+		GameMain.mainPlayer.position = Quaternion.Euler(40f, 70f, 0f) * GameMain.mainPlayer.position;
+		Host.Frames(2);
+		Xunit.Assert.NotEqual(readout, Readout());
+		Xunit.Assert.Equal(Readout(), TextOf("positionText1:").Split(": ")[1] + "/" + TextOf("positionText2:").Split(": ")[1]);
+
+		for (int i = 0; i < 6 && !ui.starmap.active; i++)
+		{
+			Input.SetScroll(-3f);
+			Host.Frames(3);
+		}
+		Xunit.Assert.True(ui.starmap.active);
+		Xunit.Assert.False(ui.globemap.active || GameCamera.instance.planetMode);
+	}
+
+	// looks at the planet from above the player standing where the universe's direction dir points up
+	static void GlobeAbove(Vector3 dir)
+	{
+		GameMain.mainPlayer.position = Quaternion.Inverse(GameMain.localPlanet.runtimeRotation) * dir * (GameMain.localPlanet.realRadius + 0.2f);
+		Host.Frames(60);
+		Press(KeyCode.M);
+		Host.Frames(120);
+	}
+
+	static string[] Marks(string field)
+	{
+		return Host.Screen().Where(l => l.Contains("spaceGuide/entry(Clone)/" + field + ": ")).Select(l => l.Split(": ")[1]).ToArray();
+	}
+
+	[Fact]
+	public void TheSpaceGuideMarksTheLocalPlanetsAndAStarsPinKeepsItMarked()
+	{
+		TestGame.NewGame();
+		GameData data = GameMain.data;
+		GlobeAbove(Vector3.up);
+		string[] planets = data.localStar.planets.Where(p => p != data.localPlanet).Select(p => p.displayName).ToArray();
+		Xunit.Assert.Equal(planets, Marks("name").Where(n => planets.Contains(n)).ToArray());
+		Xunit.Assert.DoesNotContain(data.localPlanet.displayName, Marks("name"));
+		Press(KeyCode.M);
+		Host.Frames(120);
+
+		GlobeAbove(Vector3.right);
+		// the mouse over a star in the sky marks it; over its mark, the pin shows
+		StarData star = null;
+		Vector3 mark = Vector3.zero;
+		foreach (StarData s in data.galaxy.stars.Skip(1))
+		{
+			mark = GameCamera.main.WorldToScreenPoint((Vector3)Maths.QInvRotateLF(data.relativeRot, s.uPosition - data.relativePos));
+			if (OnScreen(mark))
+			{
+				Input.SetMousePosition(mark);
+				Host.Frames(2);
+				if (Host.Click("pin"))
+				{
+					star = s;
+					break;
+				}
+			}
+		}
+		Xunit.Assert.NotNull(star);
+		Xunit.Assert.True(data.history.HasFeatureKey(1010000 + star.id));
+		Input.SetMousePosition(new Vector3(960f, 540f, 0f));
+		Host.Frames(2);
+		Xunit.Assert.Contains(star.displayName, Marks("name"));
+		Input.SetMousePosition(mark);
+		Host.Frames(2);
+		Xunit.Assert.True(Host.Click("pin"));
+		Xunit.Assert.False(data.history.HasFeatureKey(1010000 + star.id));
+	}
+
+	[Fact]
+	public void TheGalaxyPreviewDrawsTheGalaxyOfTheSeedAndFollowsItsChanges()
+	{
+		Host.Start();
+		if (DSPGame.Game != null)
+		{
+			UIRoot.instance.backToMainMenu = true;
+			DSPGame.EndGame();
+			Host.Frames(5);
+		}
+		Xunit.Assert.True(Host.Click("newGameButton"));
+		Host.Frames(2);
+		UIGalaxySelect select = UIRoot.instance.galaxySelect;
+		System.Func<GalaxyData, bool> drawn = galaxy =>
+		{
+			System.Collections.IList pool = (System.Collections.IList)typeof(UIVirtualStarmap).GetField("starPool", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(select.starmap);
+			UIVirtualStarmap.StarNode[] stars = pool.Cast<UIVirtualStarmap.StarNode>().Where(n => n.active).ToArray();
+			return stars.Length == galaxy.starCount && stars.All(n => n.pointRenderer.gameObject.activeSelf && n.pointRenderer.transform.localPosition == (Vector3)galaxy.stars[n.starData.index].position);
+		};
+		Xunit.Assert.True(drawn(select.starmap.galaxyData));
+		Xunit.Assert.Equal(select.gameDesc.galaxySeed, select.starmap.galaxyData.seed);
+		Xunit.Assert.Contains(Host.Screen(), l => l.EndsWith("starmap/nameTextPrefab(Clone): Landing here | " + select.starmap.galaxyData.stars[0].displayName + "  G-type star"));
+		int lines = select.starmap.galaxyData.graphNodes.Sum(n => n.lines.Count) / 2;
+		Xunit.Assert.True(lines > 0);
+		Xunit.Assert.Equal(lines, select.GetComponentsInChildren<LineRenderer>().Length);
+
+		select.SetSeed(select.gameDesc.galaxySeed + 1, 40);
+		Host.Frames(2);
+		Xunit.Assert.Equal(40, select.starmap.galaxyData.starCount);
+		Xunit.Assert.True(drawn(UniverseGen.CreateGalaxy(select.gameDesc)));
+		Xunit.Assert.True(Host.Click("cancelButton"));
+		Host.Frames(2);
+		Xunit.Assert.False(select.starmap.active);
 	}
 }

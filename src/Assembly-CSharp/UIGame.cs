@@ -97,7 +97,6 @@ public class UIGame : ManualBehaviour
 			this.researchQueue._Open();
 		}
 		this.functionPanel._Open();
-		this.planetGlobe._Open();
 		this.zoomWatcher._Open();
 		this.spaceGuide._Open();
 	}

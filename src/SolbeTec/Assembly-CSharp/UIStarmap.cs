@@ -363,6 +363,7 @@ public class UIStarmap : ManualBehaviour
 		viewTargetLPos = Lerp.Tween(viewTargetLPos, viewTargetLPosWanted, viewDamp);
 		viewTargetLRot = Lerp.Tween(viewTargetLRot, viewTargetLRotWanted, viewDamp);
 		MouseHoverCheck();
+		SetViewStar((viewPlanet != null) ? viewPlanet.star : ((viewStar != null) ? viewStar : GameMain.localStar));
 		UIStarmapStar[] array = starUIs;
 		for (int i = 0; i < array.Length; i++)
 		{
