@@ -27,7 +27,12 @@ public class UIGame : ManualBehaviour
 			this.globemap,
 			this.zoomWatcher,
 			this.spaceGuide,
-			this.sailPanel
+			this.sailPanel,
+			this.mechaEnergy,
+			this.mechaWindow,
+			this.mechaLab,
+			this.inventory,
+			this.keyTips
 		};
 	}
 
@@ -63,7 +68,7 @@ public class UIGame : ManualBehaviour
 		{
 			if (array[i] != null)
 			{
-				array[i]._Init(this.data);
+				array[i]._Init((array[i] == this.mechaEnergy || array[i] == this.mechaWindow) ? ((GameData)this.data).mainPlayer.mecha : this.data);
 			}
 		}
 		return true;
@@ -99,6 +104,8 @@ public class UIGame : ManualBehaviour
 		this.functionPanel._Open();
 		this.zoomWatcher._Open();
 		this.spaceGuide._Open();
+		this.mechaEnergy._Open();
+		this.keyTips._Open();
 	}
 
 	protected override void _OnClose()
@@ -122,6 +129,11 @@ public class UIGame : ManualBehaviour
 			{
 				this.techTree._Close();
 			}
+			else if (this.mechaWindow.active || this.inventory.active)
+			{
+				this.mechaWindow._Close();
+				this.inventory._Close();
+			}
 			else
 			{
 				GameMain.Pause();
@@ -142,6 +154,15 @@ public class UIGame : ManualBehaviour
 				this.On_M_Switch();
 			}
 		}
+		if (Input.GetKeyDown(KeyCode.C) && !VFInput.inputing && GameMain.isRunning && !GameMain.isPaused)
+		{
+			this.On_C_Switch();
+		}
+		if (Input.GetKeyDown(KeyCode.E) && !VFInput.inputing && GameMain.isRunning && !GameMain.isPaused)
+		{
+			this.On_E_Switch();
+		}
+		this.mechaLab.DetermineVisible();
 		if (this.advisorTip != null)
 		{
 			this.advisorTip.Determine();
@@ -289,6 +310,7 @@ public class UIGame : ManualBehaviour
 
 	public void On_C_Switch()
 	{
+		UIGame.Switch(this.mechaWindow);
 	}
 
 	public void On_F_Switch()
@@ -297,6 +319,15 @@ public class UIGame : ManualBehaviour
 
 	public void On_E_Switch()
 	{
+		UIGame.Switch(this.inventory);
+	}
+
+	public bool isAnyFunctionWindowActive
+	{
+		get
+		{
+			return this.inventory.active || this.mechaWindow.active || this.storageWindow.active || (this.production != null && this.production.active);
+		}
 	}
 
 	public void On_P_Switch()
@@ -384,6 +415,18 @@ public class UIGame : ManualBehaviour
 	public UIFunctionPanel functionPanel;
 
 	public UIGameMenu gameMenu;
+
+	public UIMechaEnergy mechaEnergy;
+
+	public UIMechaWindow mechaWindow;
+
+	public UIMechaLab mechaLab;
+
+	public UIInventory inventory;
+
+	public UIStorageWindow storageWindow;
+
+	public UIKeyTips keyTips;
 
 	public bool dfVeinOn;
 

@@ -34,6 +34,7 @@ public class PlayerController : MonoBehaviour
 		this.actionInspect = new PlayerAction_Inspect();
 		this.actions = new PlayerAction[]
 		{
+			new PlayerAction_Test(),
 			this.actionNavi,
 			this.actionRts,
 			this.actionWalk,
@@ -107,6 +108,10 @@ public class PlayerController : MonoBehaviour
 	{
 		this.UpdateEnvironment();
 		this.SetCommandStateHeader();
+		if (this.cmd.raycast != null)
+		{
+			this.cmd.raycast.GameTick();
+		}
 		this.UpdateCommandState();
 		this.GetInput();
 		this.HandleBaseInput();
