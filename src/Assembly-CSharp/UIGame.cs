@@ -104,7 +104,6 @@ public class UIGame : ManualBehaviour
 		this.functionPanel._Open();
 		this.mechaEnergy._Open();
 		this.keyTips._Open();
-		this.planetGlobe._Open();
 		this.zoomWatcher._Open();
 		this.spaceGuide._Open();
 	}
