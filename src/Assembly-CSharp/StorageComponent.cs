@@ -126,12 +126,6 @@ public class StorageComponent
 		this.NotifyStorageChange();
 	}
 
-	public void SetBans(int _bans)
-	{
-		this.bans = (_bans < 0) ? 0 : ((_bans > this.size) ? this.size : _bans);
-		this.NotifyStorageChange();
-	}
-
 	public void Free()
 	{
 		this.grids = null;
