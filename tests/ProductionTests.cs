@@ -139,7 +139,9 @@ public class ProductionTests
 		Assert.Equal(1412, history.currentTech);
 		Assert.Equal(1412, labs[upperLab].techId);
 		Assert.True(labs[upperLab].matrixServed[0] > 0);
-		Assert.Equal(4L, GameMain.statistics.production.factoryStatPool[Factory.index].hashTotal - history.techStates[1412].hashUploaded);
+		long hashed = GameMain.statistics.production.factoryStatPool[Factory.index].hashTotal;
+		Assert.Equal(4L, hashed - history.techStates[1412].hashUploaded);
+		Assert.Equal(hashed, System.Linq.Enumerable.Sum(GameMain.statistics.techHashedHistory));
 	}
 
 	[Fact]
@@ -164,6 +166,54 @@ public class ProductionTests
 		MinerComponent pumped = Factory.factorySystem.minerPool[Factory.entityPool[pump].minerId];
 		Assert.Equal(1000, pumped.productId);
 		Assert.True(pumped.productCount > 3);
+	}
+
+	[Fact]
+	public void AFractionatorTurnsTheHydrogenOfItsInputBeltIntoDeuteriumAtItsProbability()
+	{
+		TestGame.NewGame();
+		Vector3 pos = At(0f, 0f);
+		int fractionator = Build(2314, pos);
+		PowerAt(pos);
+		int[] input = new int[4];
+		int[] output = new int[4];
+		for (int i = 0; i < 4; i++)
+		{
+			input[i] = Place(2003, At(-5f + i, 0f, pos));
+			output[i] = Place(2003, At(2f + i, 0f, pos));
+			if (i > 0)
+			{
+				Factory.WriteObjectConn(-input[i - 1], 0, true, -input[i], 1);
+				Factory.WriteObjectConn(-output[i - 1], 0, true, -output[i], 1);
+			}
+		}
+		Factory.WriteObjectConn(-input[3], 0, true, fractionator, 1);
+		Factory.WriteObjectConn(fractionator, 0, true, -output[0], 1);
+		int inBelt = Factory.entityPool[Finish(input[0])].beltId;
+		for (int i = 1; i < 4; i++)
+			Finish(input[i]);
+		for (int i = 0; i < 3; i++)
+			Finish(output[i]);
+		int outBelt = Factory.entityPool[Finish(output[3])].beltId;
+		CargoTraffic traffic = Factory.cargoTraffic;
+		int fed = 0;
+		int hydrogen = 0;
+		int deuterium = 0;
+		for (int t = 0; t < 3000; t++)
+		{
+			fed += traffic.TryInsertItemAtHead(inBelt, 1120) ? 1 : 0;
+			Host.Frames(1);
+			int item = traffic.TryPickItemAtRear(outBelt, 0, null);
+			hydrogen += (item == 1120) ? 1 : 0;
+			deuterium += (item == 1121) ? 1 : 0;
+		}
+		FractionateComponent fractionating = Factory.factorySystem.fractionatePool[Factory.entityPool[fractionator].fractionateId];
+		Assert.Equal(0.01f, fractionating.produceProb);
+		Assert.InRange(hydrogen + deuterium, fed - 100, fed);
+		Assert.InRange(deuterium, 2, 26);
+		FactoryProductionStat stat = GameMain.statistics.production.factoryStatPool[Factory.index];
+		Assert.Equal(stat.productTotal[1121], stat.consumeTotal[1120]);
+		Assert.InRange(stat.productTotal[1121], deuterium, deuterium + 1);
 	}
 
 	[Fact]
