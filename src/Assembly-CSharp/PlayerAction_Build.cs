@@ -317,7 +317,7 @@ public class PlayerAction_Build : PlayerAction
 			buildPreview.objId = -factory.AddPrebuildDataWithComponents(prebuild);
 			if (i > 0 && buildPreview.desc.isBelt)
 			{
-				factory.WriteObjectConn(this.buildPreviews[i - 1].objId, 1, true, buildPreview.objId, 0);
+				factory.WriteObjectConn(this.buildPreviews[i - 1].objId, 0, true, buildPreview.objId, 1);
 			}
 		}
 		this.controller.cmd.stage = 0;
