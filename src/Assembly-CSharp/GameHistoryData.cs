@@ -45,6 +45,7 @@ public class GameHistoryData
 		this.logisticShipWarpDrive = false;
 		this.logisticShipWarpSpeedModified = 1200000f;
 		this.logisticShipCarries = 200;
+		this.autoManageLabItems = true;
 		TechProto techProto = LDB.techs.Select(1);
 		if (techProto != null)
 		{
@@ -335,6 +336,23 @@ public class GameHistoryData
 		this.techQueuePaused = false;
 	}
 
+	public void AddTechHash(long addcnt)
+	{
+		int currentTech = this.currentTech;
+		if (currentTech <= 0)
+		{
+			return;
+		}
+		TechState techState = this.TechState(currentTech);
+		techState.hashUploaded += addcnt;
+		this.techStates[currentTech] = techState;
+		if (techState.hashUploaded >= techState.hashNeeded)
+		{
+			this.UnlockTech(currentTech);
+			this.DequeueTech();
+		}
+	}
+
 	public void Export(BinaryWriter w)
 	{
 		w.Write(1);
@@ -377,6 +395,7 @@ public class GameHistoryData
 		w.Write(this.logisticShipWarpDrive);
 		w.Write(this.logisticShipWarpSpeedModified);
 		w.Write(this.logisticShipCarries);
+		w.Write(this.autoManageLabItems);
 	}
 
 	public void Import(BinaryReader r)
@@ -424,6 +443,7 @@ public class GameHistoryData
 			this.logisticShipWarpDrive = r.ReadBoolean();
 			this.logisticShipWarpSpeedModified = r.ReadSingle();
 			this.logisticShipCarries = r.ReadInt32();
+			this.autoManageLabItems = r.ReadBoolean();
 		}
 	}
 
@@ -501,4 +521,6 @@ public class GameHistoryData
 	public int logisticShipCarries;
 
 	public event Action<int, int> onTechUnlocked;
+
+	public bool autoManageLabItems;
 }
