@@ -111,6 +111,9 @@ public class StarmapTests
 		Host.Frames(2);
 		Xunit.Assert.NotEqual(readout, Readout());
 		Xunit.Assert.Equal(Readout(), TextOf("positionText1:").Split(": ")[1] + "/" + TextOf("positionText2:").Split(": ")[1]);
+		UIMinimap3DControl minimap = ui.planetGlobe.minimapControl;
+		Xunit.Assert.True(minimap.cam.enabled);
+		Xunit.Assert.Equal(GameMain.mainPlayer.position * (0.5f / GameMain.localPlanet.realRadius), minimap.playerDot.transform.localPosition);
 
 		for (int i = 0; i < 6 && !ui.starmap.active; i++)
 		{
@@ -209,5 +212,26 @@ public class StarmapTests
 		Xunit.Assert.True(Host.Click("cancelButton"));
 		Host.Frames(2);
 		Xunit.Assert.False(select.starmap.active);
+	}
+
+	[Fact]
+	public void TheSailPanelShowsSpeedAndTheTargetsDistanceWhileSailing()
+	{
+		TestGame.NewGame();
+		Player player = GameMain.mainPlayer;
+		Xunit.Assert.False(UIRoot.instance.uiGame.sailPanel.active);
+		player.mecha.thrusterLevel = 2;
+		PlanetData target = GameMain.localStar.planets.First(p => p != player.planetData);
+		player.navigation.Navigate(target.id, Vector3.up * target.realRadius);
+		Host.Frames(600);
+		Xunit.Assert.True(player.sailing && UIRoot.instance.uiGame.sailPanel.active);
+		double speed = player.controller.actionSail.visual_uvel.magnitude;
+		Xunit.Assert.EndsWith("speedValueText: " + ((int)(speed + 0.5)).ToString(), TextOf("speedValueText"));
+		// heading for the target: its distance once aimed at it for two seconds, else the nearest body's
+		double nearest = GameMain.localStar.planets.Min(p => (p.uPosition - player.uPosition).magnitude - p.realRadius);
+		string label = TextOf("altLabelText").Split(": ")[1];
+		double distance = label.StartsWith("Target distance") ? (target.uPosition - player.uPosition).magnitude - target.realRadius : nearest;
+		Xunit.Assert.Equal(distance < 10000.0 ? "m" : "AU", label.Split(" | ")[1]);
+		Xunit.Assert.Equal(distance < 10000.0 ? distance : distance / 40000.0, double.Parse(TextOf("altValueText").Split(": ")[1], System.Globalization.CultureInfo.InvariantCulture), distance < 10000.0 ? 0 : 2);
 	}
 }

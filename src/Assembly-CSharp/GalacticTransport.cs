@@ -4,11 +4,8 @@ public class GalacticTransport
 {
 	public void Init(GameData _gameData)
 	{
-		this.gameData = _gameData;
-		this.shipRenderer = new LogisticShipRenderer(this);
+		this.shipRenderer = new LogisticShipRenderer();
 	}
-
-	public GameData gameData;
 
 	public LogisticShipRenderer shipRenderer;
 }

@@ -167,14 +167,6 @@ public class GameCamera : MonoBehaviour
 		}
 	}
 
-	public float generalYaw
-	{
-		get
-		{
-			return this.thirdPersonPoser.yaw;
-		}
-	}
-
 	public float generalPitch
 	{
 		get
