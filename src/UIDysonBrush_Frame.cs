@@ -291,6 +291,7 @@ public class UIDysonBrush_Frame : UIDysonBrush
                     {
                         int nodeId = layer.NewDysonNode(this.nodeProtoId, vector);
                         GameMain.gameScenario.NotifyOnPlanDysonNode();
+                        dysonPanel.modified = true;
                         CastAndClick(nodeId);
                     }
                 }
@@ -371,6 +372,7 @@ public class UIDysonBrush_Frame : UIDysonBrush
         }
         layer.NewDysonFrame(0, this.prevNodeId, castId, isEuler);
         GameMain.gameScenario.NotifyOnPlanDysonFrame();
+        dysonPanel.modified = true;
         this.prevNodeId = castId;
     }
 

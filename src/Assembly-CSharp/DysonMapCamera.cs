@@ -36,4 +36,9 @@ public class DysonMapCamera : MonoBehaviour
 		base.transform.rotation = rotation;
 		base.transform.position = rotation * new Vector3(0f, 0f, -this.dist);
 	}
+
+	private void OnPostRender()
+	{
+		UIRoot.instance.uiGame.dysonmap.DrawDysonSphereMapPost();
+	}
 }

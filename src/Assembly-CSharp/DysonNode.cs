@@ -309,6 +309,59 @@ public class DysonNode
 		return gen;
 	}
 
+	public int FindCycle(List<DysonNode> cycle, List<DysonNode> scope)
+	{
+		cycle.Clear();
+		Dictionary<DysonNode, DysonNode> parents = new Dictionary<DysonNode, DysonNode>();
+		Dictionary<DysonNode, int> depths = new Dictionary<DysonNode, int>();
+		Dictionary<DysonNode, DysonNode> branches = new Dictionary<DysonNode, DysonNode>();
+		Queue<DysonNode> queue = new Queue<DysonNode>();
+		parents[this] = null;
+		depths[this] = 0;
+		queue.Enqueue(this);
+		DysonNode endA = null;
+		DysonNode endB = null;
+		int best = int.MaxValue;
+		while (queue.Count > 0)
+		{
+			DysonNode node = queue.Dequeue();
+			for (int i = 0; i < node.frames.Count; i++)
+			{
+				DysonNode other = (node.frames[i].nodeA == node) ? node.frames[i].nodeB : node.frames[i].nodeA;
+				if (other == this || !scope.Contains(other))
+				{
+					continue;
+				}
+				if (!parents.ContainsKey(other))
+				{
+					parents[other] = node;
+					depths[other] = depths[node] + 1;
+					branches[other] = (node == this) ? other : branches[node];
+					queue.Enqueue(other);
+				}
+				else if (node != this && branches[other] != branches[node] && depths[node] + depths[other] + 1 < best)
+				{
+					best = depths[node] + depths[other] + 1;
+					endA = node;
+					endB = other;
+				}
+			}
+		}
+		if (endA == null)
+		{
+			return 0;
+		}
+		for (DysonNode node2 = endA; node2 != null; node2 = parents[node2])
+		{
+			cycle.Insert(0, node2);
+		}
+		for (DysonNode node3 = endB; node3 != this; node3 = parents[node3])
+		{
+			cycle.Add(node3);
+		}
+		return 1;
+	}
+
 	public static DysonFrame FrameBetween(DysonNode nodeA, DysonNode nodeB)
 	{
 		if (nodeA == null || nodeB == null || nodeA.frames == null)

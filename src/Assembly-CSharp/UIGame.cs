@@ -130,6 +130,10 @@ public class UIGame : ManualBehaviour
 			{
 				this.techTree._Close();
 			}
+			else if (this.dysonmap != null && this.dysonmap.active)
+			{
+				this.dysonmap.CloseQuery();
+			}
 			else if (this.mechaWindow.active || this.inventory.active)
 			{
 				this.mechaWindow._Close();
@@ -153,6 +157,10 @@ public class UIGame : ManualBehaviour
 			if (Input.GetKeyDown(KeyCode.M))
 			{
 				this.On_M_Switch();
+			}
+			if (Input.GetKeyDown(KeyCode.Y))
+			{
+				this.On_Y_Switch();
 			}
 		}
 		if (Input.GetKeyDown(KeyCode.C) && !VFInput.inputing && GameMain.isRunning && !GameMain.isPaused)
@@ -280,7 +288,7 @@ public class UIGame : ManualBehaviour
 		}
 		if (this.dysonmap.active)
 		{
-			this.dysonmap._Close();
+			this.dysonmap.CloseQuery();
 		}
 		else
 		{

@@ -14,7 +14,7 @@ public class UIScifiTip : ManualBehaviour
 	{
 		if (this.tipText != null)
 		{
-			this.tipText.text = text;
+			this.tipText.text = text.Translate();
 		}
 		if (!this.active)
 		{

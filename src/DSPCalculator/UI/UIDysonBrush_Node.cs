@@ -130,6 +130,7 @@ public class UIDysonBrush_Node : UIDysonBrush
 				{
 					base.layer.NewDysonNode(this.nodeProtoId, position);
 					GameMain.gameScenario.NotifyOnPlanDysonNode();
+					this.dysonPanel.modified = true;
 					this.lastCalcPos = Vector3.zero;
 				}
 			}

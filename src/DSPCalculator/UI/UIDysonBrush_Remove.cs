@@ -374,6 +374,7 @@ public class UIDysonBrush_Remove : UIDysonBrush
 				}
 				bool fullyBuilt = dysonNode.sp == dysonNode.spMax;
 				layer.RemoveDysonNode(dysonNode.id);
+				this.dysonPanel.modified = true;
 				if (fullyBuilt)
 				{
 					GameMain.gameScenario.NotifyOnDeleteDysonNode();
@@ -417,6 +418,7 @@ public class UIDysonBrush_Remove : UIDysonBrush
 				}
 				bool hadProgress = dysonFrame.spA + dysonFrame.spB > 20;
 				layer.RemoveDysonFrame(dysonFrame.id);
+				this.dysonPanel.modified = true;
 				if (hadProgress)
 				{
 					GameMain.gameScenario.NotifyOnDeleteDysonFrame();
@@ -440,6 +442,7 @@ public class UIDysonBrush_Remove : UIDysonBrush
 			{
 				bool hadProgress = dysonShell.cellPoint > 20;
 				layer.RemoveDysonShell(dysonShell.id);
+				this.dysonPanel.modified = true;
 				if (hadProgress)
 				{
 					GameMain.gameScenario.NotifyOnDeleteDysonShell();

@@ -487,6 +487,7 @@ public class UIDysonBrush_Shell : UIDysonBrush
 			}
 			this.layer.NewDysonShell(0, this.cycle_ids);
 			GameMain.gameScenario.NotifyOnPlanDysonShell();
+			this.dysonPanel.modified = true;
 		}
 		this.preview.transform.position = point;
 		this.preview.transform.rotation = identity;

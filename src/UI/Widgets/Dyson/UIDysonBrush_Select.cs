@@ -488,6 +488,7 @@ public class UIDysonBrush_Select : UIDysonBrush
 				}
 				bool flag = dysonNode.sp == dysonNode.spMax;
 				layer.RemoveDysonNode(dysonNode.id);
+				this.dysonPanel.modified = true;
 				if (flag)
 				{
 					GameMain.gameScenario.NotifyOnDeleteDysonNode();
@@ -537,6 +538,7 @@ public class UIDysonBrush_Select : UIDysonBrush
 				}
 				bool flag = dysonFrame.spA + dysonFrame.spB > 20;
 				layer.RemoveDysonFrame(dysonFrame.id);
+				this.dysonPanel.modified = true;
 				if (flag)
 				{
 					GameMain.gameScenario.NotifyOnDeleteDysonFrame();
@@ -566,6 +568,7 @@ public class UIDysonBrush_Select : UIDysonBrush
 			{
 				bool flag = dysonShell.cellPoint > 20;
 				layer.RemoveDysonShell(dysonShell.id);
+				this.dysonPanel.modified = true;
 				if (flag)
 				{
 					GameMain.gameScenario.NotifyOnDeleteDysonShell();

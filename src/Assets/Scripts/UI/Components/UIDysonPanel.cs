@@ -284,7 +284,7 @@ public class UIDysonPanel : ManualBehaviour
 
     private bool sliderEventLock;
 
-    public bool modified { get; private set; }
+    public bool modified { get; set; }
 
     public EBrushMode brushMode
     {
@@ -505,6 +505,7 @@ public class UIDysonPanel : ManualBehaviour
         this.screenGroup.SetActive(true);
         this.topGroup.SetActive(true);
         UIRoot.instance.alwaysOnTopGroup.SetActive(true);
+        DysonSphere.renderPlace = ERenderPlace.Dysonmap;
         this.queried = false;
         this.orbitSelected = 0;
         this.layerSelected = 0;
@@ -523,6 +524,7 @@ public class UIDysonPanel : ManualBehaviour
         this.screenGroup.SetActive(false);
         this.topGroup.SetActive(false);
         UIRoot.instance.alwaysOnTopGroup.SetActive(false);
+        DysonSphere.renderPlace = ERenderPlace.Universe;
         this.queried = false;
         this.orbitSelected = 0;
         this.layerSelected = 0;
@@ -1315,6 +1317,7 @@ public class UIDysonPanel : ManualBehaviour
                     return;
                 }
                 this.viewDysonSphere.RemoveLayer(layer);
+                this.modified = true;
             }
             this.layerSelected = 0;
             this.nodeSelected = 0;
@@ -1345,6 +1348,7 @@ public class UIDysonPanel : ManualBehaviour
             if (this.viewDysonSphere.QueryLayerRadius(ref layerRadius, out layerParam))
             {
                 this.viewDysonSphere.AddLayer(layerRadius, layerRotation, layerParam);
+                this.modified = true;
             }
         }
         this.addOrbitMode = false;
@@ -1531,7 +1535,7 @@ public class UIDysonPanel : ManualBehaviour
         {
             if (this.modified)
             {
-                UIMessageBox.Show("关闭戴森球面板", "你即将关闭戴森球面板，是否保存对戴森球的编辑？", "取消关闭", "不保存", "保存", 2, (UIMessageBox.Response)null, new UIMessageBox.Response(this.DoClose), new UIMessageBox.Response(this.DoCloseSave));
+                UIMessageBox.Show("关闭戴森球面板".Translate(), "你即将关闭戴森球面板，是否保存对戴森球的编辑？".Translate(), "取消关闭".Translate(), "不保存".Translate(), "保存".Translate(), 2, new UIMessageBox.Response(this.CancelClose), new UIMessageBox.Response(this.DoClose), new UIMessageBox.Response(this.DoCloseSave));
                 this.queried = true;
             }
             else
