@@ -171,7 +171,7 @@ public class HudTests
 		UIKeyTips tips = UIRoot.instance.uiGame.keyTips;
 		Host.Frames(60);
 		Xunit.Assert.False(tips.putBackKeyInHand.active);
-		int item = LDB.items.dataArray.First(i => i.CanBuild).ID;
+		int item = LDB.items.dataArray.First(i => !i.CanBuild).ID; // not a building: a building in hand on the planet is build mode, with its own tips
 		player.package.AddItem(item, 5);
 		player.SetHandItems(item, 5); // picked up from the package: the build tips come too, one after another
 		Host.Frames(180);

@@ -129,6 +129,10 @@ public class UIGame : ManualBehaviour
 			{
 				this.techTree._Close();
 			}
+			else if (this.dysonmap != null && this.dysonmap.active)
+			{
+				this.dysonmap.CloseQuery();
+			}
 			else if (this.mechaWindow.active || this.inventory.active)
 			{
 				this.mechaWindow._Close();
@@ -160,6 +164,10 @@ public class UIGame : ManualBehaviour
 			if (Input.GetKeyDown(KeyCode.E))
 			{
 				this.On_E_Switch();
+			}
+			if (Input.GetKeyDown(KeyCode.Y))
+			{
+				this.On_Y_Switch();
 			}
 		}
 		this.mechaLab.DetermineVisible();
@@ -279,7 +287,7 @@ public class UIGame : ManualBehaviour
 		}
 		if (this.dysonmap.active)
 		{
-			this.dysonmap._Close();
+			this.dysonmap.CloseQuery();
 		}
 		else
 		{
