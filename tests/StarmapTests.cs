@@ -34,7 +34,7 @@ public class StarmapTests
 		Input.SetMousePosition(starmap.screenCamera.WorldToScreenPoint(star.starObject.transform.localPosition));
 		Host.Frames(3);
 		Xunit.Assert.Same(star, starmap.mouseHoverStar);
-		Xunit.Assert.EndsWith("nameText: " + star.star.displayName, TextOf("star(Clone)/nameText"));
+		Xunit.Assert.EndsWith("star(Clone)/name: " + star.star.displayName, TextOf("star(Clone)/name:"));
 		double ly = ((star.star.uPosition - GameMain.mainPlayer.uPosition).magnitude - star.star.physicsRadius - 100.0) / 2400000.0;
 		Xunit.Assert.Contains(string.Format("{0} | Distance {1:0.00} ly", star.star.typeString, ly), TextOf("cursor-view/text"));
 

@@ -151,19 +151,19 @@ public class GameCamera : MonoBehaviour
 
 	public static int captureHeight = 225;
 
-	public float generalDist
-	{
-		get
-		{
-			return this.thirdPersonPoser.dist;
-		}
-	}
-
 	public float generalYaw
 	{
 		get
 		{
 			return this.thirdPersonPoser.yaw;
+		}
+	}
+
+	public float generalDist
+	{
+		get
+		{
+			return this.thirdPersonPoser.dist;
 		}
 	}
 

@@ -75,12 +75,6 @@ public class StorageComponent
 		this.NotifyStorageChange();
 	}
 
-	public void SetBans(int _bans)
-	{
-		this.bans = Math.Max(0, Math.Min(_bans, this.size));
-		this.NotifyStorageChange();
-	}
-
 	public void SetEmpty()
 	{
 		this.previous = 0;
@@ -123,6 +117,12 @@ public class StorageComponent
 			this.grids[gridIndex].itemId = 0;
 			this.grids[gridIndex].count = 0;
 		}
+		this.NotifyStorageChange();
+	}
+
+	public void SetBans(int _bans)
+	{
+		this.bans = (_bans < 0) ? 0 : ((_bans > this.size) ? this.size : _bans);
 		this.NotifyStorageChange();
 	}
 
