@@ -35,6 +35,13 @@ public class StarmapTests
 	public void TheMapKeyOpensTheStarmapHoveringAStarGivesItsNameAndDistanceAndAClickViewsIt()
 	{
 		TestGame.NewGame();
+		List<string> errors = new List<string>();
+		Application.LogCallback log = (condition, stackTrace, type) =>
+		{
+			if (type == LogType.Exception)
+				errors.Add(condition + stackTrace);
+		};
+		Application.logMessageReceived += log;
 		UIStarmap starmap = UIRoot.instance.uiGame.starmap;
 		Press(KeyCode.V);
 		Host.Frames(60);
@@ -57,6 +64,8 @@ public class StarmapTests
 
 		Press(KeyCode.V);
 		Host.Frames(30);
+		Application.logMessageReceived -= log;
+		Xunit.Assert.Empty(errors);
 		Xunit.Assert.False(starmap.active);
 		Xunit.Assert.False(UIRoot.instance.uiGame.starDetail.active);
 		Xunit.Assert.Equal(EViewMode.Normal, UIGame.viewMode);

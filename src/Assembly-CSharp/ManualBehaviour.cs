@@ -31,6 +31,7 @@ public abstract class ManualBehaviour : MonoBehaviour
 		{
 			return;
 		}
+		this._Close();
 		this._OnUnregEvent();
 		this.inited = false;
 		this._OnFree();
