@@ -22,17 +22,17 @@ public class UIGame : ManualBehaviour
 			this.tutorialTip,
 			this.functionPanel,
 			this.gameMenu,
+			this.mechaEnergy,
+			this.mechaWindow,
+			this.mechaLab,
+			this.inventory,
+			this.keyTips,
 			this.starDetail,
 			this.planetDetail,
 			this.globemap,
 			this.zoomWatcher,
 			this.spaceGuide,
-			this.sailPanel,
-			this.mechaEnergy,
-			this.mechaWindow,
-			this.mechaLab,
-			this.inventory,
-			this.keyTips
+			this.sailPanel
 		};
 	}
 
@@ -102,10 +102,10 @@ public class UIGame : ManualBehaviour
 			this.researchQueue._Open();
 		}
 		this.functionPanel._Open();
-		this.zoomWatcher._Open();
-		this.spaceGuide._Open();
 		this.mechaEnergy._Open();
 		this.keyTips._Open();
+		this.zoomWatcher._Open();
+		this.spaceGuide._Open();
 	}
 
 	protected override void _OnClose()
@@ -128,6 +128,10 @@ public class UIGame : ManualBehaviour
 			if (this.techTree != null && this.techTree.active)
 			{
 				this.techTree._Close();
+			}
+			else if (this.dysonmap != null && this.dysonmap.active)
+			{
+				this.dysonmap.CloseQuery();
 			}
 			else if (this.mechaWindow.active || this.inventory.active)
 			{
@@ -153,14 +157,18 @@ public class UIGame : ManualBehaviour
 			{
 				this.On_M_Switch();
 			}
-		}
-		if (Input.GetKeyDown(KeyCode.C) && !VFInput.inputing && GameMain.isRunning && !GameMain.isPaused)
-		{
-			this.On_C_Switch();
-		}
-		if (Input.GetKeyDown(KeyCode.E) && !VFInput.inputing && GameMain.isRunning && !GameMain.isPaused)
-		{
-			this.On_E_Switch();
+			if (Input.GetKeyDown(KeyCode.C))
+			{
+				this.On_C_Switch();
+			}
+			if (Input.GetKeyDown(KeyCode.E))
+			{
+				this.On_E_Switch();
+			}
+			if (Input.GetKeyDown(KeyCode.Y))
+			{
+				this.On_Y_Switch();
+			}
 		}
 		this.mechaLab.DetermineVisible();
 		if (this.advisorTip != null)
@@ -279,7 +287,7 @@ public class UIGame : ManualBehaviour
 		}
 		if (this.dysonmap.active)
 		{
-			this.dysonmap._Close();
+			this.dysonmap.CloseQuery();
 		}
 		else
 		{
