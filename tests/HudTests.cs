@@ -173,17 +173,113 @@ public class HudTests
 		Xunit.Assert.False(tips.putBackKeyInHand.active);
 		int item = LDB.items.dataArray.First(i => i.CanBuild).ID;
 		player.package.AddItem(item, 5);
-		player.SetHandItems(item, 5); // picked up from the package
-		Host.Frames(60);
+		player.SetHandItems(item, 5); // picked up from the package: the build tips come too, one after another
+		Host.Frames(180);
 		Xunit.Assert.True(tips.putBackKeyInHand.active);
 		Xunit.Assert.Equal("Put back", tips.putBackKeyInHand.GetComponentsInChildren<Text>().Last().text);
 		Xunit.Assert.True(tips.deleteKeyInHand.active); // then the discard key, below it
 		Xunit.Assert.Equal("Delete", tips.deleteKeyInHand.GetComponentsInChildren<Text>().First().text);
-		Xunit.Assert.Equal(-50f, tips.deleteKeyInHand.transform.localPosition.y, 0);
+		Xunit.Assert.Equal(tips.putBackKeyInHand.transform.localPosition.y - 50f, tips.deleteKeyInHand.transform.localPosition.y, 0);
 
 		player.SetHandItems(0, 0);
-		Host.Frames(60);
+		Host.Frames(90);
 		Xunit.Assert.False(tips.putBackKeyInHand.active);
 		Xunit.Assert.False(tips.deleteKeyInHand.active);
+	}
+
+	[Fact]
+	public void TheTipsShowOnTheirOccasions()
+	{
+		TestGame.NewGame();
+		UIFatalErrorTip.ClearError();
+		Debug.LogException(new System.InvalidOperationException("broken")); // an error the log reports
+		Xunit.Assert.True(UIFatalErrorTip.instance.active);
+		Xunit.Assert.StartsWith("InvalidOperationException: broken", UIFatalErrorTip.instance.GetComponentsInChildren<Text>().Last().text);
+		Xunit.Assert.True(GameMain.errored);
+		UIFatalErrorTip.ClearError();
+
+		CanvasGroup hint = Find("cameraRotateTip").GetComponent<CanvasGroup>(); // a right drag brings the middle-button hint
+		Input.SetMousePosition(new Vector3(900f, 500f, 0f));
+		Input.SetMouseButton(1, true);
+		for (int i = 0; i < 10; i++)
+		{
+			Input.SetMousePosition(new Vector3(900f + 20f * i, 500f, 0f));
+			Host.Frames(1);
+		}
+		Input.SetMouseButton(1, false);
+		Host.Frames(30);
+		Xunit.Assert.Equal(1f, hint.alpha);
+		Input.SetMouseButton(2, true);
+		for (int i = 0; i < 5; i++)
+		{
+			Input.SetMousePosition(new Vector3(1080f, 500f + 20f * i, 0f));
+			Host.Frames(1);
+		}
+		Input.SetMouseButton(2, false);
+		Host.Frames(30);
+		Xunit.Assert.Equal(0f, hint.alpha);
+
+		UIRandomTip tip = UIRoot.instance.uiGame.gameMenu.randTipButton0; // the tech tip pops once its delay is over, then fades
+		tip.delay = tip.delayTime;
+		Host.Frames(200);
+		Xunit.Assert.True(tip.active);
+		Xunit.Assert.Equal("Research new technologies here", tip.GetComponentInChildren<Text>().text);
+		Host.Frames(200);
+		Xunit.Assert.False(tip.active);
+
+		UIFatalErrorTip.ClearError();
+	}
+
+	[Fact]
+	public void OptionsApplyWritesSavesAndAppliesTheSettingsAndCancelAndDefaultDoWhatTheySay()
+	{
+		MainMenu();
+		DSPGame.globalOption.SetDefault();
+		UIOptionWindow window = UIRoot.instance.optionWindow;
+		Xunit.Assert.True(Host.Click("optionsButton"));
+		Xunit.Assert.Equal("60", Find("fps").GetComponent<UIComboBox>().text); // the controls show the current settings
+		Xunit.Assert.True(Host.Click("vsync"));
+		Xunit.Assert.True(Host.Click("fps-button"));
+		Xunit.Assert.True(Host.Click("Unlimited"));
+		Xunit.Assert.True(Host.Click("tab-1"));
+		Host.Frames(2);
+		Input.SetMousePosition(Find("music-volume").transform.position + new Vector3(25f, 0f, 0f)); // three quarters along its track
+		Input.SetMouseButton(0, true);
+		Host.Frames(1);
+		Input.SetMouseButton(0, false);
+		Host.Frames(1);
+		Xunit.Assert.Equal("75%", Find("music-volume-text").GetComponent<Text>().text);
+		Xunit.Assert.True(Host.Click("tab-4"));
+		Xunit.Assert.True(Host.Click("language-button"));
+		Xunit.Assert.True(Host.Click("Français"));
+		Host.Frames(1);
+		Xunit.Assert.True(Host.Click("apply-button"));
+		Xunit.Assert.False(window.active);
+		Xunit.Assert.True(DSPGame.globalOption.vSync && FPSController.vSync);
+		Xunit.Assert.Equal(200, FPSController.targetFPS);
+		Xunit.Assert.Equal(0.75f, VFAudio.musicVolume);
+		Xunit.Assert.Equal(Language.frFR, Localization.language);
+		GameOption saved = default(GameOption);
+		saved.LoadGlobal();
+		Xunit.Assert.Equal(200, saved.maxFps);
+		Xunit.Assert.Equal(0.75f, saved.musicVolume);
+		Xunit.Assert.Equal(Language.frFR, saved.language);
+
+		Xunit.Assert.True(Host.Click("optionsButton")); // cancel leaves them
+		Xunit.Assert.Equal("Affichage", Find("tab-0").GetComponentInChildren<Text>().text);
+		Xunit.Assert.True(Host.Click("vsync"));
+		Host.Frames(1);
+		Xunit.Assert.True(Host.Click("cancel-button"));
+		Xunit.Assert.True(DSPGame.globalOption.vSync);
+
+		Xunit.Assert.True(Host.Click("optionsButton")); // the page's default button sets its defaults
+		Xunit.Assert.True(Host.Click("default-button"));
+		Host.Frames(1);
+		Xunit.Assert.True(Host.Click("apply-button"));
+		Xunit.Assert.False(DSPGame.globalOption.vSync);
+		Xunit.Assert.Equal(60, FPSController.targetFPS);
+		Xunit.Assert.Equal(0.75f, DSPGame.globalOption.musicVolume);
+		DSPGame.globalOption.SetDefault();
+		DSPGame.globalOption.Apply();
 	}
 }

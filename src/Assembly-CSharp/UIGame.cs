@@ -22,17 +22,17 @@ public class UIGame : ManualBehaviour
 			this.tutorialTip,
 			this.functionPanel,
 			this.gameMenu,
+			this.mechaEnergy,
+			this.mechaWindow,
+			this.mechaLab,
+			this.inventory,
+			this.keyTips,
 			this.starDetail,
 			this.planetDetail,
 			this.globemap,
 			this.zoomWatcher,
 			this.spaceGuide,
-			this.sailPanel,
-			this.mechaEnergy,
-			this.mechaWindow,
-			this.mechaLab,
-			this.inventory,
-			this.keyTips
+			this.sailPanel
 		};
 	}
 
@@ -102,11 +102,10 @@ public class UIGame : ManualBehaviour
 			this.researchQueue._Open();
 		}
 		this.functionPanel._Open();
-		this.planetGlobe._Open();
-		this.zoomWatcher._Open();
-		this.spaceGuide._Open();
 		this.mechaEnergy._Open();
 		this.keyTips._Open();
+		this.zoomWatcher._Open();
+		this.spaceGuide._Open();
 	}
 
 	protected override void _OnClose()
@@ -162,14 +161,14 @@ public class UIGame : ManualBehaviour
 			{
 				this.On_Y_Switch();
 			}
-		}
-		if (Input.GetKeyDown(KeyCode.C) && !VFInput.inputing && GameMain.isRunning && !GameMain.isPaused)
-		{
-			this.On_C_Switch();
-		}
-		if (Input.GetKeyDown(KeyCode.E) && !VFInput.inputing && GameMain.isRunning && !GameMain.isPaused)
-		{
-			this.On_E_Switch();
+			if (Input.GetKeyDown(KeyCode.C))
+			{
+				this.On_C_Switch();
+			}
+			if (Input.GetKeyDown(KeyCode.E))
+			{
+				this.On_E_Switch();
+			}
 		}
 		this.mechaLab.DetermineVisible();
 		if (this.advisorTip != null)
