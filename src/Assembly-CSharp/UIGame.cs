@@ -157,10 +157,6 @@ public class UIGame : ManualBehaviour
 			{
 				this.On_M_Switch();
 			}
-			if (Input.GetKeyDown(KeyCode.Y))
-			{
-				this.On_Y_Switch();
-			}
 			if (Input.GetKeyDown(KeyCode.C))
 			{
 				this.On_C_Switch();
@@ -168,6 +164,10 @@ public class UIGame : ManualBehaviour
 			if (Input.GetKeyDown(KeyCode.E))
 			{
 				this.On_E_Switch();
+			}
+			if (Input.GetKeyDown(KeyCode.Y))
+			{
+				this.On_Y_Switch();
 			}
 		}
 		this.mechaLab.DetermineVisible();
