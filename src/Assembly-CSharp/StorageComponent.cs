@@ -75,6 +75,12 @@ public class StorageComponent
 		this.NotifyStorageChange();
 	}
 
+	public void SetBans(int _bans)
+	{
+		this.bans = Math.Max(0, Math.Min(_bans, this.size));
+		this.NotifyStorageChange();
+	}
+
 	public void SetEmpty()
 	{
 		this.previous = 0;
