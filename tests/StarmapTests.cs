@@ -237,7 +237,7 @@ public class StarmapTests
 		double speed = player.controller.actionSail.visual_uvel.magnitude;
 		Xunit.Assert.EndsWith("speedValueText: " + ((int)(speed + 0.5)).ToString(), TextOf("speedValueText"));
 		// heading for the target: its distance once aimed at it for two seconds, else the nearest body's
-		double nearest = GameMain.localStar.planets.Min(p => (p.uPosition - player.uPosition).magnitude - p.realRadius);
+		double nearest = System.Math.Min(GameMain.localStar.planets.Min(p => (p.uPosition - player.uPosition).magnitude - p.realRadius), GameMain.galaxy.stars.Min(s => (s.uPosition - player.uPosition).magnitude - (s.viewRadius - 120f)));
 		string label = TextOf("altLabelText").Split(": ")[1];
 		double distance = label.StartsWith("Target distance") ? (target.uPosition - player.uPosition).magnitude - target.realRadius : nearest;
 		Xunit.Assert.Equal(distance < 10000.0 ? "m" : "AU", label.Split(" | ")[1]);
