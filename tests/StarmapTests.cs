@@ -153,7 +153,16 @@ public class StarmapTests
 		TestGame.NewGame();
 		GameData data = GameMain.data;
 		GlobeAbove(Vector3.up);
-		string[] planets = data.localStar.planets.Where(p => p != data.localPlanet).Select(p => p.displayName).ToArray();
+		// the other planets of the system, less one that the star hides
+		VectorLF3 eye = data.relativePos + Maths.QRotateLF(data.relativeRot, GameCamera.main.transform.position);
+		System.Func<PlanetData, bool> behindStar = p =>
+		{
+			VectorLF3 dir = (p.uPosition - eye).normalized;
+			VectorLF3 star = data.localStar.uPosition - eye;
+			double along = star.x * dir.x + star.y * dir.y + star.z * dir.z;
+			return along > 0.0 && along < (p.uPosition - eye).magnitude && (star - dir * along).magnitude < (data.localStar.physicsRadius + 2.5) * 1.05;
+		};
+		string[] planets = data.localStar.planets.Where(p => p != data.localPlanet && !behindStar(p)).Select(p => p.displayName).ToArray();
 		Xunit.Assert.Equal(planets, Marks("name").Where(n => planets.Contains(n)).ToArray());
 		Xunit.Assert.DoesNotContain(data.localPlanet.displayName, Marks("name"));
 		Press(KeyCode.M);
