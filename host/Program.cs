@@ -11,8 +11,12 @@ public static class Host
 {
 	static bool started;
 
+	static MonoBehaviour tool; // the tool's component, when the host was started with a tool's name
+
 	// Boots the engine and builds the game's first scene (once), then runs its first frame: the main menu is open.
-	public static void Start()
+	// Given the name of a tool's MonoBehaviour, the scene also holds a GameObject with just that component, its serialized
+	// fields as a scene leaves them; its Start comes with the next frame, after its fields are set as in the Inspector.
+	public static void Start(string toolName = null)
 	{
 		if (started)
 			return;
@@ -20,13 +24,17 @@ public static class Host
 		Engine.Boot();
 		Configs configs = Engine.CreateSceneObject("Configs", typeof(Configs)).GetComponent<Configs>();
 		typeof(Configs).GetField("m_freeMode", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(configs, Resources.Load<ModeConfig>("Global/Free Mode"));
-		DSPGame game = Engine.CreateSceneObject("Game", typeof(DSPGame), typeof(FPSController), typeof(UIAutoSave)).GetComponent<DSPGame>();
+		typeof(Configs).GetField("m_builtin", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(configs, Resources.Load<BuiltinConfig>("Global/Builtin Config"));
+		typeof(Configs).GetField("m_GPGPU", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(configs, Resources.Load<GPGPUConfig>("Global/GPGPU Config"));
+		typeof(Configs).GetField("m_key", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(configs, Resources.Load<KeyConfig>("Global/Builtin Keys"));
+		Configs.builtin.uiButtonTipPrefab = Resources.Load<UIButtonTip>("UI/UIButtonTip");
+		DSPGame game = Engine.CreateSceneObject("Game", typeof(DSPGame), typeof(FPSController), typeof(UIAutoSave), typeof(VFPreload)).GetComponent<DSPGame>();
 		GameMain template = (GameMain)typeof(DSPGame).GetField("gamePrefab", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);
 		UniverseSimulator universe = (UniverseSimulator)typeof(GameMain).GetField("_universeSimulator", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(template);
 		universe.starPrefab = Resources.Load<StarSimulator>("Universe/Star"); // the prefab assets the scene's universe refers to
 		universe.backgroundStarsPrefab = Resources.Load<Transform>("Universe/Background Stars");
 		Configs.builtin.spaceCapsulePrefab = Resources.Load<SpaceCapsule>("Effects/Space Capsule"); // the prefab the built-in config asset refers to
-		Engine.CreateSceneObject("Main Camera", typeof(Camera), typeof(GameCamera)).tag = "MainCamera";
+		UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Scene/Game Camera")).GetComponentInChildren<Camera>().tag = "MainCamera";
 		Engine.CreateSceneObject("EventSystem", typeof(EventSystem));
 		GameObject ui = new GameObject("UI Root");
 		ui.SetActive(false); // woken once whole, as a loaded scene
@@ -34,15 +42,26 @@ public static class Host
 		UIRoot root = ui.AddComponent<UIRoot>();
 		Engine.FillSerializedFields(root);
 		Engine.FillSerializedFields(ui.AddComponent<UIRealtimeTip>());
-		// the in-game windows whose code reads a fixed layout are laid out by their prefabs (UI/<type>)
-		foreach (FieldInfo f in typeof(UIGame).GetFields().Where(f => Resources.Load<GameObject>("UI/" + f.FieldType.Name) != null))
+		// the windows whose code reads a fixed layout are laid out by their prefabs (UI/<type>)
+		foreach (Component owner in new Component[] { root, root.uiGame })
 		{
-			UnityEngine.Object.DestroyImmediate(((Component)f.GetValue(root.uiGame)).gameObject);
-			f.SetValue(root.uiGame, UnityEngine.Object.Instantiate(Resources.Load<GameObject>("UI/" + f.FieldType.Name), root.uiGame.transform).GetComponent(f.FieldType));
+			foreach (FieldInfo f in owner.GetType().GetFields().Where(f => Resources.Load<GameObject>("UI/" + f.FieldType.Name) != null))
+			{
+				UnityEngine.Object.DestroyImmediate(((Component)f.GetValue(owner)).gameObject);
+				GameObject window = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("UI/" + f.FieldType.Name), owner.transform);
+				window.name = Resources.Load<GameObject>("UI/" + f.FieldType.Name).name;
+				foreach (Component c in window.GetComponentsInChildren<Component>(true))
+				{
+					Engine.FillSerializedFields(c); // what it refers to in the scene
+				}
+				f.SetValue(owner, window.GetComponent(f.FieldType));
+			}
 		}
+		root.uiGame.starmap.screenCameraController.main = GameCamera.main; // the starmap's camera starts from the scene's main camera
 		// the build menu needs its full layout (its category and item buttons): the scene leaves it out
 		UnityEngine.Object.DestroyImmediate(root.uiGame.buildMenu.gameObject);
 		root.uiGame.buildMenu = null;
+		UnityEngine.Object.Instantiate(Resources.Load<GameObject>("UI/UICameraRotateTip"), ui.transform).name = "cameraRotateTip";
 		foreach (ManualBehaviour window in ui.GetComponentsInChildren<ManualBehaviour>(true))
 			window.gameObject.SetActive(false); // the scene keeps its windows closed; UIRoot opens the main menu
 		UIMessageBox box = root.messageBoxPrefab; // its prefab holds three buttons with their texts
@@ -57,6 +76,8 @@ public static class Host
 		}
 		ui.SetActive(true);
 		Engine.Frame();
+		if (toolName != null)
+			tool = (MonoBehaviour)Engine.CreateSceneObject(toolName, Engine.FindType(toolName)).GetComponent(Engine.FindType(toolName));
 	}
 
 	public static void Frames(int n)
@@ -65,12 +86,12 @@ public static class Host
 			Engine.Frame();
 	}
 
-	// Clicks the active Button on the object named name, as a click would: only when interactable. False if there is none.
+	// Clicks the active Button or Toggle on the object named name, as a click would: only when interactable. False if there is none.
 	public static bool Click(string name)
 	{
-		Button button = Engine.objects.Where(o => o.name == name && o.activeInHierarchy).Select(o => o.GetComponent<Button>()).FirstOrDefault(b => b != null && b.enabled);
-		if (button != null && button.interactable)
-			button.onClick.Invoke();
+		Selectable button = Engine.objects.Where(o => o.name == name && o.activeInHierarchy).Select(o => o.GetComponent<Selectable>()).FirstOrDefault(b => (b is Button || b is Toggle) && b.enabled);
+		if (button != null)
+			((IPointerClickHandler)button).OnPointerClick(new PointerEventData(EventSystem.current));
 		return button != null;
 	}
 
@@ -89,6 +110,45 @@ public static class Host
 
 	static void Key(string name, bool down) => Input.SetKey(Enum.Parse<KeyCode>(name, true), down);
 
+	static float[] Floats(string s) => s.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(f => float.Parse(f, CultureInfo.InvariantCulture)).ToArray();
+
+	// A member of the tool's component as the Inspector shows it, by its dotted path (planetA.position); given a value, set first.
+	static object Member(string path, string value = null)
+	{
+		object owner = tool;
+		string[] names = path.Split('.');
+		for (int i = 0; ; i++)
+		{
+			const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+			FieldInfo f = owner.GetType().GetField(names[i], flags);
+			PropertyInfo p = f == null ? owner.GetType().GetProperty(names[i], flags) : null;
+			if (f == null && p == null)
+				throw new ArgumentException("no member " + names[i]);
+			Type type = f != null ? f.FieldType : p.PropertyType;
+			if (i == names.Length - 1 && value != null)
+			{
+				float[] v = type == typeof(Vector3) ? Floats(value) : null;
+				object set = v != null ? new Vector3(v[0], v[1], v[2]) : type.IsEnum ? Enum.Parse(type, value, true)
+					: typeof(UnityEngine.Object).IsAssignableFrom(type) ? Resources.Load(value, type) : Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
+				if (f != null)
+					f.SetValue(owner, set);
+				else
+					p.SetValue(owner, set);
+			}
+			owner = f != null ? f.GetValue(owner) : p.GetValue(owner);
+			if (i == names.Length - 1)
+				return owner;
+		}
+	}
+
+	// Leaves through the game's own exit; a tool's object is destroyed first, as Unity destroys a scene's objects when it quits.
+	static void Exit()
+	{
+		if (tool != null)
+			UnityEngine.Object.DestroyImmediate(tool.gameObject);
+		DSPGame.ExitProgram();
+	}
+
 	static void Run(string line)
 	{
 		string[] w = line.Trim().Split(' ', 2);
@@ -100,7 +160,7 @@ public static class Host
 			case "hold": Key(arg, true); break;
 			case "release": Key(arg, false); break;
 			case "mouse":
-				float[] p = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
+				float[] p = Floats(arg);
 				Input.SetMousePosition(new Vector3(p[0], p[1], 0f));
 				break;
 			case "click":
@@ -109,21 +169,26 @@ public static class Host
 				Frames(1);
 				Input.SetMouseButton(b, false);
 				break;
+			case "scroll": Input.SetScroll(float.Parse(arg, CultureInfo.InvariantCulture)); Frames(1); break;
 			case "type": Input.TypeText(arg); break;
 			case "button":
 				if (!Click(arg))
 					Console.WriteLine("no active button " + arg);
 				break;
 			case "screen": Console.WriteLine(string.Join(Environment.NewLine, Screen())); break;
-			case "quit": DSPGame.ExitProgram(); break;
+			case "set" when tool != null:
+				string[] kv = arg.Split(' ', 2);
+				Console.WriteLine(kv[0] + " = " + Member(kv[0], kv.Length > 1 ? kv[1] : "")); break;
+			case "get" when tool != null: Console.WriteLine(arg + " = " + Member(arg)); break;
+			case "quit": Exit(); break;
 			case "": break;
 			default: Console.WriteLine("unknown command " + w[0]); break;
 		}
 	}
 
-	public static void Main()
+	public static void Main(string[] args)
 	{
-		Start();
+		Start(args.Length > 0 ? args[0] : null);
 		string line;
 		while (!Engine.quitRequested && (line = Console.ReadLine()) != null)
 		{
@@ -138,7 +203,7 @@ public static class Host
 			}
 		}
 		if (!Engine.quitRequested)
-			DSPGame.ExitProgram();
+			Exit();
 		Frames(600);
 	}
 }

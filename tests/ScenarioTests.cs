@@ -283,7 +283,7 @@ public class ScenarioTests
 		Press(KeyCode.T);
 		Xunit.Assert.True(tutorial.finished);
 		Host.Frames(1);
-		Xunit.Assert.Contains("UI Root/uiGame/tutorialManager(Clone)/completeText: Tutorial complete: 基本操作", Host.Screen());
+		Xunit.Assert.Contains(Host.Screen(), l => l.EndsWith("tutorialManager/completeText: Tutorial complete: 基本操作"));
 		Xunit.Assert.True(Host.Click("tutorialDoneButton"));
 		Host.Frames(1);
 		Xunit.Assert.Null(manager.currentTutorial);
@@ -310,11 +310,13 @@ public class ScenarioTests
 		Xunit.Assert.Contains(">> -nosuch | >> <color=\"grey\">Bad command.</color> |", text);
 		Xunit.Assert.Contains(">> [IS BIRTH PLANET] check result is True |", text);
 
+		Vector3 mouse = Input.mousePosition;
 		Input.SetMousePosition(new Vector3(1890f, 1065f, 0f));
 		Input.SetMouseButton(0, true);
 		Host.Frames(1);
 		Input.SetMouseButton(0, false);
 		Host.Frames(2);
 		Xunit.Assert.DoesNotContain("GUI Window: Game Console", Host.Screen());
+		Input.SetMousePosition(mouse);
 	}
 }

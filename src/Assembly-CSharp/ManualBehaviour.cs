@@ -31,6 +31,7 @@ public abstract class ManualBehaviour : MonoBehaviour
 		{
 			return;
 		}
+		this._Close();
 		this._OnUnregEvent();
 		this.inited = false;
 		this._OnFree();
@@ -39,6 +40,10 @@ public abstract class ManualBehaviour : MonoBehaviour
 
 	public void _Open()
 	{
+		if (this.active)
+		{
+			return;
+		}
 		this.active = true;
 		base.gameObject.SetActive(true);
 		this._OnOpen();
@@ -116,5 +121,5 @@ public abstract class ManualBehaviour : MonoBehaviour
 
 	public bool active;
 
-	private bool inited;
+	protected bool inited;
 }

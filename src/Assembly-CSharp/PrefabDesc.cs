@@ -15,7 +15,7 @@ public class PrefabDesc
 
 	public Material[][] lodMaterials;
 
-	public ComputeBuffer[] lodVertas;
+	public VertaBuffer[] lodVertas;
 
 	public float[] lodDistances = new float[]
 	{
@@ -98,6 +98,16 @@ public class PrefabDesc
 	public bool isTank;
 
 	public bool isStation;
+
+	public bool isStellarStation;
+
+	public int stationMaxItemCount;
+
+	public int stationMaxDroneCount;
+
+	public int stationMaxShipCount;
+
+	public long stationMaxEnergyAcc;
 
 	public bool isEjector;
 

@@ -1,15 +1,33 @@
 using System;
+using UnityEngine;
 
 [Serializable]
 public class RTSPoser : CameraPoser
 {
-	public float distCoef;
+	public void ToWanted()
+	{
+		this.yaw = this.yawWanted;
+		this.pitchCoef = this.pitchCoefWanted;
+		this.distCoef = this.distCoefWanted;
+	}
 
-	public float distCoefWanted;
+	[NonSerialized]
+	public float yaw;
 
+	[NonSerialized]
+	public float yawWanted;
+
+	[NonSerialized]
 	public float pitchCoef;
 
+	[NonSerialized]
 	public float pitchCoefWanted;
+
+	[NonSerialized]
+	public float distCoef;
+
+	[NonSerialized]
+	public float distCoefWanted;
 
 	[NonSerialized]
 	public bool disableDist;

@@ -20,6 +20,19 @@ public class UIGame : ManualBehaviour
 			this.escMenu,
 			this.advisorTip,
 			this.tutorialTip,
+			this.functionPanel,
+			this.gameMenu,
+			this.mechaEnergy,
+			this.mechaWindow,
+			this.mechaLab,
+			this.inventory,
+			this.keyTips,
+			this.starDetail,
+			this.planetDetail,
+			this.globemap,
+			this.zoomWatcher,
+			this.spaceGuide,
+			this.sailPanel,
 			this.tutorialManager
 		};
 	}
@@ -56,7 +69,7 @@ public class UIGame : ManualBehaviour
 		{
 			if (array[i] != null)
 			{
-				array[i]._Init(this.data);
+				array[i]._Init((array[i] == this.mechaEnergy || array[i] == this.mechaWindow) ? ((GameData)this.data).mainPlayer.mecha : this.data);
 			}
 		}
 		return true;
@@ -93,6 +106,11 @@ public class UIGame : ManualBehaviour
 		{
 			this.tutorialManager._Open();
 		}
+		this.functionPanel._Open();
+		this.mechaEnergy._Open();
+		this.keyTips._Open();
+		this.zoomWatcher._Open();
+		this.spaceGuide._Open();
 	}
 
 	protected override void _OnClose()
@@ -115,6 +133,15 @@ public class UIGame : ManualBehaviour
 			if (this.techTree != null && this.techTree.active)
 			{
 				this.techTree._Close();
+			}
+			else if (this.dysonmap != null && this.dysonmap.active)
+			{
+				this.dysonmap.CloseQuery();
+			}
+			else if (this.mechaWindow.active || this.inventory.active)
+			{
+				this.mechaWindow._Close();
+				this.inventory._Close();
 			}
 			else
 			{
@@ -143,6 +170,30 @@ public class UIGame : ManualBehaviour
 			euipanel |= EUIPanel.Starmap;
 		}
 		UIGame.uiPanelActiveMask = euipanel;
+		if (!VFInput.inputing && GameMain.isRunning && !GameMain.isPaused)
+		{
+			if (Input.GetKeyDown(KeyCode.V))
+			{
+				this.On_V_Switch();
+			}
+			if (Input.GetKeyDown(KeyCode.M))
+			{
+				this.On_M_Switch();
+			}
+			if (Input.GetKeyDown(KeyCode.C))
+			{
+				this.On_C_Switch();
+			}
+			if (Input.GetKeyDown(KeyCode.E))
+			{
+				this.On_E_Switch();
+			}
+			if (Input.GetKeyDown(KeyCode.Y))
+			{
+				this.On_Y_Switch();
+			}
+		}
+		this.mechaLab.DetermineVisible();
 		if (this.advisorTip != null)
 		{
 			this.advisorTip.Determine();
@@ -158,6 +209,27 @@ public class UIGame : ManualBehaviour
 			{
 				array[i]._Update();
 			}
+		}
+		UIGame.viewMode = this.starmap.active ? EViewMode.Starmap : (this.globemap.active ? EViewMode.Globe : EViewMode.Normal);
+		UIGame.viewModeReady = this.starmap.active ? this.starmap.isFullOpened : this.globemap.modeReady;
+		PlanetData planet = this.starmap.active ? this.starmap.viewPlanet : (this.globemap.active ? GameMain.localPlanet : null);
+		StarData star = (this.starmap.active && planet == null) ? this.starmap.viewStar : null;
+		this.planetDetail.planet = planet;
+		this.starDetail.star = star;
+		UIGame.ShowWindow(this.planetDetail, planet != null);
+		UIGame.ShowWindow(this.starDetail, star != null);
+		UIGame.ShowWindow(this.sailPanel, GameMain.mainPlayer.sailing);
+	}
+
+	private static void ShowWindow(ManualBehaviour window, bool show)
+	{
+		if (show)
+		{
+			window._Open();
+		}
+		else
+		{
+			window._Close();
 		}
 	}
 
@@ -199,32 +271,35 @@ public class UIGame : ManualBehaviour
 
 	public void On_M_Switch()
 	{
-		if (UIGame.viewMode == EViewMode.Globe)
+		if (this.globemap.active)
 		{
-			UIGame.viewMode = EViewMode.Normal;
+			this.globemap.FadeOut();
 		}
-		else
+		else if (GameMain.localPlanet != null && !this.starmap.active)
 		{
-			UIGame.viewMode = EViewMode.Globe;
+			this.globemap.FadeIn();
 		}
 	}
 
 	public void On_V_Switch()
 	{
-		if (this.starmap == null)
-		{
-			return;
-		}
 		if (this.starmap.active)
 		{
-			this.starmap._Close();
-			UIGame.viewMode = EViewMode.Normal;
+			this.starmap.FadeOut();
 		}
 		else
 		{
-			this.starmap._Open();
-			UIGame.viewMode = EViewMode.Starmap;
+			this.OpenStarmapWithCurrentLocation();
 		}
+	}
+
+	public void OpenStarmapWithCurrentLocation()
+	{
+		if (this.globemap.active)
+		{
+			this.globemap.CloseImmediate();
+		}
+		this.starmap.FadeIn();
 	}
 
 	public void On_Y_Switch()
@@ -235,12 +310,70 @@ public class UIGame : ManualBehaviour
 		}
 		if (this.dysonmap.active)
 		{
-			this.dysonmap._Close();
+			this.dysonmap.CloseQuery();
 		}
 		else
 		{
 			this.dysonmap._Open();
 		}
+	}
+
+	private static void Switch(ManualBehaviour window)
+	{
+		if (window == null)
+		{
+			return;
+		}
+		if (window.active)
+		{
+			window._Close();
+		}
+		else
+		{
+			window._Open();
+		}
+	}
+
+	public void On_H_Switch()
+	{
+		UIGame.Switch(this.tutorialWindow);
+	}
+
+	public void On_C_Switch()
+	{
+		UIGame.Switch(this.mechaWindow);
+	}
+
+	public void On_F_Switch()
+	{
+	}
+
+	public void On_E_Switch()
+	{
+		UIGame.Switch(this.inventory);
+	}
+
+	public bool isAnyFunctionWindowActive
+	{
+		get
+		{
+			return this.inventory.active || this.mechaWindow.active || this.storageWindow.active || (this.production != null && this.production.active);
+		}
+	}
+
+	public void On_P_Switch()
+	{
+		UIGame.Switch(this.production);
+	}
+
+	public void ToggleVeinDistributionDetail()
+	{
+		this.dfVeinOn = !this.dfVeinOn;
+	}
+
+	public void ToggleStarGuideDetail()
+	{
+		this.dfSpaceGuideOn = !this.dfSpaceGuideOn;
 	}
 
 	public void RequestAdvisorTip(int tipId)
@@ -315,4 +448,38 @@ public class UIGame : ManualBehaviour
 	public UITutorialManager tutorialManager;
 
 	public int replicateFocusItemId;
+
+	public UIFunctionPanel functionPanel;
+
+	public UIGameMenu gameMenu;
+
+	public UIMechaEnergy mechaEnergy;
+
+	public UIMechaWindow mechaWindow;
+
+	public UIMechaLab mechaLab;
+
+	public UIInventory inventory;
+
+	public UIStorageWindow storageWindow;
+
+	public UIKeyTips keyTips;
+
+	public bool dfVeinOn;
+
+	public bool hideAllUI0;
+
+	public bool dfSpaceGuideOn = true;
+
+	public UIStarDetail starDetail;
+
+	public UIPlanetDetail planetDetail;
+
+	public UIGlobemap globemap;
+
+	public UIZoomWatcher zoomWatcher;
+
+	public UISpaceGuide spaceGuide;
+
+	public UISailPanel sailPanel;
 }

@@ -104,6 +104,11 @@ namespace UnityEngine
 			return true;
 		}
 
+		public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint)
+		{
+			return cam == null ? (Vector2)worldPoint : (Vector2)cam.WorldToScreenPoint(worldPoint);
+		}
+
 		public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
 		{
 			ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out Vector2 local);
@@ -133,7 +138,9 @@ namespace UnityEngine
 
 	public sealed class CanvasGroup : Behaviour
 	{
-		public float alpha = 1f;
+		private float alphaValue = 1f;
+
+		public float alpha { get { return this.alphaValue; } set { this.alphaValue = Mathf.Clamp01(value); } }
 
 		public bool interactable = true;
 

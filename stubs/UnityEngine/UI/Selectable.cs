@@ -11,17 +11,33 @@ namespace UnityEngine.UI
 		public Graphic targetGraphic;
 	}
 
-	public class Button : Selectable
+	public class Button : Selectable, IPointerClickHandler
 	{
 		public class ButtonClickedEvent : UnityEvent
 		{
 		}
 
 		public ButtonClickedEvent onClick = new ButtonClickedEvent();
+
+		public void OnPointerClick(PointerEventData eventData)
+		{
+			if (eventData.button == PointerEventData.InputButton.Left && this.interactable)
+			{
+				this.onClick.Invoke();
+			}
+		}
 	}
 
-	public class Toggle : Selectable
+	public class Toggle : Selectable, IPointerClickHandler
 	{
+		public void OnPointerClick(PointerEventData eventData)
+		{
+			if (eventData.button == PointerEventData.InputButton.Left && this.interactable)
+			{
+				this.isOn = !this.isOn;
+			}
+		}
+
 		public class ToggleEvent : UnityEvent<bool>
 		{
 		}
@@ -52,8 +68,20 @@ namespace UnityEngine.UI
 		}
 	}
 
-	public class Slider : Selectable
+	public class Slider : Selectable, IPointerDownHandler
 	{
+		// a press on the track moves the handle there
+		public void OnPointerDown(PointerEventData eventData)
+		{
+			RectTransform rect = (RectTransform)this.transform;
+			Vector2 local;
+			RectTransformUtility.ScreenPointToLocalPointInRectangle(rect, eventData.position, null, out local);
+			if (this.interactable && eventData.button == PointerEventData.InputButton.Left)
+			{
+				this.normalizedValue = (local.x - rect.rect.xMin) / rect.rect.width;
+			}
+		}
+
 		public class SliderEvent : UnityEvent<float>
 		{
 		}

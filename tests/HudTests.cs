@@ -1,0 +1,285 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// Options, credits and the in-game HUD, driven from the start as a player does.
+[Collection("game")]
+public class HudTests
+{
+	static void MainMenu()
+	{
+		Host.Start();
+		if (DSPGame.Game != null)
+		{
+			UIRoot.instance.backToMainMenu = true;
+			DSPGame.EndGame();
+			Host.Frames(5);
+		}
+	}
+
+	static GameObject Find(string name)
+	{
+		return Engine.objects.First(o => o.name == name && o.activeInHierarchy);
+	}
+
+	[Fact]
+	public void CreditsPagesShowInTurnFasterOnPlusAndTheScreenClosesAfterTheLast()
+	{
+		MainMenu();
+		Xunit.Assert.True(Host.Click("creditsButton"));
+		UICredits credits = UIRoot.instance.creditsScreen;
+		Xunit.Assert.True(credits.active);
+		Xunit.Assert.True(Host.Click("plus-button"));
+		Xunit.Assert.True(Host.Click("plus-button"));
+		List<string> shown = new List<string>();
+		int frames = 0;
+		for (; frames < 3000 && credits.active; frames++)
+		{
+			Host.Frames(1);
+			string page = credits.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf && t.GetComponent<Button>() == null && t.name != "").Select(t => t.name).FirstOrDefault();
+			if (page != null && !shown.Contains(page))
+			{
+				shown.Add(page);
+				if (shown.Count == 2)
+				{
+					Xunit.Assert.True(Host.Click("pause-button")); // paused, the page waits
+					Host.Frames(900);
+					Xunit.Assert.True(Find("page-2").activeSelf);
+					Xunit.Assert.True(Host.Click("pause-button"));
+				}
+			}
+		}
+		Xunit.Assert.False(credits.active);
+		Xunit.Assert.Equal(new[] { "page-1", "page-2", "thanks-1", "thanks-2" }, shown);
+		Xunit.Assert.True(frames < 1000, "at three times the speed the pages take a third of their time: " + frames); // 18 s of pages and 12 s of scrolling
+
+	}
+
+	[Fact]
+	public void TheGameMenuShowsTheResearchOnItsTechButtonAndItsTipAndItsDetailToggles()
+	{
+		TestGame.NewGame();
+		UIGame ui = UIRoot.instance.uiGame;
+		GameHistoryData history = GameMain.history;
+		TechProto tech = LDB.techs.dataArray.First(t => history.CanEnqueueTech(t.ID));
+		Xunit.Assert.True(history.EnqueueTech(tech.ID));
+		TechState state = history.techStates[tech.ID];
+		state.hashUploaded = state.hashNeeded / 4;
+		history.techStates[tech.ID] = state;
+		Host.Frames(90);
+		Xunit.Assert.True(ui.gameMenu.active);
+		Xunit.Assert.Equal(0.25f, ui.gameMenu.techProgress.fillAmount, 2);
+		Xunit.Assert.Same(tech.iconSprite ?? ui.gameMenu.defaultTechIcon, ui.gameMenu.techImage.sprite);
+
+		Input.SetMousePosition(ui.gameMenu.button0.transform.position); // the pointer on the tech button shows its tip
+		Host.Frames(2);
+		Text[] tip = UIRoot.instance.buttonTipTransform.GetComponentsInChildren<Text>();
+		Xunit.Assert.Equal("Tech Tree", tip[0].text);
+		Xunit.Assert.Contains("Researching", tip[1].text);
+		Xunit.Assert.Contains(tech.name, tip[1].text);
+		Input.SetMousePosition(Vector3.zero);
+		Host.Frames(1);
+		Xunit.Assert.Empty(UIRoot.instance.buttonTipTransform.GetComponentsInChildren<Text>());
+
+		bool sign = EntitySignRenderer.showSign;
+		Xunit.Assert.False(Host.Click("sign-button"));
+		Xunit.Assert.True(Host.Click("details-toggle"));
+		Xunit.Assert.True(Host.Click("sign-button"));
+		Host.Frames(1);
+		Xunit.Assert.Equal(!sign, EntitySignRenderer.showSign);
+		Xunit.Assert.Equal(!sign, ui.gameMenu.dfSignButton.highlighted);
+		Xunit.Assert.True(Host.Click("mecha-button"));
+		Xunit.Assert.True(ui.mechaWindow.active);
+	}
+
+	[Fact]
+	public void TheEnergyBarFollowsCoreEnergyAndTheMechaWindowOpensOnItsKeyAndDrags()
+	{
+		TestGame.NewGame();
+		UIGame ui = UIRoot.instance.uiGame;
+		Mecha mecha = GameMain.mainPlayer.mecha;
+		mecha.coreEnergy = mecha.coreEnergyCap * 0.1;
+		Host.Frames(2);
+		Image bar = ui.mechaEnergy.GetComponentInChildren<Image>();
+		Xunit.Assert.Equal((float)(mecha.coreEnergy / mecha.coreEnergyCap), bar.fillAmount, 3);
+		Xunit.Assert.Matches(@"^5\.0\d* MJ$", Find("energy-text").GetComponent<Text>().text.Trim()); // a tenth of 50 MJ
+		Xunit.Assert.Equal(mecha.totalEnergyChange > 0 ? 1 : 0, ui.mechaEnergy.GetComponentsInChildren<Image>().Count(i => i.enabled && i.name.StartsWith("arrow")));
+
+		Input.SetKey(KeyCode.C, true);
+		Host.Frames(1);
+		Input.SetKey(KeyCode.C, false);
+		Host.Frames(10);
+		Xunit.Assert.True(ui.mechaWindow.active);
+		Xunit.Assert.Equal("No fuel", Find("propValue5").GetComponent<Text>().text);
+		Xunit.Assert.Equal(mecha.idleDroneCount + " / " + mecha.droneCount, Find("droneCountText").GetComponent<Text>().text);
+
+		Vector3 title = Find("title").transform.position; // dragged by its title bar
+		Vector3 window = ui.mechaWindow.transform.position;
+		Input.SetMousePosition(title);
+		Input.SetMouseButton(0, true);
+		Host.Frames(2);
+		Input.SetMousePosition(title + new Vector3(-200f, -100f, 0f));
+		Host.Frames(60);
+		Input.SetMouseButton(0, false);
+		Host.Frames(60);
+		Xunit.Assert.Equal(window + new Vector3(-200f, -100f, 0f), ui.mechaWindow.transform.position);
+
+		Input.SetKey(KeyCode.Escape, true);
+		Host.Frames(1);
+		Input.SetKey(KeyCode.Escape, false);
+		Xunit.Assert.False(ui.mechaWindow.active);
+		Xunit.Assert.False(GameMain.isPaused);
+	}
+
+	[Fact]
+	public void TheMechaLabTakesTheResearchItemsFromThePackageShowsThemAndResearches()
+	{
+		TestGame.NewGame();
+		UIGame ui = UIRoot.instance.uiGame;
+		GameHistoryData history = GameMain.history;
+		Player player = GameMain.mainPlayer;
+		TechProto tech = LDB.techs.Select(1001);
+		player.package.AddItem(tech.Items[0], 2);
+		player.package.AddItem(tech.Items[1], 2);
+		Xunit.Assert.True(history.EnqueueTech(1001));
+		Host.Frames(60);
+		Xunit.Assert.True(ui.mechaLab.active);
+		UIMechaLabItem[] rows = ui.mechaLab.GetComponentsInChildren<UIMechaLabItem>();
+		Xunit.Assert.Equal(tech.Items, rows.Select(r => r.itemId).OrderBy(i => i));
+		Xunit.Assert.Equal(1, player.package.GetItemCount(tech.Items[0])); // one taken in, a hash a tick uses it up
+		long hashes = history.TechState(1001).hashUploaded;
+		Xunit.Assert.InRange(hashes, 50, 60);
+		int left = 3600 - (int)hashes * tech.ItemPoints[0];
+		Text count = rows[0].GetComponentInChildren<Text>();
+		Xunit.Assert.Equal("0 / " + (tech.ItemPoints[0] * (tech.HashNeeded - hashes) / 3600), count.text);
+		Xunit.Assert.Equal(left / 3600f, rows[0].transform.Find("percent").GetComponent<Image>().fillAmount, 2);
+
+		Xunit.Assert.True(Host.Click("supply-button")); // no more supply: the research stops when the points run out
+		Xunit.Assert.False(history.autoManageLabItems);
+		Host.Frames(600);
+		Xunit.Assert.Equal(1, player.package.GetItemCount(tech.Items[0]));
+		Xunit.Assert.Equal(3600 / tech.ItemPoints[0], history.TechState(1001).hashUploaded);
+	}
+
+	[Fact]
+	public void AKeyTipSlidesInWhenAnItemIsInHandAndOutWhenItIsPutBack()
+	{
+		TestGame.NewGame();
+		Player player = GameMain.mainPlayer;
+		UIKeyTips tips = UIRoot.instance.uiGame.keyTips;
+		Host.Frames(60);
+		Xunit.Assert.False(tips.putBackKeyInHand.active);
+		int item = LDB.items.dataArray.First(i => !i.CanBuild).ID; // not a building: a building in hand on the planet is build mode, with its own tips
+		player.package.AddItem(item, 5);
+		player.SetHandItems(item, 5); // picked up from the package: the build tips come too, one after another
+		Host.Frames(180);
+		Xunit.Assert.True(tips.putBackKeyInHand.active);
+		Xunit.Assert.Equal("Put back", tips.putBackKeyInHand.GetComponentsInChildren<Text>().Last().text);
+		Xunit.Assert.True(tips.deleteKeyInHand.active); // then the discard key, below it
+		Xunit.Assert.Equal("Delete", tips.deleteKeyInHand.GetComponentsInChildren<Text>().First().text);
+		Xunit.Assert.Equal(tips.putBackKeyInHand.transform.localPosition.y - 50f, tips.deleteKeyInHand.transform.localPosition.y, 0);
+
+		player.SetHandItems(0, 0);
+		Host.Frames(90);
+		Xunit.Assert.False(tips.putBackKeyInHand.active);
+		Xunit.Assert.False(tips.deleteKeyInHand.active);
+	}
+
+	[Fact]
+	public void TheTipsShowOnTheirOccasions()
+	{
+		TestGame.NewGame();
+		UIFatalErrorTip.ClearError();
+		Debug.LogException(new System.InvalidOperationException("broken")); // an error the log reports
+		Xunit.Assert.True(UIFatalErrorTip.instance.active);
+		Xunit.Assert.StartsWith("InvalidOperationException: broken", UIFatalErrorTip.instance.GetComponentsInChildren<Text>().Last().text);
+		Xunit.Assert.True(GameMain.errored);
+		UIFatalErrorTip.ClearError();
+
+		CanvasGroup hint = Find("cameraRotateTip").GetComponent<CanvasGroup>(); // a right drag brings the middle-button hint
+		Input.SetMousePosition(new Vector3(900f, 500f, 0f));
+		Input.SetMouseButton(1, true);
+		for (int i = 0; i < 10; i++)
+		{
+			Input.SetMousePosition(new Vector3(900f + 20f * i, 500f, 0f));
+			Host.Frames(1);
+		}
+		Input.SetMouseButton(1, false);
+		Host.Frames(30);
+		Xunit.Assert.Equal(1f, hint.alpha);
+		Input.SetMouseButton(2, true);
+		for (int i = 0; i < 5; i++)
+		{
+			Input.SetMousePosition(new Vector3(1080f, 500f + 20f * i, 0f));
+			Host.Frames(1);
+		}
+		Input.SetMouseButton(2, false);
+		Host.Frames(30);
+		Xunit.Assert.Equal(0f, hint.alpha);
+
+		UIRandomTip tip = UIRoot.instance.uiGame.gameMenu.randTipButton0; // the tech tip pops once its delay is over, then fades
+		tip.delay = tip.delayTime;
+		Host.Frames(200);
+		Xunit.Assert.True(tip.active);
+		Xunit.Assert.Equal("Research new technologies here", tip.GetComponentInChildren<Text>().text);
+		Host.Frames(200);
+		Xunit.Assert.False(tip.active);
+
+		UIFatalErrorTip.ClearError();
+	}
+
+	[Fact]
+	public void OptionsApplyWritesSavesAndAppliesTheSettingsAndCancelAndDefaultDoWhatTheySay()
+	{
+		MainMenu();
+		DSPGame.globalOption.SetDefault();
+		UIOptionWindow window = UIRoot.instance.optionWindow;
+		Xunit.Assert.True(Host.Click("optionsButton"));
+		Xunit.Assert.Equal("60", Find("fps").GetComponent<UIComboBox>().text); // the controls show the current settings
+		Xunit.Assert.True(Host.Click("vsync"));
+		Xunit.Assert.True(Host.Click("fps-button"));
+		Xunit.Assert.True(Host.Click("Unlimited"));
+		Xunit.Assert.True(Host.Click("tab-1"));
+		Host.Frames(2);
+		Input.SetMousePosition(Find("music-volume").transform.position + new Vector3(25f, 0f, 0f)); // three quarters along its track
+		Input.SetMouseButton(0, true);
+		Host.Frames(1);
+		Input.SetMouseButton(0, false);
+		Host.Frames(1);
+		Xunit.Assert.Equal("75%", Find("music-volume-text").GetComponent<Text>().text);
+		Xunit.Assert.True(Host.Click("tab-4"));
+		Xunit.Assert.True(Host.Click("language-button"));
+		Xunit.Assert.True(Host.Click("Français"));
+		Host.Frames(1);
+		Xunit.Assert.True(Host.Click("apply-button"));
+		Xunit.Assert.False(window.active);
+		Xunit.Assert.True(DSPGame.globalOption.vSync && FPSController.vSync);
+		Xunit.Assert.Equal(200, FPSController.targetFPS);
+		Xunit.Assert.Equal(0.75f, VFAudio.musicVolume);
+		Xunit.Assert.Equal(Language.frFR, Localization.language);
+		GameOption saved = default(GameOption);
+		saved.LoadGlobal();
+		Xunit.Assert.Equal(200, saved.maxFps);
+		Xunit.Assert.Equal(0.75f, saved.musicVolume);
+		Xunit.Assert.Equal(Language.frFR, saved.language);
+
+		Xunit.Assert.True(Host.Click("optionsButton")); // cancel leaves them
+		Xunit.Assert.Equal("Affichage", Find("tab-0").GetComponentInChildren<Text>().text);
+		Xunit.Assert.True(Host.Click("vsync"));
+		Host.Frames(1);
+		Xunit.Assert.True(Host.Click("cancel-button"));
+		Xunit.Assert.True(DSPGame.globalOption.vSync);
+
+		Xunit.Assert.True(Host.Click("optionsButton")); // the page's default button sets its defaults
+		Xunit.Assert.True(Host.Click("default-button"));
+		Host.Frames(1);
+		Xunit.Assert.True(Host.Click("apply-button"));
+		Xunit.Assert.False(DSPGame.globalOption.vSync);
+		Xunit.Assert.Equal(60, FPSController.targetFPS);
+		Xunit.Assert.Equal(0.75f, DSPGame.globalOption.musicVolume);
+		DSPGame.globalOption.SetDefault();
+		DSPGame.globalOption.Apply();
+	}
+}
