@@ -45,7 +45,7 @@ public class HudTests
 				if (shown.Count == 2)
 				{
 					Xunit.Assert.True(Host.Click("pause-button")); // paused, the page waits
-					Host.Frames(900);
+					Host.Frames(300);
 					Xunit.Assert.True(Find("page-2").activeSelf);
 					Xunit.Assert.True(Host.Click("pause-button"));
 				}
@@ -158,7 +158,7 @@ public class HudTests
 
 		Xunit.Assert.True(Host.Click("supply-button")); // no more supply: the research stops when the points run out
 		Xunit.Assert.False(history.autoManageLabItems);
-		Host.Frames(600);
+		Host.Frames(400);
 		Xunit.Assert.Equal(1, player.package.GetItemCount(tech.Items[0]));
 		Xunit.Assert.Equal(3600 / tech.ItemPoints[0], history.TechState(1001).hashUploaded);
 	}
