@@ -120,7 +120,9 @@ public class DysonTests : System.IDisposable
 		long nodesOnly = sphere.energyGenCurrentTick_Layers;
 		Assert.Equal(3L * 30 * sphere.energyGenPerNode, nodesOnly);
 
-		Host.Frames(DysonSwarm.kAbsorbTick + 240);
+		Host.Frames(240);
+		GameMain.gameTick += DysonSwarm.kAbsorbTick; // the sails taken in these frames end their absorbing time
+		Host.Frames(2);
 		Assert.True(shell.cellPoint > 0);
 		Assert.Equal(200 - shell.cellPoint, sphere.swarm.sailCount);
 		Assert.True(sphere.energyGenCurrentTick_Layers > nodesOnly);
@@ -179,7 +181,8 @@ public class DysonTests : System.IDisposable
 		{
 			Assert.InRange(new Vector3(sail.px, sail.py, sail.pz).magnitude, swarm.orbits[1].radius - 1000f, swarm.orbits[1].radius + 1000f);
 		}
-		Host.Frames((int)(GameMain.history.solarSailLife * 60f));
+		GameMain.gameTick += (long)(GameMain.history.solarSailLife * 60f); // the sails' life runs out
+		Host.Frames(1);
 		Assert.Equal(0, swarm.sailCount);
 	}
 

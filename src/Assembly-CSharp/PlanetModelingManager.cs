@@ -63,13 +63,18 @@ public static class PlanetModelingManager
 				}
 			}
 		}
+		if (planet.atmosMaterial == null)
+		{
+			planet.atmosMaterial = UnityEngine.Object.Instantiate(Resources.Load<Material>(LDB.themes.Select(planet.theme).MaterialPath + "atmosphere"));
+		}
 		if (planet.factoryModel == null)
 		{
 			GameObject modelObject = new GameObject("Factory Model");
 			modelObject.SetActive(false);
 			planet.factoryModel = modelObject.AddComponent<FactoryModel>();
 			planet.factoryModel.planet = planet;
-			planet.factoryModel.gpuiManager = GameMain.gpuiManager;
+			planet.factoryModel.Init();
+			planet.factoryModel.RefreshPowerNodes();
 		}
 		planet.factoryLoaded = true;
 		planet.NotifyFactoryLoaded();
