@@ -13,6 +13,15 @@ public class PlayerTests
 		Host.Frames(1);
 	}
 
+	// the mecha walks a second ahead, off the landing capsule beside it, and stops
+	static void WalkOff()
+	{
+		Input.SetKey(KeyCode.W, true);
+		Host.Frames(60);
+		Input.SetKey(KeyCode.W, false);
+		Host.Frames(30);
+	}
+
 	[Fact]
 	public void KeysReachTheGameUntilAFullscreenMenuHoldsThemAndTheBuiltinKeysNameThem()
 	{
@@ -40,12 +49,14 @@ public class PlayerTests
 	[Fact]
 	public void TheMechaStandsOnTheBirthPlanetWalksWhereTheCameraLooksJumpsAndTakesOffOnADoubleJump()
 	{
-		TestGame.NewGame();
+		TestGame.NewGame(1);
 		Player player = GameMain.mainPlayer;
+		Host.Frames(60);
 		Xunit.Assert.Same(GameMain.localPlanet, player.planetData);
 		Xunit.Assert.InRange(Altitude(player), -0.5f, 0.5f);
-		Vector3 start = player.position;
 		Input.SetKey(KeyCode.W, true);
+		Host.Frames(30); // the woken mecha leaves the landing capsule's collider
+		Vector3 start = player.position;
 		Host.Frames(60);
 		Xunit.Assert.True(player.animator.runSlow.weight + player.animator.runFast.weight > 0.9f);
 		Input.SetKey(KeyCode.W, false);
@@ -85,7 +96,7 @@ public class PlayerTests
 	}
 
 	[Fact]
-	public void NavigationToAnotherPlanetFliesUpSailsAndLeavesTheBirthPlanet()
+	public void NavigationToAnotherPlanetFliesUpSailsAndLeavesTheBirthPlanetWhereAWarperWarps()
 	{
 		TestGame.NewGame();
 		Player player = GameMain.mainPlayer;
@@ -100,6 +111,14 @@ public class PlayerTests
 		Xunit.Assert.Null(GameMain.localPlanet);
 		Xunit.Assert.True(player.navigation.navigating);
 		Xunit.Assert.True(player.navigation.absoluteDistToTarget < distance - 1000.0);
+
+		player.mecha.thrusterLevel = 3;
+		player.mecha.warpStorage.AddItem(Mecha.WARPER_ITEMID, 1, false);
+		Press(KeyCode.CapsLock);
+		Xunit.Assert.True(player.warpCommand);
+		Xunit.Assert.False(player.mecha.HasWarper());
+		Host.Frames(60);
+		Xunit.Assert.True(player.warpState > 0.2f);
 	}
 
 	static void MouseAt(Vector3 world)
@@ -133,10 +152,10 @@ public class PlayerTests
 	[Fact]
 	public void BeltsInHandClickedFromAStartToAnEndBecomePrebuildsThatTheDronesBuildIntoAConnectedLine()
 	{
-		TestGame.NewGame();
+		TestGame.NewGame(1);
 		Player player = GameMain.mainPlayer;
 		PlanetFactory factory = player.factory;
-		Host.Frames(60);
+		WalkOff();
 		player.package.AddItem(2001, 20, false);
 		player.SetHandItems(2001, 0, 0);
 		Vector3 right;
@@ -163,11 +182,11 @@ public class PlayerTests
 	[Fact]
 	public void AClickPlacesOnlyWhereTheConditionsHoldAndSaysWhichFailsRemoveModeTakesBackAndFoundationPaves()
 	{
-		TestGame.NewGame();
+		TestGame.NewGame(1);
 		Player player = GameMain.mainPlayer;
 		PlanetFactory factory = player.factory;
 		PlayerAction_Build build = player.controller.actionBuild;
-		Host.Frames(60);
+		WalkOff();
 		player.package.AddItem(2101, 1, false);
 		player.SetHandItems(2101, 0, 0);
 		Vector3 right;
@@ -187,7 +206,8 @@ public class PlayerTests
 		player.SetHandItems(0, 0, 0);
 		player.controller.cmd.type = ECommand.Build;
 		player.controller.cmd.mode = -1;
-		MouseAt(spot + player.position.normalized * 0.5f);
+		Vector3 placed = factory.prebuildPool[1].pos;
+		MouseAt(placed + placed.normalized * 0.5f);
 		Click();
 		Xunit.Assert.Equal(0, Alive(factory));
 		Xunit.Assert.Equal(1, player.package.GetItemCount(2101));
@@ -202,5 +222,73 @@ public class PlayerTests
 		Xunit.Assert.Equal(9, player.package.GetItemCount(1131));
 		Xunit.Assert.True(player.sandCount < 1000000);
 		Xunit.Assert.NotEqual(0, factory.platformSystem.GetReformType(factory.platformSystem.GetReformIndexForPosition(build.reformCenter)));
+	}
+
+	[Fact]
+	public void ARightClickOnAVeinWalksTheMechaThereAndMinesItIntoThePackageUntilTheStopKey()
+	{
+		TestGame.NewGame(1);
+		Player player = GameMain.mainPlayer;
+		PlanetFactory factory = player.factory;
+		int vein = Enumerable.Range(1, factory.veinCursor - 1).Where(i => factory.veinPool[i].id == i && factory.veinPool[i].type != EVeinType.Oil && factory.veinPool[i].pos.magnitude > factory.planet.realRadius + 0.3f).OrderBy(i => (factory.veinPool[i].pos - player.position).sqrMagnitude).First();
+		Vector3 pos = factory.veinPool[vein].pos;
+		int item = LDB.veins.Select((int)factory.veinPool[vein].type).MiningItem;
+		int amount = factory.veinPool[vein].amount;
+		long planetAmount = factory.planet.veinAmounts[(int)factory.veinPool[vein].type];
+		Host.Frames(30);
+		Vector3 look = Camera.main.transform.forward;
+		look -= pos.normalized * Vector3.Dot(look, pos.normalized);
+		player.position = (pos - look.normalized * 10f).normalized * factory.planet.realRadius; // the mecha ten metres before the vein, looking at it
+		Host.Frames(90);
+		MouseAt(pos);
+		Xunit.Assert.Equal(ECommand.Mine, player.controller.cmd.type);
+		Click(1);
+		Xunit.Assert.Equal(EOrderType.Mine, player.currentOrder.type);
+		Host.Frames(300);
+		Xunit.Assert.True((player.position - pos).magnitude < 5f);
+		Xunit.Assert.Equal(vein, player.controller.actionMine.miningId);
+		int mined = player.package.GetItemCount(item);
+		Xunit.Assert.InRange(mined, 2, 5);
+		Xunit.Assert.Equal(amount - mined, factory.veinPool[vein].amount);
+		Xunit.Assert.Equal(planetAmount - mined, factory.planet.veinAmounts[(int)factory.veinPool[vein].type]);
+		Press(KeyCode.S);
+		Host.Frames(120);
+		Xunit.Assert.Equal(0, player.controller.actionMine.miningId);
+		Xunit.Assert.Equal(mined, player.package.GetItemCount(item));
+	}
+
+	[Fact]
+	public void AClickOnABuildingSelectsItAndAShiftClickTakesItsItemInHand()
+	{
+		TestGame.NewGame(1);
+		Player player = GameMain.mainPlayer;
+		PlanetFactory factory = player.factory;
+		WalkOff();
+		player.package.AddItem(2101, 1, false);
+		player.SetHandItems(2101, 0, 0);
+		Vector3 right;
+		Vector3 spot = Ahead(player, 8f, out right);
+		MouseAt(spot);
+		Click();
+		Click(1); // the item put back
+		Click(1); // out of build mode
+		Host.Frames(600);
+		int entity = Enumerable.Range(1, factory.entityCursor - 1).First(i => factory.entityPool[i].id == i && factory.entityPool[i].protoId == 2101);
+		int inspected = 0;
+		player.controller.actionInspect.onInpecteeChange += (type, id) => inspected = id;
+		MouseAt(factory.entityPool[entity].pos + factory.entityPool[entity].pos.normalized * 0.5f);
+		Xunit.Assert.Equal(entity, player.controller.cmd.raycast.castEntity.id);
+		Click();
+		Xunit.Assert.Equal(EObjectType.Entity, player.controller.actionInspect.inspectType);
+		Xunit.Assert.Equal(entity, player.controller.actionInspect.inspectId);
+		Xunit.Assert.Equal(entity, inspected);
+		Input.SetKey(KeyCode.LeftShift, true);
+		Host.Frames(2);
+		Click();
+		Input.SetKey(KeyCode.LeftShift, false);
+		Host.Frames(2);
+		Xunit.Assert.Equal(2101, player.inhandItemId);
+		Xunit.Assert.Equal(ECommand.Build, player.controller.cmd.type);
+		Xunit.Assert.Equal(entity, player.controller.actionBuild.copyObjId);
 	}
 }

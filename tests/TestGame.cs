@@ -1,9 +1,9 @@
 using UnityEngine;
 
-// Starts a new game from the main menu as a player does (New Game, then the galaxy screen's start, then the prologue's skip), for the tests that need one running.
+// Starts a new game from the main menu as a player does (New Game, then the galaxy screen's start, of the seed given if any, then the prologue's skip), for the tests that need one running.
 static class TestGame
 {
-	public static void NewGame()
+	public static void NewGame(int seed = 0)
 	{
 		Host.Start();
 		if (DSPGame.Game != null)
@@ -13,6 +13,10 @@ static class TestGame
 			Host.Frames(5);
 		}
 		Xunit.Assert.True(Host.Click("newGameButton"));
+		if (seed > 0)
+		{
+			UIRoot.instance.galaxySelect.SetSeed(seed, 64);
+		}
 		Xunit.Assert.True(Host.Click("startButton"));
 		for (int i = 0; i < 600 && !GameMain.isRunning; i++)
 			Host.Frames(1);

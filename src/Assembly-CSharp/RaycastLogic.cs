@@ -63,6 +63,15 @@ public class RaycastLogic
 		ColliderContainer[] colChunks = this.planet.physics.colChunks;
 		for (int i = 0; i < colChunks.Length; i++)
 		{
+			if (colChunks[i].cursor <= 1)
+			{
+				continue;
+			}
+			Vector3 chunk = new Vector3((float)(i / 144) - 5.5f, (float)(i / 12 % 12) - 5.5f, (float)(i % 12) - 5.5f) * PlanetPhysics.kChunkSize - ray.origin;
+			if ((chunk - ray.direction * Mathf.Max(0f, Vector3.Dot(chunk, ray.direction))).sqrMagnitude > 3600f)
+			{
+				continue; // the ray passes farther from the chunk's centre than its half diagonal and a collider's reach
+			}
 			ColliderData[] colliderPool = colChunks[i].colliderPool;
 			for (int j = 1; j < colChunks[i].cursor; j++)
 			{
@@ -112,11 +121,19 @@ public class RaycastLogic
 		}
 	}
 
-	// a box is cast in its own frame; a sphere or a capsule as the sphere around it
+	// a ray that misses the sphere around a collider misses it; a box is cast in its own frame, a sphere or a capsule as that sphere
 	private static bool Cast(Ray ray, ref ColliderData collider, out float dist, out Vector3 normal)
 	{
 		dist = 0f;
 		normal = Vector3.zero;
+		float r = collider.radius + ((collider.shape != EColliderShape.Sphere) ? collider.ext.magnitude : 0f);
+		Vector3 oc = ray.origin - collider.pos;
+		float b = Vector3.Dot(oc, ray.direction);
+		float disc = b * b - (oc.sqrMagnitude - r * r);
+		if (disc < 0f || -b + Mathf.Sqrt(disc) < 0f)
+		{
+			return false;
+		}
 		if (collider.shape == EColliderShape.Box)
 		{
 			Quaternion inv = Quaternion.Inverse(collider.q);
@@ -156,14 +173,6 @@ public class RaycastLogic
 			dist = near;
 			normal = collider.q * n;
 			return true;
-		}
-		float r = collider.radius + ((collider.shape == EColliderShape.Capsule) ? collider.ext.magnitude : 0f);
-		Vector3 oc = ray.origin - collider.pos;
-		float b = Vector3.Dot(oc, ray.direction);
-		float disc = b * b - (oc.sqrMagnitude - r * r);
-		if (disc < 0f || -b + Mathf.Sqrt(disc) < 0f)
-		{
-			return false;
 		}
 		dist = Mathf.Max(0f, -b - Mathf.Sqrt(disc));
 		normal = (ray.GetPoint(dist) - collider.pos).normalized;

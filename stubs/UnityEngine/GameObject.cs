@@ -145,6 +145,14 @@ namespace UnityEngine
 				this.AddComponentRaw(typeof(RectTransform)); // UI widgets require a RectTransform
 			}
 			this.components.Add(c);
+			if (c is Collider)
+			{
+				Physics.colliders.Add((Collider)c);
+			}
+			else if (c is Rigidbody)
+			{
+				Physics.bodies.Add((Rigidbody)c);
+			}
 			return c;
 		}
 

@@ -330,23 +330,21 @@ namespace UnityEngine
 	{
 		public static bool queriesHitTriggers = true;
 
+		// the colliders and rigid bodies ever added to an object, the destroyed ones left out as the queries meet them
+		internal static List<Collider> colliders = new List<Collider>();
+
+		internal static List<Rigidbody> bodies = new List<Rigidbody>();
+
 		private static IEnumerable<Collider> Colliders(int layerMask, QueryTriggerInteraction query)
 		{
 			bool triggers = (query == QueryTriggerInteraction.UseGlobal) ? Physics.queriesHitTriggers : (query == QueryTriggerInteraction.Collide);
-			GameObject[] all = Engine.objects.ToArray();
+			Physics.colliders.RemoveAll((Collider c) => c.destroyed);
+			Collider[] all = Physics.colliders.ToArray();
 			for (int i = 0; i < all.Length; i++)
 			{
-				if ((layerMask & (1 << all[i].layer)) == 0 || !all[i].activeInHierarchy)
+				if ((layerMask & (1 << all[i].go.layer)) != 0 && all[i].enabled && (triggers || !all[i].isTrigger) && all[i].go.activeInHierarchy)
 				{
-					continue;
-				}
-				Collider[] cs = all[i].GetComponents<Collider>();
-				for (int j = 0; j < cs.Length; j++)
-				{
-					if (cs[j].enabled && (triggers || !cs[j].isTrigger))
-					{
-						yield return cs[j];
-					}
+					yield return all[i];
 				}
 			}
 		}
@@ -427,10 +425,11 @@ namespace UnityEngine
 		// one fixed step: each awake, unfrozen rigid body moves by its velocity and leaves the solid colliders it enters
 		public static void Simulate(float step)
 		{
-			GameObject[] all = Engine.objects.ToArray();
+			Physics.bodies.RemoveAll((Rigidbody body) => body.destroyed);
+			Rigidbody[] all = Physics.bodies.ToArray();
 			for (int i = 0; i < all.Length; i++)
 			{
-				Rigidbody rb = all[i].activeInHierarchy ? all[i].GetComponent<Rigidbody>() : null;
+				Rigidbody rb = all[i].go.activeInHierarchy ? all[i] : null;
 				if (rb == null || rb.isKinematic || rb.IsSleeping() || (rb.constraints & RigidbodyConstraints.FreezePosition) == RigidbodyConstraints.FreezePosition)
 				{
 					continue;
@@ -439,7 +438,7 @@ namespace UnityEngine
 				Vector3 a = rb.position;
 				Vector3 b = a;
 				float r = 0f;
-				CapsuleCollider capsule = all[i].GetComponent<CapsuleCollider>();
+				CapsuleCollider capsule = rb.GetComponent<CapsuleCollider>();
 				if (capsule != null)
 				{
 					capsule.Segment(out a, out b, out r);
