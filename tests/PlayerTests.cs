@@ -22,6 +22,17 @@ public class PlayerTests
 		Host.Frames(30);
 	}
 
+	// a new game, the mecha off the capsule with the item in hand
+	static Player InHand(int item, int count)
+	{
+		TestGame.NewGame(1);
+		WalkOff();
+		Player player = GameMain.mainPlayer;
+		player.package.AddItem(item, count, false);
+		player.SetHandItems(item, 0, 0);
+		return player;
+	}
+
 	[Fact]
 	public void KeysReachTheGameUntilAFullscreenMenuHoldsThemAndTheBuiltinKeysNameThem()
 	{
@@ -152,12 +163,8 @@ public class PlayerTests
 	[Fact]
 	public void BeltsInHandClickedFromAStartToAnEndBecomePrebuildsThatTheDronesBuildIntoAConnectedLine()
 	{
-		TestGame.NewGame(1);
-		Player player = GameMain.mainPlayer;
+		Player player = InHand(2001, 20);
 		PlanetFactory factory = player.factory;
-		WalkOff();
-		player.package.AddItem(2001, 20, false);
-		player.SetHandItems(2001, 0, 0);
 		Vector3 right;
 		Vector3 start = Ahead(player, 6f, out right);
 		MouseAt(start);
@@ -182,13 +189,9 @@ public class PlayerTests
 	[Fact]
 	public void AClickPlacesOnlyWhereTheConditionsHoldAndSaysWhichFailsRemoveModeTakesBackAndFoundationPaves()
 	{
-		TestGame.NewGame(1);
-		Player player = GameMain.mainPlayer;
+		Player player = InHand(2101, 1);
 		PlanetFactory factory = player.factory;
 		PlayerAction_Build build = player.controller.actionBuild;
-		WalkOff();
-		player.package.AddItem(2101, 1, false);
-		player.SetHandItems(2101, 0, 0);
 		Vector3 right;
 		Vector3 spot = Ahead(player, 6f, out right);
 		MouseAt(spot);
@@ -260,12 +263,8 @@ public class PlayerTests
 	[Fact]
 	public void AClickOnABuildingSelectsItAndAShiftClickTakesItsItemInHand()
 	{
-		TestGame.NewGame(1);
-		Player player = GameMain.mainPlayer;
+		Player player = InHand(2101, 1);
 		PlanetFactory factory = player.factory;
-		WalkOff();
-		player.package.AddItem(2101, 1, false);
-		player.SetHandItems(2101, 0, 0);
 		Vector3 right;
 		Vector3 spot = Ahead(player, 8f, out right);
 		MouseAt(spot);
