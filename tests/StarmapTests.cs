@@ -239,7 +239,8 @@ public class StarmapTests
 		Player player = GameMain.mainPlayer;
 		Xunit.Assert.False(UIRoot.instance.uiGame.sailPanel.active);
 		player.mecha.thrusterLevel = 2;
-		PlanetData target = GameMain.localStar.planets.First(p => p != player.planetData);
+		// a target away from the star, so that the star is not the body ahead
+		PlanetData target = GameMain.localStar.planets.Where(p => p != player.planetData).OrderBy(p => Vector3.Dot(((Vector3)(p.uPosition - player.uPosition)).normalized, ((Vector3)(GameMain.localStar.uPosition - player.uPosition)).normalized)).First();
 		player.navigation.Navigate(target.id, Vector3.up * target.realRadius);
 		Host.Frames(600);
 		Xunit.Assert.True(player.sailing && UIRoot.instance.uiGame.sailPanel.active);
