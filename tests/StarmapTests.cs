@@ -148,7 +148,7 @@ public class StarmapTests
 	}
 
 	[Fact]
-	public void TheSpaceGuideMarksTheLocalPlanetsAndAStarsPinKeepsItMarked()
+	public void TheSpaceGuideMarksTheLocalPlanetsAndAStarsPinKeepsItMarkedWithItsDistance()
 	{
 		TestGame.NewGame();
 		GameData data = GameMain.data;
@@ -191,6 +191,9 @@ public class StarmapTests
 		Input.SetMousePosition(new Vector3(960f, 540f, 0f));
 		Host.Frames(2);
 		Xunit.Assert.Contains(star.displayName, Marks("name"));
+		string[] dist = Marks("dist")[System.Array.IndexOf(Marks("name"), star.displayName)].Split(' ');
+		Xunit.Assert.Equal("ly", dist[1]);
+		Xunit.Assert.Equal((star.uPosition - GameMain.mainPlayer.uPosition).magnitude / 2400000.0, double.Parse(dist[0], System.Globalization.CultureInfo.InvariantCulture), 0.011);
 		Input.SetMousePosition(mark);
 		Host.Frames(2);
 		Xunit.Assert.True(Host.Click("pin"));
