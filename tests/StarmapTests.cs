@@ -32,7 +32,7 @@ public class StarmapTests
 	}
 
 	[Fact]
-	public void TheMapKeyOpensTheStarmapHoveringAStarGivesItsNameAndDistanceAndAClickViewsIt()
+	public void TheMapKeyOpensTheStarmapHoveringAStarGivesItsNameDistanceAndTravelTimeAndAClickViewsIt()
 	{
 		TestGame.NewGame();
 		List<string> errors = new List<string>();
@@ -54,7 +54,9 @@ public class StarmapTests
 		Xunit.Assert.Same(star, starmap.mouseHoverStar);
 		Xunit.Assert.EndsWith("star(Clone)/name: " + star.star.displayName, TextOf("star(Clone)/name:"));
 		double ly = ((star.star.uPosition - GameMain.mainPlayer.uPosition).magnitude - star.star.physicsRadius - 100.0) / 2400000.0;
-		Xunit.Assert.Contains(string.Format("{0} | Distance {1:0.00} ly", star.star.typeString, ly), TextOf("cursor-view/text"));
+		// with no engine to sail yet, the travel time names the drive engine needed: level 2 within a light year, 4 beyond
+		Xunit.Assert.True(GameMain.mainPlayer.mecha.thrusterLevel < 2);
+		Xunit.Assert.EndsWith(string.Format("{0} | Distance {1:0.00} ly | Requires Drive Engine Lv{2}", star.star.typeString, ly, ly < 1.0 ? 2 : 4), TextOf("cursor-view/text"));
 
 		Click();
 		Host.Frames(30);
