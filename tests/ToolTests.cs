@@ -125,4 +125,20 @@ public class ToolTests
 		Xunit.Assert.True(history.TechUnlocked(1001));
 		Xunit.Assert.Equal(0, history.currentTech);
 	}
+
+	[Fact]
+	public void TheDebugPanelShowsTheTrafficPoolsOfTheLocalFactoryWhenActive()
+	{
+		TestGame.NewGame();
+		GameDebug debug = Engine.CreateSceneObject("debug", typeof(GameDebug)).GetComponent<GameDebug>();
+		debug.debugTraffic = true;
+		Host.Frames(1);
+		Xunit.Assert.DoesNotContain("Label: <b>Belts</b>", GUI.shown);
+		debug.active = true;
+		Host.Frames(1);
+		CargoTraffic traffic = GameMain.localPlanet.factory.cargoTraffic;
+		int at = GUI.shown.IndexOf("Label: <b>Paths</b>");
+		Xunit.Assert.Equal(new[] { "Label: Pool Cursor", "Label: " + traffic.pathCursor, "Label: Pool Capacity", "Label: " + traffic.pathPool.Length }, GUI.shown.GetRange(at + 2, 4));
+		Object.DestroyImmediate(debug.gameObject);
+	}
 }
