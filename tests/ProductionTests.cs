@@ -114,6 +114,8 @@ public class ProductionTests
 	{
 		TestGame.NewGame();
 		GameHistoryData history = GameMain.history;
+		foreach (int pre in new int[] { 1001, 1002, 1201, 1401 })
+			history.UnlockTech(pre); // else enqueueing queues these pre-techs first
 		Assert.True(history.EnqueueTech(1411));
 		Assert.True(history.EnqueueTech(1412));
 		TechState state = history.techStates[1411];

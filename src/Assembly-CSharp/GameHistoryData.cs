@@ -72,6 +72,10 @@ public class GameHistoryData
 		{
 			this.UnlockTechFunction(techProto.UnlockFunctions[j], techProto.UnlockValues[j], techState.curLevel);
 		}
+		for (int k = 0; k < techProto.AddItems.Length; k++)
+		{
+			this.GainTechAwards(techProto.AddItems[k], techProto.AddItemCounts[k]);
+		}
 		this.NotifyTechUnlock(techId, techState.curLevel);
 	}
 
@@ -268,39 +272,51 @@ public class GameHistoryData
 		return 0;
 	}
 
-	public bool CanEnqueueTechIgnoreFull(int techId)
+	// techId with the locked pre-techs that it waits for, pre-techs first, as enqueueing it queues them; false if one of them can't be researched
+	private bool TechsToEnqueue(int techId, List<int> list)
 	{
 		TechProto techProto = LDB.techs.Select(techId);
-		if (techProto == null || this.TechUnlocked(techId))
+		if (techProto == null || !techProto.Published || this.TechUnlocked(techId) || this.ImplicitPreTechRequired(techId) > 0)
 		{
 			return false;
 		}
 		for (int i = 0; i < techProto.preTechArray.Length; i++)
 		{
 			int preId = techProto.preTechArray[i].ID;
-			if (!this.TechUnlocked(preId) && !this.TechInQueue(preId))
+			if (!this.TechUnlocked(preId) && !this.TechInQueue(preId) && !list.Contains(preId) && !this.TechsToEnqueue(preId, list))
 			{
 				return false;
 			}
 		}
+		list.Add(techId);
+		return true;
+	}
+
+	public bool CanEnqueueTechIgnoreFull(int techId)
+	{
 		TechState techState = this.TechState(techId);
 		int levelsLeft = Math.Max(1, techState.maxLevel - techState.curLevel);
-		return this.TechQueuedCount(techId) < levelsLeft;
+		return this.TechQueuedCount(techId) < levelsLeft && this.TechsToEnqueue(techId, new List<int>());
 	}
 
 	public bool CanEnqueueTech(int techId)
 	{
-		return this.techQueueLength < this.techQueue.Length && this.CanEnqueueTechIgnoreFull(techId);
+		List<int> list = new List<int>();
+		return this.CanEnqueueTechIgnoreFull(techId) && this.TechsToEnqueue(techId, list) && this.techQueueLength + list.Count <= this.techQueue.Length;
 	}
 
 	public bool EnqueueTech(int techId)
 	{
-		int techQueueLength = this.techQueueLength;
-		if (techQueueLength >= this.techQueue.Length || this.TechUnlocked(techId))
+		List<int> list = new List<int>();
+		if (!this.CanEnqueueTech(techId))
 		{
 			return false;
 		}
-		this.techQueue[techQueueLength] = techId;
+		this.TechsToEnqueue(techId, list);
+		for (int i = 0; i < list.Count; i++)
+		{
+			this.techQueue[this.techQueueLength] = list[i];
+		}
 		return true;
 	}
 

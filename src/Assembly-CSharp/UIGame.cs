@@ -33,7 +33,8 @@ public class UIGame : ManualBehaviour
 			this.zoomWatcher,
 			this.spaceGuide,
 			this.sailPanel,
-			this.tutorialManager
+			this.tutorialManager,
+			this.researchResult
 		};
 	}
 
@@ -73,6 +74,21 @@ public class UIGame : ManualBehaviour
 			}
 		}
 		return true;
+	}
+
+	protected override void _OnRegEvent()
+	{
+		((GameData)this.data).history.onTechUnlocked += this.OnTechUnlocked;
+	}
+
+	protected override void _OnUnregEvent()
+	{
+		((GameData)this.data).history.onTechUnlocked -= this.OnTechUnlocked;
+	}
+
+	private void OnTechUnlocked(int techId, int level)
+	{
+		this.researchResult.SetTechId(techId);
 	}
 
 	protected override void _OnFree()
@@ -192,7 +208,12 @@ public class UIGame : ManualBehaviour
 			{
 				this.On_Y_Switch();
 			}
+			if (Input.GetKeyDown(KeyCode.T))
+			{
+				this.On_T_Switch();
+			}
 		}
+		this.researchQueue.DetermineVisible();
 		this.mechaLab.DetermineVisible();
 		if (this.advisorTip != null)
 		{
@@ -482,4 +503,6 @@ public class UIGame : ManualBehaviour
 	public UISpaceGuide spaceGuide;
 
 	public UISailPanel sailPanel;
+
+	public UIResearchResultWindow researchResult;
 }
