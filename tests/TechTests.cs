@@ -40,4 +40,62 @@ public class TechTests
 		Press(KeyCode.T);
 		Assert.False(tree.active);
 	}
+
+	static void Press(UIButton button)
+	{
+		((IPointerClickHandler)button.button).OnPointerClick(new PointerEventData(EventSystem.current));
+	}
+
+	[Fact]
+	public void TheQueueBarSelectsOnAClickRemovesOnARightClickAndPausesAndResumes()
+	{
+		TestGame.NewGame();
+		GameHistoryData history = GameMain.history;
+		UIResearchQueue queue = UIRoot.instance.uiGame.researchQueue;
+		Assert.True(history.EnqueueTech(1001) && history.EnqueueTech(1201) && history.EnqueueTech(1002));
+		Host.Frames(1);
+		Assert.True(queue.active && queue.nodes[2].gameObject.activeSelf);
+		Press(queue.nodes[2].button); // opens the tree on that tech, and the bar leaves for it
+		Host.Frames(1);
+		Assert.Same(UIRoot.instance.uiGame.techTree.nodes[1002], UIRoot.instance.uiGame.techTree.selected);
+		Assert.False(queue.active);
+		Press(KeyCode.T);
+		Host.Frames(1);
+		Assert.True(queue.active);
+		Press(queue.pauseButton);
+		Assert.Equal(0, history.currentTech);
+		Press(queue.resumeButton);
+		Assert.Equal(1001, history.currentTech);
+		queue.nodes[0].button.OnPointerDown(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right });
+		Assert.Equal(new int[] { 1201, 0 }, history.techQueue[0..2]); // 1002 waited for 1001: it leaves too
+		Host.Frames(1);
+		Assert.False(queue.nodes[1].gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void HashesFromTheMechaLabFinishTheTechUnlockItsRecipeAndOpenTheResultWindowThatTellsTheScenario()
+	{
+		TestGame.NewGame();
+		GameHistoryData history = GameMain.history;
+		UIResearchResultWindow window = UIRoot.instance.uiGame.researchResult;
+		Assert.True(history.EnqueueTech(1001));
+		TechState state = history.techStates[1001];
+		state.hashUploaded = state.hashNeeded - 3;
+		history.techStates[1001] = state;
+		GameMain.mainPlayer.package.AddItemStacked(1102, 5);
+		GameMain.mainPlayer.package.AddItemStacked(1104, 5);
+		int told = 0;
+		GameMain.gameScenario.onTechResult += id => told = id;
+		Host.Frames(10);
+		Assert.True(history.TechUnlocked(1001) && history.RecipeUnlocked(6));
+		Assert.Equal(0, history.techQueue[0]);
+		Assert.True(window.active);
+		Assert.Equal(1202, window.GetComponentsInChildren<UIButton>()[0].tips.itemId); // the magnetic coil's recipe
+		for (int i = 0; i < 300 && !window.ready; i++)
+			Host.Frames(1);
+		Press(KeyCode.Return);
+		Host.Frames(60);
+		Assert.False(window.active);
+		Assert.Equal(1001, told);
+	}
 }

@@ -340,6 +340,19 @@ public class GameHistoryData
 		{
 			this.techQueuePaused = false;
 		}
+		for (int j = index; j < this.techQueue.Length && this.techQueue[j] > 0; j++)
+		{
+			TechProto techProto = LDB.techs.Select(this.techQueue[j]);
+			for (int k = 0; techProto != null && k < techProto.preTechArray.Length; k++)
+			{
+				int preId = techProto.preTechArray[k].ID;
+				if (!this.TechUnlocked(preId) && Array.IndexOf<int>(this.techQueue, preId, 0, j) < 0)
+				{
+					this.RemoveTechInQueue(j); // a tech whose pre-tech left the queue leaves with it
+					return;
+				}
+			}
+		}
 	}
 
 	public void PauseTechQueue()
