@@ -27,6 +27,20 @@ public class TechTests
 		UITechTree tree = UIRoot.instance.uiGame.techTree;
 		Press(KeyCode.T);
 		Assert.True(tree.active);
+		RectTransform group = (RectTransform)tree.transform.Find("graphGroup0");
+		Input.SetScroll(-1f); // zooms out
+		Host.Frames(20);
+		Assert.Equal(1f / 3f, group.localScale.x, 3);
+		Input.SetMousePosition(new Vector3(700f, 500f, 0f)); // drags the blank
+		Host.Frames(1);
+		Vector2 before = group.anchoredPosition;
+		Input.SetMouseButton(0, true);
+		Host.Frames(1);
+		Input.SetMousePosition(new Vector3(760f, 530f, 0f));
+		Host.Frames(1);
+		Input.SetMouseButton(0, false);
+		Host.Frames(1);
+		Assert.True(group.anchoredPosition.x > before.x && group.anchoredPosition.y > before.y);
 		Click(tree.nodes[1001]);
 		Assert.Same(tree.nodes[1001], tree.selected);
 		Host.Frames(30);
@@ -97,5 +111,28 @@ public class TechTests
 		Host.Frames(60);
 		Assert.False(window.active);
 		Assert.Equal(1001, told);
+	}
+
+	[Fact]
+	public void AnImplicitPreTechBarsTheQueueAFullQueueRefusesAndFunctionsRaiseTheirValues()
+	{
+		TestGame.NewGame();
+		GameHistoryData history = GameMain.history;
+		Assert.Equal(1001, history.ImplicitPreTechRequired(2901)); // on the other page: not queued with it
+		Assert.False(history.EnqueueTech(2901));
+		Assert.True(history.EnqueueTech(1001) && history.EnqueueTech(2901));
+		Assert.True(history.CanEnqueueTechIgnoreFull(1604)); // it and its seven locked pre-techs don't fit
+		Assert.False(history.CanEnqueueTech(1604));
+		Assert.False(history.EnqueueTech(1604));
+		Assert.Equal(2, history.techQueueLength);
+		Mecha mecha = GameMain.mainPlayer.mecha;
+		double cap = mecha.coreEnergyCap;
+		foreach (int tech in new int[] { 2101, 2902, 4103, 1502, 3401 })
+			history.UnlockTech(tech);
+		Assert.Equal(cap + 50000000.0, mecha.coreEnergyCap);
+		Assert.Equal(2, mecha.thrusterLevel);
+		Assert.Equal(3, history.universeObserveLevel);
+		Assert.True(history.dysonSphereSystemUnlocked && history.RecipeUnlocked(120));
+		Assert.Equal(0.94f, history.miningCostRate, 4);
 	}
 }

@@ -124,6 +124,25 @@ public class GameHistoryData
 	{
 		switch (func)
 		{
+		case 1:
+			this.gameData.mainPlayer.mecha.coreEnergyCap += value;
+			this.gameData.mainPlayer.mecha.coreLevel++;
+			break;
+		case 2:
+			this.gameData.mainPlayer.mecha.thrusterLevel = Math.Max(this.gameData.mainPlayer.mecha.thrusterLevel, (int)value);
+			break;
+		case 3:
+			this.universeObserveLevel = Math.Max(this.universeObserveLevel, (int)value);
+			break;
+		case 4:
+			this.dysonSphereSystemUnlocked = true;
+			break;
+		case 5:
+			this.logisticShipWarpDrive = true;
+			break;
+		case 6:
+			this.gameData.mainPlayer.mecha.maxSailSpeed += (float)value;
+			break;
 		case 15:
 			this.solarSailLife += (float)value;
 			break;
@@ -261,12 +280,12 @@ public class GameHistoryData
 		{
 			return 0;
 		}
-		for (int i = 0; i < techProto.preTechArray.Length; i++)
+		for (int i = 0; i < techProto.PreTechsImplicit.Length; i++)
 		{
-			TechProto preTech = techProto.preTechArray[i];
-			if (!preTech.Published && !this.TechUnlocked(preTech.ID) && !this.TechInQueue(preTech.ID))
+			int preId = techProto.PreTechsImplicit[i];
+			if (!this.TechUnlocked(preId) && !this.TechInQueue(preId))
 			{
-				return preTech.ID;
+				return preId;
 			}
 		}
 		return 0;
@@ -375,6 +394,7 @@ public class GameHistoryData
 		TechState techState = this.TechState(currentTech);
 		techState.hashUploaded += addcnt;
 		this.techStates[currentTech] = techState;
+		this.gameData.statistics.techHashedThisFrame += (int)addcnt;
 		if (techState.hashUploaded >= techState.hashNeeded)
 		{
 			this.UnlockTech(currentTech);

@@ -57,14 +57,7 @@ public class MechaLab
 		{
 			this.itemPoints.Alter(techProto.Items[j], -techProto.ItemPoints[j]);
 		}
-		TechState techState = history.TechState(techProto.ID);
-		techState.hashUploaded += 1L;
-		history.techStates[techProto.ID] = techState;
-		if (techState.hashUploaded >= techState.hashNeeded)
-		{
-			history.UnlockTech(techProto.ID);
-			history.DequeueTech();
-		}
+		history.AddTechHash(1L);
 	}
 
 	public void Export(BinaryWriter w)

@@ -11,6 +11,8 @@ public class TechProto : Proto
 
 	public int[] PreTechs = new int[0];
 
+	public int[] PreTechsImplicit = new int[0];
+
 	public int[] Items = new int[0];
 
 	public int[] ItemPoints = new int[0];
@@ -55,7 +57,14 @@ public class TechProto : Proto
 
 	public static string[] unlockFunctionNames = new string[]
 	{
-		"", "", "", "", "", "", "", "", "", "", "", "", "", "", "",
+		"",
+		"机甲核心能量",
+		"驱动引擎等级",
+		"宇宙探索等级",
+		"戴森球系统",
+		"物流运输船曲速",
+		"机甲航行速度",
+		"", "", "", "", "", "", "", "",
 		"太阳帆寿命",
 		"太阳帆能量损失",
 		"电离层利用",
@@ -140,12 +149,17 @@ public class TechProto : Proto
 				sb.Append("\r\n");
 			}
 			sb.Append(TechProto.unlockFunctionNames[func].Translate());
-			if (func == 16 || func == 20)
+			if (func == 2 || func == 3)
+			{
+				sb.Append(" ");
+				sb.Append(value.ToString("0"));
+			}
+			else if (func == 16 || func == 20)
 			{
 				sb.Append(" x");
 				sb.Append(value.ToString("0.##"));
 			}
-			else if (func != 17)
+			else if (func != 4 && func != 5 && func != 17)
 			{
 				sb.Append(" +");
 				sb.Append(value.ToString("0.##"));

@@ -208,10 +208,6 @@ public class UIGame : ManualBehaviour
 			{
 				this.On_Y_Switch();
 			}
-			if (Input.GetKeyDown(KeyCode.T))
-			{
-				this.On_T_Switch();
-			}
 		}
 		this.researchQueue.DetermineVisible();
 		this.mechaLab.DetermineVisible();
@@ -240,6 +236,10 @@ public class UIGame : ManualBehaviour
 		UIGame.ShowWindow(this.planetDetail, planet != null);
 		UIGame.ShowWindow(this.starDetail, star != null);
 		UIGame.ShowWindow(this.sailPanel, GameMain.mainPlayer.sailing);
+		if (!VFInput.inputing && GameMain.isRunning && !GameMain.isPaused && Input.GetKeyDown(KeyCode.T))
+		{
+			this.On_T_Switch(); // after the windows: opening the tree resets the input that they read
+		}
 	}
 
 	private static void ShowWindow(ManualBehaviour window, bool show)
