@@ -71,7 +71,7 @@ public class UIEjectorWindow : ManualBehaviour
 		if (this.ejectorId != 0)
 		{
 			PlayerAction_Inspect actionInspect = this.player.controller.actionInspect;
-			if (actionInspect.inspectId > 0 && actionInspect.inspectType == ObjectType.Entity && this.factory.entityPool[actionInspect.inspectId].ejectorId == this.ejectorId)
+			if (actionInspect.inspectId > 0 && actionInspect.inspectType == EObjectType.Entity && this.factory.entityPool[actionInspect.inspectId].ejectorId == this.ejectorId)
 			{
 				actionInspect.InspectNothing();
 			}

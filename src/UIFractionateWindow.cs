@@ -71,7 +71,7 @@ public class UIFractionateWindow : ManualBehaviour
 		if (this.fractionateId != 0)
 		{
 			PlayerAction_Inspect actionInspect = this.player.controller.actionInspect;
-			if (actionInspect.inspectId > 0 && actionInspect.inspectType == ObjectType.Entity && this.factory.entityPool[actionInspect.inspectId].fractionateId == this.fractionateId)
+			if (actionInspect.inspectId > 0 && actionInspect.inspectType == EObjectType.Entity && this.factory.entityPool[actionInspect.inspectId].fractionateId == this.fractionateId)
 			{
 				actionInspect.InspectNothing();
 			}

@@ -359,6 +359,11 @@ public class CargoTraffic
 		return cargoPath.TryInsertItem(index, itemId);
 	}
 
+	public bool PutItemOnBelt(int beltId, int itemId)
+	{
+		return this.TryInsertItem(beltId, 0, itemId);
+	}
+
 	public int TryPickItem(int beltId, int offset, int filter)
 	{
 		return this.TryPickItem(beltId, offset, filter, null);

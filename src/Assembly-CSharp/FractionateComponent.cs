@@ -27,6 +27,8 @@ public struct FractionateComponent
 
 	public bool fractionateSuccess;
 
+	public bool nextMarquee;
+
 	public float produceProb;
 
 	public int need;
@@ -120,8 +122,10 @@ public struct FractionateComponent
 			return 0U;
 		}
 		this.progress += (int)(power * 10000f);
+		this.nextMarquee = false;
 		while (this.progress >= 10000 && this.needCurrCount > 0)
 		{
+			this.nextMarquee = true;
 			this.progress -= 10000;
 			this.needCurrCount--;
 			this.seed = (uint)((ulong)this.seed * 48271UL % 2147483647UL);

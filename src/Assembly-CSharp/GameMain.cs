@@ -264,6 +264,8 @@ public class GameMain : MonoBehaviour
 		}
 	}
 
+	public static event Action onGameEnded;
+
 	public static void End()
 	{
 		if (GameMain.instance == null)
@@ -284,6 +286,10 @@ public class GameMain : MonoBehaviour
 		if (UIRoot.instance != null)
 		{
 			UIRoot.instance.OnGameEnd();
+		}
+		if (GameMain.onGameEnded != null)
+		{
+			GameMain.onGameEnded();
 		}
 		if (GameMain.gameScenario != null)
 		{

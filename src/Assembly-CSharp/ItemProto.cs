@@ -15,6 +15,8 @@ public class ItemProto : Proto
 
 	public int BuildIndex;
 
+	public int GridIndex;
+
 	public int BuildMode;
 
 	public int ModelIndex;

@@ -29,6 +29,16 @@ public struct LabComponent
 
 	public int[] matrixServed;
 
+	public int[] matrixPoints;
+
+	public bool matrixMode
+	{
+		get
+		{
+			return !this.researchMode && this.recipeId > 0;
+		}
+	}
+
 	public int[] requires;
 
 	public int[] requireCounts;
@@ -99,9 +109,14 @@ public struct LabComponent
 	public void UpdateNeedsResearch()
 	{
 		TechProto techProto = LDB.techs.Select(this.techId);
+		if (this.matrixPoints == null)
+		{
+			this.matrixPoints = new int[6];
+		}
 		for (int i = 0; i < 6; i++)
 		{
 			this.needs[i] = 0;
+			this.matrixPoints[i] = 0;
 		}
 		if (techProto == null)
 		{
@@ -110,6 +125,10 @@ public struct LabComponent
 		for (int j = 0; j < techProto.Items.Length; j++)
 		{
 			int index = techProto.Items[j] - LabComponent.matrixIds[0];
+			if (index >= 0 && index < 6)
+			{
+				this.matrixPoints[index] = techProto.ItemPoints[j];
+			}
 			if (index >= 0 && index < 6 && this.matrixServed[index] < 36000)
 			{
 				this.needs[index] = LabComponent.matrixIds[index];

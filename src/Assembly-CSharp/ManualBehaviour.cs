@@ -55,8 +55,8 @@ public abstract class ManualBehaviour : MonoBehaviour
 		{
 			return;
 		}
+		this.active = false; // first, so that a window's own close (which clears its id) does not close it again
 		this._OnClose();
-		this.active = false;
 		base.gameObject.SetActive(false);
 	}
 

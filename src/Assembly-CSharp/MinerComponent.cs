@@ -35,6 +35,8 @@ public struct MinerComponent
 
 	public bool working;
 
+	public EWorkState workstate;
+
 	public void InitVeinArray(int count)
 	{
 		this.veins = new int[count];
@@ -100,6 +102,7 @@ public struct MinerComponent
 		}
 		else if (this.veinCount == 0)
 		{
+			this.workstate = EWorkState.Idle;
 			return 0U;
 		}
 		uint state = 0U;
@@ -110,6 +113,7 @@ public struct MinerComponent
 			this.working = true;
 			state = 1U;
 		}
+		this.workstate = this.working ? EWorkState.Running : ((this.productCount >= 50) ? EWorkState.Full : EWorkState.Idle);
 		if (this.time >= this.period)
 		{
 			if (this.type == EMinerType.Water)

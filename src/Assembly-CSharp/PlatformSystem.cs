@@ -10,6 +10,24 @@ public class PlatformSystem
 
 	public const int kSegment = 200;
 
+	public int maxReformCount = PlatformSystem.kSegment * PlatformSystem.kSegment * 2;
+
+	public int[] reformOffsets = PlatformSystem.RowOffsets();
+
+	public ComputeBuffer reformOffsetsBuffer = new ComputeBuffer(PlatformSystem.kSegment, 4);
+
+	public ComputeBuffer reformDataBuffer = new ComputeBuffer(PlatformSystem.kSegment * PlatformSystem.kSegment / 2, 4);
+
+	private static int[] RowOffsets()
+	{
+		int[] offsets = new int[PlatformSystem.kSegment];
+		for (int i = 0; i < offsets.Length; i++)
+		{
+			offsets[i] = i * PlatformSystem.kSegment * 2;
+		}
+		return offsets;
+	}
+
 	public PlatformSystem(PlanetData _planet)
 	{
 		this.planet = _planet;
@@ -25,6 +43,8 @@ public class PlatformSystem
 	{
 		this.reformData = null;
 		this.planet = null;
+		this.reformOffsetsBuffer.Release();
+		this.reformDataBuffer.Release();
 	}
 
 	public int GetReformIndexForPosition(Vector3 pos)

@@ -47,6 +47,16 @@ public struct PowerExchangerComponent
 
 	public bool isOutput3;
 
+	public void SetEmptyCount(int count)
+	{
+		this.emptyCount = count;
+	}
+
+	public void SetFullCount(int count)
+	{
+		this.fullCount = count;
+	}
+
 	public void StateUpdate()
 	{
 		if (this.state < this.targetState)

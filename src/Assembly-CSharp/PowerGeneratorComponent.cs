@@ -30,6 +30,8 @@ public struct PowerGeneratorComponent
 
 	public int fuelCount;
 
+	public int curFuelId;
+
 	public int catalystId;
 
 	public int catalystPoint;
@@ -109,6 +111,7 @@ public struct PowerGeneratorComponent
 		{
 			this.fuelCount--;
 			consumeRegister[this.fuelId]++;
+			this.curFuelId = this.fuelId;
 			this.fuelEnergy += this.fuelHeat;
 			if (this.fuelCount == 0)
 			{
@@ -116,9 +119,10 @@ public struct PowerGeneratorComponent
 			}
 		}
 		this.fuelEnergy -= need;
-		if (this.fuelEnergy < 0L)
+		if (this.fuelEnergy <= 0L)
 		{
 			this.fuelEnergy = 0L;
+			this.curFuelId = 0;
 		}
 	}
 
@@ -177,6 +181,32 @@ public struct PowerGeneratorComponent
 		}
 	}
 
+	private float GammaBoost()
+	{
+		return ((this.catalystPoint > 0) ? 2f : 1f) * (1f + this.warmup * 1.5f);
+	}
+
+	public float EtaCurrent_Gamma(float eff)
+	{
+		return eff;
+	}
+
+	public long MaxOutputCurrent_Gamma()
+	{
+		return (long)(this.GammaBoost() * (float)this.genEnergyPerTick);
+	}
+
+	public long RequiresCurrent_Gamma(float eff)
+	{
+		return (eff <= 0f) ? 0L : (long)(this.currentStrength * this.GammaBoost() * (float)this.genEnergyPerTick / eff);
+	}
+
+	public void ClearFuel()
+	{
+		this.fuelId = 0;
+		this.fuelCount = 0;
+	}
+
 	public void SetNewFuel(int itemId, int count)
 	{
 		ItemProto itemProto = LDB.items.Select(itemId);
@@ -221,6 +251,7 @@ public struct PowerGeneratorComponent
 		w.Write(this.fuelHeat);
 		w.Write(this.fuelId);
 		w.Write(this.fuelCount);
+		w.Write(this.curFuelId);
 		w.Write(this.catalystId);
 		w.Write(this.catalystPoint);
 		w.Write(this.productId);
@@ -249,6 +280,7 @@ public struct PowerGeneratorComponent
 		this.fuelHeat = r.ReadInt64();
 		this.fuelId = r.ReadInt32();
 		this.fuelCount = r.ReadInt32();
+		this.curFuelId = r.ReadInt32();
 		this.catalystId = r.ReadInt32();
 		this.catalystPoint = r.ReadInt32();
 		this.productId = r.ReadInt32();

@@ -32,6 +32,8 @@ public struct SiloComponent
 
 	public int[] needs;
 
+	public bool hasNode;
+
 	public void SetPCState(PowerConsumerComponent[] pcPool)
 	{
 		pcPool[this.pcId].SetRequiredEnergy(this.direction != 0);
@@ -44,7 +46,8 @@ public struct SiloComponent
 			this.needs = new int[6];
 		}
 		this.needs[0] = (this.bulletCount < 20) ? this.bulletId : 0;
-		if (this.direction == 0 && this.bulletCount > 0 && sphere != null && sphere.autoNodeCount > 0)
+		this.hasNode = sphere != null && sphere.autoNodeCount > 0;
+		if (this.direction == 0 && this.bulletCount > 0 && this.hasNode)
 		{
 			this.direction = 1;
 		}

@@ -162,6 +162,8 @@ public class UIButton : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
 
 	public bool highlighted;
 
+	public bool updating;
+
 	public TipSettings tips = new TipSettings();
 
 	public Transition[] transitions = new Transition[0];

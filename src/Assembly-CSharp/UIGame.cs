@@ -32,7 +32,26 @@ public class UIGame : ManualBehaviour
 			this.globemap,
 			this.zoomWatcher,
 			this.spaceGuide,
-			this.sailPanel
+			this.sailPanel,
+			this.powerGeneratorWindow,
+			this.powerNodeWindow,
+			this.powerExchangerWindow,
+			this.assemblerWindow,
+			this.minerWindow,
+			this.labWindow,
+			this.fractionateWindow,
+			this.ejectorWindow,
+			this.siloWindow,
+			this.tankWindow,
+			this.splitterWindow,
+			this.beltWindow,
+			this.stationWindow,
+			this.storageWindow,
+			this.itemPicker,
+			this.recipePicker,
+			this.slotPicker,
+			this.inserterBuildTip,
+			this.powerGizmo
 		};
 	}
 
@@ -71,11 +90,17 @@ public class UIGame : ManualBehaviour
 				array[i]._Init((array[i] == this.mechaEnergy || array[i] == this.mechaWindow) ? ((GameData)this.data).mainPlayer.mecha : this.data);
 			}
 		}
+		((GameData)this.data).mainPlayer.controller.actionInspect.onInpecteeChange += this.OnPlayerInspecteeChange;
 		return true;
 	}
 
 	protected override void _OnFree()
 	{
+		GameData gameData = this.data as GameData;
+		if (gameData != null && gameData.mainPlayer != null)
+		{
+			gameData.mainPlayer.controller.actionInspect.onInpecteeChange -= this.OnPlayerInspecteeChange;
+		}
 		ManualBehaviour[] array = this.Windows();
 		for (int i = 0; i < array.Length; i++)
 		{
@@ -219,6 +244,90 @@ public class UIGame : ManualBehaviour
 			{
 				array[i]._LateUpdate();
 			}
+		}
+	}
+
+	// the window that fits the inspected building opens on it; the others close
+	private void OnPlayerInspecteeChange(EObjectType objType, int objId)
+	{
+		PlanetFactory factory = GameMain.mainPlayer.factory;
+		EntityData entity = (objType == EObjectType.Entity && objId > 0 && factory != null) ? factory.entityPool[objId] : default(EntityData);
+		UIGame.Inspect(this.powerGeneratorWindow, entity.powerGenId, delegate(int id)
+		{
+			this.powerGeneratorWindow.generatorId = id;
+		});
+		UIGame.Inspect(this.powerNodeWindow, (entity.powerGenId == 0 && entity.powerExcId == 0) ? entity.powerNodeId : 0, delegate(int id)
+		{
+			this.powerNodeWindow.nodeId = id;
+		});
+		UIGame.Inspect(this.powerExchangerWindow, entity.powerExcId, delegate(int id)
+		{
+			this.powerExchangerWindow.exchangerId = id;
+		});
+		UIGame.Inspect(this.assemblerWindow, entity.assemblerId, delegate(int id)
+		{
+			this.assemblerWindow.assemblerId = id;
+		});
+		UIGame.Inspect(this.minerWindow, entity.minerId, delegate(int id)
+		{
+			this.minerWindow.minerId = id;
+		});
+		UIGame.Inspect(this.labWindow, entity.labId, delegate(int id)
+		{
+			this.labWindow.labId = id;
+		});
+		UIGame.Inspect(this.fractionateWindow, entity.fractionateId, delegate(int id)
+		{
+			this.fractionateWindow.fractionateId = id;
+		});
+		UIGame.Inspect(this.ejectorWindow, entity.ejectorId, delegate(int id)
+		{
+			this.ejectorWindow.ejectorId = id;
+		});
+		UIGame.Inspect(this.siloWindow, entity.siloId, delegate(int id)
+		{
+			this.siloWindow.siloId = id;
+		});
+		UIGame.Inspect(this.tankWindow, entity.tankId, delegate(int id)
+		{
+			this.tankWindow.tankId = id;
+		});
+		UIGame.Inspect(this.splitterWindow, entity.splitterId, delegate(int id)
+		{
+			this.splitterWindow.splitterId = id;
+		});
+		UIGame.Inspect(this.beltWindow, entity.beltId, delegate(int id)
+		{
+			this.beltWindow.beltId = id;
+		});
+		UIGame.Inspect(this.stationWindow, entity.stationId, delegate(int id)
+		{
+			this.stationWindow.stationId = id;
+		});
+		UIGame.Inspect(this.storageWindow, entity.storageId, delegate(int id)
+		{
+			this.storageWindow.storageId = id;
+		});
+	}
+
+	private static void Inspect(ManualBehaviour window, int id, Action<int> setId)
+	{
+		if (id > 0)
+		{
+			setId(id);
+			window._Open();
+		}
+		else
+		{
+			window._Close();
+		}
+	}
+
+	public void OpenDysonMap()
+	{
+		if (this.dysonmap != null && !this.dysonmap.active)
+		{
+			this.dysonmap._Open();
 		}
 	}
 
@@ -455,4 +564,40 @@ public class UIGame : ManualBehaviour
 	public UISpaceGuide spaceGuide;
 
 	public UISailPanel sailPanel;
+
+	public UIPowerGeneratorWindow powerGeneratorWindow;
+
+	public UIPowerNodeWindow powerNodeWindow;
+
+	public UIPowerExchangerWindow powerExchangerWindow;
+
+	public UIAssemblerWindow assemblerWindow;
+
+	public UIMinerWindow minerWindow;
+
+	public UILabWindow labWindow;
+
+	public UIFractionateWindow fractionateWindow;
+
+	public UIEjectorWindow ejectorWindow;
+
+	public UISiloWindow siloWindow;
+
+	public UITankWindow tankWindow;
+
+	public UISplitterWindow splitterWindow;
+
+	public UIBeltWindow beltWindow;
+
+	public UIStationWindow stationWindow;
+
+	public UIItemPicker itemPicker;
+
+	public UIRecipePicker recipePicker;
+
+	public UISlotPicker slotPicker;
+
+	public UIInserterBuildTip inserterBuildTip;
+
+	public UIPowerGizmo powerGizmo;
 }

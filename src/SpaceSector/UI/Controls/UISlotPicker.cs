@@ -118,7 +118,7 @@ public class UISlotPicker : ManualBehaviour, IPointerEnterHandler, IPointerExitH
                 screenPos.x *= rect.width / (float)Screen.width;
                 screenPos.y *= rect.height / (float)Screen.height;
                 this.rectTrans.anchoredPosition = new Vector2(Mathf.Round(screenPos.x), Mathf.Round(screenPos.y));
-                this.bgTrans.sizeDelta = Lerp.Tween<Vector2>(this.bgTrans.sizeDelta, this.GetBGSize(this.filterItems.Count), 20f);
+                this.bgTrans.sizeDelta = Lerp.Tween(this.bgTrans.sizeDelta, this.GetBGSize(this.filterItems.Count), 20f);
                 this.itemGroup.SetActive((double)this.bgTrans.sizeDelta.x > 150.0 && this.expand);
             }
             else
