@@ -1,0 +1,117 @@
+namespace Tests;
+
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+// The machine windows open on the building the player inspects, through UIGame, and act on it through their own buttons.
+[Collection("game")]
+public class MachineWindowTests
+{
+	static PlanetFactory Factory => GameMain.localPlanet.factory;
+
+	static UIGame Game => UIRoot.instance.uiGame;
+
+	// A point on the ground east of the mecha.
+	static Vector3 Near(float east)
+	{
+		Vector3 up = GameMain.mainPlayer.position.normalized;
+		return (up * GameMain.localPlanet.realRadius + Vector3.Cross(Vector3.up, up).normalized * east).normalized * GameMain.localPlanet.realRadius;
+	}
+
+	// A building finished at pos (on the veins given), as the mecha's drones finish a prebuild; the entity.
+	static int Build(int itemId, Vector3 pos, int[] veins = null)
+	{
+		PrebuildData prebuild = default(PrebuildData);
+		prebuild.protoId = (short)itemId;
+		prebuild.modelIndex = (short)LDB.items.Select(itemId).ModelIndex;
+		prebuild.pos = pos;
+		prebuild.rot = Maths.SphericalRotation(pos, 0f);
+		if (veins != null)
+		{
+			prebuild.refCount = veins.Length;
+			prebuild.refArr = veins;
+		}
+		int built = 0;
+		System.Action<int> onBuild = id => built = id;
+		Factory.onBuild += onBuild;
+		Factory.BuildFinally(GameMain.mainPlayer, Factory.AddPrebuildDataWithComponents(prebuild));
+		Factory.onBuild -= onBuild;
+		return built;
+	}
+
+	static void Inspect(int entityId)
+	{
+		GameMain.mainPlayer.controller.actionInspect.SetInspectee(EObjectType.Entity, entityId);
+		Host.Frames(2);
+	}
+
+	// Clicks the button of a UIButton below the window, by its path.
+	static void Click(Component window, string path)
+	{
+		((IPointerClickHandler)window.transform.Find(path).GetComponentInChildren<Button>()).OnPointerClick(new PointerEventData(EventSystem.current));
+		Host.Frames(1);
+	}
+
+	[Fact]
+	public void TheAssemblerWindowOpensOnTheInspectedAssemblerAndSetsTheRecipePicked()
+	{
+		TestGame.NewGame();
+		int entity = Build(2303, Near(6f));
+		Inspect(entity);
+		Assert.True(Game.assemblerWindow.active);
+		Assert.False(Game.minerWindow.active);
+		Assert.Equal(LDB.items.Select(2303).name, Game.assemblerWindow.transform.Find("titleText").GetComponent<Text>().text);
+		Click(Game.assemblerWindow, "recipeButton");
+		Assert.True(UIRecipePicker.isOpened);
+		RectTransform icons = (RectTransform)Game.recipePicker.transform.Find("icons");
+		Input.SetMousePosition(icons.position + new Vector3(10f, -10f, 0f)); // the first recipe of the picker's grid
+		Host.Frames(1);
+		Input.SetMouseButton(0, true);
+		Host.Frames(1);
+		Input.SetMouseButton(0, false);
+		Host.Frames(1);
+		Assert.False(UIRecipePicker.isOpened);
+		int recipeId = Factory.factorySystem.assemblerPool[Factory.entityPool[entity].assemblerId].recipeId;
+		Assert.Equal(ERecipeType.Assemble, LDB.recipes.Select(recipeId).Type);
+		GameMain.mainPlayer.controller.actionInspect.InspectNothing();
+		Host.Frames(1);
+		Assert.False(Game.assemblerWindow.active);
+	}
+
+	// Each building the game builds opens its own window (and only it) with no error while it updates; ending the inspection closes it.
+	[Fact]
+	public void EachBuildingOpensItsOwnWindow()
+	{
+		TestGame.NewGame();
+		System.Collections.Generic.List<string> errors = new System.Collections.Generic.List<string>();
+		Application.LogCallback log = (condition, stackTrace, type) =>
+		{
+			if (type == LogType.Exception)
+				errors.Add(condition + stackTrace);
+		};
+		Application.logMessageReceived += log;
+		(int item, ManualBehaviour window)[] buildings =
+		{
+			(2203, Game.powerGeneratorWindow), (2201, Game.powerNodeWindow), (2209, Game.powerExchangerWindow), (2301, Game.minerWindow),
+			(2901, Game.labWindow), (2314, Game.fractionateWindow), (2311, Game.ejectorWindow), (2312, Game.siloWindow), (2106, Game.tankWindow),
+			(2020, Game.splitterWindow), (2001, Game.beltWindow), (2103, Game.stationWindow), (2101, Game.storageWindow)
+		};
+		for (int i = 0; i < buildings.Length; i++)
+		{
+			int vein = System.Array.FindIndex(Factory.veinPool, v => v.id > 0 && v.type == EVeinType.Iron);
+			if (buildings[i].item == 2301)
+				GameMain.mainPlayer.position = Factory.veinPool[vein].pos; // the mecha walks to a vein
+			Inspect((buildings[i].item == 2301) ? Build(2301, Factory.veinPool[vein].pos, new int[] { vein }) : Build(buildings[i].item, Near(-8f - 4f * (i % 4))));
+			Host.Frames(3);
+			Assert.True(buildings[i].window.active, buildings[i].window.name);
+			Assert.Single(buildings, b => b.window.active);
+		}
+		GameMain.mainPlayer.controller.actionInspect.InspectNothing();
+		Host.Frames(1);
+		Application.logMessageReceived -= log;
+		Assert.DoesNotContain(buildings, b => b.window.active);
+		Assert.Empty(errors);
+	}
+}
