@@ -82,7 +82,7 @@ public class GameCamera : MonoBehaviour
 			return;
 		}
 		CameraPose cameraPose;
-		if (mainPlayer.movementState >= EMovementState.Sail)
+		if (mainPlayer.movementState >= EMovementState.Sail || this.sailOverride)
 		{
 			this.SyncSailPoser();
 			this.sailPoser.Calculate();
@@ -190,6 +190,12 @@ public class GameCamera : MonoBehaviour
 	public Transform buildTarget;
 
 	public Transform globeTarget;
+
+	[NonSerialized]
+	public bool sailOverride;
+
+	[NonSerialized]
+	public int overrideGameMode = -1;
 
 	public Transform rtsTarget;
 

@@ -42,7 +42,11 @@ public class GameData
 
 	public void StartStandardModeGuide()
 	{
-		this.SkipStandardModeGuide();
+		this.guideMission = new GuideMissionStandardMode();
+		this.guideMission.Init(this);
+		this.guideRunning = true;
+		this.guideComplete = false;
+		this.guideMission.Start();
 	}
 
 	public void SkipStandardModeGuide()
@@ -54,7 +58,20 @@ public class GameData
 		}
 		this.guideRunning = false;
 		this.guideComplete = true;
-		this.InitLandingPlace();
+		new GuideMissionStandardMode().Skip(this);
+	}
+
+	public void EndStandardModeGuide(bool complete)
+	{
+		if (this.guideMission != null)
+		{
+			this.guideMission.BeforeStartGame();
+			this.guideMission.End();
+			this.guideMission.Free();
+			this.guideMission = null;
+		}
+		this.guideRunning = false;
+		this.guideComplete = complete;
 	}
 
 	public void InitLandingPlace()
@@ -170,7 +187,7 @@ public class GameData
 		this.galaxy.UpdatePoses((double)time / 60.0);
 		if (this.guideRunning && this.guideMission != null)
 		{
-			this.guideMission.GameTick(time);
+			this.guideMission.GameTick();
 		}
 		this.CollectFactories();
 		for (int j = 0; j < this.dysonSpheres.Length; j++)
@@ -351,6 +368,11 @@ public class GameData
 
 	public void Destroy()
 	{
+		if (this.guideMission != null)
+		{
+			this.guideMission.Free();
+			this.guideMission = null;
+		}
 		if (this.mainPlayer != null)
 		{
 			this.mainPlayer.Free();

@@ -145,6 +145,14 @@ public class PlanetData
 		return this.LocalSunDirection(time) * this.realRadius;
 	}
 
+	public void NotifyFactoryLoaded()
+	{
+		if (this.onFactoryLoaded != null)
+		{
+			this.onFactoryLoaded(this);
+		}
+	}
+
 	public static implicit operator bool(PlanetData planet)
 	{
 		return planet != null;
@@ -341,6 +349,8 @@ public class PlanetData
 	public VectorLF3 uPosition;
 
 	public VectorLF3 uPositionNext;
+
+	public event Action<PlanetData> onFactoryLoaded;
 
 	public struct VeinGroup
 	{

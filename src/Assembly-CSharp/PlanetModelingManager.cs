@@ -63,7 +63,16 @@ public static class PlanetModelingManager
 				}
 			}
 		}
+		if (planet.factoryModel == null)
+		{
+			GameObject modelObject = new GameObject("Factory Model");
+			modelObject.SetActive(false);
+			planet.factoryModel = modelObject.AddComponent<FactoryModel>();
+			planet.factoryModel.planet = planet;
+			planet.factoryModel.gpuiManager = GameMain.gpuiManager;
+		}
 		planet.factoryLoaded = true;
+		planet.NotifyFactoryLoaded();
 	}
 
 	public static PlanetAlgorithm Algorithm(PlanetData planet)

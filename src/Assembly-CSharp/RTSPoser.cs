@@ -28,4 +28,7 @@ public class RTSPoser : CameraPoser
 
 	[NonSerialized]
 	public float distCoefWanted;
+
+	[NonSerialized]
+	public bool disableDist;
 }

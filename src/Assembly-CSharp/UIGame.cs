@@ -51,7 +51,8 @@ public class UIGame : ManualBehaviour
 			this.recipePicker,
 			this.slotPicker,
 			this.inserterBuildTip,
-			this.powerGizmo
+			this.powerGizmo,
+			this.tutorialManager
 		};
 	}
 
@@ -126,6 +127,10 @@ public class UIGame : ManualBehaviour
 		{
 			this.researchQueue._Open();
 		}
+		if (this.tutorialManager != null)
+		{
+			this.tutorialManager._Open();
+		}
 		this.functionPanel._Open();
 		this.mechaEnergy._Open();
 		this.keyTips._Open();
@@ -172,6 +177,24 @@ public class UIGame : ManualBehaviour
 				}
 			}
 		}
+		EUIPanel euipanel = (EUIPanel)0;
+		if (this.production != null && this.production.active)
+		{
+			euipanel |= EUIPanel.Statistics;
+		}
+		if (this.techTree != null && this.techTree.active)
+		{
+			euipanel |= EUIPanel.TechTree;
+		}
+		if (this.dysonmap != null && this.dysonmap.active)
+		{
+			euipanel |= EUIPanel.DysonEditor;
+		}
+		if (this.starmap != null && this.starmap.active)
+		{
+			euipanel |= EUIPanel.Starmap;
+		}
+		UIGame.uiPanelActiveMask = euipanel;
 		if (!VFInput.inputing && GameMain.isRunning && !GameMain.isPaused)
 		{
 			if (Input.GetKeyDown(KeyCode.V))
@@ -499,6 +522,10 @@ public class UIGame : ManualBehaviour
 
 	public static EViewMode viewMode;
 
+	public static bool viewModeReady;
+
+	public static EUIPanel uiPanelActiveMask;
+
 	public CanvasGroup canvasGroup;
 
 	public UIEscMenu escMenu;
@@ -527,6 +554,8 @@ public class UIGame : ManualBehaviour
 
 	public UITutorialTip tutorialTip;
 
+	public UITutorialManager tutorialManager;
+
 	public int replicateFocusItemId;
 
 	public UIFunctionPanel functionPanel;
@@ -546,8 +575,6 @@ public class UIGame : ManualBehaviour
 	public UIKeyTips keyTips;
 
 	public bool dfVeinOn;
-
-	public static bool viewModeReady;
 
 	public bool hideAllUI0;
 
