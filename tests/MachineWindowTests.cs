@@ -114,4 +114,25 @@ public class MachineWindowTests
 		Assert.DoesNotContain(buildings, b => b.window.active);
 		Assert.Empty(errors);
 	}
+
+	// A click on a slot of the storage window's grid takes its stack into the mecha's hand.
+	[Fact]
+	public void TheStorageGridMovesAStackToTheHand()
+	{
+		TestGame.NewGame();
+		int entity = Build(2101, Near(6f));
+		StorageComponent storage = Factory.factoryStorage.storagePool[Factory.entityPool[entity].storageId];
+		storage.AddItem(1101, 30, 0, storage.size);
+		Inspect(entity);
+		Assert.True(Game.storageWindow.active);
+		Input.SetMousePosition(Game.storageWindow.transform.Find("grid/content").position + new Vector3(10f, -10f, 0f));
+		Host.Frames(1);
+		Input.SetMouseButton(0, true);
+		Host.Frames(1);
+		Input.SetMouseButton(0, false);
+		Host.Frames(1);
+		Assert.Equal(1101, GameMain.mainPlayer.inhandItemId);
+		Assert.Equal(30, GameMain.mainPlayer.inhandItemCount);
+		Assert.Equal(0, storage.GetItemCount(1101));
+	}
 }

@@ -264,7 +264,7 @@ public class StorageComponent
 			count = 0;
 			return;
 		}
-		int take = (count < this.grids[gridIndex].count) ? count : this.grids[gridIndex].count;
+		int take = (count > 0 && count < this.grids[gridIndex].count) ? count : this.grids[gridIndex].count;
 		itemId = this.grids[gridIndex].itemId;
 		count = take;
 		this.grids[gridIndex].count -= take;
