@@ -75,6 +75,17 @@ public class MachineWindowTests
 		Assert.False(UIRecipePicker.isOpened);
 		int recipeId = Factory.factorySystem.assemblerPool[Factory.entityPool[entity].assemblerId].recipeId;
 		Assert.Equal(ERecipeType.Assemble, LDB.recipes.Select(recipeId).Type);
+
+		// its products taken by their button go to the mecha's package, with a toast of the count got
+		ref AssemblerComponent assembler = ref Factory.factorySystem.assemblerPool[Factory.entityPool[entity].assemblerId];
+		assembler.produced[0] = 5;
+		Host.Frames(1);
+		int had = GameMain.mainPlayer.package.GetItemCount(assembler.products[0]);
+		Click(Game.assemblerWindow, "productButton0");
+		Assert.Equal(had + 5, GameMain.mainPlayer.package.GetItemCount(assembler.products[0]));
+		Assert.Equal(0, assembler.produced[0]);
+		Host.Frames(2);
+		Assert.Contains(Host.Screen(), line => line.StartsWith("UI Root/uiGame/itemupTips/") && line.EndsWith(": + 5"));
 		GameMain.mainPlayer.controller.actionInspect.InspectNothing();
 		Host.Frames(1);
 		Assert.False(Game.assemblerWindow.active);
@@ -134,5 +145,20 @@ public class MachineWindowTests
 		Assert.Equal(1101, GameMain.mainPlayer.inhandItemId);
 		Assert.Equal(30, GameMain.mainPlayer.inhandItemCount);
 		Assert.Equal(0, storage.GetItemCount(1101));
+	}
+
+	// The game menu's statistics button opens the statistics window, whose product tab lists what the factory made.
+	[Fact]
+	public void TheStatisticsWindowListsAnItemTheFactoryProduced()
+	{
+		TestGame.NewGame();
+		GameMain.statistics.production.factoryStatPool[Factory.index].productRegister[1201] += 12; // as the factory's assemblers register what they make
+		Host.Frames(60); // the game menu slides in
+		Assert.True(Host.Click("statistics-button"));
+		Host.Frames(1);
+		Assert.True(Game.production.active);
+		Click(Game.production, Localization.isCJK ? "verProUIBtn" : "horProUIBtn");
+		Host.Frames(2);
+		Assert.Contains(Host.Screen(), line => line.StartsWith("UI Root/uiGame/production/") && line.EndsWith("itemName: " + LDB.items.Select(1201).name));
 	}
 }
