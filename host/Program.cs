@@ -35,11 +35,13 @@ public static class Host
 		universe.backgroundStarsPrefab = Resources.Load<Transform>("Universe/Background Stars");
 		Configs.builtin.spaceCapsulePrefab = Resources.Load<SpaceCapsule>("Effects/Space Capsule"); // the prefab the built-in config asset refers to
 		UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Scene/Game Camera")).GetComponentInChildren<Camera>().tag = "MainCamera";
+		BGMController bgm = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Scene/BGM")).GetComponent<BGMController>();
 		Engine.CreateSceneObject("EventSystem", typeof(EventSystem));
 		GameObject ui = new GameObject("UI Root");
 		ui.SetActive(false); // woken once whole, as a loaded scene
 		ui.AddComponent<RectTransform>();
 		UIRoot root = ui.AddComponent<UIRoot>();
+		root.launchSplash = game.GetComponent<VFPreload>(); // the launch splash loads the game's data
 		Engine.FillSerializedFields(root);
 		Engine.FillSerializedFields(ui.AddComponent<UIRealtimeTip>());
 		// the windows whose code reads a fixed layout are laid out by their prefabs (UI/<type>)
@@ -57,6 +59,8 @@ public static class Host
 				f.SetValue(owner, window.GetComponent(f.FieldType));
 			}
 		}
+		bgm.advisorVoiceSource = root.uiGame.advisorTip.ausrc;
+		root.exitProgramSplashTweener.gameObject.SetActive(false); // shown when the program exits
 		root.uiGame.starmap.screenCameraController.main = GameCamera.main; // the starmap's camera starts from the scene's main camera
 		// the build menu needs its full layout (its category and item buttons): the scene leaves it out
 		UnityEngine.Object.DestroyImmediate(root.uiGame.buildMenu.gameObject);

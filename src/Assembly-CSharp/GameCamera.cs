@@ -97,6 +97,7 @@ public class GameCamera : MonoBehaviour
 		}
 		else
 		{
+			GameCamera.generalTarget = mainPlayer.cameraTarget;
 			this.followPoser.follow = mainPlayer.cameraTarget;
 			this.followPoser.Calculate();
 			this.followPoser.cameraPose = GameCamera.PoseOf(this.followPoser);
@@ -138,6 +139,8 @@ public class GameCamera : MonoBehaviour
 	public static GameCamera instance;
 
 	public static Camera main;
+
+	public static Transform generalTarget;
 
 	public static int sceneIndex;
 

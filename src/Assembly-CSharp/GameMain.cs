@@ -304,6 +304,7 @@ public class GameMain : MonoBehaviour
 			GameMain.iconSet = null;
 		}
 		GameMain.gpuiManager = null;
+		GameAudio.ClearAudio();
 		GameMain.gameTick = 0L;
 		GameMain.instance = null;
 	}

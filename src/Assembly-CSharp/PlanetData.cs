@@ -328,6 +328,10 @@ public class PlanetData
 
 	public AmbientDesc ambientDesc;
 
+	public AudioClip ambientSfx;
+
+	public float ambientSfxVolume;
+
 	public bool dirtyMeshes;
 
 	public Quaternion runtimeOrbitRotation;

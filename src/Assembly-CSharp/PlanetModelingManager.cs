@@ -17,6 +17,12 @@ public static class PlanetModelingManager
 			planetAlgorithm.GenerateVeins(false);
 		}
 		planet.loaded = true;
+		ThemeProto themeProto = LDB.themes.Select(planet.theme);
+		if (themeProto != null)
+		{
+			planet.ambientSfx = themeProto.ambientSfx;
+			planet.ambientSfxVolume = themeProto.SFXVolume;
+		}
 		if (PlanetModelingManager.heightmapCamera == null)
 		{
 			GameObject gameObject = new GameObject("Heightmap Camera");

@@ -33,7 +33,15 @@ public class ThemeProto : Proto
 
 	public float[] GasSpeeds = new float[0];
 
+	public int[] Musics = new int[0];
+
+	public string SFXPath;
+
+	public float SFXVolume;
+
 	public Material thumbMat;
+
+	public AudioClip ambientSfx;
 
 	public override void Preload()
 	{
@@ -41,6 +49,10 @@ public class ThemeProto : Proto
 		if (!string.IsNullOrEmpty(this.MaterialPath))
 		{
 			this.thumbMat = Resources.Load<Material>(this.MaterialPath + "thumb");
+		}
+		if (!string.IsNullOrEmpty(this.SFXPath))
+		{
+			this.ambientSfx = Resources.Load<AudioClip>(this.SFXPath);
 		}
 	}
 }

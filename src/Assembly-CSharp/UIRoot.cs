@@ -177,6 +177,7 @@ public class UIRoot : MonoBehaviour
 
 	public void ExitProgramSplash()
 	{
+		this.exitProgramSplashTweener.gameObject.SetActive(true);
 		this.uiMainMenu._Close();
 		this.galaxySelect._Close();
 		this.CloseWindows();
@@ -226,4 +227,8 @@ public class UIRoot : MonoBehaviour
 	public RectTransform buttonTopTipTransform;
 
 	public bool backToMainMenu;
+
+	public VFPreload launchSplash;
+
+	public GALRIDOR.Tweener exitProgramSplashTweener;
 }

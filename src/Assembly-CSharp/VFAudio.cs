@@ -5,6 +5,26 @@ public class VFAudio : MonoBehaviour
 {
 	public static VFAudio Create(string _name, Transform _follow = null, Vector3 _pos = default(Vector3), bool _play = true)
 	{
+		AudioProto[] dataArray = LDB.audios.dataArray;
+		for (int i = 0; i < dataArray.Length; i++)
+		{
+			if (dataArray[i].Name == _name)
+			{
+				return VFAudio.Create(dataArray[i], _follow, _pos, _play);
+			}
+		}
+		return VFAudio.Create((AudioProto)null, _follow, _pos, _play);
+	}
+
+	public static VFAudio Create(int _audioId, Transform _follow, Vector3 _pos, bool _play)
+	{
+		return VFAudio.Create(LDB.audios.Select(_audioId), _follow, _pos, _play);
+	}
+
+	// a sound of the audio prototypes, following a transform or standing at a place among the game's audio
+	private static VFAudio Create(AudioProto _proto, Transform _follow, Vector3 _pos, bool _play)
+	{
+		string _name = (_proto != null) ? _proto.Name : string.Empty;
 		GameObject gameObject = new GameObject("Audio " + _name);
 		if (_follow != null)
 		{
@@ -13,26 +33,22 @@ public class VFAudio : MonoBehaviour
 		}
 		else
 		{
+			gameObject.transform.SetParent(GameAudio.audioBox, false);
 			gameObject.transform.position = _pos;
 		}
 		VFAudio vfaudio = gameObject.AddComponent<VFAudio>();
 		vfaudio.audioName = _name;
 		vfaudio.audioSource = gameObject.AddComponent<AudioSource>();
 		vfaudio.audioSource.playOnAwake = false;
-		if (!string.IsNullOrEmpty(_name))
+		if (_proto != null)
 		{
-			vfaudio.audioSource.clip = Resources.Load<AudioClip>("Audio/" + _name);
+			vfaudio.audioSource.clip = _proto.audioClip;
 		}
 		if (_play)
 		{
 			vfaudio.Play();
 		}
 		return vfaudio;
-	}
-
-	public static VFAudio Create(int _audioId, Transform _follow, Vector3 _pos, bool _play)
-	{
-		return VFAudio.Create(_audioId.ToString(), _follow, _pos, _play);
 	}
 
 	public bool isPlaying

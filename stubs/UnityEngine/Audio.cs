@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: audio sources and clips keeping their play state; nothing sounds.
+// Stand-in for the Unity engine: audio sources, clips and filters keeping their play state and settings; nothing sounds.
 namespace UnityEngine
 {
 	public sealed class AudioClip : Object
@@ -63,6 +63,16 @@ namespace UnityEngine
 	public sealed class AudioListener : Behaviour
 	{
 		public static float volume = 1f;
+	}
+
+	public sealed class AudioLowPassFilter : Behaviour
+	{
+		public float cutoffFrequency = 5000f;
+	}
+
+	public sealed class AudioHighPassFilter : Behaviour
+	{
+		public float cutoffFrequency = 5000f;
 	}
 }
 

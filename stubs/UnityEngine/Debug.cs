@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Debug, log output to the console.
+// Stand-in for the Unity engine: Debug, log output to the console; the Assertions namespace the scripts import.
 using System;
 
 namespace UnityEngine
@@ -115,5 +115,12 @@ namespace UnityEngine
 		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration, bool depthTest)
 		{
 		}
+	}
+}
+
+namespace UnityEngine.Assertions
+{
+	public static class Assert
+	{
 	}
 }
