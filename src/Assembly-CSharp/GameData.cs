@@ -35,6 +35,10 @@ public class GameData
 	{
 		if (this.mainPlayer != null)
 		{
+			if (this.mainPlayer.planetId != 0)
+			{
+				this.mainPlayer.planetId = this.mainPlayer.planetId; // a loaded player stands on its planet, whose object is there now
+			}
 			this.mainPlayer.SetReady();
 		}
 		this.DetermineRelative();

@@ -273,6 +273,7 @@ public class GameMain : MonoBehaviour
 		{
 			return;
 		}
+		GameMain.HandleApplicationQuit(); // a game left by the menu is kept as the last exit too
 		GameMain.instance.running = false;
 		GameMain.instance.paused = false;
 		GameMain.instance.ended = true;

@@ -177,6 +177,8 @@ public class PlanetData
 	public void ExportRuntime(BinaryWriter w)
 	{
 		w.Write(0);
+		w.Write(this.data.modData.Length);
+		w.Write(this.data.modData);
 		w.Write(this.veinAmounts.Length);
 		for (int i = 0; i < this.veinAmounts.Length; i++)
 		{
@@ -189,14 +191,14 @@ public class PlanetData
 			w.Write(this.veinGroups[j].pos.x);
 			w.Write(this.veinGroups[j].pos.y);
 			w.Write(this.veinGroups[j].pos.z);
-			w.Write(this.veinGroups[j].count);
-			w.Write(this.veinGroups[j].amount);
 		}
 	}
 
 	public void ImportRuntime(BinaryReader r)
 	{
 		r.ReadInt32();
+		this.data = new PlanetRawData(this.precision, this.radius);
+		this.data.modData = r.ReadBytes(r.ReadInt32());
 		this.veinAmounts = new long[r.ReadInt32()];
 		for (int i = 0; i < this.veinAmounts.Length; i++)
 		{
@@ -209,8 +211,6 @@ public class PlanetData
 			this.veinGroups[j].pos.x = r.ReadSingle();
 			this.veinGroups[j].pos.y = r.ReadSingle();
 			this.veinGroups[j].pos.z = r.ReadSingle();
-			this.veinGroups[j].count = r.ReadInt32();
-			this.veinGroups[j].amount = r.ReadInt64();
 		}
 	}
 

@@ -5,16 +5,23 @@ public static class PlanetModelingManager
 {
 	public static void LoadPlanet(PlanetData planet)
 	{
-		if (planet.data == null)
+		if (!planet.loaded)
 		{
-			planet.data = new PlanetRawData(planet.precision, planet.radius);
+			if (planet.data == null)
+			{
+				planet.data = new PlanetRawData(planet.precision, planet.radius);
+			}
 			planet.data.CalcVerts();
 			planet.aux = new PlanetAuxData(planet);
 			PlanetAlgorithm planetAlgorithm = PlanetModelingManager.Algorithm(planet);
 			planetAlgorithm.GenerateTerrain(planet.mod_x, planet.mod_y);
 			planet.landPercentDirty = true;
-			planetAlgorithm.GenerateVegetables();
-			planetAlgorithm.GenerateVeins(false);
+			// a factory imported from a save holds the planet's vegetation and veins as they were left
+			if (planet.factory == null)
+			{
+				planetAlgorithm.GenerateVegetables();
+				planetAlgorithm.GenerateVeins(false);
+			}
 		}
 		planet.loaded = true;
 		if (PlanetModelingManager.heightmapCamera == null)
@@ -37,14 +44,53 @@ public static class PlanetModelingManager
 			planet.audio = new PlanetAudio(planet);
 			planet.audio.Init();
 		}
-		if (planet.factory == null)
+		if (!planet.factoryLoaded)
 		{
-			PlanetFactory planetFactory = new PlanetFactory();
-			planetFactory.Init(GameMain.data, planet, planet.factoryIndex);
-			GameMain.data.statistics.production.CreateFactoryStat(planet.factoryIndex);
+			PlanetFactory planetFactory = planet.factory;
+			if (planetFactory == null)
+			{
+				planetFactory = new PlanetFactory();
+				planetFactory.Init(GameMain.data, planet, planet.factoryIndex);
+				GameMain.data.statistics.production.CreateFactoryStat(planet.factoryIndex);
+			}
+			// the buildings of an imported factory get their models, colliders, minimap blocks and sounds again
+			for (int i = 1; i < planetFactory.entityCursor; i++)
+			{
+				ref EntityData entity = ref planetFactory.entityPool[i];
+				ModelProto modelProto = LDB.models.Select((int)entity.modelIndex);
+				entity.modelId = entity.mmblockId = entity.colliderId = entity.audioId = 0;
+				if (entity.id == i && modelProto != null && modelProto.prefabDesc != null)
+				{
+					planetFactory.CreateEntityDisplayComponents(i, modelProto.prefabDesc, entity.modelIndex);
+				}
+			}
+			for (int i = 1; i < planetFactory.prebuildCursor; i++)
+			{
+				ref PrebuildData prebuild = ref planetFactory.prebuildPool[i];
+				ModelProto modelProto = LDB.models.Select((int)prebuild.modelIndex);
+				prebuild.modelId = prebuild.colliderId = 0;
+				if (prebuild.id != i || modelProto == null || modelProto.prefabDesc == null)
+				{
+					continue;
+				}
+				PrefabDesc desc = modelProto.prefabDesc;
+				prebuild.modelId = GameMain.gpuiManager.AddPrebuildModel((int)prebuild.modelIndex, i, prebuild.pos, prebuild.rot, true);
+				for (int j = 0; desc.colliders != null && j < desc.colliders.Length; j++)
+				{
+					ColliderData collider = desc.colliders[j];
+					Vector3 pos = desc.isInserter ? Vector3.Lerp(prebuild.pos, prebuild.pos2, 0.5f) : prebuild.pos;
+					Quaternion rot = desc.isInserter ? Quaternion.LookRotation(prebuild.pos2 - prebuild.pos, pos.normalized) : prebuild.rot;
+					if (desc.isInserter)
+					{
+						collider.ext = new Vector3(collider.ext.x, collider.ext.y, Vector3.Distance(prebuild.pos2, prebuild.pos) * 0.5f + collider.ext.z);
+					}
+					prebuild.colliderId = planet.physics.AddColliderData(collider.BindToObject(i, prebuild.colliderId, EObjectType.Prebuild, pos, rot));
+				}
+			}
 			for (int i = 1; i < planetFactory.vegeCursor; i++)
 			{
 				ref VegeData vege = ref planetFactory.vegePool[i];
+				vege.colliderId = 0;
 				VegeProto vegeProto = LDB.veges.Select((int)vege.protoId);
 				ColliderData[] colliders = (vege.id == i && vegeProto != null && vegeProto.prefabDesc != null) ? vegeProto.prefabDesc.colliders : null;
 				for (int j = 0; colliders != null && j < colliders.Length; j++)
@@ -55,6 +101,11 @@ public static class PlanetModelingManager
 			for (int i = 1; i < planetFactory.veinCursor; i++)
 			{
 				ref VeinData vein = ref planetFactory.veinPool[i];
+				vein.colliderId = vein.minerBaseModelId = vein.minerCircleModelId0 = vein.minerCircleModelId1 = vein.minerCircleModelId2 = vein.minerCircleModelId3 = 0;
+				if (vein.minerCount > 0)
+				{
+					planetFactory.RefreshVeinMiningDisplay(i, 0, 0);
+				}
 				VeinProto veinProto = LDB.veins.Select((int)vein.type);
 				ColliderData[] colliders = (vein.id == i && veinProto != null && veinProto.prefabDesc != null) ? veinProto.prefabDesc.colliders : null;
 				for (int j = 0; colliders != null && j < colliders.Length; j++)

@@ -455,7 +455,7 @@ public class Player
     {
         int version = r.ReadInt32();
 
-        r.ReadInt32();
+        int planetId = r.ReadInt32();
         Vector3 pos;
         pos.x = r.ReadSingle();
         pos.y = r.ReadSingle();
@@ -474,6 +474,7 @@ public class Player
         uVelocity.x = r.ReadDouble();
         uVelocity.y = r.ReadDouble();
         uVelocity.z = r.ReadDouble();
+        this.planetId = planetId;
 
         inhandItemId = r.ReadInt32();
         inhandItemCount = r.ReadInt32();

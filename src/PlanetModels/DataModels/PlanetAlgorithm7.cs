@@ -363,7 +363,7 @@ public class PlanetAlgorithm7 : PlanetAlgorithm {
             float veinRarity = planet.star.resourceCoef;
 
             bool ger = true;
-            if(DSPGame.GameDesc.resourceMultiplier < 99.5f) {
+            if(GameMain.data.gameDesc.resourceMultiplier < 99.5f) {
                 ger = false;
             }
             if (planet.galaxy.birthPlanetId == planet.id) {
@@ -504,7 +504,7 @@ public class PlanetAlgorithm7 : PlanetAlgorithm {
                     veinData2.modelIndex = (short)random.Next((int)vieinModelIndexs[num10], (int)vieinModelIndexs[num10] + (int)vieinModelCounts[num10]);
                     veinData2.amount = Mathf.RoundToInt((float)random.Next(num17, num18) * amountModifier);
                     if (planet.veinGroups[j].type != EVeinType.Oil) {
-                        veinData2.amount = Mathf.RoundToInt((float)veinData2.amount * DSPGame.GameDesc.resourceMultiplier);
+                        veinData2.amount = Mathf.RoundToInt((float)veinData2.amount * GameMain.data.gameDesc.resourceMultiplier);
                     }
                     if(veinData2.amount < 1) {
                         veinData2.amount = 1;

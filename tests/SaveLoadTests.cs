@@ -1,0 +1,94 @@
+namespace Tests;
+
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+[Collection("game")]
+public class SaveLoadTests : IDisposable
+{
+	public void Dispose()
+	{
+		UIRoot.instance.backToMainMenu = true;
+		DSPGame.EndGame();
+		Host.Frames(5);
+	}
+
+	static Vector3 At(PlanetFactory factory, float x)
+	{
+		Vector3 up = new Vector3(1f, 0.2f, 0.3f).normalized;
+		Vector3 east = Vector3.Cross(Vector3.up, up).normalized;
+		return (up * 200f + east * x).normalized * (factory.planet.realRadius + 0.2f);
+	}
+
+	// Places a building as the build action does and finishes it as the drones do; the entity's id.
+	static int Build(PlanetFactory factory, int protoId, Vector3 pos, int prevBelt = 0)
+	{
+		PrebuildData prebuild = default(PrebuildData);
+		prebuild.protoId = (short)protoId;
+		prebuild.pos = prebuild.pos2 = pos;
+		prebuild.rot = prebuild.rot2 = Maths.SphericalRotation(pos, 90f);
+		prebuild.refCount = 1;
+		int prebuildId = factory.AddPrebuildDataWithComponents(prebuild);
+		if (prevBelt != 0)
+			factory.WriteObjectConn(prevBelt, 0, true, -prebuildId, 1);
+		int entityId = 0;
+		Action<int> built = id => entityId = id;
+		factory.onBuild += built;
+		factory.BuildFinally(GameMain.mainPlayer, prebuildId);
+		factory.onBuild -= built;
+		return entityId;
+	}
+
+	static void WaitRunning()
+	{
+		for (int i = 0; i < 600 && !(GameMain.isRunning && GameMain.gameTick > 0); i++)
+			Host.Frames(1);
+	}
+
+	[Fact]
+	public void AGameWithAFactorySavedAndLoadedComesBackTheSameAndRunsOn()
+	{
+		TestGame.NewGame();
+		PlanetFactory factory = GameMain.localPlanet.factory;
+		int box = Build(factory, 2101, At(factory, 0f));
+		factory.factoryStorage.storagePool[factory.entityPool[box].storageId].AddItem(1001, 30);
+		int belt0 = Build(factory, 2001, At(factory, 4f));
+		int belt1 = Build(factory, 2001, At(factory, 5f), belt0);
+		int belt2 = Build(factory, 2001, At(factory, 6f), belt1);
+		Assert.True(factory.cargoTraffic.TryInsertItemAtHead(factory.entityPool[belt0].beltId, 1002));
+		GameMain.history.UnlockTech(1001);
+		Host.Frames(3);
+		long tick = GameMain.gameTick;
+		int entities = factory.entityCount;
+		Assert.True(GameSave.SaveCurrentGame("factory"));
+
+		int mod = GameMain.localPlanet.data.GetModLevel(GameMain.localPlanet.data.QueryIndex(At(factory, 0f)));
+		System.Collections.Generic.List<string> errors = new System.Collections.Generic.List<string>();
+		Application.LogCallback log = (condition, stackTrace, type) =>
+		{
+			if (type == LogType.Exception || type == LogType.Error)
+				errors.Add(condition + "\n" + stackTrace);
+		};
+		Application.logMessageReceived += log;
+		DSPGame.StartGame("factory");
+		WaitRunning();
+		Application.logMessageReceived -= log;
+		Assert.Empty(errors);
+		Assert.Equal(tick + 1, GameMain.gameTick);
+		factory = GameMain.localPlanet.factory;
+		Assert.Equal(entities, factory.entityCount);
+		Assert.Equal(30, factory.factoryStorage.storagePool[factory.entityPool[box].storageId].GetItemCount(1001));
+		Assert.True(GameMain.history.TechUnlocked(1001));
+		Assert.Equal(mod, GameMain.localPlanet.data.GetModLevel(GameMain.localPlanet.data.QueryIndex(At(factory, 0f))));
+		int[] ids = new int[16];
+		Assert.Equal(1, GameMain.localPlanet.physics.nearColliderLogic.GetEntitiesInAreaNonAlloc(At(factory, 0f), 1f, ids));
+		Assert.Equal(box, ids[0]);
+		Assert.True(factory.entityPool[box].modelId > 0);
+		Assert.Equal(GameMain.localPlanet.id, GameMain.mainPlayer.planetId);
+		Host.Frames(40);
+		Assert.Equal(1002, factory.cargoTraffic.GetItemIdAtRear(factory.entityPool[belt2].beltId));
+	}
+}
