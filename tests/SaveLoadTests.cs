@@ -91,4 +91,63 @@ public class SaveLoadTests : IDisposable
 		Host.Frames(40);
 		Assert.Equal(1002, factory.cargoTraffic.GetItemIdAtRear(factory.entityPool[belt2].beltId));
 	}
+
+	[Fact]
+	public void ASaveOfAnOlderHeaderOrCutShortFailsWithoutStarting()
+	{
+		Host.Start();
+		Directory.CreateDirectory(GameConfig.gameSaveFolder);
+		foreach ((string name, int version, long size) in new[] { ("older", 3, 18L), ("short", 4, 100L) })
+		{
+			using (BinaryWriter w = new BinaryWriter(File.Create(GameConfig.gameSaveFolder + name + GameSave.saveExt)))
+			{
+				w.Write("VFSAVE".ToCharArray());
+				w.Write(size);
+				w.Write(version);
+			}
+			DSPGame.StartGame(name);
+			Host.Frames(10);
+			Assert.False(GameMain.isRunning);
+			Assert.Single(UIMessageBox.opened);
+			Assert.True(Host.Click("messageButton1"));
+			Host.Frames(2);
+			Assert.True(UIRoot.instance.uiMainMenu.active);
+		}
+	}
+
+	[Fact]
+	public void AutosavesRotateAndContinueTakesTheLastExitOverTheAutosave()
+	{
+		TestGame.NewGame();
+		foreach (string file in Directory.GetFiles(GameConfig.gameSaveFolder))
+			File.Delete(file);
+		int autoSaveTime = UIAutoSave.autoSaveTime;
+		UIAutoSave.autoSaveTime = 1;
+		Host.Frames(60 * 4 + 2);
+		UIAutoSave.autoSaveTime = autoSaveTime;
+		long[] ticks = Enumerable.Range(0, 4).Select(i => GameSave.ReadHeader("_autosave_" + i, false).gameTick).ToArray();
+		Assert.Equal(new[] { ticks[3] + 180, ticks[3] + 120, ticks[3] + 60, ticks[3] }, ticks);
+		Assert.False(File.Exists(GameConfig.gameSaveFolder + GameSave.AutoSaveTmp + GameSave.saveExt));
+
+		Input.SetKey(KeyCode.Escape, true);
+		Host.Frames(1);
+		Input.SetKey(KeyCode.Escape, false);
+		Assert.True(Host.Click("button5"));
+		Host.Frames(5);
+		long lastExit = GameSave.ReadHeader(GameSave.LastExit, false).gameTick;
+		Assert.True(lastExit > ticks[0]);
+		Assert.True(Host.Click("continueButton"));
+		WaitRunning();
+		Assert.Equal(GameSave.LastExit, GameMain.gameName);
+		Assert.Equal(lastExit + 1, GameMain.gameTick);
+		File.Delete(GameConfig.gameSaveFolder + GameSave.LastExit + GameSave.saveExt);
+		UIRoot.instance.backToMainMenu = true;
+		GameSave.dontSaveToLastExit = true;
+		DSPGame.EndGame();
+		GameSave.dontSaveToLastExit = false;
+		Host.Frames(5);
+		Assert.True(Host.Click("continueButton"));
+		WaitRunning();
+		Assert.Equal(GameSave.AutoSave0, GameMain.gameName);
+	}
 }
