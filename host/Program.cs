@@ -86,10 +86,10 @@ public static class Host
 			Engine.Frame();
 	}
 
-	// Clicks the active Button or Toggle on the object named name, as a click would: only when interactable. False if there is none.
+	// Clicks the active Button, Toggle or InputField on the object named name, as a click would: only when interactable. False if there is none.
 	public static bool Click(string name)
 	{
-		Selectable button = Engine.objects.Where(o => o.name == name && o.activeInHierarchy).Select(o => o.GetComponent<Selectable>()).FirstOrDefault(b => (b is Button || b is Toggle) && b.enabled);
+		Selectable button = Engine.objects.Where(o => o.name == name && o.activeInHierarchy).Select(o => o.GetComponent<Selectable>()).FirstOrDefault(b => (b is Button || b is Toggle || b is InputField) && b.enabled);
 		if (button != null)
 			((IPointerClickHandler)button).OnPointerClick(new PointerEventData(EventSystem.current));
 		return button != null;

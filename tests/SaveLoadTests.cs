@@ -150,4 +150,50 @@ public class SaveLoadTests : IDisposable
 		WaitRunning();
 		Assert.Equal(GameSave.AutoSave0, GameMain.gameName);
 	}
+
+	static void Esc()
+	{
+		Input.SetKey(KeyCode.Escape, true);
+		Host.Frames(1);
+		Input.SetKey(KeyCode.Escape, false);
+	}
+
+	[Fact]
+	public void TheSaveWindowRefusesAnEmptyNameAndSavesUnderATypedOneWhichTheLoadWindowListsAndLoads()
+	{
+		TestGame.NewGame();
+		foreach (string file in Directory.GetFiles(GameConfig.gameSaveFolder))
+			File.Delete(file);
+		Esc();
+		Assert.True(Host.Click("button2"));
+		Host.Frames(1);
+		Assert.True(UIRoot.instance.saveGameWindow.active);
+		Host.Click("save-button");
+		Assert.Empty(Directory.GetFiles(GameConfig.gameSaveFolder));
+		Assert.True(Host.Click("name-input"));
+		Input.TypeText("base ");
+		Host.Frames(1);
+		Input.SetKey(KeyCode.Return, true);
+		Host.Frames(1);
+		Input.SetKey(KeyCode.Return, false);
+		Assert.True(Host.Click("save-button"));
+		Assert.True(GameSave.SaveExist("base"));
+		Assert.Equal("base", GameMain.gameName);
+		Assert.True(Host.Click("messageButton1"));
+		Host.Frames(2);
+		Assert.False(UIRoot.instance.saveGameWindow.active);
+		long tick = GameSave.ReadHeader("base", false).gameTick;
+
+		Esc();
+		Assert.True(Host.Click("button3"));
+		Host.Frames(1);
+		Assert.True(Host.Click("entry(Clone)"));
+		Host.Frames(1);
+		Assert.Equal("00:00:" + (tick / 60).ToString("00"), Host.Screen().First(line => line.Contains("loadGameWindow/detail/prop2")).Split(": ")[1]);
+		Assert.True(Host.Click("load-button"));
+		Assert.True(Host.Click("messageButton2"));
+		WaitRunning();
+		Assert.Equal("base", GameMain.gameName);
+		Assert.Equal(tick + 1, GameMain.gameTick);
+	}
 }

@@ -207,9 +207,9 @@ public class UIRoot : MonoBehaviour
 
 	public UIOptionWindow optionWindow;
 
-	public ManualBehaviour loadGameWindow;
+	public UILoadGameWindow loadGameWindow;
 
-	public ManualBehaviour saveGameWindow;
+	public UISaveGameWindow saveGameWindow;
 
 	public UICredits creditsScreen;
 

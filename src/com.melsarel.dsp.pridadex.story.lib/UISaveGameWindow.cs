@@ -343,7 +343,7 @@ public class UISaveGameWindow : ManualBehaviour
 				{
 				foreach (UIGameSaveEntry uigameSaveEntry in this.entries)
 						{
-						if (uigameSaveEntry._saveName.Equals(saveName))
+						if (uigameSaveEntry.saveName.Equals(saveName))
 								{
 								return uigameSaveEntry;
 								}
@@ -364,9 +364,9 @@ public class UISaveGameWindow : ManualBehaviour
 						return;
 						}
 				this.inputEventLock = true;
-				this.nameInput.text = this.selected._saveName;
+				this.nameInput.text = this.selected.saveName;
 				this.inputEventLock = false;
-				this.OnInputChange(this.selected._saveName);
+				this.OnInputChange(this.selected.saveName);
 				this.detailContent.gameObject.SetActive(true);
 				GameSaveHeader gameSaveHeader = GameSave.ReadHeader(this.selected.saveName, true);
 				if (gameSaveHeader != null)

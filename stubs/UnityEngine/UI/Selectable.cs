@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: selectable UI widgets (Button, Toggle, Slider, InputField) that hold values and raise their events.
+// Stand-in for the Unity engine: selectable UI widgets (Button, Toggle, Slider, InputField) that hold values and raise their events; an InputField takes typed text.
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -124,8 +124,44 @@ namespace UnityEngine.UI
 		}
 	}
 
-	public class InputField : Selectable
+	// a click focuses it (as the event system's selection); then the typed text goes in, backspace takes a character off, Return (typed or pressed) ends the edit
+	public class InputField : Selectable, IPointerClickHandler
 	{
+		public void OnPointerClick(PointerEventData eventData)
+		{
+			if (this.interactable && EventSystem.current != null)
+			{
+				this.isFocused = true;
+				EventSystem.current.SetSelectedGameObject(this.gameObject);
+			}
+		}
+
+		private void Update()
+		{
+			if (!this.isFocused)
+			{
+				return;
+			}
+			foreach (char c in Input.inputString + (Input.GetKeyDown(KeyCode.Return) ? "\n" : ""))
+			{
+				if (c == '\b')
+				{
+					this.text = this.current.Length > 0 ? this.current.Substring(0, this.current.Length - 1) : "";
+				}
+				else if (c == '\n' || c == '\r')
+				{
+					this.isFocused = false;
+					EventSystem.current.SetSelectedGameObject(null);
+					this.onEndEdit.Invoke(this.current);
+					return;
+				}
+				else
+				{
+					this.text = this.current + c;
+				}
+			}
+		}
+
 		public class OnChangeEvent : UnityEvent<string>
 		{
 		}
