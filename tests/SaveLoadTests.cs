@@ -49,7 +49,7 @@ public class SaveLoadTests : IDisposable
 	}
 
 	[Fact]
-	public void AGameWithAFactorySavedAndLoadedComesBackTheSameAndRunsOn()
+	public void AGameWithAFactoryAndItsUIChoicesSavedAndLoadedComesBackTheSameAndRunsOn()
 	{
 		TestGame.NewGame();
 		PlanetFactory factory = GameMain.localPlanet.factory;
@@ -60,6 +60,11 @@ public class SaveLoadTests : IDisposable
 		int belt2 = Build(factory, 2001, At(factory, 6f), belt1);
 		Assert.True(factory.cargoTraffic.TryInsertItemAtHead(factory.entityPool[belt0].beltId, 1002));
 		GameMain.history.UnlockTech(1001);
+		GameMain.mainPlayer.controller.actionBuild.reformSize = 7;
+		UIRoot.instance.uiGame.dfVeinOn = true;
+		UIRoot.instance.uiGame.replicator.multipliers[5] = 10;
+		string text = null;
+		UIRoot.instance.uiGame.tutorialTip.PopupTutorialTip(11, 11, 0, ref text, true);
 		Host.Frames(3);
 		long tick = GameMain.gameTick;
 		int entities = factory.entityCount;
@@ -88,6 +93,10 @@ public class SaveLoadTests : IDisposable
 		Assert.Equal(box, ids[0]);
 		Assert.True(factory.entityPool[box].modelId > 0);
 		Assert.Equal(GameMain.localPlanet.id, GameMain.mainPlayer.planetId);
+		Assert.Equal(7, GameMain.mainPlayer.controller.actionBuild.reformSize);
+		Assert.True(UIRoot.instance.uiGame.dfVeinOn);
+		Assert.Equal(10, UIRoot.instance.uiGame.replicator.multipliers[5]);
+		Assert.Contains(UIRoot.instance.uiGame.tutorialTip.entryShowed, entry => entry.tutorialId == 11);
 		Host.Frames(40);
 		Assert.Equal(1002, factory.cargoTraffic.GetItemIdAtRear(factory.entityPool[belt2].beltId));
 	}

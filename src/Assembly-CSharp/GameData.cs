@@ -26,6 +26,9 @@ public class GameData
 		{
 			this.mainPlayer.SetForNewGame();
 		}
+		this.preferences = new GamePrefsData();
+		this.preferences.Init(this);
+		this.preferences.SetForNewGame();
 		this.guideComplete = false;
 		this.guideRunning = false;
 		this.DetermineRelative();
@@ -293,6 +296,8 @@ public class GameData
 				this.dysonSpheres[m].Export(w);
 			}
 		}
+		this.preferences.CollectComplete();
+		this.preferences.Export(w);
 	}
 
 	public void Import(BinaryReader r)
@@ -338,6 +343,9 @@ public class GameData
 				this.dysonSpheres[j].Import(r);
 			}
 		}
+		this.preferences = new GamePrefsData();
+		this.preferences.Init(this);
+		this.preferences.Import(r);
 		this.DetermineRelative();
 	}
 
@@ -394,6 +402,11 @@ public class GameData
 		{
 			this.statistics.Free();
 		}
+		if (this.preferences != null)
+		{
+			this.preferences.Free();
+			this.preferences = null;
+		}
 		if (this.warningSystem != null)
 		{
 			this.warningSystem.Free();
@@ -436,6 +449,8 @@ public class GameData
 	public CustomMission guideMission;
 
 	public GalacticTransport galacticTransport;
+
+	public GamePrefsData preferences;
 
 	public bool disableController;
 

@@ -237,6 +237,7 @@ public class GameMain : MonoBehaviour
 		{
 			UIRoot.instance.OnGameBegin();
 		}
+		GameMain.data.preferences.Restore(); // the save's UI choices: reform size, multipliers, shown tips, detail toggles
 	}
 
 	public static void Pause()

@@ -471,6 +471,8 @@ public class UIGame : ManualBehaviour
 
 	public bool dfSpaceGuideOn = true;
 
+	public UIReplicatorWindow replicator;
+
 	public UIStarDetail starDetail;
 
 	public UIPlanetDetail planetDetail;
