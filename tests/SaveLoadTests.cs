@@ -205,4 +205,20 @@ public class SaveLoadTests : IDisposable
 		Assert.Equal("base", GameMain.gameName);
 		Assert.Equal(tick + 1, GameMain.gameTick);
 	}
+
+	[Fact]
+	public void TheMainMenusDemoLoadsTheShippedSaveWhoseAssemblerWorksOn()
+	{
+		Host.Start();
+		if (DSPGame.Game != null)
+			this.Dispose();
+		Assert.True(Host.Click("demoButton"));
+		WaitRunning();
+		PlanetFactory factory = GameMain.localPlanet.factory;
+		int assembler = Enumerable.Range(1, factory.entityCursor - 1).First(i => factory.entityPool[i].assemblerId > 0);
+		int produced = factory.factorySystem.assemblerPool[factory.entityPool[assembler].assemblerId].produced[0];
+		Host.Frames(120);
+		Assert.True(factory.factorySystem.assemblerPool[factory.entityPool[assembler].assemblerId].produced[0] > produced);
+		Assert.Equal(1u, factory.entityAnimPool[assembler].state);
+	}
 }
