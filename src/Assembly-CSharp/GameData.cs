@@ -26,6 +26,9 @@ public class GameData
 		{
 			this.mainPlayer.SetForNewGame();
 		}
+		this.preferences = new GamePrefsData();
+		this.preferences.Init(this);
+		this.preferences.SetForNewGame();
 		this.guideComplete = false;
 		this.guideRunning = false;
 		this.DetermineRelative();
@@ -35,6 +38,10 @@ public class GameData
 	{
 		if (this.mainPlayer != null)
 		{
+			if (this.mainPlayer.planetId != 0)
+			{
+				this.mainPlayer.planetId = this.mainPlayer.planetId; // a loaded player stands on its planet, whose object is there now
+			}
 			this.mainPlayer.SetReady();
 		}
 		this.DetermineRelative();
@@ -289,6 +296,8 @@ public class GameData
 				this.dysonSpheres[m].Export(w);
 			}
 		}
+		this.preferences.CollectComplete();
+		this.preferences.Export(w);
 	}
 
 	public void Import(BinaryReader r)
@@ -334,6 +343,9 @@ public class GameData
 				this.dysonSpheres[j].Import(r);
 			}
 		}
+		this.preferences = new GamePrefsData();
+		this.preferences.Init(this);
+		this.preferences.Import(r);
 		this.DetermineRelative();
 	}
 
@@ -390,6 +402,11 @@ public class GameData
 		{
 			this.statistics.Free();
 		}
+		if (this.preferences != null)
+		{
+			this.preferences.Free();
+			this.preferences = null;
+		}
 		if (this.warningSystem != null)
 		{
 			this.warningSystem.Free();
@@ -432,6 +449,8 @@ public class GameData
 	public CustomMission guideMission;
 
 	public GalacticTransport galacticTransport;
+
+	public GamePrefsData preferences;
 
 	public bool disableController;
 

@@ -237,6 +237,7 @@ public class GameMain : MonoBehaviour
 		{
 			UIRoot.instance.OnGameBegin();
 		}
+		GameMain.data.preferences.Restore(); // the save's UI choices: reform size, multipliers, shown tips, detail toggles
 	}
 
 	public static void Pause()
@@ -275,6 +276,7 @@ public class GameMain : MonoBehaviour
 		{
 			return;
 		}
+		GameMain.HandleApplicationQuit(); // a game left by the menu is kept as the last exit too
 		GameMain.instance.running = false;
 		GameMain.instance.paused = false;
 		GameMain.instance.ended = true;
