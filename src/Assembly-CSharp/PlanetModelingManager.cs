@@ -70,6 +70,10 @@ public static class PlanetModelingManager
 			planet.factoryModel = modelObject.AddComponent<FactoryModel>();
 			planet.factoryModel.planet = planet;
 			planet.factoryModel.gpuiManager = GameMain.gpuiManager;
+			planet.factoryModel.powerSystemRenderer = new PowerSystemRenderer();
+			planet.factoryModel.powerSystemRenderer.Init();
+			planet.factoryModel.powerSystemRenderer.powerSystem = planet.factory.powerSystem;
+			planet.factoryModel.RefreshPowerNodes();
 		}
 		planet.factoryLoaded = true;
 		planet.NotifyFactoryLoaded();
