@@ -311,4 +311,46 @@ public class ProductionTests
 		Assert.Equal(string.Empty, warnings.warningTexts);
 		Assert.Equal(1, changes);
 	}
+
+	[Fact]
+	public void ExchangersEmptyAndFillAccumulatorsFromTheirBeltsAndAWirelessTowerChargesTheMechaBesideIt()
+	{
+		TestGame.NewGame();
+		PowerSystem power = Factory.powerSystem;
+		Vector3 pos = At(0f, 0f);
+		int discharging = Build(2209, pos, -1);
+		int charging = Build(2209, At(0f, 4f, pos), 1);
+		int[] belts = new int[2];
+		int[] exchangers = new int[] { discharging, charging };
+		for (int i = 0; i < 2; i++)
+		{
+			int belt = Place(2003, At(-3f, 4f * i, pos));
+			Factory.WriteObjectConn(-belt, 0, true, exchangers[i], 0);
+			belts[i] = Factory.entityPool[Finish(belt)].beltId;
+		}
+		Assert.True(Factory.cargoTraffic.TryInsertItemAtHead(belts[0], 2207));
+		Assert.True(Factory.cargoTraffic.TryInsertItemAtHead(belts[1], 2206));
+		Mecha mecha = GameMain.mainPlayer.mecha;
+		mecha.coreEnergy = mecha.coreEnergyCap * 0.5;
+		Build(2202, GameMain.mainPlayer.position.normalized * GameMain.localPlanet.realRadius);
+		double before = mecha.coreEnergy;
+		Host.Frames(60);
+		double unpowered = mecha.coreEnergy - before;
+		PowerAt(GameMain.mainPlayer.position);
+		Host.Frames(1);
+		before = mecha.coreEnergy;
+		Host.Frames(60);
+		Assert.InRange(mecha.coreEnergy - before - unpowered, 0.6 * 49500.0 * 60.0, 49500.0 * 60.0);
+		Host.Frames(380);
+		PowerExchangerComponent emptied = power.excPool[Factory.entityPool[discharging].powerExcId];
+		PowerExchangerComponent filled = power.excPool[Factory.entityPool[charging].powerExcId];
+		Assert.Equal(power.nodePool[Factory.entityPool[charging].powerNodeId].networkId, emptied.networkId);
+		Assert.Equal(1, emptied.emptyCount);
+		Assert.Equal(1, filled.fullCount);
+		FactoryProductionStat stat = GameMain.statistics.production.factoryStatPool[Factory.index];
+		Assert.Equal(1L, stat.consumeTotal[2207]);
+		Assert.Equal(1L, stat.productTotal[2207]);
+		Assert.Equal(1L, stat.consumeTotal[2206]);
+		Assert.Equal(1L, stat.productTotal[2206]);
+	}
 }

@@ -123,14 +123,8 @@ public struct PowerExchangerComponent
 			this.curEnergyPerTick = 0L;
 			return 0L;
 		}
-		if (this.curPoolEnergy == 0L || this.curPoolEnergy >= this.poolMaxEnergy)
+		if (this.curPoolEnergy == 0L)
 		{
-			if (this.curPoolEnergy >= this.poolMaxEnergy)
-			{
-				this.fullCount++;
-				productRegister[this.fullId]++;
-				this.curPoolEnergy = 0L;
-			}
 			if (this.emptyCount <= 0)
 			{
 				this.curEnergyPerTick = 0L;
@@ -138,9 +132,18 @@ public struct PowerExchangerComponent
 			}
 			this.emptyCount--;
 			consumeRegister[this.emptyId]++;
-			this.curPoolEnergy = 1L;
+		}
+		if (energy > this.poolMaxEnergy - this.curPoolEnergy)
+		{
+			energy = this.poolMaxEnergy - this.curPoolEnergy;
 		}
 		this.curPoolEnergy += energy;
+		if (this.curPoolEnergy >= this.poolMaxEnergy)
+		{
+			this.fullCount++;
+			productRegister[this.fullId]++;
+			this.curPoolEnergy = 0L;
+		}
 		this.curEnergyPerTick = energy;
 		animPool[this.entityId].state = 1U;
 		return energy;
