@@ -32,7 +32,7 @@ public class StarmapTests
 	}
 
 	[Fact]
-	public void TheMapKeyOpensTheStarmapHoveringAStarGivesItsNameAndDistanceAndAClickViewsIt()
+	public void TheMapKeyOpensTheStarmapHoveringAStarGivesItsNameDistanceAndTravelTimeAndAClickViewsIt()
 	{
 		TestGame.NewGame();
 		List<string> errors = new List<string>();
@@ -54,7 +54,9 @@ public class StarmapTests
 		Xunit.Assert.Same(star, starmap.mouseHoverStar);
 		Xunit.Assert.EndsWith("star(Clone)/name: " + star.star.displayName, TextOf("star(Clone)/name:"));
 		double ly = ((star.star.uPosition - GameMain.mainPlayer.uPosition).magnitude - star.star.physicsRadius - 100.0) / 2400000.0;
-		Xunit.Assert.Contains(string.Format("{0} | Distance {1:0.00} ly", star.star.typeString, ly), TextOf("cursor-view/text"));
+		// with no engine to sail yet, the travel time names the drive engine needed: level 2 within a light year, 4 beyond
+		Xunit.Assert.True(GameMain.mainPlayer.mecha.thrusterLevel < 2);
+		Xunit.Assert.EndsWith(string.Format("{0} | Distance {1:0.00} ly | Requires Drive Engine Lv{2}", star.star.typeString, ly, ly < 1.0 ? 2 : 4), TextOf("cursor-view/text"));
 
 		Click();
 		Host.Frames(30);
@@ -148,7 +150,7 @@ public class StarmapTests
 	}
 
 	[Fact]
-	public void TheSpaceGuideMarksTheLocalPlanetsAndAStarsPinKeepsItMarked()
+	public void TheSpaceGuideMarksTheLocalPlanetsAndAStarsPinKeepsItMarkedWithItsDistance()
 	{
 		TestGame.NewGame();
 		GameData data = GameMain.data;
@@ -191,6 +193,9 @@ public class StarmapTests
 		Input.SetMousePosition(new Vector3(960f, 540f, 0f));
 		Host.Frames(2);
 		Xunit.Assert.Contains(star.displayName, Marks("name"));
+		string[] dist = Marks("dist")[System.Array.IndexOf(Marks("name"), star.displayName)].Split(' ');
+		Xunit.Assert.Equal("ly", dist[1]);
+		Xunit.Assert.Equal((star.uPosition - GameMain.mainPlayer.uPosition).magnitude / 2400000.0, double.Parse(dist[0], System.Globalization.CultureInfo.InvariantCulture), 0.011);
 		Input.SetMousePosition(mark);
 		Host.Frames(2);
 		Xunit.Assert.True(Host.Click("pin"));
@@ -239,7 +244,8 @@ public class StarmapTests
 		Player player = GameMain.mainPlayer;
 		Xunit.Assert.False(UIRoot.instance.uiGame.sailPanel.active);
 		player.mecha.thrusterLevel = 2;
-		PlanetData target = GameMain.localStar.planets.First(p => p != player.planetData);
+		// a target away from the star, so that the star is not the body ahead
+		PlanetData target = GameMain.localStar.planets.Where(p => p != player.planetData).OrderBy(p => Vector3.Dot(((Vector3)(p.uPosition - player.uPosition)).normalized, ((Vector3)(GameMain.localStar.uPosition - player.uPosition)).normalized)).First();
 		player.navigation.Navigate(target.id, Vector3.up * target.realRadius);
 		Host.Frames(600);
 		Xunit.Assert.True(player.sailing && UIRoot.instance.uiGame.sailPanel.active);

@@ -237,6 +237,7 @@ public class GameMain : MonoBehaviour
 		{
 			UIRoot.instance.OnGameBegin();
 		}
+		GameMain.data.preferences.Restore(); // the save's UI choices: reform size, multipliers, shown tips, detail toggles
 	}
 
 	public static void Pause()
@@ -267,12 +268,15 @@ public class GameMain : MonoBehaviour
 		}
 	}
 
+	public static event Action onGameEnded;
+
 	public static void End()
 	{
 		if (GameMain.instance == null)
 		{
 			return;
 		}
+		GameMain.HandleApplicationQuit(); // a game left by the menu is kept as the last exit too
 		GameMain.instance.running = false;
 		GameMain.instance.paused = false;
 		GameMain.instance.ended = true;
@@ -287,6 +291,10 @@ public class GameMain : MonoBehaviour
 		if (UIRoot.instance != null)
 		{
 			UIRoot.instance.OnGameEnd();
+		}
+		if (GameMain.onGameEnded != null)
+		{
+			GameMain.onGameEnded();
 		}
 		if (GameMain.gameScenario != null)
 		{
@@ -304,6 +312,7 @@ public class GameMain : MonoBehaviour
 			GameMain.iconSet = null;
 		}
 		GameMain.gpuiManager = null;
+		GameAudio.ClearAudio();
 		GameMain.gameTick = 0L;
 		GameMain.instance = null;
 	}
