@@ -11,6 +11,7 @@ public abstract class ManualBehaviour : MonoBehaviour
 	public void _Destroy()
 	{
 		this._OnDestroy();
+		UnityEngine.Object.Destroy(base.gameObject);
 	}
 
 	public bool _Init(object _data)
