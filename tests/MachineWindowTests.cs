@@ -21,13 +21,14 @@ public class MachineWindowTests
 	}
 
 	// A building finished at pos (on the veins given), as the mecha's drones finish a prebuild; the entity.
-	static int Build(int itemId, Vector3 pos, int[] veins = null)
+	static int Build(int itemId, Vector3 pos, int[] veins = null, int recipeId = 0)
 	{
 		PrebuildData prebuild = default(PrebuildData);
 		prebuild.protoId = (short)itemId;
 		prebuild.modelIndex = (short)LDB.items.Select(itemId).ModelIndex;
 		prebuild.pos = pos;
 		prebuild.rot = Maths.SphericalRotation(pos, 0f);
+		prebuild.recipeId = recipeId;
 		if (veins != null)
 		{
 			prebuild.refCount = veins.Length;
@@ -152,13 +153,17 @@ public class MachineWindowTests
 	public void TheStatisticsWindowListsAnItemTheFactoryProduced()
 	{
 		TestGame.NewGame();
-		GameMain.statistics.production.factoryStatPool[Factory.index].productRegister[1201] += 12; // as the factory's assemblers register what they make
-		Host.Frames(60); // the game menu slides in
+		Host.Frames(90); // the game menu slides in
 		Assert.True(Host.Click("statistics-button"));
 		Host.Frames(1);
-		Assert.True(Game.production.active);
-		Click(Game.production, Localization.isCJK ? "verProUIBtn" : "horProUIBtn");
-		Host.Frames(2);
+		Assert.True(Game.production.active); // on its products tab
+		int assembler = Build(2303, Near(6f), null, 5); // gears from iron ingots, powered by a coal plant through a tower
+		int plant = Build(2204, Near(14f));
+		Build(2201, Near(10f));
+		Host.Frames(1);
+		Factory.InsertInto(plant, 0, 1006);
+		Factory.InsertInto(assembler, 0, 1101);
+		Host.Frames(150);
 		Assert.Contains(Host.Screen(), line => line.StartsWith("UI Root/uiGame/production/") && line.EndsWith("itemName: " + LDB.items.Select(1201).name));
 	}
 }

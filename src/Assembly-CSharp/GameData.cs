@@ -323,6 +323,7 @@ public class GameData
 			int num2 = r.ReadInt32();
 			this.factories[num2] = new PlanetFactory();
 			this.factories[num2].Import(num2, this, r);
+			this.factoryCount = Math.Max(this.factoryCount, num2 + 1);
 		}
 		this.dysonSpheres = new DysonSphere[r.ReadInt32()];
 		for (int j = 0; j < this.dysonSpheres.Length; j++)
@@ -344,11 +345,11 @@ public class GameData
 		{
 			for (int j = 0; j < this.galaxy.stars[i].planetCount; j++)
 			{
-				this.galaxy.stars[i].planets[j].factoryIndex = num++;
+				num++;
 			}
 		}
 		this.factories = new PlanetFactory[num];
-		this.factoryCount = num;
+		this.factoryCount = 0; // a planet's factory takes the next index when it is made
 	}
 
 	private void CollectFactories()

@@ -40,6 +40,10 @@ public static class PlanetModelingManager
 		if (planet.factory == null)
 		{
 			PlanetFactory planetFactory = new PlanetFactory();
+			if (planet.factoryIndex < 0)
+			{
+				planet.factoryIndex = GameMain.data.factoryCount++;
+			}
 			planetFactory.Init(GameMain.data, planet, planet.factoryIndex);
 			GameMain.data.statistics.production.CreateFactoryStat(planet.factoryIndex);
 			for (int i = 1; i < planetFactory.vegeCursor; i++)
