@@ -56,6 +56,10 @@ public static class PlanetModelingManager
 			if (planetFactory == null)
 			{
 				planetFactory = new PlanetFactory();
+				if (planet.factoryIndex < 0)
+				{
+					planet.factoryIndex = GameMain.data.factoryCount++;
+				}
 				planetFactory.Init(GameMain.data, planet, planet.factoryIndex);
 				GameMain.data.statistics.production.CreateFactoryStat(planet.factoryIndex);
 			}
