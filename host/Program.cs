@@ -34,6 +34,8 @@ public static class Host
 		universe.starPrefab = Resources.Load<StarSimulator>("Universe/Star"); // the prefab assets the scene's universe refers to
 		universe.backgroundStarsPrefab = Resources.Load<Transform>("Universe/Background Stars");
 		Configs.builtin.spaceCapsulePrefab = Resources.Load<SpaceCapsule>("Effects/Space Capsule"); // the prefab the built-in config asset refers to
+		Configs.builtin.boxGizmoPrefab = Resources.Load<BoxGizmo>("Gizmos/Box Gizmo"); // and the mouse-over gizmos'
+		Configs.builtin.circleGizmoPrefab = Resources.Load<CircleGizmo>("Gizmos/Circle Gizmo");
 		UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Scene/Game Camera")).GetComponentInChildren<Camera>().tag = "MainCamera";
 		BGMController bgm = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Scene/BGM")).GetComponent<BGMController>();
 		Engine.CreateSceneObject("EventSystem", typeof(EventSystem));

@@ -75,6 +75,10 @@ public class BuiltinConfig : ScriptableObject
 
 	public Mesh[] solidGizmoMeshes;
 
+	public Mesh[] beltMesh;
+
+	public Material[] beltMat;
+
 	public Texture[] circleTextures;
 
 	public Texture[] lineTextures;

@@ -40,6 +40,8 @@ public class CargoTraffic
 
 	private int pathRecycleCursor;
 
+	public BeltRenderingBatch[] beltRenderingBatch;
+
 	public const int kBeltLength = 20;
 
 	public const int kBeltPivot = 10;
@@ -56,6 +58,38 @@ public class CargoTraffic
 		this.SetBeltCapacity(256);
 		this.SetSplitterCapacity(16);
 		this.SetPathCapacity(256);
+		this.CreateRenderingBatches();
+	}
+
+	// one batch a belt speed (1, 2, 5); each belt draws as the two anchors of its span, from its place to the belt it feeds
+	// (modelBatchIndex its batch, modelIndex its first anchor's index + 1, 0 for none)
+	private void CreateRenderingBatches()
+	{
+		this.beltRenderingBatch = new BeltRenderingBatch[3];
+		for (int i = 0; i < this.beltRenderingBatch.Length; i++)
+		{
+			this.beltRenderingBatch[i] = new BeltRenderingBatch(i, 2);
+		}
+	}
+
+	private void AlterBeltRenderer(int beltId)
+	{
+		ref BeltComponent belt = ref this.beltPool[beltId];
+		if (belt.modelIndex > 0)
+		{
+			this.beltRenderingBatch[belt.modelBatchIndex].RemoveNode(belt.modelIndex - 1);
+		}
+		EntityData[] entityPool = this.factory.entityPool;
+		int outputEntity = (belt.outputId > 0) ? this.beltPool[belt.outputId].entityId : belt.entityId;
+		BeltAnchor[] nodes = new BeltAnchor[2];
+		nodes[0].t = (float)(belt.segIndex + belt.segPivotOffset);
+		nodes[0].pos = entityPool[belt.entityId].pos;
+		nodes[0].rot = entityPool[belt.entityId].rot;
+		nodes[1].t = nodes[0].t + (float)belt.segLength;
+		nodes[1].pos = entityPool[outputEntity].pos;
+		nodes[1].rot = entityPool[outputEntity].rot;
+		belt.modelBatchIndex = (belt.speed >= 5) ? 2 : ((belt.speed >= 2) ? 1 : 0);
+		belt.modelIndex = this.beltRenderingBatch[belt.modelBatchIndex].AddNode(nodes) + 1;
 	}
 
 	public void Free()
@@ -70,6 +104,14 @@ public class CargoTraffic
 					this.pathPool[i] = null;
 				}
 			}
+		}
+		if (this.beltRenderingBatch != null)
+		{
+			for (int i = 0; i < this.beltRenderingBatch.Length; i++)
+			{
+				this.beltRenderingBatch[i].Free();
+			}
+			this.beltRenderingBatch = null;
 		}
 		this.pathPool = null;
 		this.beltPool = null;
@@ -179,6 +221,7 @@ public class CargoTraffic
 		this.beltPool[beltId].speed = speed;
 		this.beltPool[beltId].SetSegment(pathId, 0, CargoTraffic.kBeltPivot, CargoTraffic.kBeltLength);
 		this.factory.entityPool[entityId].beltId = beltId;
+		this.AlterBeltRenderer(beltId);
 		return beltId;
 	}
 
@@ -216,6 +259,7 @@ public class CargoTraffic
 		this.beltPool[beltId].leftInputId = leftInputId;
 		this.beltPool[beltId].rightInputId = rightInputId;
 		this.LinkOutput(beltId, outputId);
+		this.AlterBeltRenderer(beltId);
 		if (inputId > 0)
 		{
 			this.LinkOutput(inputId, beltId);
@@ -283,6 +327,10 @@ public class CargoTraffic
 			cargoPath.Free();
 			this.pathPool[pathId] = null;
 			this.pathRecycle[this.pathRecycleCursor++] = pathId;
+		}
+		if (this.beltPool[id].modelIndex > 0)
+		{
+			this.beltRenderingBatch[this.beltPool[id].modelBatchIndex].RemoveNode(this.beltPool[id].modelIndex - 1);
 		}
 		this.beltPool[id].SetEmpty();
 		this.beltRecycle[this.beltRecycleCursor++] = id;
@@ -498,6 +546,10 @@ public class CargoTraffic
 		{
 			this.container.Draw(cam);
 		}
+		for (int i = 0; i < this.beltRenderingBatch.Length; i++)
+		{
+			this.beltRenderingBatch[i].Draw(cam);
+		}
 	}
 
 	public void Export(BinaryWriter w)
@@ -592,6 +644,15 @@ public class CargoTraffic
 			if (cargoPath != null && cargoPath.outputPathIdForImport > 0)
 			{
 				cargoPath.outputPath = this.GetCargoPath(cargoPath.outputPathIdForImport);
+			}
+		}
+		this.CreateRenderingBatches();
+		for (int i = 1; i < this.beltCursor; i++)
+		{
+			if (this.beltPool[i].id == i)
+			{
+				this.beltPool[i].modelIndex = 0;
+				this.AlterBeltRenderer(i);
 			}
 		}
 	}

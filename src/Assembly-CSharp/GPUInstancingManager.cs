@@ -52,7 +52,23 @@ public class GPUInstancingManager
 			argBuffer.SetData(args);
 			buffers[modelIndex] = argBuffer;
 		}
-		ObjectRenderer objectRenderer = new ObjectRenderer();
+		ObjectRenderer objectRenderer;
+		if (desc.isInserter)
+		{
+			objectRenderer = new InserterRenderer { isPrebuild = buffers == this.prebuildArgBuffers };
+		}
+		else if (desc.isLab)
+		{
+			objectRenderer = new LabRenderer { isPrebuild = buffers == this.prebuildArgBuffers };
+		}
+		else if (Array.Exists(LDB.veges.dataArray, (VegeProto vege) => vege.ModelIndex == modelIndex))
+		{
+			objectRenderer = new VegeRenderer();
+		}
+		else
+		{
+			objectRenderer = new ObjectRenderer();
+		}
 		objectRenderer.Init(this, modelIndex, desc, argBuffer, 0, replaceMat);
 		return objectRenderer;
 	}

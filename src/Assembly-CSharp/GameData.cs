@@ -95,11 +95,17 @@ public class GameData
 		{
 			this.mainPlayer.planetId = planet.id;
 		}
+		PlanetModelingManager.ActivateFactoryModel(planet);
 		this.DetermineRelative();
 	}
 
 	public void LeavePlanet()
 	{
+		if (this.localPlanet != null && this.localPlanet.factoryModel != null)
+		{
+			this.localPlanet.factoryModel.Free();
+			this.localPlanet.factoryModel.gameObject.SetActive(false);
+		}
 		this.localPlanet = null;
 		if (this.mainPlayer != null)
 		{
@@ -222,6 +228,7 @@ public class GameData
 		if (planet != null)
 		{
 			planet.physics.GameTick();
+			planet.audio.GameTick();
 		}
 		if (this.mainPlayer != null)
 		{
@@ -230,6 +237,7 @@ public class GameData
 		if (planet != null)
 		{
 			planet.physics.Update();
+			planet.audio.Update();
 		}
 		this.warningSystem.GameTick(time);
 		this.DetermineLocalPlanet();
@@ -395,6 +403,26 @@ public class GameData
 			this.warningSystem.Free();
 			this.warningSystem = null;
 		}
+		for (int j = 0; this.galaxy != null && j < this.galaxy.starCount; j++)
+		{
+			for (int k = 0; k < this.galaxy.stars[j].planetCount; k++)
+			{
+				PlanetData planet = this.galaxy.stars[j].planets[k];
+				if (planet.factoryAudio != null)
+				{
+					planet.factoryAudio.Free();
+					UnityEngine.Object.Destroy(planet.factoryAudio.gameObject);
+					planet.factoryAudio = null;
+				}
+				if (planet.factoryModel != null)
+				{
+					planet.factoryModel.gameObject.SetActive(false);
+					UnityEngine.Object.Destroy(planet.factoryModel.gameObject);
+					planet.factoryModel = null;
+				}
+			}
+		}
+		AudioPool.Destroy();
 		this.localStar = null;
 		this.localPlanet = null;
 	}

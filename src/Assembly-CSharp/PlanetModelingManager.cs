@@ -22,6 +22,8 @@ public static class PlanetModelingManager
 		{
 			planet.ambientSfx = themeProto.ambientSfx;
 			planet.ambientSfxVolume = themeProto.SFXVolume;
+			planet.atmosMaterial = Resources.Load<Material>(themeProto.MaterialPath + "atmosphere");
+			planet.ambientDesc = themeProto.ambientDesc;
 		}
 		if (PlanetModelingManager.heightmapCamera == null)
 		{
@@ -40,6 +42,10 @@ public static class PlanetModelingManager
 		}
 		if (planet.audio == null)
 		{
+			if (AudioPool.instance == null)
+			{
+				AudioPool.Create();
+			}
 			planet.audio = new PlanetAudio(planet);
 			planet.audio.Init();
 		}
@@ -76,9 +82,50 @@ public static class PlanetModelingManager
 			planet.factoryModel = modelObject.AddComponent<FactoryModel>();
 			planet.factoryModel.planet = planet;
 			planet.factoryModel.gpuiManager = GameMain.gpuiManager;
+			if (planet == GameMain.localPlanet)
+			{
+				PlanetModelingManager.ActivateFactoryModel(planet);
+			}
+		}
+		if (planet.factoryAudio == null)
+		{
+			planet.factoryAudio = new GameObject("Factory Audio").AddComponent<FactoryAudio>();
+			planet.factoryAudio.planet = planet;
+			planet.factoryAudio.Init();
 		}
 		planet.factoryLoaded = true;
 		planet.NotifyFactoryLoaded();
+	}
+
+	// the local planet's factory is drawn: its model takes the instancing manager and puts the factory's buildings in it
+	public static void ActivateFactoryModel(PlanetData planet)
+	{
+		FactoryModel factoryModel = planet.factoryModel;
+		if (factoryModel == null || factoryModel.gameObject.activeSelf)
+		{
+			return;
+		}
+		factoryModel.planet = planet;
+		factoryModel.Init();
+		factoryModel.RefreshPowerNodes();
+		factoryModel.RefreshPowerConsumers();
+		PlanetFactory factory = planet.factory;
+		GameMain.gpuiManager.activeFactory = factory;
+		for (int i = 1; i < factory.entityCursor; i++)
+		{
+			if (factory.entityPool[i].id == i)
+			{
+				factory.entityPool[i].modelId = GameMain.gpuiManager.AddModel(factory.entityPool[i].modelIndex, i, factory.entityPool[i].pos, factory.entityPool[i].rot, true);
+			}
+		}
+		for (int j = 1; j < factory.prebuildCursor; j++)
+		{
+			if (factory.prebuildPool[j].id == j)
+			{
+				factory.prebuildPool[j].modelId = GameMain.gpuiManager.AddPrebuildModel(factory.prebuildPool[j].modelIndex, j, factory.prebuildPool[j].pos, factory.prebuildPool[j].rot, true);
+			}
+		}
+		factoryModel.gameObject.SetActive(true);
 	}
 
 	public static PlanetAlgorithm Algorithm(PlanetData planet)

@@ -43,12 +43,15 @@ public class ThemeProto : Proto
 
 	public AudioClip ambientSfx;
 
+	public AmbientDesc ambientDesc;
+
 	public override void Preload()
 	{
 		base.Preload();
 		if (!string.IsNullOrEmpty(this.MaterialPath))
 		{
 			this.thumbMat = Resources.Load<Material>(this.MaterialPath + "thumb");
+			this.ambientDesc = Resources.Load<AmbientDesc>(this.MaterialPath + "ambient");
 		}
 		if (!string.IsNullOrEmpty(this.SFXPath))
 		{

@@ -24,11 +24,12 @@ public static class VFListener
 		{
 			return;
 		}
-		Camera main = Camera.main;
-		if (main != null)
+		// in a game the mecha hears, elsewhere the camera
+		Transform hearer = (GameMain.isRunning && GameMain.mainPlayer != null) ? GameMain.mainPlayer.transform : ((Camera.main != null) ? Camera.main.transform : null);
+		if (hearer != null)
 		{
-			VFListener.listenerTransform.position = main.transform.position;
-			VFListener.listenerTransform.rotation = main.transform.rotation;
+			VFListener.listenerTransform.position = hearer.position;
+			VFListener.listenerTransform.rotation = hearer.rotation;
 		}
 	}
 

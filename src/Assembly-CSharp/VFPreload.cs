@@ -6,6 +6,7 @@ public class VFPreload : MonoBehaviour
 	private void Awake()
 	{
 		DysonSphereSegmentRenderer.LoadStatic();
+		AudioData.LoadStatic();
 	}
 
 	// the launch splash's loading: the prototype database is read in the first frame, then the work has ended
