@@ -26,6 +26,9 @@ public class GameData
 		{
 			this.mainPlayer.SetForNewGame();
 		}
+		this.preferences = new GamePrefsData();
+		this.preferences.Init(this);
+		this.preferences.SetForNewGame();
 		this.guideComplete = false;
 		this.guideRunning = false;
 		this.DetermineRelative();
@@ -35,6 +38,10 @@ public class GameData
 	{
 		if (this.mainPlayer != null)
 		{
+			if (this.mainPlayer.planetId != 0)
+			{
+				this.mainPlayer.planetId = this.mainPlayer.planetId; // a loaded player stands on its planet, whose object is there now
+			}
 			this.mainPlayer.SetReady();
 		}
 		this.DetermineRelative();
@@ -297,6 +304,8 @@ public class GameData
 				this.dysonSpheres[m].Export(w);
 			}
 		}
+		this.preferences.CollectComplete();
+		this.preferences.Export(w);
 	}
 
 	public void Import(BinaryReader r)
@@ -342,6 +351,9 @@ public class GameData
 				this.dysonSpheres[j].Import(r);
 			}
 		}
+		this.preferences = new GamePrefsData();
+		this.preferences.Init(this);
+		this.preferences.Import(r);
 		this.DetermineRelative();
 	}
 
@@ -397,6 +409,11 @@ public class GameData
 		if (this.statistics != null)
 		{
 			this.statistics.Free();
+		}
+		if (this.preferences != null)
+		{
+			this.preferences.Free();
+			this.preferences = null;
 		}
 		if (this.warningSystem != null)
 		{
@@ -460,6 +477,8 @@ public class GameData
 	public CustomMission guideMission;
 
 	public GalacticTransport galacticTransport;
+
+	public GamePrefsData preferences;
 
 	public bool disableController;
 
