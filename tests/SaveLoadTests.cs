@@ -165,6 +165,7 @@ public class SaveLoadTests : IDisposable
 		Input.SetKey(KeyCode.Escape, true);
 		Host.Frames(1);
 		Input.SetKey(KeyCode.Escape, false);
+		Host.Frames(2);
 	}
 
 	[Fact]

@@ -390,7 +390,7 @@ public class GameData
 			this.mainPlayer.Free();
 			this.mainPlayer = null;
 		}
-		for (int i = 0; i < this.dysonSpheres.Length; i++)
+		for (int i = 0; this.dysonSpheres != null && i < this.dysonSpheres.Length; i++)
 		{
 			if (this.dysonSpheres[i] != null)
 			{

@@ -167,6 +167,7 @@ public class GameMain : MonoBehaviour
 		}
 		if (!flag)
 		{
+			gameData.Destroy(); // what a broken save made before failing (the player's object) goes too
 			this.gameData = null;
 			return;
 		}
