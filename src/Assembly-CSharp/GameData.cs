@@ -102,11 +102,17 @@ public class GameData
 		{
 			this.mainPlayer.planetId = planet.id;
 		}
+		PlanetModelingManager.ActivateFactoryModel(planet);
 		this.DetermineRelative();
 	}
 
 	public void LeavePlanet()
 	{
+		if (this.localPlanet != null && this.localPlanet.factoryModel != null)
+		{
+			this.localPlanet.factoryModel.Free();
+			this.localPlanet.factoryModel.gameObject.SetActive(false);
+		}
 		this.localPlanet = null;
 		if (this.mainPlayer != null)
 		{
@@ -229,6 +235,7 @@ public class GameData
 		if (planet != null)
 		{
 			planet.physics.GameTick();
+			planet.audio.GameTick();
 		}
 		if (this.mainPlayer != null)
 		{
@@ -237,6 +244,7 @@ public class GameData
 		if (planet != null)
 		{
 			planet.physics.Update();
+			planet.audio.Update();
 		}
 		this.warningSystem.GameTick(time);
 		this.DetermineLocalPlanet();
@@ -332,6 +340,7 @@ public class GameData
 			int num2 = r.ReadInt32();
 			this.factories[num2] = new PlanetFactory();
 			this.factories[num2].Import(num2, this, r);
+			this.factoryCount = Math.Max(this.factoryCount, num2 + 1);
 		}
 		this.dysonSpheres = new DysonSphere[r.ReadInt32()];
 		for (int j = 0; j < this.dysonSpheres.Length; j++)
@@ -356,11 +365,11 @@ public class GameData
 		{
 			for (int j = 0; j < this.galaxy.stars[i].planetCount; j++)
 			{
-				this.galaxy.stars[i].planets[j].factoryIndex = num++;
+				num++;
 			}
 		}
 		this.factories = new PlanetFactory[num];
-		this.factoryCount = num;
+		this.factoryCount = 0; // a planet's factory takes the next index when it is made
 	}
 
 	private void CollectFactories()
@@ -390,7 +399,7 @@ public class GameData
 			this.mainPlayer.Free();
 			this.mainPlayer = null;
 		}
-		for (int i = 0; i < this.dysonSpheres.Length; i++)
+		for (int i = 0; this.dysonSpheres != null && i < this.dysonSpheres.Length; i++)
 		{
 			if (this.dysonSpheres[i] != null)
 			{
@@ -412,6 +421,26 @@ public class GameData
 			this.warningSystem.Free();
 			this.warningSystem = null;
 		}
+		for (int j = 0; this.galaxy != null && j < this.galaxy.starCount; j++)
+		{
+			for (int k = 0; k < this.galaxy.stars[j].planetCount; k++)
+			{
+				PlanetData planet = this.galaxy.stars[j].planets[k];
+				if (planet.factoryAudio != null)
+				{
+					planet.factoryAudio.Free();
+					UnityEngine.Object.Destroy(planet.factoryAudio.gameObject);
+					planet.factoryAudio = null;
+				}
+				if (planet.factoryModel != null)
+				{
+					planet.factoryModel.gameObject.SetActive(false);
+					UnityEngine.Object.Destroy(planet.factoryModel.gameObject);
+					planet.factoryModel = null;
+				}
+			}
+		}
+		AudioPool.Destroy();
 		this.localStar = null;
 		this.localPlanet = null;
 	}
