@@ -58,9 +58,6 @@ public static class Host
 			}
 		}
 		root.uiGame.starmap.screenCameraController.main = GameCamera.main; // the starmap's camera starts from the scene's main camera
-		// the build menu needs its full layout (its category and item buttons): the scene leaves it out
-		UnityEngine.Object.DestroyImmediate(root.uiGame.buildMenu.gameObject);
-		root.uiGame.buildMenu = null;
 		UnityEngine.Object.Instantiate(Resources.Load<GameObject>("UI/UICameraRotateTip"), ui.transform).name = "cameraRotateTip";
 		foreach (ManualBehaviour window in ui.GetComponentsInChildren<ManualBehaviour>(true))
 			window.gameObject.SetActive(false); // the scene keeps its windows closed; UIRoot opens the main menu

@@ -166,4 +166,28 @@ public class MachineWindowTests
 		Host.Frames(150);
 		Assert.Contains(Host.Screen(), line => line.StartsWith("UI Root/uiGame/production/") && line.EndsWith("itemName: " + LDB.items.Select(1201).name));
 	}
+
+	// The build menu's keys put a building in hand: 2 opens the logistics category, F1 takes its first item, the belt; X is the remove mode.
+	[Fact]
+	public void TheBuildMenuKeysPutTheBeltInHand()
+	{
+		TestGame.NewGame();
+		GameMain.mainPlayer.package.AddItem(2001, 10, 0, GameMain.mainPlayer.package.size);
+		GameMain.history.UnlockRecipe(35); // the belt
+		Press(KeyCode.Alpha2);
+		Assert.Equal(2, Game.buildMenu.currentCategory);
+		Press(KeyCode.F1);
+		Assert.Equal(2001, GameMain.mainPlayer.inhandItemId);
+		Assert.Equal(ECommand.Build, GameMain.mainPlayer.controller.cmd.type);
+		Press(KeyCode.X);
+		Assert.True(Game.buildMenu.isRemoveMode);
+	}
+
+	static void Press(KeyCode key)
+	{
+		Input.SetKey(key, true);
+		Host.Frames(1);
+		Input.SetKey(key, false);
+		Host.Frames(1);
+	}
 }
