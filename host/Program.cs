@@ -34,12 +34,16 @@ public static class Host
 		universe.starPrefab = Resources.Load<StarSimulator>("Universe/Star"); // the prefab assets the scene's universe refers to
 		universe.backgroundStarsPrefab = Resources.Load<Transform>("Universe/Background Stars");
 		Configs.builtin.spaceCapsulePrefab = Resources.Load<SpaceCapsule>("Effects/Space Capsule"); // the prefab the built-in config asset refers to
+		Configs.builtin.boxGizmoPrefab = Resources.Load<BoxGizmo>("Gizmos/Box Gizmo"); // and the mouse-over gizmos'
+		Configs.builtin.circleGizmoPrefab = Resources.Load<CircleGizmo>("Gizmos/Circle Gizmo");
 		UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Scene/Game Camera")).GetComponentInChildren<Camera>().tag = "MainCamera";
+		BGMController bgm = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Scene/BGM")).GetComponent<BGMController>();
 		Engine.CreateSceneObject("EventSystem", typeof(EventSystem));
 		GameObject ui = new GameObject("UI Root");
 		ui.SetActive(false); // woken once whole, as a loaded scene
 		ui.AddComponent<RectTransform>();
 		UIRoot root = ui.AddComponent<UIRoot>();
+		root.launchSplash = game.GetComponent<VFPreload>(); // the launch splash loads the game's data
 		Engine.FillSerializedFields(root);
 		Engine.FillSerializedFields(ui.AddComponent<UIRealtimeTip>());
 		// the windows whose code reads a fixed layout are laid out by their prefabs (UI/<type>)
@@ -57,6 +61,8 @@ public static class Host
 				f.SetValue(owner, window.GetComponent(f.FieldType));
 			}
 		}
+		bgm.advisorVoiceSource = root.uiGame.advisorTip.ausrc;
+		root.exitProgramSplashTweener.gameObject.SetActive(false); // shown when the program exits
 		root.uiGame.starmap.screenCameraController.main = GameCamera.main; // the starmap's camera starts from the scene's main camera
 		UnityEngine.Object.Instantiate(Resources.Load<GameObject>("UI/UICameraRotateTip"), ui.transform).name = "cameraRotateTip";
 		foreach (ManualBehaviour window in ui.GetComponentsInChildren<ManualBehaviour>(true))
@@ -83,10 +89,10 @@ public static class Host
 			Engine.Frame();
 	}
 
-	// Clicks the active Button or Toggle on the object named name, as a click would: only when interactable. False if there is none.
+	// Clicks the active Button, Toggle or InputField on the object named name, as a click would: only when interactable. False if there is none.
 	public static bool Click(string name)
 	{
-		Selectable button = Engine.objects.Where(o => o.name == name && o.activeInHierarchy).Select(o => o.GetComponent<Selectable>()).FirstOrDefault(b => (b is Button || b is Toggle) && b.enabled);
+		Selectable button = Engine.objects.Where(o => o.name == name && o.activeInHierarchy).Select(o => o.GetComponent<Selectable>()).FirstOrDefault(b => (b is Button || b is Toggle || b is InputField) && b.enabled);
 		if (button != null)
 			((IPointerClickHandler)button).OnPointerClick(new PointerEventData(EventSystem.current));
 		return button != null;

@@ -26,6 +26,9 @@ public class GameData
 		{
 			this.mainPlayer.SetForNewGame();
 		}
+		this.preferences = new GamePrefsData();
+		this.preferences.Init(this);
+		this.preferences.SetForNewGame();
 		this.guideComplete = false;
 		this.guideRunning = false;
 		this.DetermineRelative();
@@ -35,6 +38,10 @@ public class GameData
 	{
 		if (this.mainPlayer != null)
 		{
+			if (this.mainPlayer.planetId != 0)
+			{
+				this.mainPlayer.planetId = this.mainPlayer.planetId; // a loaded player stands on its planet, whose object is there now
+			}
 			this.mainPlayer.SetReady();
 		}
 		this.DetermineRelative();
@@ -95,11 +102,17 @@ public class GameData
 		{
 			this.mainPlayer.planetId = planet.id;
 		}
+		PlanetModelingManager.ActivateFactoryModel(planet);
 		this.DetermineRelative();
 	}
 
 	public void LeavePlanet()
 	{
+		if (this.localPlanet != null && this.localPlanet.factoryModel != null)
+		{
+			this.localPlanet.factoryModel.Free();
+			this.localPlanet.factoryModel.gameObject.SetActive(false);
+		}
 		this.localPlanet = null;
 		if (this.mainPlayer != null)
 		{
@@ -222,6 +235,7 @@ public class GameData
 		if (planet != null)
 		{
 			planet.physics.GameTick();
+			planet.audio.GameTick();
 		}
 		if (this.mainPlayer != null)
 		{
@@ -230,6 +244,7 @@ public class GameData
 		if (planet != null)
 		{
 			planet.physics.Update();
+			planet.audio.Update();
 		}
 		this.warningSystem.GameTick(time);
 		this.DetermineLocalPlanet();
@@ -289,6 +304,8 @@ public class GameData
 				this.dysonSpheres[m].Export(w);
 			}
 		}
+		this.preferences.CollectComplete();
+		this.preferences.Export(w);
 	}
 
 	public void Import(BinaryReader r)
@@ -335,6 +352,9 @@ public class GameData
 				this.dysonSpheres[j].Import(r);
 			}
 		}
+		this.preferences = new GamePrefsData();
+		this.preferences.Init(this);
+		this.preferences.Import(r);
 		this.DetermineRelative();
 	}
 
@@ -379,7 +399,7 @@ public class GameData
 			this.mainPlayer.Free();
 			this.mainPlayer = null;
 		}
-		for (int i = 0; i < this.dysonSpheres.Length; i++)
+		for (int i = 0; this.dysonSpheres != null && i < this.dysonSpheres.Length; i++)
 		{
 			if (this.dysonSpheres[i] != null)
 			{
@@ -391,11 +411,36 @@ public class GameData
 		{
 			this.statistics.Free();
 		}
+		if (this.preferences != null)
+		{
+			this.preferences.Free();
+			this.preferences = null;
+		}
 		if (this.warningSystem != null)
 		{
 			this.warningSystem.Free();
 			this.warningSystem = null;
 		}
+		for (int j = 0; this.galaxy != null && j < this.galaxy.starCount; j++)
+		{
+			for (int k = 0; k < this.galaxy.stars[j].planetCount; k++)
+			{
+				PlanetData planet = this.galaxy.stars[j].planets[k];
+				if (planet.factoryAudio != null)
+				{
+					planet.factoryAudio.Free();
+					UnityEngine.Object.Destroy(planet.factoryAudio.gameObject);
+					planet.factoryAudio = null;
+				}
+				if (planet.factoryModel != null)
+				{
+					planet.factoryModel.gameObject.SetActive(false);
+					UnityEngine.Object.Destroy(planet.factoryModel.gameObject);
+					planet.factoryModel = null;
+				}
+			}
+		}
+		AudioPool.Destroy();
 		this.localStar = null;
 		this.localPlanet = null;
 	}
@@ -433,6 +478,8 @@ public class GameData
 	public CustomMission guideMission;
 
 	public GalacticTransport galacticTransport;
+
+	public GamePrefsData preferences;
 
 	public bool disableController;
 

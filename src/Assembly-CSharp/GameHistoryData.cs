@@ -72,6 +72,10 @@ public class GameHistoryData
 		{
 			this.UnlockTechFunction(techProto.UnlockFunctions[j], techProto.UnlockValues[j], techState.curLevel);
 		}
+		for (int k = 0; k < techProto.AddItems.Length; k++)
+		{
+			this.GainTechAwards(techProto.AddItems[k], techProto.AddItemCounts[k]);
+		}
 		this.NotifyTechUnlock(techId, techState.curLevel);
 	}
 
@@ -120,6 +124,25 @@ public class GameHistoryData
 	{
 		switch (func)
 		{
+		case 1:
+			this.gameData.mainPlayer.mecha.coreEnergyCap += value;
+			this.gameData.mainPlayer.mecha.coreLevel++;
+			break;
+		case 2:
+			this.gameData.mainPlayer.mecha.thrusterLevel = Math.Max(this.gameData.mainPlayer.mecha.thrusterLevel, (int)value);
+			break;
+		case 3:
+			this.universeObserveLevel = Math.Max(this.universeObserveLevel, (int)value);
+			break;
+		case 4:
+			this.dysonSphereSystemUnlocked = true;
+			break;
+		case 5:
+			this.logisticShipWarpDrive = true;
+			break;
+		case 6:
+			this.gameData.mainPlayer.mecha.maxSailSpeed += (float)value;
+			break;
 		case 15:
 			this.solarSailLife += (float)value;
 			break;
@@ -257,50 +280,62 @@ public class GameHistoryData
 		{
 			return 0;
 		}
-		for (int i = 0; i < techProto.preTechArray.Length; i++)
+		for (int i = 0; i < techProto.PreTechsImplicit.Length; i++)
 		{
-			TechProto preTech = techProto.preTechArray[i];
-			if (!preTech.Published && !this.TechUnlocked(preTech.ID) && !this.TechInQueue(preTech.ID))
+			int preId = techProto.PreTechsImplicit[i];
+			if (!this.TechUnlocked(preId) && !this.TechInQueue(preId))
 			{
-				return preTech.ID;
+				return preId;
 			}
 		}
 		return 0;
 	}
 
-	public bool CanEnqueueTechIgnoreFull(int techId)
+	// techId with the locked pre-techs that it waits for, pre-techs first, as enqueueing it queues them; false if one of them can't be researched
+	private bool TechsToEnqueue(int techId, List<int> list)
 	{
 		TechProto techProto = LDB.techs.Select(techId);
-		if (techProto == null || this.TechUnlocked(techId))
+		if (techProto == null || !techProto.Published || this.TechUnlocked(techId) || this.ImplicitPreTechRequired(techId) > 0)
 		{
 			return false;
 		}
 		for (int i = 0; i < techProto.preTechArray.Length; i++)
 		{
 			int preId = techProto.preTechArray[i].ID;
-			if (!this.TechUnlocked(preId) && !this.TechInQueue(preId))
+			if (!this.TechUnlocked(preId) && !this.TechInQueue(preId) && !list.Contains(preId) && !this.TechsToEnqueue(preId, list))
 			{
 				return false;
 			}
 		}
+		list.Add(techId);
+		return true;
+	}
+
+	public bool CanEnqueueTechIgnoreFull(int techId)
+	{
 		TechState techState = this.TechState(techId);
 		int levelsLeft = Math.Max(1, techState.maxLevel - techState.curLevel);
-		return this.TechQueuedCount(techId) < levelsLeft;
+		return this.TechQueuedCount(techId) < levelsLeft && this.TechsToEnqueue(techId, new List<int>());
 	}
 
 	public bool CanEnqueueTech(int techId)
 	{
-		return this.techQueueLength < this.techQueue.Length && this.CanEnqueueTechIgnoreFull(techId);
+		List<int> list = new List<int>();
+		return this.CanEnqueueTechIgnoreFull(techId) && this.TechsToEnqueue(techId, list) && this.techQueueLength + list.Count <= this.techQueue.Length;
 	}
 
 	public bool EnqueueTech(int techId)
 	{
-		int techQueueLength = this.techQueueLength;
-		if (techQueueLength >= this.techQueue.Length || this.TechUnlocked(techId))
+		List<int> list = new List<int>();
+		if (!this.CanEnqueueTech(techId))
 		{
 			return false;
 		}
-		this.techQueue[techQueueLength] = techId;
+		this.TechsToEnqueue(techId, list);
+		for (int i = 0; i < list.Count; i++)
+		{
+			this.techQueue[this.techQueueLength] = list[i];
+		}
 		return true;
 	}
 
@@ -324,6 +359,19 @@ public class GameHistoryData
 		{
 			this.techQueuePaused = false;
 		}
+		for (int j = index; j < this.techQueue.Length && this.techQueue[j] > 0; j++)
+		{
+			TechProto techProto = LDB.techs.Select(this.techQueue[j]);
+			for (int k = 0; techProto != null && k < techProto.preTechArray.Length; k++)
+			{
+				int preId = techProto.preTechArray[k].ID;
+				if (!this.TechUnlocked(preId) && Array.IndexOf<int>(this.techQueue, preId, 0, j) < 0)
+				{
+					this.RemoveTechInQueue(j); // a tech whose pre-tech left the queue leaves with it
+					return;
+				}
+			}
+		}
 	}
 
 	public void PauseTechQueue()
@@ -346,6 +394,7 @@ public class GameHistoryData
 		TechState techState = this.TechState(currentTech);
 		techState.hashUploaded += addcnt;
 		this.techStates[currentTech] = techState;
+		this.gameData.statistics.techHashedThisFrame += (int)addcnt;
 		if (techState.hashUploaded >= techState.hashNeeded)
 		{
 			this.UnlockTech(currentTech);

@@ -167,6 +167,7 @@ public class GameMain : MonoBehaviour
 		}
 		if (!flag)
 		{
+			gameData.Destroy(); // what a broken save made before failing (the player's object) goes too
 			this.gameData = null;
 			return;
 		}
@@ -237,6 +238,7 @@ public class GameMain : MonoBehaviour
 		{
 			UIRoot.instance.OnGameBegin();
 		}
+		GameMain.data.preferences.Restore(); // the save's UI choices: reform size, multipliers, shown tips, detail toggles
 	}
 
 	public static void Pause()
@@ -275,6 +277,7 @@ public class GameMain : MonoBehaviour
 		{
 			return;
 		}
+		GameMain.HandleApplicationQuit(); // a game left by the menu is kept as the last exit too
 		GameMain.instance.running = false;
 		GameMain.instance.paused = false;
 		GameMain.instance.ended = true;
@@ -310,6 +313,7 @@ public class GameMain : MonoBehaviour
 			GameMain.iconSet = null;
 		}
 		GameMain.gpuiManager = null;
+		GameAudio.ClearAudio();
 		GameMain.gameTick = 0L;
 		GameMain.instance = null;
 	}

@@ -33,7 +33,17 @@ public class ThemeProto : Proto
 
 	public float[] GasSpeeds = new float[0];
 
+	public int[] Musics = new int[0];
+
+	public string SFXPath;
+
+	public float SFXVolume;
+
 	public Material thumbMat;
+
+	public AudioClip ambientSfx;
+
+	public AmbientDesc ambientDesc;
 
 	public override void Preload()
 	{
@@ -41,6 +51,11 @@ public class ThemeProto : Proto
 		if (!string.IsNullOrEmpty(this.MaterialPath))
 		{
 			this.thumbMat = Resources.Load<Material>(this.MaterialPath + "thumb");
+			this.ambientDesc = Resources.Load<AmbientDesc>(this.MaterialPath + "ambient");
+		}
+		if (!string.IsNullOrEmpty(this.SFXPath))
+		{
+			this.ambientSfx = Resources.Load<AudioClip>(this.SFXPath);
 		}
 	}
 }

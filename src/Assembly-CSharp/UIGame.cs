@@ -52,7 +52,8 @@ public class UIGame : ManualBehaviour
 			this.slotPicker,
 			this.inserterBuildTip,
 			this.powerGizmo,
-			this.tutorialManager
+			this.tutorialManager,
+			this.researchResult
 		};
 	}
 
@@ -93,6 +94,21 @@ public class UIGame : ManualBehaviour
 		}
 		((GameData)this.data).mainPlayer.controller.actionInspect.onInpecteeChange += this.OnPlayerInspecteeChange;
 		return true;
+	}
+
+	protected override void _OnRegEvent()
+	{
+		((GameData)this.data).history.onTechUnlocked += this.OnTechUnlocked;
+	}
+
+	protected override void _OnUnregEvent()
+	{
+		((GameData)this.data).history.onTechUnlocked -= this.OnTechUnlocked;
+	}
+
+	private void OnTechUnlocked(int techId, int level)
+	{
+		this.researchResult.SetTechId(techId);
 	}
 
 	protected override void _OnFree()
@@ -218,6 +234,7 @@ public class UIGame : ManualBehaviour
 				this.On_Y_Switch();
 			}
 		}
+		this.researchQueue.DetermineVisible();
 		this.mechaLab.DetermineVisible();
 		if (this.advisorTip != null)
 		{
@@ -244,6 +261,10 @@ public class UIGame : ManualBehaviour
 		UIGame.ShowWindow(this.planetDetail, planet != null);
 		UIGame.ShowWindow(this.starDetail, star != null);
 		UIGame.ShowWindow(this.sailPanel, GameMain.mainPlayer.sailing);
+		if (!VFInput.inputing && GameMain.isRunning && !GameMain.isPaused && Input.GetKeyDown(KeyCode.T))
+		{
+			this.On_T_Switch(); // after the windows: opening the tree resets the input that they read
+		}
 	}
 
 	private static void ShowWindow(ManualBehaviour window, bool show)
@@ -580,6 +601,8 @@ public class UIGame : ManualBehaviour
 
 	public bool dfSpaceGuideOn = true;
 
+	public UIReplicatorWindow replicator;
+
 	public UIStarDetail starDetail;
 
 	public UIPlanetDetail planetDetail;
@@ -591,6 +614,8 @@ public class UIGame : ManualBehaviour
 	public UISpaceGuide spaceGuide;
 
 	public UISailPanel sailPanel;
+
+	public UIResearchResultWindow researchResult;
 
 	public UIPowerGeneratorWindow powerGeneratorWindow;
 
