@@ -15,7 +15,7 @@ public class FactoryTests : IDisposable
 
 	public FactoryTests()
 	{
-		TestGame.NewGame();
+		TestGame.NewGame(1);
 		this.factory = GameMain.localPlanet.factory;
 	}
 
@@ -279,7 +279,7 @@ public class FactoryTests : IDisposable
 		Assert.Equal(1, near.GetPrebuildsInAreaNonAlloc(this.At(2f, 0f), 4f, ids));
 		Assert.Equal(-prebuild, ids[0]);
 
-		int vege = Enumerable.Range(1, this.factory.vegeCursor - 1).First(i => this.factory.vegePool[i].colliderId != 0);
+		int vege = Enumerable.Range(1, this.factory.vegeCursor - 1).First(i => this.factory.vegePool[i].colliderId != 0 && this.factory.vegePool[i].protoId != 9999); // a tree, not the landing capsule
 		GameMain.mainPlayer.position = this.factory.vegePool[vege].pos;
 		Host.Frames(2);
 		SphereCollider live = ColliderPool.instance.GetComponentsInChildren<SphereCollider>().FirstOrDefault(c => near.FindColliderId(c) == this.factory.vegePool[vege].colliderId);
