@@ -157,9 +157,10 @@ public class AudioRenderTests : IDisposable
 		float b = Vector3.Dot(ray.origin, ray.direction);
 		float far = -b - Mathf.Sqrt(b * b - ray.origin.sqrMagnitude + radius * radius);
 		int storage = Build(2101, ray.GetPoint(far));
+		BoxGizmo[] before = GameGizmo.gizmoGroup.GetComponentsInChildren<BoxGizmo>();
 		Input.SetMousePosition(screen);
 		Host.Frames(3);
-		BoxGizmo box = GameGizmo.gizmoGroup.GetComponentsInChildren<BoxGizmo>().Single();
+		BoxGizmo box = GameGizmo.gizmoGroup.GetComponentsInChildren<BoxGizmo>().Except(before).Single();
 		PrefabDesc desc = LDB.items.Select(2101).prefabDesc;
 		Assert.True((box.transform.position - (factory.entityPool[storage].pos + factory.entityPool[storage].rot * desc.selectCenter)).magnitude < 0.01f);
 		Assert.Equal(desc.selectSize, box.size);

@@ -14,6 +14,7 @@ public class SaveLoadTests : IDisposable
 		UIRoot.instance.backToMainMenu = true;
 		DSPGame.EndGame();
 		Host.Frames(5);
+		UIFatalErrorTip.ClearError(); // the bad saves' errors
 	}
 
 	static Vector3 At(PlanetFactory factory, float x)
