@@ -293,7 +293,7 @@ public class ScenarioTests
 	[Fact]
 	public void TheConsoleOpensOnItsPasswordAndRunsTypedCommands()
 	{
-		foreach (KeyCode key in new[] { KeyCode.Keypad1, KeyCode.Keypad2, KeyCode.Keypad3, KeyCode.Keypad4, KeyCode.O })
+		foreach (KeyCode key in new[] { KeyCode.O, KeyCode.Keypad1, KeyCode.Keypad2, KeyCode.Keypad3, KeyCode.Keypad4, KeyCode.O }) // O first drops digits typed before
 			Press(key);
 		Xunit.Assert.Contains("GUI Window: Game Console", Host.Screen());
 		int before = GameMain.mainPlayer.package.GetItemCount(1101);

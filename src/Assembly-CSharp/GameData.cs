@@ -111,7 +111,8 @@ public class GameData
 		if (this.localPlanet != null && this.localPlanet.factoryModel != null)
 		{
 			this.localPlanet.factoryModel.Free();
-			this.localPlanet.factoryModel.gameObject.SetActive(false);
+			UnityEngine.Object.Destroy(this.localPlanet.factoryModel.gameObject);
+			this.localPlanet.factoryModel = null;
 		}
 		this.localPlanet = null;
 		if (this.mainPlayer != null)

@@ -133,17 +133,9 @@ public static class PlanetModelingManager
 		{
 			planet.atmosMaterial = UnityEngine.Object.Instantiate(Resources.Load<Material>(LDB.themes.Select(planet.theme).MaterialPath + "atmosphere"));
 		}
-		if (planet.factoryModel == null)
+		if (planet == GameMain.localPlanet)
 		{
-			GameObject modelObject = new GameObject("Factory Model");
-			modelObject.SetActive(false);
-			planet.factoryModel = modelObject.AddComponent<FactoryModel>();
-			planet.factoryModel.planet = planet;
-			planet.factoryModel.gpuiManager = GameMain.gpuiManager;
-			if (planet == GameMain.localPlanet)
-			{
-				PlanetModelingManager.ActivateFactoryModel(planet);
-			}
+			PlanetModelingManager.ActivateFactoryModel(planet);
 		}
 		if (planet.factoryAudio == null)
 		{
@@ -155,14 +147,17 @@ public static class PlanetModelingManager
 		planet.NotifyFactoryLoaded();
 	}
 
-	// the local planet's factory is drawn: its model takes the instancing manager and puts the factory's buildings in it
+	// the local planet's factory is drawn: a model made for it (anew on each arrival) takes the instancing manager and puts the factory's buildings in it
 	public static void ActivateFactoryModel(PlanetData planet)
 	{
-		FactoryModel factoryModel = planet.factoryModel;
-		if (factoryModel == null || factoryModel.gameObject.activeSelf)
+		if (planet.factory == null || planet.factoryModel != null)
 		{
 			return;
 		}
+		GameObject modelObject = new GameObject("Factory Model");
+		modelObject.SetActive(false);
+		FactoryModel factoryModel = modelObject.AddComponent<FactoryModel>();
+		planet.factoryModel = factoryModel;
 		factoryModel.planet = planet;
 		factoryModel.Init();
 		factoryModel.RefreshPowerNodes();
