@@ -11,9 +11,7 @@ public class AudioRenderTests : IDisposable
 	public void Dispose()
 	{
 		Input.SetMousePosition(Vector3.zero);
-		UIRoot.instance.backToMainMenu = true;
-		DSPGame.EndGame();
-		Host.Frames(5);
+		TestGame.EndGame();
 	}
 
 	// Places a prebuild as the build action does and finishes it as the drones do; the new entity's id.

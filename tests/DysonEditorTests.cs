@@ -10,9 +10,7 @@ public class DysonEditorTests : System.IDisposable
 {
 	public void Dispose()
 	{
-		UIRoot.instance.backToMainMenu = true;
-		DSPGame.EndGame();
-		Host.Frames(5);
+		TestGame.EndGame();
 	}
 
 	static void Press(KeyCode key)

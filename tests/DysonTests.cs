@@ -11,9 +11,7 @@ public class DysonTests : System.IDisposable
 {
 	public void Dispose()
 	{
-		UIRoot.instance.backToMainMenu = true;
-		DSPGame.EndGame();
-		Host.Frames(5);
+		TestGame.EndGame();
 	}
 
 	// a building placed on the local planet at dir (in the planet's frame) as the build tool finishes it

@@ -21,9 +21,7 @@ public class FactoryTests : IDisposable
 
 	public void Dispose()
 	{
-		UIRoot.instance.backToMainMenu = true;
-		DSPGame.EndGame();
-		Host.Frames(5);
+		TestGame.EndGame();
 	}
 
 	// A point on the levelled ground, x metres east and z north of a spot away from the poles.

@@ -11,12 +11,7 @@ public class HudTests
 	static void MainMenu()
 	{
 		Host.Start();
-		if (DSPGame.Game != null)
-		{
-			UIRoot.instance.backToMainMenu = true;
-			DSPGame.EndGame();
-			Host.Frames(5);
-		}
+		TestGame.EndGame();
 	}
 
 	static GameObject Find(string name)

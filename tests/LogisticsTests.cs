@@ -8,9 +8,7 @@ public class LogisticsTests : System.IDisposable
 {
 	public void Dispose()
 	{
-		UIRoot.instance.backToMainMenu = true;
-		DSPGame.EndGame();
-		Host.Frames(5);
+		TestGame.EndGame();
 	}
 
 	static int Build(int protoId, Vector3 dir)

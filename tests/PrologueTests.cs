@@ -22,12 +22,7 @@ public class PrologueTests
 	public void TheLandingPrologueFliesTheCapsuleDownOntoTheBirthPlanet()
 	{
 		Host.Start();
-		if (DSPGame.Game != null)
-		{
-			UIRoot.instance.backToMainMenu = true;
-			DSPGame.EndGame();
-			Host.Frames(5);
-		}
+		TestGame.EndGame();
 		Xunit.Assert.True(Host.Click("newGameButton"));
 		Xunit.Assert.True(Host.Click("startButton"));
 		for (int i = 0; i < 600 && !GameMain.isRunning; i++)

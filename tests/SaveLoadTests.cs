@@ -11,9 +11,7 @@ public class SaveLoadTests : IDisposable
 {
 	public void Dispose()
 	{
-		UIRoot.instance.backToMainMenu = true;
-		DSPGame.EndGame();
-		Host.Frames(5);
+		TestGame.EndGame();
 		UIFatalErrorTip.ClearError(); // the bad saves' errors
 	}
 

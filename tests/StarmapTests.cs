@@ -206,12 +206,7 @@ public class StarmapTests
 	public void TheGalaxyPreviewDrawsTheGalaxyOfTheSeedAndFollowsItsChanges()
 	{
 		Host.Start();
-		if (DSPGame.Game != null)
-		{
-			UIRoot.instance.backToMainMenu = true;
-			DSPGame.EndGame();
-			Host.Frames(5);
-		}
+		TestGame.EndGame();
 		Xunit.Assert.True(Host.Click("newGameButton"));
 		Host.Frames(2);
 		UIGalaxySelect select = UIRoot.instance.galaxySelect;

@@ -6,12 +6,7 @@ static class TestGame
 	public static void NewGame(int seed = 0)
 	{
 		Host.Start();
-		if (DSPGame.Game != null)
-		{
-			UIRoot.instance.backToMainMenu = true;
-			DSPGame.EndGame();
-			Host.Frames(5);
-		}
+		TestGame.EndGame();
 		Xunit.Assert.True(Host.Click("newGameButton"));
 		if (seed > 0)
 		{
@@ -36,5 +31,16 @@ static class TestGame
 		}
 		for (int i = 0; i < 600 && !(GameMain.isRunning && GameMain.gameTick > 0); i++)
 			Host.Frames(1);
+	}
+
+	// Ends the running game, if any, back to the main menu.
+	public static void EndGame()
+	{
+		if (DSPGame.Game != null)
+		{
+			UIRoot.instance.backToMainMenu = true;
+			DSPGame.EndGame();
+			Host.Frames(5);
+		}
 	}
 }
