@@ -343,6 +343,7 @@ public class ProductionTests
 		before = mecha.coreEnergy;
 		Host.Frames(60);
 		Assert.InRange(mecha.coreEnergy - before - unpowered, 0.6 * 49500.0 * 60.0, 49500.0 * 60.0);
+		Assert.True(mecha.energyChanges[2] > 0.0); // the charge is still counted when the energy panel reads it
 		Host.Frames(380);
 		PowerExchangerComponent emptied = power.excPool[Factory.entityPool[discharging].powerExcId];
 		PowerExchangerComponent filled = power.excPool[Factory.entityPool[charging].powerExcId];

@@ -203,6 +203,21 @@ public class GameData
 		{
 			this.guideMission.GameTick();
 		}
+		PlanetData planet = (this.localPlanet != null && this.localPlanet.factoryLoaded) ? this.localPlanet : null;
+		if (planet != null)
+		{
+			planet.physics.GameTick();
+			planet.audio.GameTick();
+		}
+		if (this.mainPlayer != null)
+		{
+			this.mainPlayer.GameTick(time);
+		}
+		if (planet != null)
+		{
+			planet.physics.Update();
+			planet.audio.Update();
+		}
 		this.CollectFactories();
 		for (int j = 0; j < this.dysonSpheres.Length; j++)
 		{
@@ -231,21 +246,6 @@ public class GameData
 			{
 				this.dysonSpheres[l].GameTick(time);
 			}
-		}
-		PlanetData planet = (this.localPlanet != null && this.localPlanet.factoryLoaded) ? this.localPlanet : null;
-		if (planet != null)
-		{
-			planet.physics.GameTick();
-			planet.audio.GameTick();
-		}
-		if (this.mainPlayer != null)
-		{
-			this.mainPlayer.GameTick(time);
-		}
-		if (planet != null)
-		{
-			planet.physics.Update();
-			planet.audio.Update();
 		}
 		this.warningSystem.GameTick(time);
 		this.DetermineLocalPlanet();
