@@ -115,10 +115,16 @@ public class MachineWindowTests
 			int vein = System.Array.FindIndex(Factory.veinPool, v => v.id > 0 && v.type == EVeinType.Iron);
 			if (buildings[i].item == 2301)
 				GameMain.mainPlayer.position = Factory.veinPool[vein].pos; // the mecha walks to a vein
-			Inspect((buildings[i].item == 2301) ? Build(2301, Factory.veinPool[vein].pos, new int[] { vein }) : Build(buildings[i].item, Near(-8f - 4f * (i % 4))));
+			int entity = (buildings[i].item == 2301) ? Build(2301, Factory.veinPool[vein].pos, new int[] { vein }) : Build(buildings[i].item, Near(-8f - 4f * (i % 4)));
+			Inspect(entity);
 			Host.Frames(3);
 			Assert.True(buildings[i].window.active, buildings[i].window.name);
 			Assert.Single(buildings, b => b.window.active);
+			if (buildings[i].item == 2209)
+			{
+				Click(Game.powerExchangerWindow, "mode/charge"); // the exchanger's mode buttons set its target state
+				Assert.Equal(1f, Factory.powerSystem.excPool[Factory.entityPool[entity].powerExcId].targetState);
+			}
 		}
 		GameMain.mainPlayer.controller.actionInspect.InspectNothing();
 		Host.Frames(1);
@@ -165,11 +171,22 @@ public class MachineWindowTests
 		Factory.InsertInto(assembler, 0, 1101);
 		Host.Frames(150);
 		Assert.Contains(Host.Screen(), line => line.StartsWith("UI Root/uiGame/production/") && line.EndsWith("itemName: " + LDB.items.Select(1201).name));
+		UIProductEntry gears = System.Array.Find(Game.production.GetComponentsInChildren<UIProductEntry>(), e => e.itemId == 1201);
+		Click(gears, "favorite1"); // a row's first favourite button marks its item, and the first filter lists only those
+		Assert.Equal(1, GameMain.statistics.production.favoriteIds[1201]);
+		Click(Game.production, "favorite/1");
+		Host.Frames(1);
+		Assert.Equal(new int[] { 1201 }, System.Array.ConvertAll(Game.production.transform.Find("product/list").GetComponentsInChildren<UIProductEntry>(), e => e.itemId));
+		string tabs = Game.production.transform.Find("vertical-tab").gameObject.activeSelf ? "vertical-tab/" : "horizontal-tab/";
+		Click(Game.production, tabs + "power"); // the power tab shows the planet's generation instead of the products
+		Assert.False(Game.production.transform.Find("product").gameObject.activeSelf);
+		Assert.Contains(Host.Screen(), line => line.StartsWith("UI Root/uiGame/production/power/generation/productText: ") && line.EndsWith(" M"));
 	}
 
-	// The build menu's keys put a building in hand: 2 opens the logistics category, F1 takes its first item, the belt; X is the remove mode.
+	// The build menu's keys and buttons put a building in hand: 2 opens the logistics category, F1 takes its first item, the belt, and a click on it
+	// puts it back; X is the remove mode.
 	[Fact]
-	public void TheBuildMenuKeysPutTheBeltInHand()
+	public void TheBuildMenuKeysAndButtonsPutTheBeltInHand()
 	{
 		TestGame.NewGame();
 		GameMain.mainPlayer.package.AddItem(2001, 10, 0, GameMain.mainPlayer.package.size);
@@ -179,8 +196,23 @@ public class MachineWindowTests
 		Press(KeyCode.F1);
 		Assert.Equal(2001, GameMain.mainPlayer.inhandItemId);
 		Assert.Equal(ECommand.Build, GameMain.mainPlayer.controller.cmd.type);
+		Host.Frames(30);
+		MouseClick(Game.buildMenu.childButtons[1].transform.position);
+		Assert.Equal(0, GameMain.mainPlayer.inhandItemId);
+		MouseClick(Game.buildMenu.categoryButtons[2].transform.position); // the open category's button closes it
+		Assert.Equal(0, Game.buildMenu.currentCategory);
 		Press(KeyCode.X);
 		Assert.True(Game.buildMenu.isRemoveMode);
+	}
+
+	static void MouseClick(Vector3 screen)
+	{
+		Input.SetMousePosition(screen);
+		Host.Frames(1);
+		Input.SetMouseButton(0, true);
+		Host.Frames(1);
+		Input.SetMouseButton(0, false);
+		Host.Frames(1);
 	}
 
 	static void Press(KeyCode key)

@@ -32,8 +32,9 @@ namespace UnityEngine.Events
 		{
 			foreach (KeyValuePair<UnityEngine.Object, string> call in this.persistentCalls.ToArray())
 			{
-				MethodInfo method = call.Key.GetType().GetMethod(call.Value, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-				method.Invoke(call.Key, (method.GetParameters().Length == 0) ? null : args);
+				string[] c = call.Value.Split(' '); // the method, and the int given to it if any
+				MethodInfo method = call.Key.GetType().GetMethod(c[0], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+				method.Invoke(call.Key, (method.GetParameters().Length == 0) ? null : (c.Length > 1) ? new object[] { int.Parse(c[1]) } : args);
 			}
 		}
 
