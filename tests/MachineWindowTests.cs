@@ -120,6 +120,8 @@ public class MachineWindowTests
 			Host.Frames(3);
 			Assert.True(buildings[i].window.active, buildings[i].window.name);
 			Assert.Single(buildings, b => b.window.active);
+			if (buildings[i].item == 2201) // the inspected tower's coverage is drawn around it
+				Assert.Contains(Game.powerGizmo.areas, area => area.gameObject.activeSelf && area.transform.localPosition == Factory.entityPool[entity].pos);
 			if (buildings[i].item == 2209)
 			{
 				Click(Game.powerExchangerWindow, "mode/charge"); // the exchanger's mode buttons set its target state

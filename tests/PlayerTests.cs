@@ -186,6 +186,50 @@ public class PlayerTests
 		Xunit.Assert.Equal(player.mecha.droneCount, player.mecha.idleDroneCount);
 	}
 
+	// An inserter dragged from a box to another takes from the first and puts into the second: its tip shows both ends, the trips a second
+	// over the cells it spans and the box's items to filter by; it is built joining them, with the filter chosen.
+	[Fact]
+	public void AnInserterDraggedFromABoxToAnotherShowsItsTipAndIsBuiltJoiningThem()
+	{
+		Player player = InHand(2101, 2);
+		PlanetFactory factory = player.factory;
+		Vector3 right;
+		Vector3 from = Ahead(player, 6f, out right);
+		Vector3 to = from + right * 5f;
+		foreach (Vector3 spot in new Vector3[] { from, to })
+		{
+			MouseAt(spot);
+			Click();
+		}
+		Host.Frames(600); // the drones build the boxes
+		int[] boxes = Enumerable.Range(1, factory.entityCursor - 1).Where(i => factory.entityPool[i].id == i && factory.entityPool[i].storageId > 0).ToArray();
+		factory.factoryStorage.storagePool[factory.entityPool[boxes[0]].storageId].AddItemStacked(1101, 10);
+		player.package.AddItem(2011, 1, false);
+		player.SetHandItems(2011, 0, 0);
+		MouseAt(factory.entityPool[boxes[0]].pos);
+		Click();
+		MouseAt(factory.entityPool[boxes[1]].pos);
+		UIInserterBuildTip tip = UIRoot.instance.uiGame.inserterBuildTip;
+		Xunit.Assert.True(tip.active);
+		Xunit.Assert.True(tip.input && tip.output);
+		Xunit.Assert.InRange(tip.gridLen, 3, 5);
+		Xunit.Assert.Equal(boxes[0], tip.outputEntityId);
+		Xunit.Assert.Contains(Host.Screen(), line => line.StartsWith("UI Root/uiGame/inserterBuildTip/") && line.EndsWith(StringTranslate.Translate("往返每秒")));
+		Input.SetKey(KeyCode.RightArrow, true); // the arrow keys choose the filter among the box's items
+		Host.Frames(1);
+		Input.SetKey(KeyCode.RightArrow, false);
+		Xunit.Assert.Equal(1101, tip.selectedFilter);
+		Click();
+		Click(1); // right clicks put the inserter out of hand and the tip goes
+		Click(1);
+		Xunit.Assert.False(tip.active);
+		Host.Frames(600);
+		int inserter = Enumerable.Range(1, factory.factorySystem.inserterCursor - 1).First(i => factory.factorySystem.inserterPool[i].id == i);
+		Xunit.Assert.Equal(boxes[0], factory.factorySystem.inserterPool[inserter].pickTarget);
+		Xunit.Assert.Equal(boxes[1], factory.factorySystem.inserterPool[inserter].insertTarget);
+		Xunit.Assert.Equal(1101, factory.factorySystem.inserterPool[inserter].filter);
+	}
+
 	[Fact]
 	public void AClickPlacesOnlyWhereTheConditionsHoldAndSaysWhichFailsRemoveModeTakesBackAndFoundationPaves()
 	{

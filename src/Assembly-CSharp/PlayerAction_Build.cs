@@ -141,7 +141,33 @@ public class PlayerAction_Build : PlayerAction
 		{
 			this.AddPreview(itemProto, start, Maths.SphericalRotation(start, this.yaw), cursor, Maths.SphericalRotation(cursor, this.yaw));
 		}
+		if (mode == 3)
+		{
+			this.PrepareInserter(factory, itemProto.prefabDesc, start, cursor, raycast.castEntity.id);
+		}
 		this.DetermineConditions(factory);
+	}
+
+	// an inserter picks from the building under its drag's start and inserts into the one under the cursor; its tip shows the ends,
+	// the trips a second over the grid cells it spans and the filters of what it picks from
+	private void PrepareInserter(PlanetFactory factory, PrefabDesc desc, Vector3 start, Vector3 cursor, int castEntityId)
+	{
+		this.pickTarget = (this.controller.cmd.stage == 1) ? this.dragStartEntity : castEntityId;
+		this.insertTarget = (this.controller.cmd.stage == 1) ? castEntityId : 0;
+		int line = 0;
+		UIInserterBuildTip tip = UIRoot.instance.uiGame.inserterBuildTip;
+		tip.desc = desc;
+		tip.position = (start + cursor) * 0.5f;
+		tip.position1 = start;
+		tip.position2 = cursor;
+		tip.direction = cursor - start;
+		tip.gridLen = this.player.planetData.aux.SnapLineNonAlloc(start, cursor, ref line, this.snaps) - 1;
+		tip.outputBelt = this.pickTarget > 0 && factory.entityPool[this.pickTarget].beltId > 0;
+		tip.inputBelt = this.insertTarget > 0 && factory.entityPool[this.insertTarget].beltId > 0;
+		tip.output = this.pickTarget > 0 && !tip.outputBelt;
+		tip.input = this.insertTarget > 0 && !tip.inputBelt;
+		tip.SetOutputEntity(this.pickTarget);
+		tip._Open();
 	}
 
 	private void AddPreview(ItemProto itemProto, Vector3 pos, Quaternion rot, Vector3 pos2, Quaternion rot2)
@@ -181,7 +207,7 @@ public class PlayerAction_Build : PlayerAction
 		}
 	}
 
-	// the preview's build box against the boxes of the buildings and prebuilds already placed
+	// the preview's build box against the boxes of the buildings and prebuilds already placed, but for the ends of an inserter
 	private bool Collides(PlanetFactory factory, BuildPreview buildPreview)
 	{
 		ColliderData box = buildPreview.desc.buildCollider;
@@ -192,7 +218,7 @@ public class PlayerAction_Build : PlayerAction
 			for (int j = 1; j < colChunks[i].cursor; j++)
 			{
 				ColliderData other = colChunks[i].colliderPool[j];
-				if (other.idType != 0 && (other.objType == EObjectType.Entity || other.objType == EObjectType.Prebuild) && (other.pos - center).sqrMagnitude < 400f && PlayerAction_Build.Overlap(center, buildPreview.lrot * box.q, box.ext, other.pos, other.q, (other.shape == EColliderShape.Box) ? other.ext : (Vector3.one * other.radius)))
+				if (other.idType != 0 && (other.objType == EObjectType.Entity || other.objType == EObjectType.Prebuild) && !(buildPreview.desc.isInserter && other.objType == EObjectType.Entity && (other.objId == this.pickTarget || other.objId == this.insertTarget)) && (other.pos - center).sqrMagnitude < 400f && PlayerAction_Build.Overlap(center, buildPreview.lrot * box.q, box.ext, other.pos, other.q, (other.shape == EColliderShape.Box) ? other.ext : (Vector3.one * other.radius)))
 				{
 					return true;
 				}
@@ -227,6 +253,10 @@ public class PlayerAction_Build : PlayerAction
 
 	public override void GameTick(long timei)
 	{
+		if (this.controller.cmd.type != ECommand.Build || this.controller.cmd.mode != 3)
+		{
+			UIRoot.instance.uiGame.inserterBuildTip._Close();
+		}
 		if (this.controller.cmd.type == ECommand.Build && this.controller.cmd.mode == -1)
 		{
 			if (!this.destructing)
@@ -288,6 +318,7 @@ public class PlayerAction_Build : PlayerAction
 		{
 			this.controller.cmd.stage = 1;
 			this.dragStart = cmd.target;
+			this.dragStartEntity = this.pickTarget;
 			return;
 		}
 		if (this.condition != EBuildCondition.Ok)
@@ -314,7 +345,16 @@ public class PlayerAction_Build : PlayerAction
 			prebuild.rot = buildPreview.lrot;
 			prebuild.pos2 = buildPreview.lpos2;
 			prebuild.rot2 = buildPreview.lrot2;
+			prebuild.filterId = buildPreview.desc.isInserter ? UIRoot.instance.uiGame.inserterBuildTip.selectedFilter : 0;
 			buildPreview.objId = -factory.AddPrebuildDataWithComponents(prebuild);
+			if (buildPreview.desc.isInserter && this.pickTarget > 0)
+			{
+				factory.WriteObjectConn(buildPreview.objId, 1, false, this.pickTarget, -1);
+			}
+			if (buildPreview.desc.isInserter && this.insertTarget > 0)
+			{
+				factory.WriteObjectConn(buildPreview.objId, 0, true, this.insertTarget, -1);
+			}
 			if (i > 0 && buildPreview.desc.isBelt)
 			{
 				factory.WriteObjectConn(this.buildPreviews[i - 1].objId, 0, true, buildPreview.objId, 1);
@@ -441,6 +481,12 @@ public class PlayerAction_Build : PlayerAction
 	public int showingAltitude;
 
 	public Vector3 dragStart;
+
+	public int dragStartEntity;
+
+	public int pickTarget;
+
+	public int insertTarget;
 
 	private Vector3[] snaps;
 

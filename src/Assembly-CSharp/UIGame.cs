@@ -152,6 +152,7 @@ public class UIGame : ManualBehaviour
 		this.keyTips._Open();
 		this.zoomWatcher._Open();
 		this.spaceGuide._Open();
+		this.powerGizmo._Open();
 	}
 
 	protected override void _OnClose()
