@@ -135,6 +135,28 @@ public class MachineWindowTests
 		Assert.Empty(errors);
 	}
 
+	// A station row's item button opens the item picker; the item hovered there shows its tip, and the one clicked is the row's item.
+	[Fact]
+	public void TheItemPickerSetsTheItemOfAStationRowAndTipsTheHoveredItem()
+	{
+		TestGame.NewGame();
+		int entity = Build(2103, Near(-10f));
+		Inspect(entity);
+		UIStationStorage row = Game.stationWindow.GetComponentsInChildren<UIStationStorage>()[0];
+		Click(row, "selectItemButton");
+		Assert.True(UIItemPicker.isOpened);
+		RectTransform icons = (RectTransform)Game.itemPicker.transform.Find("icons");
+		Input.SetMousePosition(icons.position + new Vector3(10f, -56f, 0f)); // the iron ingot's cell, the first of the second row
+		Host.Frames(40);
+		Assert.Contains(Host.Screen(), line => line.StartsWith("UI Root/uiGame/itemPicker/") && line.EndsWith("nameText: " + LDB.items.Select(1101).name));
+		Input.SetMouseButton(0, true);
+		Host.Frames(1);
+		Input.SetMouseButton(0, false);
+		Host.Frames(1);
+		Assert.False(UIItemPicker.isOpened);
+		Assert.Equal(1101, Factory.transport.stationPool[Factory.entityPool[entity].stationId].storage[0].itemId);
+	}
+
 	// A click on a slot of the storage window's grid takes its stack into the mecha's hand.
 	[Fact]
 	public void TheStorageGridMovesAStackToTheHand()
