@@ -38,6 +38,7 @@ public static class Host
 		Configs.builtin.circleGizmoPrefab = Resources.Load<CircleGizmo>("Gizmos/Circle Gizmo");
 		UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Scene/Game Camera")).GetComponentInChildren<Camera>().tag = "MainCamera";
 		BGMController bgm = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Scene/BGM")).GetComponent<BGMController>();
+		UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Scene/Build Grid"));
 		Engine.CreateSceneObject("EventSystem", typeof(EventSystem));
 		GameObject ui = new GameObject("UI Root");
 		ui.SetActive(false); // woken once whole, as a loaded scene

@@ -153,9 +153,29 @@ public class FactoryTests : IDisposable
 		Assert.Equal(2, this.TakeFromBelt(outs[0], 1001));
 		Assert.Equal(2, this.TakeFromBelt(outs[1], 1001));
 
-		traffic.splitterPool[this.factory.entityPool[splitter].splitterId].SetPriority(2, true, 1002);
-		feed(new int[] { 1002, 1001, 1002, 1001 });
-		Assert.Equal(2, this.TakeFromBelt(outs[1], 1002));
+		// in its window a click on an output's circle gives that output priority, and its filter circle picks the filter in the item picker
+		GameMain.mainPlayer.position = this.factory.entityPool[splitter].pos; // the mecha walks to it
+		GameMain.mainPlayer.controller.actionInspect.SetInspectee(EObjectType.Entity, splitter);
+		Host.Frames(2);
+		UISplitterWindow window = UIRoot.instance.uiGame.splitterWindow;
+		Assert.True(window.active);
+		Action<string> click = path =>
+		{
+			((UnityEngine.EventSystems.IPointerClickHandler)window.transform.Find(path).GetComponentInChildren<UnityEngine.UI.Button>()).OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+			Host.Frames(1);
+		};
+		click("beltCCircle");
+		click("beltCFilterCircle");
+		Assert.True(UIItemPicker.isOpened);
+		Input.SetMousePosition(UIRoot.instance.uiGame.itemPicker.transform.Find("icons").position + new Vector3(10f, -56f, 0f)); // the iron ingot
+		Host.Frames(1);
+		Input.SetMouseButton(0, true);
+		Host.Frames(1);
+		Input.SetMouseButton(0, false);
+		Host.Frames(1);
+		Assert.Equal(1101, traffic.splitterPool[this.factory.entityPool[splitter].splitterId].outFilter);
+		feed(new int[] { 1101, 1001, 1101, 1001 });
+		Assert.Equal(2, this.TakeFromBelt(outs[1], 1101));
 		Assert.Equal(2, this.TakeFromBelt(outs[0], 1001));
 	}
 

@@ -236,9 +236,13 @@ public class PlayerTests
 		Player player = InHand(2101, 1);
 		PlanetFactory factory = player.factory;
 		PlayerAction_Build build = player.controller.actionBuild;
+		UIBuildingGrid grid = Engine.objects.Select(o => o.GetComponent<UIBuildingGrid>()).First(g => g != null);
 		Vector3 right;
 		Vector3 spot = Ahead(player, 6f, out right);
 		MouseAt(spot);
+		Material tint = grid.gridRnd.sharedMaterial;
+		Xunit.Assert.True(grid.gridRnd.enabled); // the build grid is drawn in the build mode's tint
+		Xunit.Assert.Equal(grid.buildColor, tint.GetColor("_TintColor"));
 		Click();
 		Host.Frames(2);
 		Xunit.Assert.Equal(1, Alive(factory));
@@ -255,16 +259,19 @@ public class PlayerTests
 		player.controller.cmd.mode = -1;
 		Vector3 placed = factory.prebuildPool[1].pos;
 		MouseAt(placed + placed.normalized * 0.5f);
+		Xunit.Assert.Equal(grid.destructColor, tint.GetColor("_TintColor"));
 		Click();
 		Xunit.Assert.Equal(0, Alive(factory));
 		Xunit.Assert.Equal(1, player.package.GetItemCount(2101));
 		Click(1);
 		Xunit.Assert.NotEqual(ECommand.Build, player.controller.cmd.type);
+		Xunit.Assert.False(grid.gridRnd.enabled);
 
 		player.package.AddItem(1131, 10, false);
 		player.SetSandCount(1000000);
 		player.SetHandItems(1131, 0, 0);
 		MouseAt(spot - right * 4f);
+		Xunit.Assert.Equal(1f, tint.GetFloat("_ReformMode"));
 		Click();
 		Xunit.Assert.Equal(9, player.package.GetItemCount(1131));
 		Xunit.Assert.True(player.sandCount < 1000000);
