@@ -157,6 +157,34 @@ public class MachineWindowTests
 		Assert.Equal(1101, Factory.transport.stationPool[Factory.entityPool[entity].stationId].storage[0].itemId);
 	}
 
+	// Pressing the belt window's item icon takes the belt's items into the package, or puts the held item on the belt.
+	[Fact]
+	public void TheBeltWindowsIconTakesTheBeltsItemsAndPutsTheHeldOne()
+	{
+		TestGame.NewGame();
+		int entity = Build(2001, Near(-6f));
+		int belt = Factory.entityPool[entity].beltId;
+		Assert.True(Factory.cargoTraffic.TryInsertItemAtHead(belt, 1101));
+		Inspect(entity);
+		StorageComponent package = GameMain.mainPlayer.package;
+		int had = package.GetItemCount(1101);
+		Input.SetMousePosition(Game.beltWindow.transform.Find("item").position);
+		Host.Frames(1);
+		Input.SetMouseButton(0, true);
+		Host.Frames(2);
+		Input.SetMouseButton(0, false);
+		Host.Frames(1);
+		Assert.Equal(had + 1, package.GetItemCount(1101));
+		GameMain.mainPlayer.SetHandItems(1101, 1, 0);
+		Input.SetMouseButton(0, true);
+		Host.Frames(2);
+		Input.SetMouseButton(0, false);
+		Host.Frames(1);
+		Assert.Equal(0, GameMain.mainPlayer.inhandItemId);
+		Host.Frames(60); // it runs to the belt's end
+		Assert.Equal(1101, Factory.cargoTraffic.GetItemIdAtRear(belt));
+	}
+
 	// A click on a slot of the storage window's grid takes its stack into the mecha's hand.
 	[Fact]
 	public void TheStorageGridMovesAStackToTheHand()
