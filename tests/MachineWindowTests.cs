@@ -236,7 +236,7 @@ public class MachineWindowTests
 	}
 
 	// The build menu's keys and buttons put a building in hand: 2 opens the logistics category, F1 takes its first item, the belt, and a click on it
-	// puts it back; X is the remove mode.
+	// puts it back; X is the remove mode; 9 opens the foundation's group, whose dig button takes it in hand to dig.
 	[Fact]
 	public void TheBuildMenuKeysAndButtonsPutTheBeltInHand()
 	{
@@ -255,6 +255,11 @@ public class MachineWindowTests
 		Assert.Equal(0, Game.buildMenu.currentCategory);
 		Press(KeyCode.X);
 		Assert.True(Game.buildMenu.isRemoveMode);
+		GameMain.history.UnlockRecipe(49); // the foundation: its group's dig button takes it in hand to dig
+		Press(KeyCode.Alpha9);
+		MouseClick(Game.buildMenu.reformTypeButton1.transform.position);
+		Assert.Equal(1, GameMain.mainPlayer.controller.actionBuild.reformType);
+		Assert.Equal(1131, GameMain.mainPlayer.inhandItemId);
 	}
 
 	static void MouseClick(Vector3 screen)
