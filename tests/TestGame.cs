@@ -7,6 +7,7 @@ static class TestGame
 	{
 		Host.Start();
 		TestGame.EndGame();
+		Input.SetMousePosition(Vector3.zero); // where a test before may have left it
 		Xunit.Assert.True(Host.Click("newGameButton"));
 		if (seed > 0)
 		{
