@@ -212,7 +212,8 @@ public class PlayerTests
 		UIInserterBuildTip tip = UIRoot.instance.uiGame.inserterBuildTip;
 		Xunit.Assert.True(tip.active);
 		Xunit.Assert.True(tip.input && tip.output);
-		Xunit.Assert.InRange(tip.gridLen, 3, 5);
+		int cells = tip.gridLen;
+		Xunit.Assert.InRange(cells, 3, 4);
 		Xunit.Assert.Equal(boxes[0], tip.outputEntityId);
 		Xunit.Assert.Contains(Host.Screen(), line => line.StartsWith("UI Root/uiGame/inserterBuildTip/") && line.EndsWith(StringTranslate.Translate("往返每秒")));
 		Input.SetKey(KeyCode.RightArrow, true); // the arrow keys choose the filter among the box's items
@@ -228,6 +229,7 @@ public class PlayerTests
 		Xunit.Assert.Equal(boxes[0], factory.factorySystem.inserterPool[inserter].pickTarget);
 		Xunit.Assert.Equal(boxes[1], factory.factorySystem.inserterPool[inserter].insertTarget);
 		Xunit.Assert.Equal(1101, factory.factorySystem.inserterPool[inserter].filter);
+		Xunit.Assert.Equal(LDB.items.Select(2011).prefabDesc.inserterSTT * cells, factory.factorySystem.inserterPool[inserter].stt); // its swing over the cells it spans
 	}
 
 	[Fact]

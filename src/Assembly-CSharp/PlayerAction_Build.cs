@@ -346,6 +346,7 @@ public class PlayerAction_Build : PlayerAction
 			prebuild.pos2 = buildPreview.lpos2;
 			prebuild.rot2 = buildPreview.lrot2;
 			prebuild.filterId = buildPreview.desc.isInserter ? UIRoot.instance.uiGame.inserterBuildTip.selectedFilter : 0;
+			prebuild.refCount = buildPreview.desc.isInserter ? UIRoot.instance.uiGame.inserterBuildTip.gridLen : 0; // the cells an inserter spans set its swing time
 			buildPreview.objId = -factory.AddPrebuildDataWithComponents(prebuild);
 			if (buildPreview.desc.isInserter && this.pickTarget > 0)
 			{

@@ -69,7 +69,7 @@ public struct PrebuildData
 		w.Write(this.refCount);
 		for (int i = 0; i < this.refCount; i++)
 		{
-			w.Write(this.refArr[i]);
+			w.Write((this.refArr != null) ? this.refArr[i] : 0); // an inserter's count is its length, with no array
 		}
 	}
 
