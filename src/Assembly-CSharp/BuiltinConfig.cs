@@ -21,6 +21,8 @@ public class BuiltinConfig : ScriptableObject
 
 	public RTSTargetGizmo rtsTargetGizmoPrefab;
 
+	public GeneralGizmo[] generalGizmoPrefabs;
+
 	public VFSailEffect sailEffectPrefab;
 
 	public VFWarpEffect warpEffectPrefab;

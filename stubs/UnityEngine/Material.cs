@@ -97,6 +97,12 @@ namespace UnityEngine
 			set { Vector4 st = this.GetVector("_MainTex_ST"); this.SetVector("_MainTex_ST", new Vector4(value.x, value.y, st.z, st.w)); }
 		}
 
+		public Vector2 mainTextureOffset
+		{
+			get { Vector4 st = this.GetVector("_MainTex_ST"); return new Vector2(st.z, st.w); }
+			set { Vector2 scale = this.mainTextureScale; this.SetVector("_MainTex_ST", new Vector4(scale.x, scale.y, value.x, value.y)); }
+		}
+
 		public bool HasProperty(string name) { return this.values.ContainsKey(Shader.PropertyToID(name)); }
 
 		public void SetFloat(string name, float value) { this.values[Shader.PropertyToID(name)] = value; }

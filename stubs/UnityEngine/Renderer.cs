@@ -21,6 +21,8 @@ namespace UnityEngine
 
 		public int sortingOrder;
 
+		public string sortingLayerName = "Default";
+
 		public UnityEngine.Rendering.LightProbeUsage lightProbeUsage = UnityEngine.Rendering.LightProbeUsage.BlendProbes;
 
 		public UnityEngine.Rendering.ReflectionProbeUsage reflectionProbeUsage = UnityEngine.Rendering.ReflectionProbeUsage.BlendProbes;
