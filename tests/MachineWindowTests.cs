@@ -135,6 +135,27 @@ public class MachineWindowTests
 		Assert.Empty(errors);
 	}
 
+	// The generator window's fuel button loads the fuel in hand into a thermal plant, and with an empty hand takes it back.
+	[Fact]
+	public void TheGeneratorWindowLoadsAndUnloadsTheFuelInHand()
+	{
+		TestGame.NewGame();
+		int entity = Build(2204, Near(-8f));
+		Inspect(entity);
+		Assert.True(Game.powerGeneratorWindow.active);
+		GameMain.mainPlayer.SetHandItemId_Unsafe(1006); // five coal in hand
+		GameMain.mainPlayer.SetHandItemCount_Unsafe(5);
+		Click(Game.powerGeneratorWindow, "fuel/fuel-button");
+		ref PowerGeneratorComponent generator = ref Factory.powerSystem.genPool[Factory.entityPool[entity].powerGenId];
+		Assert.Equal(1006, generator.fuelId);
+		Assert.Equal(5, generator.fuelCount);
+		Assert.Equal(0, GameMain.mainPlayer.inhandItemId);
+		Click(Game.powerGeneratorWindow, "fuel/fuel-button");
+		Assert.Equal(0, generator.fuelId);
+		Assert.Equal(1006, GameMain.mainPlayer.inhandItemId);
+		Assert.Equal(5, GameMain.mainPlayer.inhandItemCount);
+	}
+
 	// A station row's item button opens the item picker; the item hovered there shows its tip, and the one clicked is the row's item.
 	[Fact]
 	public void TheItemPickerSetsTheItemOfAStationRowAndTipsTheHoveredItem()
