@@ -156,7 +156,8 @@ public class MachineWindowTests
 		Assert.Equal(5, GameMain.mainPlayer.inhandItemCount);
 	}
 
-	// A station row's item button opens the item picker; the item hovered there shows its tip, and the one clicked is the row's item.
+	// A station row's item button opens the item picker; the item hovered there shows its tip, and the one clicked is the row's item. The row's
+	// icon takes the items in hand into its slot, and its take-back button empties the slot into the package.
 	[Fact]
 	public void TheItemPickerSetsTheItemOfAStationRowAndTipsTheHoveredItem()
 	{
@@ -175,7 +176,22 @@ public class MachineWindowTests
 		Input.SetMouseButton(0, false);
 		Host.Frames(1);
 		Assert.False(UIItemPicker.isOpened);
-		Assert.Equal(1101, Factory.transport.stationPool[Factory.entityPool[entity].stationId].storage[0].itemId);
+		StationStore[] slots = Factory.transport.stationPool[Factory.entityPool[entity].stationId].storage;
+		Assert.Equal(1101, slots[0].itemId);
+
+		// the row's icon pressed with iron in hand takes it into the slot; the pointer on it shows the take-back button, which empties the slot
+		GameMain.mainPlayer.SetHandItemId_Unsafe(1101);
+		GameMain.mainPlayer.SetHandItemCount_Unsafe(10);
+		Transform icon = row.transform.Find("item");
+		MouseClick(icon.position);
+		Assert.Equal(10, slots[0].count);
+		Assert.Equal(0, GameMain.mainPlayer.inhandItemId);
+		Transform takeBack = icon.Find("take-back");
+		Assert.True(takeBack.gameObject.activeSelf);
+		int had = GameMain.mainPlayer.package.GetItemCount(1101);
+		MouseClick(takeBack.position);
+		Assert.Equal(0, slots[0].itemId);
+		Assert.Equal(had + 10, GameMain.mainPlayer.package.GetItemCount(1101));
 	}
 
 	// Pressing the belt window's item icon takes the belt's items into the package, or puts the held item on the belt.
