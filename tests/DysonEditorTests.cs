@@ -50,16 +50,6 @@ public class DysonEditorTests : System.IDisposable
 		return Quaternion.Euler(-lat, lon, 0f) * Vector3.back;
 	}
 
-	static void ClickAt(Vector3 screen)
-	{
-		Input.SetMousePosition(screen);
-		Host.Frames(1);
-		Input.SetMouseButton(0, true);
-		Host.Frames(1);
-		Input.SetMouseButton(0, false);
-		Host.Frames(1);
-	}
-
 	[Fact]
 	public void TheKeyOpensTheLocalSphereWhereALayerIsAddedTheViewTurnsAndZoomsAndClosingAfterAnEditAsksToSave()
 	{
@@ -119,28 +109,28 @@ public class DysonEditorTests : System.IDisposable
 		int plannedFrames = 0;
 		GameMain.gameScenario.onPlanDysonNode += () => plannedNodes++;
 		GameMain.gameScenario.onPlanDysonFrame += () => plannedFrames++;
-		ClickAt(ScreenAt(panel, layer, 0f, 0f));
-		ClickAt(ScreenAt(panel, layer, 12f, 5f));
+		TestGame.ClickAt(ScreenAt(panel, layer, 0f, 0f));
+		TestGame.ClickAt(ScreenAt(panel, layer, 12f, 5f));
 		Assert.Equal(2, layer.nodeCount);
 		DysonNode a = layer.nodePool[1];
 		DysonNode b = layer.nodePool[2];
 		Assert.True(Vector3.Dot(a.pos.normalized, Dir(0f, 0f)) > 0.9999f);
 		Assert.True(Vector3.Dot(b.pos.normalized, Dir(12f, 5f)) > 0.9999f);
 
-		ClickAt(ScreenAt(panel, layer, 2f, 0f));
+		TestGame.ClickAt(ScreenAt(panel, layer, 2f, 0f));
 		Assert.Equal(2, layer.nodeCount);
 		Assert.Equal("Layout too crowded", Find<UIScifiTip>("cursor-tip").tipText.text);
 
 		Assert.True(Host.Click("tool-frame-geo"));
-		ClickAt(ScreenAt(panel, layer, 0f, 0f));
-		ClickAt(ScreenAt(panel, layer, 12f, 5f));
+		TestGame.ClickAt(ScreenAt(panel, layer, 0f, 0f));
+		TestGame.ClickAt(ScreenAt(panel, layer, 12f, 5f));
 		Assert.Equal(1, layer.frameCount);
 		Assert.False(DysonNode.FrameBetween(a, b).euler);
 		Assert.Equal(2, plannedNodes);
 		Assert.Equal(1, plannedFrames);
 
 		Assert.True(Host.Click("tool-select"));
-		ClickAt(ScreenAt(panel, layer, 12f, 5f));
+		TestGame.ClickAt(ScreenAt(panel, layer, 12f, 5f));
 		Assert.Equal("Dyson sphere node 1-2", Find<UnityEngine.UI.Text>("title").text);
 	}
 
@@ -161,7 +151,7 @@ public class DysonEditorTests : System.IDisposable
 		GameMain.gameScenario.onPlanDysonShell += () => plannedShells++;
 		GameMain.gameScenario.onDeleteDysonNode += () => deletedNodes++;
 		Vector3 inside = ScreenAt(panel, layer, 6f, 3f);
-		ClickAt(inside);
+		TestGame.ClickAt(inside);
 		Assert.Equal(0, layer.shellCount);
 
 		layer.NewDysonFrame(0, c, a, false);
@@ -169,7 +159,7 @@ public class DysonEditorTests : System.IDisposable
 		Host.Frames(2);
 		UIDysonNodeHoverGizmo[] hovered = Engine.objects.Where(o => o.activeInHierarchy).Select(o => o.GetComponent<UIDysonNodeHoverGizmo>()).Where(g => g != null).ToArray();
 		Assert.Equal(new[] { a, b, c }, hovered.Select(g => g.node.id).OrderBy(id => id));
-		ClickAt(inside);
+		TestGame.ClickAt(inside);
 		Assert.Equal(1, layer.shellCount);
 		Assert.Equal(1, plannedShells);
 
@@ -179,7 +169,7 @@ public class DysonEditorTests : System.IDisposable
 			sphere.ConstructSp(nodeB);
 		}
 		Assert.True(Host.Click("tool-remove"));
-		ClickAt(ScreenAt(panel, layer, 12f, 0f));
+		TestGame.ClickAt(ScreenAt(panel, layer, 12f, 0f));
 		Assert.Equal(2, layer.nodeCount);
 		Assert.NotEqual(b, layer.nodePool[b] == null ? 0 : layer.nodePool[b].id);
 		Assert.Equal(1, layer.frameCount);

@@ -183,13 +183,13 @@ public class MachineWindowTests
 		GameMain.mainPlayer.SetHandItemId_Unsafe(1101);
 		GameMain.mainPlayer.SetHandItemCount_Unsafe(10);
 		Transform icon = row.transform.Find("item");
-		MouseClick(icon.position);
+		TestGame.ClickAt(icon.position);
 		Assert.Equal(10, slots[0].count);
 		Assert.Equal(0, GameMain.mainPlayer.inhandItemId);
 		Transform takeBack = icon.Find("take-back");
 		Assert.True(takeBack.gameObject.activeSelf);
 		int had = GameMain.mainPlayer.package.GetItemCount(1101);
-		MouseClick(takeBack.position);
+		Click(row, "item/take-back");
 		Assert.Equal(0, slots[0].itemId);
 		Assert.Equal(had + 10, GameMain.mainPlayer.package.GetItemCount(1101));
 	}
@@ -286,27 +286,17 @@ public class MachineWindowTests
 		Assert.Equal(2001, GameMain.mainPlayer.inhandItemId);
 		Assert.Equal(ECommand.Build, GameMain.mainPlayer.controller.cmd.type);
 		Host.Frames(30);
-		MouseClick(Game.buildMenu.childButtons[1].transform.position);
+		TestGame.ClickAt(Game.buildMenu.childButtons[1].transform.position);
 		Assert.Equal(0, GameMain.mainPlayer.inhandItemId);
-		MouseClick(Game.buildMenu.categoryButtons[2].transform.position); // the open category's button closes it
+		TestGame.ClickAt(Game.buildMenu.categoryButtons[2].transform.position); // the open category's button closes it
 		Assert.Equal(0, Game.buildMenu.currentCategory);
 		Press(KeyCode.X);
 		Assert.True(Game.buildMenu.isRemoveMode);
 		GameMain.history.UnlockRecipe(49); // the foundation: its group's dig button takes it in hand to dig
 		Press(KeyCode.Alpha9);
-		MouseClick(Game.buildMenu.reformTypeButton1.transform.position);
+		TestGame.ClickAt(Game.buildMenu.reformTypeButton1.transform.position);
 		Assert.Equal(1, GameMain.mainPlayer.controller.actionBuild.reformType);
 		Assert.Equal(1131, GameMain.mainPlayer.inhandItemId);
-	}
-
-	static void MouseClick(Vector3 screen)
-	{
-		Input.SetMousePosition(screen);
-		Host.Frames(1);
-		Input.SetMouseButton(0, true);
-		Host.Frames(1);
-		Input.SetMouseButton(0, false);
-		Host.Frames(1);
 	}
 
 	static void Press(KeyCode key)

@@ -34,6 +34,17 @@ static class TestGame
 			Host.Frames(1);
 	}
 
+	// A click of the left mouse button at a screen point, after the pointer moves there.
+	public static void ClickAt(Vector3 screen)
+	{
+		Input.SetMousePosition(screen);
+		Host.Frames(1);
+		Input.SetMouseButton(0, true);
+		Host.Frames(1);
+		Input.SetMouseButton(0, false);
+		Host.Frames(1);
+	}
+
 	// Ends the running game, if any, back to the main menu.
 	public static void EndGame()
 	{
