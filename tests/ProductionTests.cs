@@ -334,7 +334,7 @@ public class ProductionTests
 		Assert.True(Factory.cargoTraffic.TryInsertItemAtHead(belts[1], 2206));
 		Mecha mecha = GameMain.mainPlayer.mecha;
 		mecha.coreEnergy = mecha.coreEnergyCap * 0.5;
-		Build(2202, GameMain.mainPlayer.position.normalized * GameMain.localPlanet.realRadius);
+		int charger = Build(2202, GameMain.mainPlayer.position.normalized * GameMain.localPlanet.realRadius);
 		double before = mecha.coreEnergy;
 		Host.Frames(60);
 		double unpowered = mecha.coreEnergy - before;
@@ -343,7 +343,10 @@ public class ProductionTests
 		before = mecha.coreEnergy;
 		Host.Frames(60);
 		Assert.InRange(mecha.coreEnergy - before - unpowered, 0.6 * 49500.0 * 60.0, 49500.0 * 60.0);
-		Assert.True(mecha.energyChanges[2] > 0.0); // the charge is still counted when the energy panel reads it
+		Assert.True(mecha.energyChanges[2] > 0.0); // the charge is still counted when the energy panel and the tower's window read it
+		GameMain.mainPlayer.controller.actionInspect.SetInspectee(EObjectType.Entity, charger);
+		Host.Frames(2);
+		Assert.Contains(Host.Screen(), line => line == "UI Root/uiGame/powerNodeWindow/chargeStateValueText: " + StringTranslate.Translate("正在充电"));
 		Host.Frames(380);
 		PowerExchangerComponent emptied = power.excPool[Factory.entityPool[discharging].powerExcId];
 		PowerExchangerComponent filled = power.excPool[Factory.entityPool[charging].powerExcId];
