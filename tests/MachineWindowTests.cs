@@ -168,19 +168,19 @@ public class MachineWindowTests
 		Click(row, "selectItemButton");
 		Assert.True(UIItemPicker.isOpened);
 		RectTransform icons = (RectTransform)Game.itemPicker.transform.Find("icons");
-		Input.SetMousePosition(icons.position + new Vector3(10f, -56f, 0f)); // the iron ingot's cell, the first of the second row
+		Input.SetMousePosition(icons.position + new Vector3(10f, -10f, 0f)); // the iron ore's cell, the first of the grid
 		Host.Frames(40);
-		Assert.Contains(Host.Screen(), line => line.StartsWith("UI Root/uiGame/itemPicker/") && line.EndsWith("nameText: " + LDB.items.Select(1101).name));
+		Assert.Contains(Host.Screen(), line => line.StartsWith("UI Root/uiGame/itemPicker/") && line.EndsWith("nameText: " + LDB.items.Select(1001).name));
 		Input.SetMouseButton(0, true);
 		Host.Frames(1);
 		Input.SetMouseButton(0, false);
 		Host.Frames(1);
 		Assert.False(UIItemPicker.isOpened);
 		StationStore[] slots = Factory.transport.stationPool[Factory.entityPool[entity].stationId].storage;
-		Assert.Equal(1101, slots[0].itemId);
+		Assert.Equal(1001, slots[0].itemId);
 
-		// the row's icon pressed with iron in hand takes it into the slot; the pointer on it shows the take-back button, which empties the slot
-		GameMain.mainPlayer.SetHandItemId_Unsafe(1101);
+		// the row's icon pressed with iron ore in hand takes it into the slot; the pointer on it shows the take-back button, which empties the slot
+		GameMain.mainPlayer.SetHandItemId_Unsafe(1001);
 		GameMain.mainPlayer.SetHandItemCount_Unsafe(10);
 		Transform icon = row.transform.Find("item");
 		TestGame.ClickAt(icon.position);
@@ -188,10 +188,10 @@ public class MachineWindowTests
 		Assert.Equal(0, GameMain.mainPlayer.inhandItemId);
 		Transform takeBack = icon.Find("take-back");
 		Assert.True(takeBack.gameObject.activeSelf);
-		int had = GameMain.mainPlayer.package.GetItemCount(1101);
-		Click(row, "item/take-back");
+		int had = GameMain.mainPlayer.package.GetItemCount(1001);
+		TestGame.ClickAt(takeBack.position);
 		Assert.Equal(0, slots[0].itemId);
-		Assert.Equal(had + 10, GameMain.mainPlayer.package.GetItemCount(1101));
+		Assert.Equal(had + 10, GameMain.mainPlayer.package.GetItemCount(1001));
 	}
 
 	// Pressing the belt window's item icon takes the belt's items into the package, or puts the held item on the belt.

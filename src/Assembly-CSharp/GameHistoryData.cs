@@ -51,6 +51,14 @@ public class GameHistoryData
 		{
 			this.UnlockTech(1);
 		}
+		ItemProto[] items = LDB.items.dataArray;
+		for (int i = 0; i < items.Length; i++)
+		{
+			if (items[i].Type == EItemType.Resource)
+			{
+				this.itemUnlocked.Add(items[i].ID); // what the mecha gathers needs no research
+			}
+		}
 	}
 
 	public void UnlockTech(int techId)

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: the UI event system, its event data and pointer handler interfaces; the event system sends the pointer events to the
-// topmost active UI graphic or handler under the mouse and to its parents, as Unity's UI raycaster finds them.
+// topmost active UI graphic or handler under the mouse and to its parents, as Unity's UI raycaster finds them, and tells whether the pointer is over one.
 using System;
 using System.Collections.Generic;
 
@@ -31,13 +31,15 @@ namespace UnityEngine.EventSystems
 
 		public bool IsPointerOverGameObject()
 		{
-			return false;
+			return this.over != null && this.over.activeInHierarchy;
 		}
 
 		public bool IsPointerOverGameObject(int pointerId)
 		{
-			return false;
+			return this.IsPointerOverGameObject();
 		}
+
+		private GameObject over; // the UI object under the mouse when the pointer was last seen
 
 		public void SetSelectedGameObject(GameObject selected)
 		{
@@ -66,6 +68,7 @@ namespace UnityEngine.EventSystems
 			PointerEventData data = new PointerEventData(this);
 			data.position = Input.mousePosition;
 			data.pointerEnter = hit;
+			this.over = hit;
 			foreach (GameObject go in this.entered)
 			{
 				if (!chain.Contains(go))
