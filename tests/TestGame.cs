@@ -7,7 +7,7 @@ static class TestGame
 	{
 		Host.Start();
 		TestGame.EndGame();
-		Input.SetMousePosition(Vector3.zero); // where a test before may have left it
+		Input.SetMousePosition(new Vector3(Screen.width - 1, Screen.height - 1, 0f)); // in the screen's corner, away from the UI, wherever a test before left it
 		Xunit.Assert.True(Host.Click("newGameButton"));
 		if (seed > 0)
 		{
