@@ -21,26 +21,7 @@ public class MachineWindowTests
 	}
 
 	// A building finished at pos (on the veins given), as the mecha's drones finish a prebuild; the entity.
-	static int Build(int itemId, Vector3 pos, int[] veins = null, int recipeId = 0)
-	{
-		PrebuildData prebuild = default(PrebuildData);
-		prebuild.protoId = (short)itemId;
-		prebuild.modelIndex = (short)LDB.items.Select(itemId).ModelIndex;
-		prebuild.pos = pos;
-		prebuild.rot = Maths.SphericalRotation(pos, 0f);
-		prebuild.recipeId = recipeId;
-		if (veins != null)
-		{
-			prebuild.refCount = veins.Length;
-			prebuild.refArr = veins;
-		}
-		int built = 0;
-		System.Action<int> onBuild = id => built = id;
-		Factory.onBuild += onBuild;
-		Factory.BuildFinally(GameMain.mainPlayer, Factory.AddPrebuildDataWithComponents(prebuild));
-		Factory.onBuild -= onBuild;
-		return built;
-	}
+	static int Build(int itemId, Vector3 pos, int[] veins = null, int recipeId = 0) => TestGame.Finish(TestGame.Place(itemId, pos, recipeId, veins));
 
 	static void Inspect(int entityId)
 	{

@@ -2,6 +2,7 @@ namespace Tests;
 
 using UnityEngine;
 using Xunit;
+using static TestGame;
 
 [Collection("game")]
 public class ProductionTests
@@ -15,34 +16,6 @@ public class ProductionTests
 		Vector3 p = (pos == Vector3.zero) ? new Vector3(0.3f, 1f, 0.2f).normalized : pos.normalized;
 		Vector3 east = Vector3.Cross(Vector3.up, p).normalized;
 		return (p * r + east * x + Vector3.Cross(p, east) * z).normalized * r;
-	}
-
-	// Places the item's prebuild as the build action does: a recipe (labs: below zero for research) and the veins under it.
-	static int Place(int itemId, Vector3 pos, int recipeId = 0, int[] veins = null)
-	{
-		PrebuildData prebuild = default(PrebuildData);
-		prebuild.protoId = (short)itemId;
-		prebuild.modelIndex = (short)LDB.items.Select(itemId).ModelIndex;
-		prebuild.pos = pos;
-		prebuild.rot = Maths.SphericalRotation(pos, 0f);
-		prebuild.recipeId = recipeId;
-		if (veins != null)
-		{
-			prebuild.refCount = veins.Length;
-			prebuild.refArr = veins;
-		}
-		return Factory.AddPrebuildDataWithComponents(prebuild);
-	}
-
-	// Finishes the prebuild as the mecha's drones do; returns the entity.
-	static int Finish(int prebuildId)
-	{
-		int built = 0;
-		System.Action<int> onBuild = id => built = id;
-		Factory.onBuild += onBuild;
-		Factory.BuildFinally(GameMain.mainPlayer, prebuildId);
-		Factory.onBuild -= onBuild;
-		return built;
 	}
 
 	static int Build(int itemId, Vector3 pos, int recipeId = 0, int[] veins = null) => Finish(Place(itemId, pos, recipeId, veins));

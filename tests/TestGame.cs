@@ -34,6 +34,34 @@ static class TestGame
 			Host.Frames(1);
 	}
 
+	// Places the item's prebuild as the build action does: a recipe (labs: below zero for research) and the veins under it.
+	public static int Place(int itemId, Vector3 pos, int recipeId = 0, int[] veins = null)
+	{
+		PrebuildData prebuild = default(PrebuildData);
+		prebuild.protoId = (short)itemId;
+		prebuild.modelIndex = (short)LDB.items.Select(itemId).ModelIndex;
+		prebuild.pos = pos;
+		prebuild.rot = Maths.SphericalRotation(pos, 0f);
+		prebuild.recipeId = recipeId;
+		if (veins != null)
+		{
+			prebuild.refCount = veins.Length;
+			prebuild.refArr = veins;
+		}
+		return GameMain.localPlanet.factory.AddPrebuildDataWithComponents(prebuild);
+	}
+
+	// Finishes the prebuild as the mecha's drones do; returns the entity.
+	public static int Finish(int prebuildId)
+	{
+		int built = 0;
+		System.Action<int> onBuild = id => built = id;
+		GameMain.localPlanet.factory.onBuild += onBuild;
+		GameMain.localPlanet.factory.BuildFinally(GameMain.mainPlayer, prebuildId);
+		GameMain.localPlanet.factory.onBuild -= onBuild;
+		return built;
+	}
+
 	// A click of the left mouse button at a screen point, after the pointer moves there.
 	public static void ClickAt(Vector3 screen)
 	{
