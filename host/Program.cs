@@ -108,6 +108,17 @@ public static class Host
 			.Append(string.Format(CultureInfo.InvariantCulture, "tick {0} time {1:0.00}", GameMain.gameTick, GameMain.gameTime)).ToArray();
 	}
 
+	// The screen rectangle of each active UI object named name, by its path: left bottom right top, and the centre to point at.
+	public static string[] Where(string name)
+	{
+		return Engine.objects.Where(o => o.name == name && o.activeInHierarchy && o.transform is RectTransform).Select(o =>
+		{
+			Rect r = ((RectTransform)o.transform).rect;
+			Vector3 a = o.transform.TransformPoint(r.min), b = o.transform.TransformPoint(r.max);
+			return string.Format(CultureInfo.InvariantCulture, "{0}: {1:0} {2:0} {3:0} {4:0} centre {5:0} {6:0}", PathOf(o.transform), a.x, a.y, b.x, b.y, (a.x + b.x) / 2f, (a.y + b.y) / 2f);
+		}).ToArray();
+	}
+
 	static string Flat(string text) => (text ?? "").Replace("\r\n", " | ").Replace("\n", " | ");
 
 	static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
@@ -179,6 +190,7 @@ public static class Host
 				if (!Click(arg))
 					Console.WriteLine("no active button " + arg);
 				break;
+			case "where": Console.WriteLine(string.Join(Environment.NewLine, Where(arg).DefaultIfEmpty("no active UI object " + arg))); break;
 			case "screen": Console.WriteLine(string.Join(Environment.NewLine, Screen())); break;
 			case "set" when tool != null:
 				string[] kv = arg.Split(' ', 2);
