@@ -25,6 +25,7 @@ public class UIGame : ManualBehaviour
 			this.mechaEnergy,
 			this.mechaWindow,
 			this.mechaLab,
+			this.replicator,
 			this.inventory,
 			this.keyTips,
 			this.starDetail,
@@ -225,6 +226,10 @@ public class UIGame : ManualBehaviour
 			if (Input.GetKeyDown(KeyCode.C))
 			{
 				this.On_C_Switch();
+			}
+			if (Input.GetKeyDown(KeyCode.F))
+			{
+				this.On_F_Switch();
 			}
 			if (Input.GetKeyDown(KeyCode.E))
 			{
@@ -477,6 +482,7 @@ public class UIGame : ManualBehaviour
 
 	public void On_F_Switch()
 	{
+		UIGame.Switch(this.replicator);
 	}
 
 	public void On_E_Switch()
@@ -517,7 +523,8 @@ public class UIGame : ManualBehaviour
 
 	public void FocusOnReplicate(int itemId)
 	{
-		this.replicateFocusItemId = itemId;
+		this.replicateFocusItemId = itemId; // the replicator selects the item's recipe
+		this.replicator._Open();
 	}
 
 	public void OpenGridSplit(int count, Vector3 mousePosition)
