@@ -158,6 +158,59 @@ public class HudTests
 		Xunit.Assert.Equal(3600 / tech.ItemPoints[0], history.TechState(1001).hashUploaded);
 	}
 
+	// F opens the replicator on the unlocked hand-craft recipes; its make button takes the inputs of the picked recipe, at its multiplier, from the
+	// package and makes the products into it in the recipe's time on replicator power; with too few inputs it takes nothing and says so.
+	[Fact]
+	public void TheReplicatorMakesThePickedRecipeFromThePackageInItsTime()
+	{
+		TestGame.NewGame();
+		UIGame ui = UIRoot.instance.uiGame;
+		StorageComponent package = GameMain.mainPlayer.package;
+		package.AddItem(1001, 20);
+		int ore = package.GetItemCount(1001);
+		int ingots = package.GetItemCount(1101);
+		Input.SetKey(KeyCode.F, true);
+		Host.Frames(1);
+		Input.SetKey(KeyCode.F, false);
+		Host.Frames(1);
+		Xunit.Assert.True(ui.replicator.active);
+		Vector3 cell = ui.replicator.recipeImage.transform.position + new Vector3(23f, -23f, 0f); // the first cell: iron ingot's recipe
+		TestGame.ClickAt(cell);
+		TestGame.ClickAt(Find("plus-button").transform.position);
+		Xunit.Assert.Equal(LDB.items.Select(1001).name + "  " + ore + " / 2\r\n", ui.replicator.inputText.text);
+		Vector3 make = Find("replicate-button").transform.position;
+		TestGame.ClickAt(make);
+		Xunit.Assert.Equal(ore - 2, package.GetItemCount(1001));
+		Host.Frames(30);
+		Xunit.Assert.Equal(ingots, package.GetItemCount(1101));
+		Xunit.Assert.Equal(-GameMain.mainPlayer.mecha.replicatePower / 60.0, GameMain.mainPlayer.mecha.energyChanges[Mecha.EC_REPLICATE], 0);
+		Host.Frames(90); // two of 60 ticks at speed 1
+		Xunit.Assert.Equal(ingots + 2, package.GetItemCount(1101));
+		Xunit.Assert.Empty(GameMain.mainPlayer.mecha.forge.tasks);
+
+		TestGame.ClickAt(cell + new Vector3(6 * 46f, 0f, 0f)); // the circuit board's: no copper
+		TestGame.ClickAt(make);
+		Xunit.Assert.Equal(ingots + 2, package.GetItemCount(1101));
+		Xunit.Assert.Empty(GameMain.mainPlayer.mecha.forge.tasks);
+		Xunit.Assert.Contains("Not enough items", UIRealtimeTip.tips);
+		TestGame.ClickAt(ui.gameMenu.button3.transform.position);
+		Xunit.Assert.False(ui.replicator.active);
+	}
+
+	// A double click on a build-menu item opens the replicator on its recipe.
+	[Fact]
+	public void ADoubleClickInTheBuildMenuOpensTheReplicatorOnTheItemsRecipe()
+	{
+		TestGame.NewGame();
+		UIGame ui = UIRoot.instance.uiGame;
+		TestGame.ClickAt(ui.buildMenu.categoryButtons[2].transform.position);
+		TestGame.ClickAt(ui.buildMenu.childButtons[1].transform.position);
+		Xunit.Assert.False(ui.replicator.active);
+		TestGame.ClickAt(ui.buildMenu.childButtons[1].transform.position);
+		Xunit.Assert.True(ui.replicator.active);
+		Xunit.Assert.Equal(LDB.items.Select(2001).name, ui.replicator.nameText.text);
+	}
+
 	[Fact]
 	public void AKeyTipSlidesInWhenAnItemIsInHandAndOutWhenItIsPutBack()
 	{

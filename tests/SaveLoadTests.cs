@@ -62,6 +62,8 @@ public class SaveLoadTests : IDisposable
 		GameMain.mainPlayer.controller.actionBuild.reformSize = 7;
 		UIRoot.instance.uiGame.dfVeinOn = true;
 		UIRoot.instance.uiGame.replicator.multipliers[5] = 10;
+		GameMain.mainPlayer.package.AddItem(1001, 2);
+		Assert.True(GameMain.mainPlayer.mecha.forge.AddTask(1, 2));
 		string text = null;
 		UIRoot.instance.uiGame.tutorialTip.PopupTutorialTip(11, 11, 0, ref text, true);
 		Host.Frames(3);
@@ -95,6 +97,7 @@ public class SaveLoadTests : IDisposable
 		Assert.Equal(7, GameMain.mainPlayer.controller.actionBuild.reformSize);
 		Assert.True(UIRoot.instance.uiGame.dfVeinOn);
 		Assert.Equal(10, UIRoot.instance.uiGame.replicator.multipliers[5]);
+		Assert.Equal(2, GameMain.mainPlayer.mecha.forge.tasks[0].count); // the forge's task, its inputs already taken
 		Assert.Contains(UIRoot.instance.uiGame.tutorialTip.entryShowed, entry => entry.tutorialId == 11);
 		Host.Frames(40);
 		Assert.Equal(1002, factory.cargoTraffic.GetItemIdAtRear(factory.entityPool[belt2].beltId));
