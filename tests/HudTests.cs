@@ -182,6 +182,30 @@ public class HudTests
 		Xunit.Assert.False(tips.deleteKeyInHand.active);
 	}
 
+	// E opens the package; a click on a slot takes its stack into the hand, a click on another puts it there.
+	[Fact]
+	public void ThePackageGridTakesAStackIntoTheHandAndPutsItInAnotherSlot()
+	{
+		TestGame.NewGame();
+		Player player = GameMain.mainPlayer;
+		player.package.AddItem(1006, 20, 0, 1);
+		Input.SetKey(KeyCode.E, true);
+		Host.Frames(1);
+		Input.SetKey(KeyCode.E, false);
+		Host.Frames(1);
+		UIGame ui = UIRoot.instance.uiGame;
+		Xunit.Assert.True(ui.inventory.active);
+		Vector3 slot0 = ui.inventory.transform.Find("grid/content").position + new Vector3(25f, -25f, 0f); // slots of 50 from its top left corner
+		TestGame.ClickAt(slot0);
+		Xunit.Assert.Equal(1006, player.inhandItemId);
+		Xunit.Assert.Equal(20, player.inhandItemCount);
+		Xunit.Assert.Equal(0, player.package.grids[0].count);
+		TestGame.ClickAt(slot0 + new Vector3(200f, -50f, 0f));
+		Xunit.Assert.Equal(0, player.inhandItemId);
+		Xunit.Assert.Equal(1006, player.package.grids[14].itemId);
+		Xunit.Assert.Equal(20, player.package.grids[14].count);
+	}
+
 	[Fact]
 	public void TheTipsShowOnTheirOccasions()
 	{
