@@ -206,6 +206,31 @@ public class HudTests
 		Xunit.Assert.Equal(20, player.package.grids[14].count);
 	}
 
+	// Coal taken from the package and clicked into the mecha window's fuel grid goes into the reactor, which raises the core's energy.
+	[Fact]
+	public void CoalPutIntoTheMechaWindowsFuelGridRaisesCoreEnergy()
+	{
+		TestGame.NewGame();
+		Player player = GameMain.mainPlayer;
+		player.mecha.coreEnergy = player.mecha.coreEnergyCap * 0.5;
+		player.package.AddItem(1006, 20, 0, 1);
+		foreach (KeyCode key in new[] { KeyCode.E, KeyCode.C })
+		{
+			Input.SetKey(key, true);
+			Host.Frames(1);
+			Input.SetKey(key, false);
+			Host.Frames(1);
+		}
+		UIGame ui = UIRoot.instance.uiGame;
+		TestGame.ClickAt(ui.inventory.transform.Find("grid/content").position + new Vector3(25f, -25f, 0f));
+		TestGame.ClickAt(ui.mechaWindow.transform.Find("fuel/content").position + new Vector3(75f, -25f, 0f));
+		Xunit.Assert.Equal(0, player.inhandItemCount);
+		Xunit.Assert.Equal(20, player.mecha.reactorStorage.GetItemCount(1006) + (player.mecha.reactorItemId == 1006 ? 1 : 0));
+		double energy = player.mecha.coreEnergy;
+		Host.Frames(60);
+		Xunit.Assert.True(player.mecha.coreEnergy > energy + 1e6, "a second of the reactor's 1.6 MW: " + (player.mecha.coreEnergy - energy));
+	}
+
 	[Fact]
 	public void TheTipsShowOnTheirOccasions()
 	{
