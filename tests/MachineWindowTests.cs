@@ -224,6 +224,41 @@ public class MachineWindowTests
 		Assert.Equal(0, storage.GetItemCount(1101));
 	}
 
+	// With the package open beside the box, a stack clicked from the package into the box's grid fills the box, and a click takes it back; a press on
+	// the bans slider leaves open the slots left of it, and the tank window's switches turn by the pointer.
+	[Fact]
+	public void TheStorageWindowTakesAStackFromTheHandAndGivesItBackAndItsSliderBansSlots()
+	{
+		TestGame.NewGame();
+		Player player = GameMain.mainPlayer;
+		player.package.AddItem(1006, 20, 0, 1);
+		int entity = Build(2101, Near(6f));
+		StorageComponent storage = Factory.factoryStorage.storagePool[Factory.entityPool[entity].storageId];
+		Inspect(entity);
+		Press(KeyCode.E);
+		Vector3 package = Game.inventory.transform.Find("grid/content").position + new Vector3(25f, -25f, 0f);
+		Vector3 box = Game.storageWindow.transform.Find("grid/content").position + new Vector3(25f, -25f, 0f);
+		TestGame.ClickAt(package);
+		TestGame.ClickAt(box + new Vector3(100f, 0f, 0f));
+		Assert.Equal(0, player.inhandItemCount);
+		Assert.Equal(20, storage.grids[2].count);
+		TestGame.ClickAt(box + new Vector3(100f, 0f, 0f));
+		Assert.Equal(20, player.inhandItemCount);
+		TestGame.ClickAt(package + new Vector3(50f, 0f, 0f));
+		Assert.Equal(20, player.package.grids[1].count);
+		Assert.Equal(0, storage.GetItemCount(1006));
+		RectTransform bans = (RectTransform)Game.storageWindow.transform.Find("bans");
+		TestGame.ClickAt(bans.position + new Vector3(bans.rect.width * 0.25f - bans.rect.width * 0.5f, 0f, 0f)); // a quarter along: 8 of 30 open
+		Assert.Equal(storage.size - 8, storage.bans);
+
+		int tank = Build(2106, Near(12f));
+		Inspect(tank);
+		Assert.True(Game.tankWindow.active);
+		bool input = Factory.factoryStorage.tankPool[Factory.entityPool[tank].tankId].inputSwitch;
+		TestGame.ClickAt(Game.tankWindow.transform.Find("input").position);
+		Assert.NotEqual(input, Factory.factoryStorage.tankPool[Factory.entityPool[tank].tankId].inputSwitch);
+	}
+
 	// The game menu's statistics button opens the statistics window, whose product tab lists what the factory made.
 	[Fact]
 	public void TheStatisticsWindowListsAnItemTheFactoryProduced()
