@@ -277,15 +277,29 @@ public class MachineWindowTests
 		Host.Frames(150);
 		Assert.Contains(Host.Screen(), line => line.StartsWith("UI Root/uiGame/production/") && line.EndsWith("itemName: " + LDB.items.Select(1201).name));
 		UIProductEntry gears = System.Array.Find(Game.production.GetComponentsInChildren<UIProductEntry>(), e => e.itemId == 1201);
-		Click(gears, "favorite1"); // a row's first favourite button marks its item, and the first filter lists only those
+		TestGame.ClickAt(gears.transform.Find("favorite1").position); // a row's first favourite button marks its item, and the first filter lists only those
 		Assert.Equal(1, GameMain.statistics.production.favoriteIds[1201]);
-		Click(Game.production, "favorite/1");
-		Host.Frames(1);
+		TestGame.ClickAt(Game.production.transform.Find("favorite/1").position);
 		Assert.Equal(new int[] { 1201 }, System.Array.ConvertAll(Game.production.transform.Find("product/list").GetComponentsInChildren<UIProductEntry>(), e => e.itemId));
 		string tabs = Game.production.transform.Find("vertical-tab").gameObject.activeSelf ? "vertical-tab/" : "horizontal-tab/";
-		Click(Game.production, tabs + "power"); // the power tab shows the planet's generation instead of the products
+		TestGame.ClickAt(Game.production.transform.Find(tabs + "power").position); // the power tab shows the planet's generation instead of the products
 		Assert.False(Game.production.transform.Find("product").gameObject.activeSelf);
 		Assert.Contains(Host.Screen(), line => line.StartsWith("UI Root/uiGame/production/power/generation/productText: ") && line.EndsWith(" M"));
+	}
+
+	// P switches the statistics window and H the tutorial window, as their game menu buttons do.
+	[Fact]
+	public void PAndHSwitchTheStatisticsAndTutorialWindows()
+	{
+		TestGame.NewGame();
+		Press(KeyCode.P);
+		Assert.True(Game.production.active);
+		Press(KeyCode.P);
+		Assert.False(Game.production.active);
+		Press(KeyCode.H);
+		Assert.True(Game.tutorialWindow.active);
+		Press(KeyCode.H);
+		Assert.False(Game.tutorialWindow.active);
 	}
 
 	// The build menu's keys and buttons put a building in hand: 2 opens the logistics category, F1 takes its first item, the belt, and a click on it

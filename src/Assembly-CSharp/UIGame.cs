@@ -234,6 +234,14 @@ public class UIGame : ManualBehaviour
 			{
 				this.On_Y_Switch();
 			}
+			if (Input.GetKeyDown(KeyCode.P))
+			{
+				this.On_P_Switch();
+			}
+			if (Input.GetKeyDown(KeyCode.H))
+			{
+				this.On_H_Switch();
+			}
 		}
 		this.researchQueue.DetermineVisible();
 		this.mechaLab.DetermineVisible();
