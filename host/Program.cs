@@ -127,33 +127,54 @@ public static class Host
 
 	static float[] Floats(string s) => s.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(f => float.Parse(f, CultureInfo.InvariantCulture)).ToArray();
 
-	// A member of the tool's component as the Inspector shows it, by its dotted path (planetA.position); given a value, set first.
+	const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+
+	// A member of the tool's component as the Inspector shows it, by its dotted path (planetA.position; an array's element by its
+	// index, lodMaterials.0.mats); given a value, set first.
 	static object Member(string path, string value = null)
 	{
-		object owner = tool;
 		string[] names = path.Split('.');
-		for (int i = 0; ; i++)
+		if (value != null)
+			Set(tool, names, 0, value);
+		object owner = tool;
+		foreach (string name in names)
+			owner = owner is Array a && char.IsDigit(name[0]) ? a.GetValue(int.Parse(name)) : Find(owner, name) is FieldInfo f ? f.GetValue(owner) : ((PropertyInfo)Find(owner, name)).GetValue(owner);
+		return owner;
+	}
+
+	static MemberInfo Find(object owner, string name) => (MemberInfo)owner.GetType().GetField(name, flags) ?? owner.GetType().GetProperty(name, flags) ?? throw new ArgumentException("no member " + name);
+
+	// Sets the member that names[i..] reach below owner and gives owner back (a box for a struct, a grown array): an array grows to
+	// the index, as the Inspector's size does.
+	static object Set(object owner, string[] names, int i, string value)
+	{
+		Array array = owner as Array;
+		int index = array != null ? int.Parse(names[i]) : 0;
+		if (array != null && index >= array.Length)
 		{
-			const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-			FieldInfo f = owner.GetType().GetField(names[i], flags);
-			PropertyInfo p = f == null ? owner.GetType().GetProperty(names[i], flags) : null;
-			if (f == null && p == null)
-				throw new ArgumentException("no member " + names[i]);
-			Type type = f != null ? f.FieldType : p.PropertyType;
-			if (i == names.Length - 1 && value != null)
-			{
-				float[] v = type == typeof(Vector3) ? Floats(value) : null;
-				object set = v != null ? new Vector3(v[0], v[1], v[2]) : type.IsEnum ? Enum.Parse(type, value, true)
-					: typeof(UnityEngine.Object).IsAssignableFrom(type) ? Resources.Load(value, type) : Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
-				if (f != null)
-					f.SetValue(owner, set);
-				else
-					p.SetValue(owner, set);
-			}
-			owner = f != null ? f.GetValue(owner) : p.GetValue(owner);
-			if (i == names.Length - 1)
-				return owner;
+			Array grown = Array.CreateInstance(array.GetType().GetElementType(), index + 1);
+			Array.Copy(array, grown, array.Length);
+			owner = array = grown;
 		}
+		MemberInfo m = array == null ? Find(owner, names[i]) : null;
+		Type type = array != null ? array.GetType().GetElementType() : m is FieldInfo f ? f.FieldType : ((PropertyInfo)m).PropertyType;
+		object old = array != null ? array.GetValue(index) : m is FieldInfo g ? g.GetValue(owner) : ((PropertyInfo)m).GetValue(owner);
+		object set = i < names.Length - 1 ? Set(old ?? (type.IsArray ? Array.CreateInstance(type.GetElementType(), 0) : Activator.CreateInstance(type)), names, i + 1, value) : Value(type, value);
+		if (array != null)
+			array.SetValue(set, index);
+		else if (m is FieldInfo h)
+			h.SetValue(owner, set);
+		else
+			((PropertyInfo)m).SetValue(owner, set);
+		return owner;
+	}
+
+	// A value of the type as the Inspector takes it: a vector as X Y Z, an asset by its Resources path.
+	static object Value(Type type, string value)
+	{
+		float[] v = type == typeof(Vector3) ? Floats(value) : null;
+		return v != null ? new Vector3(v[0], v[1], v[2]) : type.IsEnum ? Enum.Parse(type, value, true)
+			: typeof(UnityEngine.Object).IsAssignableFrom(type) ? Resources.Load(value, type) : Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
 	}
 
 	// Leaves through the game's own exit; a tool's object is destroyed first, as Unity destroys a scene's objects when it quits.
@@ -204,6 +225,12 @@ public static class Host
 
 	public static void Main(string[] args)
 	{
+		if (args.Length > 0 && !typeof(MonoBehaviour).IsAssignableFrom(Engine.FindType(args[0])))
+		{
+			Console.WriteLine("no MonoBehaviour named " + args[0]);
+			Environment.ExitCode = 1;
+			return;
+		}
 		Start(args.Length > 0 ? args[0] : null);
 		string line;
 		while (!Engine.quitRequested && (line = Console.ReadLine()) != null)

@@ -895,7 +895,7 @@ public class XConsole : MonoBehaviour
         for (int i = 1; i < id.Length; i++)
         {
             var p = id[i];
-            var ps = p.Split(new string[] { "=" }, StringSplitOptions.RemoveEmptyEntries);
+            var ps = p.Split(new string[] { "=" }, 2, StringSplitOptions.RemoveEmptyEntries);
             if (ps.Length == 2)
             {
                 st.parameters.Set(i - 1, ps[0], ps[1]);
@@ -937,7 +937,7 @@ public class XConsole : MonoBehaviour
         for (int i = 1; i < id.Length; i++)
         {
             var p = id[i];
-            var ps = p.Split(new string[] { "=" }, StringSplitOptions.RemoveEmptyEntries);
+            var ps = p.Split(new string[] { "=" }, 2, StringSplitOptions.RemoveEmptyEntries);
             if (ps.Length == 2)
             {
                 st.parameters.Set(i - 1, ps[0], ps[1]);
@@ -972,7 +972,7 @@ public class XConsole : MonoBehaviour
         for (int i = 1; i < id.Length; i++)
         {
             var p = id[i];
-            var ps = p.Split(new string[] { "=" }, StringSplitOptions.RemoveEmptyEntries);
+            var ps = p.Split(new string[] { "=" }, 2, StringSplitOptions.RemoveEmptyEntries);
             if (ps.Length == 2)
             {
                 st.parameters.Set(i - 1, ps[0], ps[1]);
