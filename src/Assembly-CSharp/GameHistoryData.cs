@@ -19,7 +19,7 @@ public class GameHistoryData
 		{
 			if (dataArray[i] != null)
 			{
-				this.techStates[dataArray[i].ID] = new TechState(false, 0, 1, 0L, dataArray[i].HashNeeded);
+				this.techStates[dataArray[i].ID] = new TechState(false, dataArray[i].Level, dataArray[i].MaxLevel, 0L, dataArray[i].HashNeeded);
 			}
 		}
 	}
@@ -465,6 +465,7 @@ public class GameHistoryData
 			bool unlocked = r.ReadBoolean();
 			int curLevel = r.ReadInt32();
 			int maxLevel = r.ReadInt32();
+			maxLevel = (LDB.techs.Select(key) != null) ? LDB.techs.Select(key).MaxLevel : maxLevel; // the proto's, over what an older save kept
 			long hashUploaded = r.ReadInt64();
 			long hashNeeded = r.ReadInt64();
 			this.techStates[key] = new TechState(unlocked, curLevel, maxLevel, hashUploaded, hashNeeded);

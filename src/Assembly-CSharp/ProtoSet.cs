@@ -35,6 +35,7 @@ public class ProtoSet<T> where T : Proto, new()
 		}
 		this.dataArray = list.ToArray();
 		this.OnAfterLoad();
+		Localization.OnLanguageChange += (Language language) => Array.ForEach(this.dataArray, (T proto) => proto.Preload()); // the names follow the language shown
 	}
 
 	public virtual void OnAfterLoad()

@@ -17,6 +17,10 @@ public class TechProto : Proto
 
 	public int[] ItemPoints = new int[0];
 
+	public int Level;
+
+	public int MaxLevel;
+
 	public long HashNeeded;
 
 	public int[] UnlockRecipes = new int[0];

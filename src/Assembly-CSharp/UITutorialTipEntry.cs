@@ -73,7 +73,11 @@ public class UITutorialTipEntry : ManualBehaviour
 
 	public void OnClick()
 	{
-		UIRoot.instance.uiGame.tutorialManager.SuggestTutorial(this.tutorialId);
+		UITutorialManager manager = UIRoot.instance.uiGame.tutorialManager;
+		if (this.tutorialId < manager.tutorials.Length && manager.tutorials[this.tutorialId] != null) // only a tip with a step tutorial suggests one
+		{
+			manager.SuggestTutorial(this.tutorialId);
+		}
 	}
 
 	public int tutorialId;

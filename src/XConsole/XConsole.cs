@@ -264,7 +264,7 @@ public class XConsole : MonoBehaviour
 
     private string HelpCommand(string param)
     {
-        string result = "有效的命令有：\r\n";
+        string result = "有效的命令有：".Translate() + "\r\n";
         foreach (var key in Commands.Keys)
         {
             string s = "     -" + key + "\r\n";
@@ -327,7 +327,7 @@ public class XConsole : MonoBehaviour
 
     private string OpCounter(string param)
     {
-        return "游戏经验值：" + GlobalObject.opCounter.ToString("#,##0");
+        return "游戏经验值：".Translate() + GlobalObject.opCounter.ToString("#,##0");
     }
 
     private string GetSand(string param)
@@ -460,8 +460,8 @@ public class XConsole : MonoBehaviour
                 bool fallow_px_krb = text3.IndexOf("-krb") >= 0;
                 bool fallow_px_xgl = text3.IndexOf("-xgl") >= 0;
                 bool fturn_ofs = text3.IndexOf("-ofs") >= 0;
-                string s = "\r\n量化【<color=yellow>" + center.name + "</color>】" + num.ToString("0.###") + "/min\r\n";
-                s += "合成树：\r\n";
+                string s = "\r\n" + "量化".Translate() + "【<color=yellow>" + center.name + "</color>】" + num.ToString("0.###") + "/min\r\n";
+                s += "合成树：".Translate() + "\r\n";
                 SortedDictionary<int, double> total_amount = new SortedDictionary<int, double>();
                 SortedDictionary<int, double> total_recipe = new SortedDictionary<int, double>();
                 Dictionary<int, double> total_excess = new Dictionary<int, double>();
@@ -470,12 +470,12 @@ public class XConsole : MonoBehaviour
                     machines, center, num, prefer, 0, asmlevel,
                     fturnInt, fallowO2IsolatedNuclei, fallow_px_ls, fallow_px_h, fallow_px_i, fallow_px_krb, fallow_px_xgl, fturn_ofs);
                 StringBuilderUtility.WriteKMG1000(sb_watt, 8, total_power, true);
-                s2 += "总能耗：" + sb_watt.ToString().Trim() + "\r\n";
+                s2 += "总能耗：".Translate() + sb_watt.ToString().Trim() + "\r\n";
                 Debug.Log(s2);
                 return s2;
             }
         }
-        return "无效输入";
+        return "无效输入".Translate();
     }
 
     private string quantization_once(string str, SortedDictionary<int, double> total_amount, SortedDictionary<int, double> total_recipe, Dictionary<int, double> total_excess, ref long total_power,
@@ -484,7 +484,7 @@ public class XConsole : MonoBehaviour
     {
         if (level > 32)
         {
-            throw new Exception("配方循环");
+            throw new Exception("配方循环".Translate());
         }
         RecipeProto recipe = null;
         for(int i = 0; i < prefer.Count; i++)
@@ -509,9 +509,9 @@ public class XConsole : MonoBehaviour
             if (excess > 0)
             {
                 if (amount > 0)
-                    str += "<color=red>抵消 " + excess + "/min 【" + item.name + "】</color> 仍需生产：" + amount.ToString("0.###") + "/min\r\n";
+                    str += "<color=red>" + "抵消".Translate() + " " + excess + "/min 【" + item.name + "】</color> " + "仍需生产：".Translate() + amount.ToString("0.###") + "/min\r\n";
                 else
-                    str += "<color=red>抵消 " + excess + "/min 【" + item.name + "】</color> 抵消完\r\n";
+                    str += "<color=red>" + "抵消".Translate() + " " + excess + "/min 【" + item.name + "】</color> " + "抵消完".Translate() + "\r\n";
             }
             //已抹平，撤
             if (amount <= 0) return str;
@@ -550,8 +550,8 @@ public class XConsole : MonoBehaviour
                     long powerMk = (long)(oreMkCount * oreMk.prefabDesc.workEnergyPerTick * 60 + 0.5);
                     total_power += powerMk;
                     StringBuilderUtility.WriteKMG1000(sb_watt, 8, powerMk, true);
-                    str += "采集【<color=yellow>" + item.name + "</color>】<color=yellow>" + oreMk.name + "</color>x" + (oreMkCount).ToString("0.###");
-                    str += "    能耗 " + sb_watt.ToString().Trim() + "\r\n";
+                    str += "采集".Translate() + "【<color=yellow>" + item.name + "</color>】<color=yellow>" + oreMk.name + "</color>x" + (oreMkCount).ToString("0.###");
+                    str += "    " + "能耗".Translate() + " " + sb_watt.ToString().Trim() + "\r\n";
                 }
                 else if (item.ID == 1007)
                 {
@@ -561,8 +561,8 @@ public class XConsole : MonoBehaviour
                     long powerMk = (long)(oreMkCount / 6 * oreMk.prefabDesc.workEnergyPerTick * 60 + 0.5);
                     total_power += powerMk;
                     StringBuilderUtility.WriteKMG1000(sb_watt, 8, powerMk, true);
-                    str += "采集【<color=yellow>" + item.name + "</color>】" + (amount / 60.0).ToString("0.###") + "/s 约 <color=yellow>" + oreMk.name + "</color>x" + oreMkCount.ToString("0.###");
-                    str += "    能耗 " + sb_watt.ToString().Trim() + "\r\n";
+                    str += "采集".Translate() + "【<color=yellow>" + item.name + "</color>】" + (amount / 60.0).ToString("0.###") + "/s " + "约".Translate() + " <color=yellow>" + oreMk.name + "</color>x" + oreMkCount.ToString("0.###");
+                    str += "    " + "能耗".Translate() + " " + sb_watt.ToString().Trim() + "\r\n";
                 }
                 else//所有矿
                 {
@@ -578,8 +578,8 @@ public class XConsole : MonoBehaviour
                     long powerMk = (long)(oreVeMkCount * oreMk.prefabDesc.workEnergyPerTick * 60 + 0.5);
                     total_power += powerMk;
                     StringBuilderUtility.WriteKMG1000(sb_watt, 8, powerMk, true);
-                    str += "采集【<color=yellow>" + item.name + "</color>】采矿环x" + oreMkCount.ToString("0.###") + "  <color=yellow>" + oreMk.name + "</color>x" + oreVeMkCount.ToString("0.###");
-                    str += "    能耗 " + sb_watt.ToString().Trim() + "\r\n";
+                    str += "采集".Translate() + "【<color=yellow>" + item.name + "</color>】" + "采矿环".Translate() + "x" + oreMkCount.ToString("0.###") + "  <color=yellow>" + oreMk.name + "</color>x" + oreVeMkCount.ToString("0.###");
+                    str += "    " + "能耗".Translate() + " " + sb_watt.ToString().Trim() + "\r\n";
                 }
             }
             else if (item.ID == 1208)
@@ -592,14 +592,14 @@ public class XConsole : MonoBehaviour
                 long powerMk = (long)(HTMkCount * HTMk.prefabDesc.genEnergyPerTick * 60 * 25.0 + 0.5);
                 total_power += powerMk;
                 StringBuilderUtility.WriteKMG1000(sb_watt, 8, powerMk, true);
-                str += "生成【<color=yellow>" + item.name + "</color>】<color=yellow>" + HTMk.name + "</color>x" + HTMkCount.ToString("0.###");
+                str += "生成".Translate() + "【<color=yellow>" + item.name + "</color>】<color=yellow>" + HTMk.name + "</color>x" + HTMkCount.ToString("0.###");
                 if (!xgl)
                 {
                     ItemProto cat = LDB.items.Select(HTMk.prefabDesc.powerCatalystId);
                     if (cat != null)
                     {
-                        str += " 需要：【<color=yellow>" + cat.name + "</color>】" + (HTMkCount * 0.25).ToString("0.###") + "/min";
-                        str += "    能耗（戴森球） " + sb_watt.ToString().Trim() + "\r\n";
+                        str += " " + "需要：".Translate() + "【<color=yellow>" + cat.name + "</color>】" + (HTMkCount * 0.25).ToString("0.###") + "/min";
+                        str += "    " + "能耗（戴森球）".Translate() + " " + sb_watt.ToString().Trim() + "\r\n";
                         str = quantization_once(str, total_amount, total_recipe, total_excess, ref total_power,
                             machines, cat, HTMkCount * 0.25, prefer, level + 1, asmType,
                             useInt, mine1117, mine1116, mine1120, mine1121, mine1011, xgl, ofs);
@@ -608,13 +608,13 @@ public class XConsole : MonoBehaviour
             }
             else if (item.ID == 1120 || item.ID == 1121 || item.ID == 1011)
             {
-                str += "轨道收集：";
+                str += "轨道收集：".Translate();
                 str += "【<color=yellow>" + item.name + "</color>】" +
                        amount.ToString("0.###") + "/min\r\n";
             }
             else
             {
-                str += "需求：";
+                str += "需求：".Translate();
                 str += "【<color=yellow>" + item.name + "</color>】" +
                        amount.ToString("0.###") + "/min\r\n";
             }
@@ -651,8 +651,8 @@ public class XConsole : MonoBehaviour
                     if (!total_recipe.ContainsKey(recipe.ID)) total_recipe[recipe.ID] = 0;
                     total_recipe[recipe.ID] += num;
                     //make recipe(s)
-                    str += "公式【<color=yellow>" + recipe.name + "</color>】<color=yellow>" + machine.name + "</color>x"
-                        + num.ToString("0.###") + "  需求：";
+                    str += "公式".Translate() + "【<color=yellow>" + recipe.name + "</color>】<color=yellow>" + machine.name + "</color>x"
+                        + num.ToString("0.###") + "  " + "需求：".Translate();
 
                     double recipeCountPerMin = 3600.0 / recipe.TimeSpend * asmSpeed * num;
                     //leaf item
@@ -727,11 +727,11 @@ public class XConsole : MonoBehaviour
                     if(beltpower == 0)
                     {
                         StringBuilderUtility.WriteKMG1000(sb_watt, 8, copower, true);
-                        str += "    能耗 " + sb_watt.ToString().Trim() + "\r\n";
+                        str += "    " + "能耗".Translate() + " " + sb_watt.ToString().Trim() + "\r\n";
                     }
                     else { 
                         StringBuilderUtility.WriteKMG1000(sb_watt, 8, copower, true);
-                        str += "    能耗 " + sb_watt.ToString().Trim() + " + ";
+                        str += "    " + "能耗".Translate() + " " + sb_watt.ToString().Trim() + " + ";
                         StringBuilderUtility.WriteKMG1000(sb_watt, 8, beltpower, true);
                         str += sb_watt.ToString().Trim() + "\r\n";
                     }
@@ -748,7 +748,7 @@ public class XConsole : MonoBehaviour
                     {
                         if (total_recipe.Count > 0)
                         {
-                            str += "\r\n设施统计：\r\n";
+                            str += "\r\n" + "设施统计：".Translate() + "\r\n";
                             foreach (KeyValuePair<int, double> entry in total_recipe)
                             {
                                 if (entry.Key > 0)
@@ -802,7 +802,7 @@ public class XConsole : MonoBehaviour
                                             oreMk = LDB.items.Select(2307);
                                             oreMkCount = (itemcount / 60.0) / 2;
                                             if (useInt) oreMkCount = Math.Ceiling(oreMkCount);
-                                            str += "【<color=yellow>" + mip.name + "</color>】【原油涌泉】" + (itemcount / 60.0).ToString("0.###") + "/s\r\n";
+                                            str += "【<color=yellow>" + mip.name + "</color>】【" + "原油涌泉".Translate() + "】" + (itemcount / 60.0).ToString("0.###") + "/s\r\n";
                                         }
                                         else//所有矿
                                         {
@@ -815,7 +815,7 @@ public class XConsole : MonoBehaviour
                                                 oreVeMkCount = Math.Ceiling(oreVeMkCount);
                                                 oreMkCount = Math.Ceiling(oreMkCount);
                                             }
-                                            str += "【<color=yellow>" + mip.name + "</color>】【采矿环】x" + oreMkCount.ToString("0.###") + " 【<color=yellow>" + oreMk.name + "</color>】x" + oreVeMkCount.ToString("0.###") + "\r\n";
+                                            str += "【<color=yellow>" + mip.name + "</color>】【" + "采矿环".Translate() + "】x" + oreMkCount.ToString("0.###") + " 【<color=yellow>" + oreMk.name + "</color>】x" + oreVeMkCount.ToString("0.###") + "\r\n";
                                         }
                                     }
                                     else if (iid == 1208)
@@ -834,7 +834,7 @@ public class XConsole : MonoBehaviour
                                     }
                                     else
                                     {
-                                        str += "【<color=yellow>" + mip.name + "</color>】未知来源 " +
+                                        str += "【<color=yellow>" + mip.name + "</color>】" + "未知来源".Translate() + " " +
                                                itemcount.ToString("0.###") + "/min\r\n";
                                     }
                                 }
@@ -842,7 +842,7 @@ public class XConsole : MonoBehaviour
                         }
                         if (total_amount.Count > 0)
                         {
-                            str += "\r\n产物统计：\r\n";
+                            str += "\r\n" + "产物统计：".Translate() + "\r\n";
                             foreach (KeyValuePair<int, double> entry in total_amount)
                             {
                                 ItemProto mip = LDB.items.Select(entry.Key);
@@ -851,7 +851,7 @@ public class XConsole : MonoBehaviour
                         }
                         if (total_excess.Count > 0)
                         {
-                            str += "\r\n过剩统计：\r\n";
+                            str += "\r\n" + "过剩统计：".Translate() + "\r\n";
                             foreach (KeyValuePair<int, double> entry in total_excess)
                             {
                                 ItemProto mip = LDB.items.Select(entry.Key);
@@ -864,12 +864,12 @@ public class XConsole : MonoBehaviour
                 }
                 else
                 {
-                    throw new Exception("机器数量为0，错误");
+                    throw new Exception("机器数量为0，错误".Translate());
 
                 }
             } else
             {
-                throw new Exception("机器无效，错误");
+                throw new Exception("机器无效，错误".Translate());
             }
         }
     }

@@ -80,7 +80,7 @@ public class UITutorialManager : ManualBehaviour
         if (this.currentTutorial != null)
         {
             this.currentTutorial._Open();
-            this.completeText.text = string.Format(StringTranslate.Translate("恭喜通过教程"), this.currentTutorial.tutorialName);
+            this.completeText.text = string.Format(StringTranslate.Translate("恭喜通过教程"), StringTranslate.Translate(this.currentTutorial.tutorialName));
         }
     }
 
@@ -134,7 +134,7 @@ public class UITutorialManager : ManualBehaviour
         if (this.suggestIndex > 0)
         {
             this.suggestIcon.sprite = this.suggestTutorial.tutorialIcon;
-            this.suggestText.text = this.suggestTutorial.tutorialName;
+            this.suggestText.text = StringTranslate.Translate(this.suggestTutorial.tutorialName);
         }
     }
 
