@@ -22,6 +22,30 @@ public class DataTests
 		Assert.Equal(10000, LDB.items.Select(2106).prefabDesc.fluidStorageCount);
 	}
 
+	// On a first launch the tables load in GlobalObject's default language before the start applies the options' one; the names follow
+	// that, and a later switch in the options.
+	[Fact]
+	public void ProtoNamesFollowTheLanguageShown()
+	{
+		Host.Start();
+		TestGame.EndGame();
+		Localization.language = Language.zhCN;
+		Assert.Equal("铁矿", LDB.items.Select(1001).name);
+		DSPGame.globalOption.Apply();
+		Assert.Equal("Iron Ore", LDB.items.Select(1001).name);
+		Assert.True(Host.Click("optionsButton"));
+		Assert.True(Host.Click("tab-4"));
+		Assert.True(Host.Click("language-button"));
+		Assert.True(Host.Click("Français"));
+		Host.Frames(1);
+		Assert.True(Host.Click("apply-button"));
+		Assert.Equal("Minerai de fer", LDB.items.Select(1001).name);
+		Assert.Equal("Électromagnétisme", LDB.techs.Select(1001).name);
+		DSPGame.globalOption.SetDefault();
+		DSPGame.globalOption.Apply();
+		Assert.Equal("Iron Ore", LDB.items.Select(1001).name);
+	}
+
 	[Fact]
 	public void ALanguageSwitchRetranslatesLocalizersAndMissingKeysStayAsTheyAre()
 	{

@@ -72,7 +72,7 @@ public class HudTests
 		Host.Frames(2);
 		Text[] tip = UIRoot.instance.buttonTipTransform.GetComponentsInChildren<Text>();
 		Xunit.Assert.Equal("Tech Tree", tip[0].text);
-		Xunit.Assert.Contains("Researching", tip[1].text);
+		Xunit.Assert.EndsWith("Researching <color=\"#FD965EC0\">" + tech.name + "</color>", tip[1].text); // a one-level tech, named without a level
 		Xunit.Assert.Contains(tech.name, tip[1].text);
 		Input.SetMousePosition(Vector3.zero);
 		Host.Frames(1);
@@ -180,6 +180,30 @@ public class HudTests
 		Host.Frames(90);
 		Xunit.Assert.False(tips.putBackKeyInHand.active);
 		Xunit.Assert.False(tips.deleteKeyInHand.active);
+	}
+
+	// The pointer on a tree shows what mining it gives over it, for a while after the pointer leaves.
+	[Fact]
+	public void TheResourceTipShowsWhatThePointedTreeGives()
+	{
+		TestGame.NewGame();
+		Host.Frames(300); // the camera settles down to the mecha
+		Vector3 screen = GameMain.localPlanet.factory.vegePool.Where(v => v.id > 0 && LDB.veges.Select(v.protoId).MiningItem.Length > 0)
+			.Select(v => GameCamera.main.WorldToScreenPoint(v.pos.normalized + v.pos)).Where(p => p.z > 0f && p.x > 300f && p.x < 1600f && p.y > 300f && p.y < 900f)
+			.OrderBy(p => (new Vector2(p.x, p.y) - new Vector2(960f, 540f)).sqrMagnitude).First(); // a tree on screen, away from the HUD
+		Input.SetMousePosition(new Vector3(screen.x, screen.y, 0f));
+		Host.Frames(2);
+		VegeData vege = GameMain.mainPlayer.controller.cmd.raycast.castVege; // the one the pointer meets
+		VegeProto proto = LDB.veges.Select(vege.protoId);
+		UIResourceTip tip = UIResourceTip.tips.Single();
+		Xunit.Assert.Equal(LDB.items.Select(proto.MiningItem[0]).name, tip.nameText.text);
+		Xunit.Assert.Equal(((int)(proto.MiningCount[0] * vege.scl.y * vege.scl.y + 0.5f)).ToString(), tip.amountText.text);
+		Vector3 place = GameCamera.main.WorldToScreenPoint(vege.pos.normalized + vege.pos);
+		Xunit.Assert.Equal(new Vector2(place.x, place.y), (Vector2)tip.transform.position);
+		Input.SetMousePosition(new Vector3(Screen.width - 1, Screen.height - 1, 0f));
+		Host.Frames(60);
+		Xunit.Assert.Empty(UIResourceTip.tips);
+		Xunit.Assert.Null(Engine.objects.FirstOrDefault(o => o.name == "resourceTip(Clone)"));
 	}
 
 	[Fact]

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ScenarioRTL;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 [Collection("game")]
@@ -283,11 +284,32 @@ public class ScenarioTests
 		Press(KeyCode.T);
 		Xunit.Assert.True(tutorial.finished);
 		Host.Frames(1);
-		Xunit.Assert.Contains(Host.Screen(), l => l.EndsWith("tutorialManager/completeText: Tutorial complete: 基本操作"));
+		Xunit.Assert.Contains(Host.Screen(), l => l.EndsWith("tutorialManager/completeText: Tutorial complete: Basic Controls"));
 		Xunit.Assert.True(Host.Click("tutorialDoneButton"));
 		Host.Frames(1);
 		Xunit.Assert.Null(manager.currentTutorial);
 		Xunit.Assert.Equal(0, manager.suggestIndex);
+	}
+
+	// A tip with no step tutorial (Gathering Resources) suggests none; the game menu's help button opens the window listing the unlocked ones.
+	[Fact]
+	public void ATipWithoutAStepTutorialSuggestsNoneAndTheTutorialWindowListsTheUnlockedOnes()
+	{
+		Host.Frames(150);
+		UIGame game = UIRoot.instance.uiGame;
+		Button tip = game.tutorialTip.entryShowed.First(e => e.tutorialId == 2).entryButton;
+		TestGame.ClickAt(tip.transform.position);
+		Xunit.Assert.Equal(0, game.tutorialManager.suggestIndex);
+		Press(KeyCode.T); // the windows still update: T opens the tree
+		Xunit.Assert.True(game.techTree.active);
+		Press(KeyCode.T);
+		TestGame.ClickAt(game.gameMenu.button1.transform.position);
+		Xunit.Assert.True(game.tutorialWindow.active);
+		string[] names = Host.Screen().Where(l => l.Contains("tutorialWindow/list/entry(Clone)/name: ")).ToArray();
+		Xunit.Assert.Equal(new[] { "Basic Controls", "Gathering Resources" }, names.Take(2).Select(l => l.Substring(l.LastIndexOf(": ") + 2)));
+		Xunit.Assert.Equal(Enumerable.Range(1, 12).Count(id => GameMain.history.TutorialUnlocked(id)), names.Length);
+		TestGame.ClickAt(game.gameMenu.button1.transform.position);
+		Xunit.Assert.False(game.tutorialWindow.active);
 	}
 
 	[Fact]
@@ -298,7 +320,7 @@ public class ScenarioTests
 		Xunit.Assert.Contains("GUI Window: Game Console", Host.Screen());
 		int before = GameMain.mainPlayer.package.GetItemCount(1101);
 		Press(KeyCode.Return);
-		foreach (string command in new[] { "-giveitem 1101,7", "-nosuch", "-cdt IS BIRTH PLANET|b=true" })
+		foreach (string command in new[] { "-giveitem 1101,7", "-nosuch", "-cdt IS BIRTH PLANET|b=true", "-cdt ENTITY COUNT|c=>=|count=0|local=true" })
 		{
 			Input.TypeText(command);
 			Press(KeyCode.Return);
@@ -309,6 +331,7 @@ public class ScenarioTests
 		Xunit.Assert.Contains(">> -<color=\"yellow\">giveitem</color> 1101,7 | >> ok |", text);
 		Xunit.Assert.Contains(">> -nosuch | >> <color=\"grey\">Bad command.</color> |", text);
 		Xunit.Assert.Contains(">> [IS BIRTH PLANET] check result is True |", text);
+		Xunit.Assert.Contains(">> [ENTITY COUNT] check result is True |", text); // a value holding '=' is split off once
 
 		Vector3 mouse = Input.mousePosition;
 		Input.SetMousePosition(new Vector3(1890f, 1065f, 0f));

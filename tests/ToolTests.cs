@@ -141,4 +141,17 @@ public class ToolTests
 		Xunit.Assert.Equal(new[] { "Label: Pool Cursor", "Label: " + traffic.pathCursor, "Label: Pool Capacity", "Label: " + traffic.pathPool.Length }, GUI.shown.GetRange(at + 2, 4));
 		Object.DestroyImmediate(debug.gameObject);
 	}
+
+	// The plain mesh data asset fills the renderer's mesh: four vertices, one submesh of four triangles.
+	[Fact]
+	public void TheMeshDataRendererFillsItsMeshFromThePlainAsset()
+	{
+		Host.Start();
+		MeshDataRenderer renderer = Engine.CreateSceneObject("mesh", typeof(MeshDataRenderer)).GetComponent<MeshDataRenderer>();
+		renderer.meshAsset = Resources.Load<MeshDataAsset>("MeshDatas/tetrahedron");
+		Host.Frames(1);
+		Xunit.Assert.Equal(4, renderer.generatedMesh.vertexCount);
+		Xunit.Assert.Equal(12, renderer.generatedMesh.GetTriangles(0).Length);
+		Object.DestroyImmediate(renderer.gameObject);
+	}
 }
