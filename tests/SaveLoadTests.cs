@@ -67,6 +67,7 @@ public class SaveLoadTests : IDisposable
 		Host.Frames(3);
 		long tick = GameMain.gameTick;
 		int entities = factory.entityCount;
+		Vector3 position = GameMain.mainPlayer.position;
 		Assert.True(GameSave.SaveCurrentGame("factory"));
 
 		int mod = GameMain.localPlanet.data.GetModLevel(GameMain.localPlanet.data.QueryIndex(At(factory, 0f)));
@@ -82,6 +83,7 @@ public class SaveLoadTests : IDisposable
 		Application.logMessageReceived -= log;
 		Assert.Empty(errors);
 		Assert.Equal(tick + 1, GameMain.gameTick);
+		Assert.True((GameMain.mainPlayer.position - position).magnitude < 0.2f); // where it was saved, the planets standing as at its tick
 		factory = GameMain.localPlanet.factory;
 		Assert.Equal(entities, factory.entityCount);
 		Assert.Equal(30, factory.factoryStorage.storagePool[factory.entityPool[box].storageId].GetItemCount(1001));
@@ -217,8 +219,11 @@ public class SaveLoadTests : IDisposable
 		PlanetFactory factory = GameMain.localPlanet.factory;
 		int assembler = Enumerable.Range(1, factory.entityCursor - 1).First(i => factory.entityPool[i].assemblerId > 0);
 		int produced = factory.factorySystem.assemblerPool[factory.entityPool[assembler].assemblerId].produced[0];
+		Vector3 position = GameMain.mainPlayer.position;
 		Host.Frames(120);
 		Assert.True(factory.factorySystem.assemblerPool[factory.entityPool[assembler].assemblerId].produced[0] > produced);
 		Assert.Equal(1u, factory.entityAnimPool[assembler].state);
+		Assert.True((GameMain.mainPlayer.position - factory.entityPool[assembler].pos).magnitude < 20f); // the mecha stands by the factory, on the ground
+		Assert.Equal(position, GameMain.mainPlayer.position);
 	}
 }

@@ -55,6 +55,42 @@ public class StartTests
 		Xunit.Assert.Empty(errors);
 	}
 
+	static void Esc()
+	{
+		Input.SetKey(KeyCode.Escape, true);
+		Host.Frames(1);
+		Input.SetKey(KeyCode.Escape, false);
+		Host.Frames(1);
+	}
+
+	[Fact]
+	public void AGameLeftDuringTheLandingPrologueContinuesLandedOnItsBirthPlanet()
+	{
+		Xunit.Assert.True(Host.Click("newGameButton"));
+		Xunit.Assert.True(Host.Click("startButton"));
+		Host.Frames(200);
+		Xunit.Assert.True(GameMain.data.guideRunning);
+		Esc();
+		Xunit.Assert.True(Host.Click("button5"));
+		Host.Frames(5);
+		Xunit.Assert.Equal(0L, GameSave.ReadHeader(GameSave.LastExit, false).gameTick);
+		int errors = 0;
+		Application.LogCallback log = (condition, stackTrace, type) => errors += (type == LogType.Exception) ? 1 : 0;
+		Application.logMessageReceived += log;
+		Xunit.Assert.True(Host.Click("continueButton"));
+		for (int i = 0; i < 600 && !(GameMain.isRunning && GameMain.gameTick > 0); i++)
+		{
+			Host.Frames(1);
+		}
+		Host.Frames(60);
+		Application.logMessageReceived -= log;
+		Xunit.Assert.Equal(0, errors);
+		Xunit.Assert.True(GameMain.gameTick > 60L);
+		Xunit.Assert.Equal(GameMain.galaxy.birthPlanetId, GameMain.mainPlayer.planetId);
+		Xunit.Assert.InRange(GameMain.mainPlayer.position.magnitude - GameMain.localPlanet.realRadius, -1f, 3f);
+		TestGame.EndGame();
+	}
+
 	[Fact]
 	public void ContinueWithNoSaveLeavesTheMenuAsItIs()
 	{

@@ -38,9 +38,12 @@ public class GameData
 	{
 		if (this.mainPlayer != null)
 		{
+			GameMain.universeSimulator.GameTick(GameMain.gameTime); // the planets and their objects stand as at the loaded tick, not at time 0
 			if (this.mainPlayer.planetId != 0)
 			{
-				this.mainPlayer.planetId = this.mainPlayer.planetId; // a loaded player stands on its planet, whose object is there now
+				Vector3 position = this.mainPlayer.position;
+				this.mainPlayer.planetId = this.mainPlayer.planetId; // a loaded player stands on its planet, whose object is there now, where it was saved
+				this.mainPlayer.position = position;
 			}
 			this.mainPlayer.SetReady();
 		}
@@ -330,6 +333,11 @@ public class GameData
 		this.guideRunning = false;
 		this.localStar = this.galaxy.StarById(r.ReadInt32());
 		this.localPlanet = this.galaxy.PlanetById(r.ReadInt32());
+		if (GameMain.gameTick == 0L && this.localPlanet == null) // left during the landing prologue: the loader lands it on the birth planet
+		{
+			this.localStar = this.galaxy.StarById(this.galaxy.birthStarId);
+			this.localPlanet = this.galaxy.PlanetById(this.galaxy.birthPlanetId);
+		}
 		if (r.ReadBoolean())
 		{
 			this.mainPlayer = Player.Create(this, this.gameDesc.playerProto);
