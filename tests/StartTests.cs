@@ -92,6 +92,40 @@ public class StartTests
 	}
 
 	[Fact]
+	public void EscClosesTheOptionsAndTheLoadGameWindowsOverTheMainMenu()
+	{
+		foreach ((string button, ManualBehaviour window) in new (string, ManualBehaviour)[] { ("optionsButton", UIRoot.instance.optionWindow), ("loadGameButton", UIRoot.instance.loadGameWindow) })
+		{
+			Xunit.Assert.True(Host.Click(button));
+			Xunit.Assert.True(window.active);
+			Esc();
+			Xunit.Assert.False(window.active);
+			Xunit.Assert.True(AtMainMenu());
+		}
+	}
+
+	[Fact]
+	public void InAGameEscClosesTheInspectedStorageWindowThenOpensAndClosesTheEscMenu()
+	{
+		TestGame.NewGame();
+		Player player = GameMain.mainPlayer;
+		int box = TestGame.Finish(TestGame.Place(2101, player.position + player.transform.localRotation * Vector3.forward * 3f));
+		player.controller.actionInspect.SetInspectee(EObjectType.Entity, box);
+		Host.Frames(2);
+		Xunit.Assert.True(UIRoot.instance.uiGame.storageWindow.active);
+		Esc();
+		Xunit.Assert.False(UIRoot.instance.uiGame.storageWindow.active);
+		Xunit.Assert.False(GameMain.isPaused);
+		Esc();
+		Xunit.Assert.True(GameMain.isPaused);
+		Xunit.Assert.True(UIRoot.instance.uiGame.escMenu.active);
+		Esc();
+		Xunit.Assert.False(GameMain.isPaused);
+		Xunit.Assert.False(UIRoot.instance.uiGame.escMenu.active);
+		TestGame.EndGame();
+	}
+
+	[Fact]
 	public void ContinueWithNoSaveLeavesTheMenuAsItIs()
 	{
 		Xunit.Assert.True(Host.Click("continueButton"));

@@ -169,10 +169,14 @@ public class UIGame : ManualBehaviour
 
 	protected override void _OnUpdate()
 	{
-		if (VFInput.escape && GameMain.isRunning && !GameMain.isPaused)
+		if (VFInput.escape && GameMain.isRunning && (!GameMain.isPaused || (this.escMenu != null && this.escMenu.active)))
 		{
 			VFInput.UseEscape();
-			if (this.techTree != null && this.techTree.active)
+			if (GameMain.isPaused)
+			{
+				GameMain.Resume(); // which closes the Esc menu
+			}
+			else if (this.techTree != null && this.techTree.active)
 			{
 				this.techTree._Close();
 			}
@@ -180,10 +184,11 @@ public class UIGame : ManualBehaviour
 			{
 				this.dysonmap.CloseQuery();
 			}
-			else if (this.mechaWindow.active || this.inventory.active)
+			else if (this.mechaWindow.active || this.inventory.active || GameMain.mainPlayer.controller.actionInspect.inspectId > 0)
 			{
 				this.mechaWindow._Close();
 				this.inventory._Close();
+				GameMain.mainPlayer.controller.actionInspect.InspectNothing(); // the inspected building's window closes
 			}
 			else
 			{

@@ -68,10 +68,7 @@ public class UIRoot : MonoBehaviour
 
 	private void Update()
 	{
-		this.uiMainMenu._Update();
-		this.galaxySelect._Update();
-		this.uiGame._Update();
-		ManualBehaviour[] windows = this.Windows();
+		ManualBehaviour[] windows = this.Windows(); // the windows above the menus take the Esc first
 		for (int i = 0; i < windows.Length; i++)
 		{
 			if (windows[i] != null)
@@ -79,6 +76,9 @@ public class UIRoot : MonoBehaviour
 				windows[i]._Update();
 			}
 		}
+		this.uiMainMenu._Update();
+		this.galaxySelect._Update();
+		this.uiGame._Update();
 	}
 
 	private void LateUpdate()
