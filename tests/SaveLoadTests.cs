@@ -226,4 +226,21 @@ public class SaveLoadTests : IDisposable
 		Assert.True((GameMain.mainPlayer.position - factory.entityPool[assembler].pos).magnitude < 20f); // the mecha stands by the factory, on the ground
 		Assert.Equal(position, GameMain.mainPlayer.position);
 	}
+
+	[Fact]
+	public void TheLoadWindowSaysASaveIsDamaged()
+	{
+		Host.Start();
+		if (DSPGame.Game != null)
+			this.Dispose();
+		Directory.CreateDirectory(GameConfig.gameSaveFolder);
+		foreach (string file in Directory.GetFiles(GameConfig.gameSaveFolder))
+			File.Delete(file);
+		File.WriteAllBytes(GameConfig.gameSaveFolder + "broken" + GameSave.saveExt, new byte[] { 1, 2, 3 });
+		Assert.True(Host.Click("loadGameButton"));
+		Host.Frames(1);
+		TestGame.ClickAt(Engine.objects.Single(o => o.name == "entry(Clone)" && o.activeInHierarchy).transform.position);
+		Assert.Equal("loadGameWindow/detail/corrupt: This save is damaged and cannot be loaded", Host.Screen().Single(line => line.Contains("/corrupt")).Substring("UI Root/".Length));
+		Assert.True(Host.Click("cancel-button"));
+	}
 }
