@@ -52,6 +52,11 @@ public class LogisticsTests : System.IDisposable
 			Host.Frames(1); // the station charges from the grid until it has a drone trip's energy
 		}
 		Assert.True(to.workDroneCount > 0);
+		Host.Frames(20);
+		LogisticDroneRenderer drawn = transport.droneRenderer; // the factory model keeps the flying drones for drawing, on their way out
+		Assert.Equal(to.workDroneCount, drawn.droneCount);
+		Vector3 home = factory.entityPool[demander].pos;
+		Assert.True(Vector3.Distance(drawn.dronesArr[0].pos, home) > 8f && Vector3.Distance(drawn.dronesArr[0].pos, home) < Vector3.Distance(factory.entityPool[supplier].pos, home) + 20f);
 		Assert.Equal(2, to.idleDroneCount + to.workDroneCount);
 		Assert.True(from.storage[0].count <= 40 - GameMain.history.logisticDroneCarries);
 		Assert.Equal(40, from.storage[0].count + to.storage[0].count + to.storage[0].totalOrdered);
