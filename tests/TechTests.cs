@@ -55,9 +55,16 @@ public class TechTests
 		Assert.False(tree.active);
 	}
 
-	static void Press(UIButton button)
+	// A press of a mouse button at the middle of where the control shows on screen.
+	static void ClickAt(Component control, int button = 0)
 	{
-		((IPointerClickHandler)button.button).OnPointerClick(new PointerEventData(EventSystem.current));
+		RectTransform rect = (RectTransform)control.transform;
+		Input.SetMousePosition(rect.TransformPoint(rect.rect.center));
+		Host.Frames(1);
+		Input.SetMouseButton(button, true);
+		Host.Frames(1);
+		Input.SetMouseButton(button, false);
+		Host.Frames(1);
 	}
 
 	[Fact]
@@ -66,23 +73,29 @@ public class TechTests
 		TestGame.NewGame();
 		GameHistoryData history = GameMain.history;
 		UIResearchQueue queue = UIRoot.instance.uiGame.researchQueue;
+		UITechTree tree = UIRoot.instance.uiGame.techTree;
+		Press(KeyCode.T);
+		ClickAt(tree.nodes[1001]); // the tree's lowest row, where the build menu's buttons stand behind it
+		Assert.Same(tree.nodes[1001], tree.selected);
+		Press(KeyCode.T);
 		Assert.True(history.EnqueueTech(1001) && history.EnqueueTech(1201) && history.EnqueueTech(1002));
 		Host.Frames(1);
 		Assert.True(queue.active && queue.nodes[2].gameObject.activeSelf);
-		Press(queue.nodes[2].button); // opens the tree on that tech, and the bar leaves for it
-		Host.Frames(1);
-		Assert.Same(UIRoot.instance.uiGame.techTree.nodes[1002], UIRoot.instance.uiGame.techTree.selected);
+		ClickAt(queue.nodes[2]); // opens the tree on that tech, and the bar leaves for it
+		Assert.Same(tree.nodes[1002], tree.selected);
 		Assert.False(queue.active);
 		Press(KeyCode.T);
 		Host.Frames(1);
 		Assert.True(queue.active);
-		Press(queue.pauseButton);
+		Assert.False(queue.resumeTrans.gameObject.activeSelf);
+		ClickAt(queue.pauseButton);
 		Assert.Equal(0, history.currentTech);
-		Press(queue.resumeButton);
+		Assert.False(queue.pauseTrans.gameObject.activeSelf);
+		ClickAt(queue.resumeButton);
 		Assert.Equal(1001, history.currentTech);
-		queue.nodes[0].button.OnPointerDown(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right });
+		Assert.False(queue.resumeTrans.gameObject.activeSelf);
+		ClickAt(queue.nodes[0], 1);
 		Assert.Equal(new int[] { 1201, 0 }, history.techQueue[0..2]); // 1002 waited for 1001: it leaves too
-		Host.Frames(1);
 		Assert.False(queue.nodes[1].gameObject.activeSelf);
 	}
 

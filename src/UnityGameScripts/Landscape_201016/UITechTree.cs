@@ -229,6 +229,7 @@ public class UITechTree : ManualBehaviour
         openedTime = 0f;
         resQueueUI._Open();
         VFInput.ResetAllAxes();
+        transform.SetAsLastSibling();
     }
 
     public void OnPageChanged()
