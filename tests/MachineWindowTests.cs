@@ -146,7 +146,7 @@ public class MachineWindowTests
 		int entity = Build(2103, Near(-10f));
 		Inspect(entity);
 		UIStationStorage row = Game.stationWindow.GetComponentsInChildren<UIStationStorage>()[0];
-		Click(row, "selectItemButton");
+		TestGame.ClickAt(row.transform.Find("select").position);
 		Assert.True(UIItemPicker.isOpened);
 		RectTransform icons = (RectTransform)Game.itemPicker.transform.Find("icons");
 		Input.SetMousePosition(icons.position + new Vector3(10f, -10f, 0f)); // the iron ore's cell, the first of the grid
