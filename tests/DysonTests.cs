@@ -37,6 +37,27 @@ public class DysonTests : System.IDisposable
 		}
 	}
 
+	// A press of the left mouse button at the control's middle, or at an offset from it.
+	static void Press(Transform control, Vector3 offset = default(Vector3))
+	{
+		RectTransform rect = (RectTransform)control;
+		TestGame.ClickAt(rect.TransformPoint(rect.rect.center) + offset);
+	}
+
+	// The mecha walks to the building and opens its window; the items put in hand go into the serving box's slot by the mouse. The window.
+	static Transform Open(int entity, int itemId, int count)
+	{
+		GameMain.mainPlayer.position = GameMain.localPlanet.factory.entityPool[entity].pos;
+		GameMain.mainPlayer.controller.actionInspect.SetInspectee(EObjectType.Entity, entity);
+		Host.Frames(2);
+		Transform window = UIRoot.instance.uiGame.transform.Find(itemId == 1501 ? "ejectorWindow" : "siloWindow");
+		GameMain.mainPlayer.SetHandItemId_Unsafe(itemId);
+		GameMain.mainPlayer.SetHandItemCount_Unsafe(count);
+		TestGame.ClickAt(window.Find("serving/grid/content").position + new Vector3(25f, -25f, 0f));
+		Assert.Equal(0, GameMain.mainPlayer.inhandItemCount);
+		return window;
+	}
+
 	static DysonSail[] Sails(DysonSwarm swarm)
 	{
 		DysonSail[] sails = new DysonSail[swarm.sailCursor];
@@ -165,11 +186,10 @@ public class DysonTests : System.IDisposable
 		FactorySystem factorySystem = planet.factory.factorySystem;
 		int id = planet.factory.entityPool[entity].ejectorId;
 		Host.Frames(1);
-		for (int i = 0; i < 3; i++)
-		{
-			Assert.True(planet.factory.InsertInto(entity, 0, 1501));
-		}
-		factorySystem.ejectorPool[id].SetOrbit(1);
+		Transform window = Open(entity, 1501, 3); // the sails from the hand into its serving box, then the first orbit picked
+		Assert.Equal(3, factorySystem.ejectorPool[id].bulletCount);
+		Press(window.Find("orbits/orbit-1"));
+		Assert.Equal(1, factorySystem.ejectorPool[id].orbitId);
 		Host.Frames(60);
 		Assert.Equal(EjectorComponent.ETargetState.OK, factorySystem.ejectorPool[id].targetState);
 		Host.Frames(1200);
@@ -196,7 +216,7 @@ public class DysonTests : System.IDisposable
 		int entity = Build(2312, dir);
 		Power(dir, 10);
 		Host.Frames(1);
-		Assert.True(planet.factory.InsertInto(entity, 0, 1503));
+		Open(entity, 1503, 1); // the rocket from the hand into its serving box
 		bool drawn = false;
 		for (int i = 0; i < 6000 && node.sp == 0; i++)
 		{

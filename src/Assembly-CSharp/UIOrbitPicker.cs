@@ -30,7 +30,7 @@ public class UIOrbitPicker : MonoBehaviour
 		this.editButton.onClick -= this.OnEditButtonClick;
 	}
 
-	// a button for "no orbit" and one for each orbit slot of the swarm, clickable where the orbit is enabled
+	// a button for "no orbit" and one for each orbit slot of the swarm in a row after it, clickable where the orbit is enabled
 	public void UpdateEnables(SailOrbit[] orbits, int orbitCursor)
 	{
 		int count = Math.Max(orbitCursor, 1);
@@ -39,6 +39,7 @@ public class UIOrbitPicker : MonoBehaviour
 		{
 			UIButton button = UnityEngine.Object.Instantiate<UIButton>(this.orbitButtonProto, this.orbitButtonProto.transform.parent);
 			button.gameObject.name = "orbit-" + this.orbitButtons.Count.ToString();
+			((RectTransform)button.transform).anchoredPosition = ((RectTransform)this.orbitButtonProto.transform).anchoredPosition + new Vector2(40f * (float)this.orbitButtons.Count, 0f);
 			button.data = this.orbitButtons.Count;
 			button.onClick += this.OnOrbitButtonClick;
 			this.orbitButtons.Add(button);
