@@ -248,5 +248,24 @@ public class DysonTests : System.IDisposable
 		Assert.True(power.genPool[planet.factory.entityPool[receiver].powerGenId].capacityCurrentTick > 0L);
 		int net = power.consumerPool[planet.factory.entityPool[consumer].powerConId].networkId;
 		Assert.True(net > 0 && power.networkServes[net] > 0f);
+
+		// its window by the mouse, once the ion layer is known: the lens from the hand into its slot, the photon mode and back to power
+		int gen = planet.factory.entityPool[receiver].powerGenId;
+		GameMain.history.UnlockTechFunction(17, 1.0, 1);
+		GameMain.history.itemUnlocked.Add(1208);
+		GameMain.mainPlayer.position = planet.factory.entityPool[receiver].pos;
+		GameMain.mainPlayer.controller.actionInspect.SetInspectee(EObjectType.Entity, receiver);
+		Host.Frames(2);
+		Transform window = UIRoot.instance.uiGame.transform.Find("powerGeneratorWindow");
+		GameMain.mainPlayer.SetHandItemId_Unsafe(1209);
+		GameMain.mainPlayer.SetHandItemCount_Unsafe(2);
+		Press(window.Find("gamma/catalyst-button"));
+		Assert.Equal(2 * 3600, power.genPool[gen].catalystPoint);
+		Press(window.Find("gamma/mode2"));
+		Assert.Equal(1208, power.genPool[gen].productId);
+		Host.Frames(12);
+		Assert.DoesNotContain(Host.Screen(), line => line.Contains("<color=\"#\">") || line.Contains("NaN") || line.Contains("∞"));
+		Press(window.Find("gamma/mode1"));
+		Assert.Equal(0, power.genPool[gen].productId);
 	}
 }
