@@ -68,16 +68,7 @@ public static class Host
 		UnityEngine.Object.Instantiate(Resources.Load<GameObject>("UI/UICameraRotateTip"), ui.transform).name = "cameraRotateTip";
 		foreach (ManualBehaviour window in ui.GetComponentsInChildren<ManualBehaviour>(true))
 			window.gameObject.SetActive(false); // the scene keeps its windows closed; UIRoot opens the main menu
-		UIMessageBox box = root.messageBoxPrefab; // its prefab holds three buttons with their texts
-		box.buttons = new Button[3];
-		box.buttonTexts = new Text[3];
-		for (int i = 0; i < 3; i++)
-		{
-			box.buttons[i] = new GameObject("messageButton" + (i + 1), typeof(Button)).GetComponent<Button>();
-			box.buttons[i].transform.SetParent(box.transform, false);
-			box.buttonTexts[i] = new GameObject("text", typeof(Text)).GetComponent<Text>();
-			box.buttonTexts[i].transform.SetParent(box.buttons[i].transform, false);
-		}
+		root.overlayCanvas.transform.SetAsLastSibling(); // the overlay canvas (message boxes) draws above the windows
 		ui.SetActive(true);
 		Engine.Frame();
 		if (toolName != null)

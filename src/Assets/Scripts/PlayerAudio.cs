@@ -74,7 +74,7 @@ public class PlayerAudio : MonoBehaviour
     void Update()
     {
         bool isPlaying = GameMain.isRunning && !GameMain.instance.isMenuDemo;
-        bool isGuided = GameMain.data.guideComplete && GameMain.gameTick > 10L;
+        bool isGuided = isPlaying && GameMain.data.guideComplete && GameMain.gameTick > 10L;
         PlanetData planet = GameMain.localPlanet;
         PlanetPhysics physics = planet == null ? null : planet.physics;
         PlanetFactory factory = planet == null ? null : planet.factory;
