@@ -52,9 +52,13 @@ public static class Host
 		{
 			foreach (FieldInfo f in owner.GetType().GetFields().Where(f => Resources.Load<GameObject>("UI/" + f.FieldType.Name) != null))
 			{
+				int at = Engine.objects.IndexOf(((Component)f.GetValue(owner)).gameObject);
 				UnityEngine.Object.DestroyImmediate(((Component)f.GetValue(owner)).gameObject);
 				GameObject window = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("UI/" + f.FieldType.Name), owner.transform);
 				window.name = Resources.Load<GameObject>("UI/" + f.FieldType.Name).name;
+				GameObject[] made = window.GetComponentsInChildren<Transform>(true).Select(t => t.gameObject).ToArray();
+				Engine.objects.RemoveAll(made.Contains);
+				Engine.objects.InsertRange(at, made); // in the scene's order, where the window stood
 				foreach (Component c in window.GetComponentsInChildren<Component>(true))
 				{
 					Engine.FillSerializedFields(c); // what it refers to in the scene

@@ -55,6 +55,57 @@ public class StartTests
 		Xunit.Assert.Empty(errors);
 	}
 
+	// Where the window's control of that name stands on the screen.
+	static Vector3 At(Component window, string name)
+	{
+		return window.transform.Find(name).position;
+	}
+
+	[Fact]
+	public void TheMenusStartANewGameAndSkipItsPrologueByThePointer()
+	{
+		TestGame.EndGame();
+		TestGame.ClickAt(At(UIRoot.instance.uiMainMenu, "newGameButton"));
+		Xunit.Assert.True(UIRoot.instance.galaxySelect.active);
+		TestGame.ClickAt(At(UIRoot.instance.galaxySelect, "startButton"));
+		for (int i = 0; i < 600 && !GameMain.isRunning; i++)
+			Host.Frames(1);
+		Xunit.Assert.True(GameMain.data.guideRunning);
+		Input.SetKey(KeyCode.Escape, true);
+		Host.Frames(1);
+		Input.SetKey(KeyCode.Escape, false);
+		TestGame.ClickAt(At(UIRoot.instance.uiGame.escMenu, "button2"));
+		for (int i = 0; i < 600 && !GameMain.isRunning; i++)
+			Host.Frames(1);
+		Xunit.Assert.False(GameMain.data.guideRunning);
+	}
+
+	[Fact]
+	public void TheEscMenusButtonsAnswerThePointer()
+	{
+		TestGame.NewGame();
+		Input.SetKey(KeyCode.Escape, true);
+		Host.Frames(1);
+		Input.SetKey(KeyCode.Escape, false);
+		Xunit.Assert.True(GameMain.isPaused);
+		TestGame.ClickAt(At(UIRoot.instance.uiGame.escMenu, "button1"));
+		Xunit.Assert.False(GameMain.isPaused);
+		Input.SetKey(KeyCode.Escape, true);
+		Host.Frames(1);
+		Input.SetKey(KeyCode.Escape, false);
+		TestGame.ClickAt(At(UIRoot.instance.uiGame.escMenu, "button2"));
+		Xunit.Assert.True(UIRoot.instance.saveGameWindow.active);
+		TestGame.ClickAt(At(UIRoot.instance.saveGameWindow, "cancel-button"));
+		Xunit.Assert.False(UIRoot.instance.saveGameWindow.active);
+		Xunit.Assert.False(GameMain.isPaused);
+		Input.SetKey(KeyCode.Escape, true);
+		Host.Frames(1);
+		Input.SetKey(KeyCode.Escape, false);
+		TestGame.ClickAt(At(UIRoot.instance.uiGame.escMenu, "button5"));
+		Host.Frames(5);
+		Xunit.Assert.True(AtMainMenu());
+	}
+
 	[Fact]
 	public void ContinueWithNoSaveLeavesTheMenuAsItIs()
 	{
