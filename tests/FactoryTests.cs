@@ -112,7 +112,7 @@ public class FactoryTests : IDisposable
 		CargoTraffic traffic = this.factory.cargoTraffic;
 		Assert.True(traffic.TryInsertItemAtHead(this.Belt(belts[0]), 1001));
 		Assert.False(traffic.TryInsertItemAtHead(this.Belt(belts[0]), 1001));
-		Host.Frames(40);
+		Host.Frames(60);
 		Assert.Equal(1001, traffic.GetItemIdAtRear(this.Belt(belts[2])));
 		Assert.Equal(0, traffic.GetItemIdAtRear(this.Belt(belts[0])));
 

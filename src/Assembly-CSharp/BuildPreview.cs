@@ -18,5 +18,9 @@ public class BuildPreview
 
 	public int objId;
 
+	public int refCount;
+
+	public int[] refArr;
+
 	public int[] nearestPowerObjId;
 }

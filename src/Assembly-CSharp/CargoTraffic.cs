@@ -190,6 +190,30 @@ public class CargoTraffic
 				this.SetBeltCapacity(this.beltCapacity * 2);
 			}
 		}
+		CargoPath cargoPath = this.NewPath();
+		int pathId = cargoPath.id;
+		Vector3[] posAdd = new Vector3[CargoTraffic.kBeltLength];
+		Quaternion[] rotAdd = new Quaternion[CargoTraffic.kBeltLength];
+		for (int i = 0; i < CargoTraffic.kBeltLength; i++)
+		{
+			// a belt's points run a metre along it with its pivot at its place, until it joins the belt it feeds
+			posAdd[i] = this.factory.entityPool[entityId].pos + this.factory.entityPool[entityId].rot * Vector3.forward * ((float)(i - CargoTraffic.kBeltPivot) / CargoTraffic.kBeltLength);
+			rotAdd[i] = this.factory.entityPool[entityId].rot;
+		}
+		cargoPath.AddBuffer(CargoTraffic.kBeltLength, speed, posAdd, rotAdd, Vector3.zero);
+		cargoPath.AddRelatedBelt(beltId);
+		this.beltPool[beltId].SetEmpty();
+		this.beltPool[beltId].id = beltId;
+		this.beltPool[beltId].entityId = entityId;
+		this.beltPool[beltId].speed = speed;
+		this.beltPool[beltId].SetSegment(pathId, 0, CargoTraffic.kBeltPivot, CargoTraffic.kBeltLength);
+		this.factory.entityPool[entityId].beltId = beltId;
+		this.AlterBeltRenderer(beltId);
+		return beltId;
+	}
+
+	private CargoPath NewPath()
+	{
 		int pathId;
 		if (this.pathRecycleCursor > 0)
 		{
@@ -205,24 +229,84 @@ public class CargoTraffic
 		}
 		CargoPath cargoPath = new CargoPath(this.container);
 		cargoPath.id = pathId;
-		Vector3[] posAdd = new Vector3[CargoTraffic.kBeltLength];
-		Quaternion[] rotAdd = new Quaternion[CargoTraffic.kBeltLength];
-		for (int i = 0; i < CargoTraffic.kBeltLength; i++)
-		{
-			posAdd[i] = this.factory.entityPool[entityId].pos;
-			rotAdd[i] = this.factory.entityPool[entityId].rot;
-		}
-		cargoPath.AddBuffer(CargoTraffic.kBeltLength, speed, posAdd, rotAdd, Vector3.zero);
-		cargoPath.AddRelatedBelt(beltId);
 		this.pathPool[pathId] = cargoPath;
-		this.beltPool[beltId].SetEmpty();
-		this.beltPool[beltId].id = beltId;
-		this.beltPool[beltId].entityId = entityId;
-		this.beltPool[beltId].speed = speed;
-		this.beltPool[beltId].SetSegment(pathId, 0, CargoTraffic.kBeltPivot, CargoTraffic.kBeltLength);
-		this.factory.entityPool[entityId].beltId = beltId;
-		this.AlterBeltRenderer(beltId);
-		return beltId;
+		return cargoPath;
+	}
+
+	private void FreePath(int pathId)
+	{
+		this.pathPool[pathId].Free();
+		this.pathPool[pathId] = null;
+		this.pathRecycle[this.pathRecycleCursor++] = pathId;
+	}
+
+	// the path of a belt at its path's end and the path its output belt begins become one, the belt's points running towards the
+	// output belt's place; the belts and input paths of the latter move into it
+	private bool JoinPaths(int beltId, int outputBeltId)
+	{
+		BeltComponent belt = this.beltPool[beltId];
+		CargoPath cargoPath = this.GetCargoPath(belt.segPathId);
+		CargoPath outputPath = this.GetCargoPath(this.beltPool[outputBeltId].segPathId);
+		if (cargoPath == outputPath || cargoPath.closed || outputPath.closed || belt.segIndex + belt.segLength != cargoPath.pathLength || this.beltPool[outputBeltId].segIndex != 0)
+		{
+			return false;
+		}
+		for (int i = 0; i < belt.segLength; i++)
+		{
+			cargoPath.pointPos[belt.segIndex + i] = Vector3.LerpUnclamped(this.factory.entityPool[belt.entityId].pos, this.factory.entityPool[this.beltPool[outputBeltId].entityId].pos, (float)(i - belt.segPivotOffset) / belt.segLength);
+		}
+		int length = cargoPath.pathLength;
+		cargoPath.PathConcat(outputPath);
+		foreach (int id in outputPath.belts)
+		{
+			this.beltPool[id].ManagePathConcat(cargoPath.id, outputPath.id, length, out bool _);
+			cargoPath.AddRelatedBelt(id);
+			this.AlterBeltRenderer(id);
+		}
+		foreach (int id in outputPath.inputPaths)
+		{
+			this.pathPool[id].SetOutput(cargoPath, this.pathPool[id].outputIndex + length);
+			cargoPath.AddRelatedInputPath(id);
+		}
+		if (cargoPath.outputPath != null)
+		{
+			cargoPath.outputPath.RemoveRelatedInputPath(outputPath.id);
+			cargoPath.outputPath.AddRelatedInputPath(cargoPath.id);
+		}
+		this.FreePath(outputPath.id);
+		return true;
+	}
+
+	// the belts after a removed one go on in a path of their own, with the input paths that join them
+	private void SplitPath(CargoPath cargoPath, int end)
+	{
+		CargoPath tail = this.NewPath();
+		int tailId = tail.id;
+		tail.PathCopy(cargoPath, end);
+		tail.id = tailId;
+		foreach (int id in cargoPath.belts)
+		{
+			this.beltPool[id].ManagePathSplit(cargoPath.id, tailId, end, out bool _, out bool relateNew);
+			if (relateNew)
+			{
+				tail.AddRelatedBelt(id);
+				this.AlterBeltRenderer(id);
+			}
+		}
+		cargoPath.belts.RemoveAll(id => this.beltPool[id].segPathId == tailId);
+		foreach (int id in cargoPath.inputPaths.ToArray())
+		{
+			if (this.pathPool[id].outputIndex >= end)
+			{
+				this.pathPool[id].SetOutput(tail, this.pathPool[id].outputIndex - end);
+				tail.AddRelatedInputPath(id);
+				cargoPath.RemoveRelatedInputPath(id);
+			}
+		}
+		if (tail.outputPath != null)
+		{
+			tail.outputPath.AddRelatedInputPath(tailId);
+		}
 	}
 
 	private void LinkOutput(int beltId, int outputBeltId)
@@ -233,6 +317,11 @@ public class CargoTraffic
 			return;
 		}
 		CargoPath outputPath = (outputBeltId > 0) ? this.GetCargoPath(this.beltPool[outputBeltId].segPathId) : null;
+		if (outputPath == cargoPath && this.beltPool[beltId].segIndex + this.beltPool[beltId].segLength == this.beltPool[outputBeltId].segIndex)
+		{
+			this.beltPool[beltId].outputId = outputBeltId;
+			return;
+		}
 		if (cargoPath.outputPath != null)
 		{
 			cargoPath.outputPath.RemoveRelatedInputPath(cargoPath.id);
@@ -241,6 +330,11 @@ public class CargoTraffic
 		{
 			cargoPath.UnsetOutput();
 			this.beltPool[beltId].outputId = 0;
+			return;
+		}
+		if (this.beltPool[outputBeltId].backInputId == beltId && this.JoinPaths(beltId, outputBeltId))
+		{
+			this.beltPool[beltId].outputId = outputBeltId;
 			return;
 		}
 		int index = (this.beltPool[outputBeltId].backInputId == beltId) ? 4 : (this.beltPool[outputBeltId].segIndex + this.beltPool[outputBeltId].segPivotOffset);
@@ -286,6 +380,12 @@ public class CargoTraffic
 			return;
 		}
 		int pathId = this.beltPool[id].segPathId;
+		CargoPath cargoPath = this.GetCargoPath(pathId);
+		int begin = this.beltPool[id].segIndex;
+		if (cargoPath != null && !cargoPath.closed && begin + this.beltPool[id].segLength < cargoPath.pathLength)
+		{
+			this.SplitPath(cargoPath, begin + this.beltPool[id].segLength);
+		}
 		for (int i = 1; i < this.beltCursor; i++)
 		{
 			if (this.beltPool[i].id != i || i == id)
@@ -316,17 +416,19 @@ public class CargoTraffic
 				this.DisconnectToSplitter(j, id);
 			}
 		}
-		CargoPath cargoPath = this.GetCargoPath(pathId);
-		if (cargoPath != null)
+		if (cargoPath != null && cargoPath.outputPath != null)
 		{
-			if (cargoPath.outputPath != null)
-			{
-				cargoPath.outputPath.RemoveRelatedInputPath(pathId);
-			}
+			cargoPath.outputPath.RemoveRelatedInputPath(pathId);
+		}
+		if (cargoPath != null && begin > 0)
+		{
+			cargoPath.TruncBuffer(begin);
+			cargoPath.RemoveRelatedBelt(id);
+		}
+		else if (cargoPath != null)
+		{
 			cargoPath.RemoveCargosInSegment(0, cargoPath.pathLength);
-			cargoPath.Free();
-			this.pathPool[pathId] = null;
-			this.pathRecycle[this.pathRecycleCursor++] = pathId;
+			this.FreePath(pathId);
 		}
 		if (this.beltPool[id].modelIndex > 0)
 		{

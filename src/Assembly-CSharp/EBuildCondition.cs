@@ -3,5 +3,8 @@ public enum EBuildCondition
 	Ok,
 	OutOfReach,
 	Collide,
-	NotEnoughItem
+	NotEnoughItem,
+	NeedResource,
+	NeedWater,
+	TooFar
 }

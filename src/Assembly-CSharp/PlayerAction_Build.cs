@@ -124,6 +124,10 @@ public class PlayerAction_Build : PlayerAction
 			return;
 		}
 		Vector3 start = (this.controller.cmd.stage == 1) ? this.dragStart : cursor;
+		int castEntityId = raycast.castEntity.id;
+		this.pickTarget = (this.controller.cmd.stage == 1) ? this.dragStartEntity : castEntityId;
+		this.insertTarget = (this.controller.cmd.stage == 1) ? castEntityId : 0;
+		this.stackTarget = 0;
 		if (mode == 2)
 		{
 			int count = this.player.planetData.aux.SnapLineNonAlloc(start, cursor, ref this.path, this.snaps);
@@ -136,24 +140,107 @@ public class PlayerAction_Build : PlayerAction
 				Quaternion rot = (forward.sqrMagnitude > 0.0001f) ? Quaternion.LookRotation(forward, pos) : Maths.SphericalRotation(pos, this.yaw);
 				this.AddPreview(itemProto, pos, rot, pos, rot);
 			}
+			this.PrepareBeltEnds(factory);
 		}
 		else
 		{
 			this.AddPreview(itemProto, start, Maths.SphericalRotation(start, this.yaw), cursor, Maths.SphericalRotation(cursor, this.yaw));
 		}
+		if (mode == 1 && castEntityId > 0 && itemProto.prefabDesc.multiLevel && factory.entityPool[castEntityId].protoId == itemProto.ID)
+		{
+			this.PrepareStack(factory, castEntityId);
+		}
 		if (mode == 3)
 		{
-			this.PrepareInserter(factory, itemProto.prefabDesc, start, cursor, raycast.castEntity.id);
+			this.PrepareInserter(factory, itemProto.prefabDesc, start, cursor);
 		}
 		this.DetermineConditions(factory);
 	}
 
-	// an inserter picks from the building under its drag's start and inserts into the one under the cursor; its tip shows the ends,
-	// the trips a second over the grid cells it spans and the filters of what it picks from
-	private void PrepareInserter(PlanetFactory factory, PrefabDesc desc, Vector3 start, Vector3 cursor, int castEntityId)
+	// a belt line started on a building's free slot (or a belt's free output) takes from it, and one ended on a free slot (or a belt's
+	// free input) puts into it: the belts that would stand inside the building are left out and the line's end joins the slot nearest to it
+	private void PrepareBeltEnds(PlanetFactory factory)
 	{
-		this.pickTarget = (this.controller.cmd.stage == 1) ? this.dragStartEntity : castEntityId;
-		this.insertTarget = (this.controller.cmd.stage == 1) ? castEntityId : 0;
+		this.pickSlot = this.FreeSlot(factory, this.pickTarget, true, Vector3.zero);
+		this.insertSlot = this.FreeSlot(factory, this.insertTarget, false, Vector3.zero);
+		while (this.insertSlot >= 0 && this.buildPreviews.Count > 0 && this.Inside(factory, this.insertTarget, this.buildPreviews[this.buildPreviews.Count - 1].lpos))
+		{
+			this.buildPreviews.RemoveAt(this.buildPreviews.Count - 1);
+		}
+		while (this.pickSlot >= 0 && this.buildPreviews.Count > 0 && this.Inside(factory, this.pickTarget, this.buildPreviews[0].lpos))
+		{
+			this.buildPreviews.RemoveAt(0);
+		}
+		if (this.buildPreviews.Count > 0)
+		{
+			this.pickSlot = this.FreeSlot(factory, this.pickTarget, true, this.buildPreviews[0].lpos);
+			this.insertSlot = this.FreeSlot(factory, this.insertTarget, false, this.buildPreviews[this.buildPreviews.Count - 1].lpos);
+		}
+	}
+
+	// the free slot of a building (its model's slot poses, none on an upper level of a stack) nearest to a point, or of a belt
+	// (its output 0, its inputs 1 to 3); -1 for none
+	private int FreeSlot(PlanetFactory factory, int entityId, bool output, Vector3 near)
+	{
+		if (entityId <= 0)
+		{
+			return -1;
+		}
+		EntityData entity = factory.entityPool[entityId];
+		PrefabDesc desc = LDB.items.Select(entity.protoId).prefabDesc;
+		int count = desc.isBelt ? (output ? 1 : 4) : desc.slotPoses.Length;
+		factory.ReadObjectConn(entityId, 14, out bool _, out int below, out int _);
+		if (desc.multiLevel && below != 0)
+		{
+			count = 0;
+		}
+		int slot = -1;
+		float dist = float.MaxValue;
+		for (int i = (desc.isBelt && !output) ? 1 : 0; i < count; i++)
+		{
+			factory.ReadObjectConn(entityId, i, out bool _, out int other, out int _);
+			float d = desc.isBelt ? 0f : (entity.pos + entity.rot * desc.slotPoses[i].position - near).sqrMagnitude;
+			if (other == 0 && d < dist)
+			{
+				slot = i;
+				dist = d;
+			}
+		}
+		return slot;
+	}
+
+	// a point within a building's build box, seen from above
+	private bool Inside(PlanetFactory factory, int entityId, Vector3 pos)
+	{
+		ColliderData box = LDB.items.Select(factory.entityPool[entityId].protoId).prefabDesc.buildCollider;
+		Vector3 local = Quaternion.Inverse(factory.entityPool[entityId].rot) * (pos - factory.entityPool[entityId].pos) - box.pos;
+		return Mathf.Abs(local.x) < box.ext.x && Mathf.Abs(local.z) < box.ext.z;
+	}
+
+	// a storage or tank placed on one of its kind stands on the top of that stack, its slot 14 on the top's slot 15
+	private void PrepareStack(PlanetFactory factory, int entityId)
+	{
+		int top = entityId;
+		for (int i = 0; i < 256; i++)
+		{
+			factory.ReadObjectConn(top, 15, out bool _, out int above, out int _);
+			if (above <= 0)
+			{
+				break;
+			}
+			top = above;
+		}
+		BuildPreview buildPreview = this.buildPreviews[0];
+		ColliderData box = buildPreview.desc.buildCollider;
+		buildPreview.lpos = buildPreview.lpos2 = factory.entityPool[top].pos + factory.entityPool[top].pos.normalized * (box.pos.y + box.ext.y);
+		buildPreview.lrot = buildPreview.lrot2 = factory.entityPool[top].rot;
+		this.stackTarget = top;
+	}
+
+	// an inserter picks from the building under its drag's start and inserts into the one under the cursor; its tip shows the ends,
+	// the trips a second over the grid cells it spans (up to the four a built inserter's swing counts) and the filters of what it picks from
+	private void PrepareInserter(PlanetFactory factory, PrefabDesc desc, Vector3 start, Vector3 cursor)
+	{
 		int line = 0;
 		UIInserterBuildTip tip = UIRoot.instance.uiGame.inserterBuildTip;
 		tip.desc = desc;
@@ -161,7 +248,8 @@ public class PlayerAction_Build : PlayerAction
 		tip.position1 = start;
 		tip.position2 = cursor;
 		tip.direction = cursor - start;
-		tip.gridLen = this.player.planetData.aux.SnapLineNonAlloc(start, cursor, ref line, this.snaps) - 1;
+		this.inserterCells = this.player.planetData.aux.SnapLineNonAlloc(start, cursor, ref line, this.snaps) - 1;
+		tip.gridLen = Mathf.Min(this.inserterCells, 4);
 		tip.outputBelt = this.pickTarget > 0 && factory.entityPool[this.pickTarget].beltId > 0;
 		tip.inputBelt = this.insertTarget > 0 && factory.entityPool[this.insertTarget].beltId > 0;
 		tip.output = this.pickTarget > 0 && !tip.outputBelt;
@@ -196,6 +284,18 @@ public class PlayerAction_Build : PlayerAction
 			{
 				buildPreview.condition = EBuildCondition.Collide;
 			}
+			else if (buildPreview.desc.isInserter && this.inserterCells > 4)
+			{
+				buildPreview.condition = EBuildCondition.TooFar;
+			}
+			else if ((buildPreview.desc.minerType == EMinerType.Vein || buildPreview.desc.minerType == EMinerType.Oil) && this.CoverVeins(factory, buildPreview) == 0)
+			{
+				buildPreview.condition = EBuildCondition.NeedResource;
+			}
+			else if (buildPreview.desc.minerType == EMinerType.Water && (factory.planet.waterItemId <= 0 || factory.planet.data.QueryModifiedHeight(buildPreview.lpos) > factory.planet.radius + factory.planet.waterHeight))
+			{
+				buildPreview.condition = EBuildCondition.NeedWater;
+			}
 			else if (i >= items)
 			{
 				buildPreview.condition = EBuildCondition.NotEnoughItem;
@@ -207,7 +307,25 @@ public class PlayerAction_Build : PlayerAction
 		}
 	}
 
-	// the preview's build box against the boxes of the buildings and prebuilds already placed, but for the ends of an inserter
+	// the veins of a miner's kind (oil or not) under its build box, which the miner takes; their count
+	private int CoverVeins(PlanetFactory factory, BuildPreview buildPreview)
+	{
+		ColliderData box = buildPreview.desc.buildCollider;
+		List<int> veins = new List<int>();
+		for (int i = 1; i < factory.veinCursor; i++)
+		{
+			Vector3 local = Quaternion.Inverse(buildPreview.lrot) * (factory.veinPool[i].pos - buildPreview.lpos) - box.pos;
+			if (factory.veinPool[i].id == i && (factory.veinPool[i].type == EVeinType.Oil) == (buildPreview.desc.minerType == EMinerType.Oil) && Mathf.Abs(local.x) < box.ext.x && Mathf.Abs(local.z) < box.ext.z && Mathf.Abs(local.y) < 10f)
+			{
+				veins.Add(i);
+			}
+		}
+		buildPreview.refArr = veins.ToArray();
+		buildPreview.refCount = veins.Count;
+		return veins.Count;
+	}
+
+	// the preview's build box against the boxes of the buildings and prebuilds already placed, but for the ends of an inserter or a belt line
 	private bool Collides(PlanetFactory factory, BuildPreview buildPreview)
 	{
 		ColliderData box = buildPreview.desc.buildCollider;
@@ -218,7 +336,7 @@ public class PlayerAction_Build : PlayerAction
 			for (int j = 1; j < colChunks[i].cursor; j++)
 			{
 				ColliderData other = colChunks[i].colliderPool[j];
-				if (other.idType != 0 && (other.objType == EObjectType.Entity || other.objType == EObjectType.Prebuild) && !(buildPreview.desc.isInserter && other.objType == EObjectType.Entity && (other.objId == this.pickTarget || other.objId == this.insertTarget)) && (other.pos - center).sqrMagnitude < 400f && PlayerAction_Build.Overlap(center, buildPreview.lrot * box.q, box.ext, other.pos, other.q, (other.shape == EColliderShape.Box) ? other.ext : (Vector3.one * other.radius)))
+				if (other.idType != 0 && (other.objType == EObjectType.Entity || other.objType == EObjectType.Prebuild) && !((buildPreview.desc.isInserter || buildPreview.desc.isBelt) && other.objType == EObjectType.Entity && (other.objId == this.pickTarget || other.objId == this.insertTarget)) && (other.pos - center).sqrMagnitude < 400f && PlayerAction_Build.Overlap(center, buildPreview.lrot * box.q, box.ext, other.pos, other.q, (other.shape == EColliderShape.Box) ? other.ext : (Vector3.one * other.radius)))
 				{
 					return true;
 				}
@@ -346,7 +464,8 @@ public class PlayerAction_Build : PlayerAction
 			prebuild.pos2 = buildPreview.lpos2;
 			prebuild.rot2 = buildPreview.lrot2;
 			prebuild.filterId = buildPreview.desc.isInserter ? UIRoot.instance.uiGame.inserterBuildTip.selectedFilter : 0;
-			prebuild.refCount = buildPreview.desc.isInserter ? UIRoot.instance.uiGame.inserterBuildTip.gridLen : 0; // the cells an inserter spans set its swing time
+			prebuild.refCount = buildPreview.desc.isInserter ? UIRoot.instance.uiGame.inserterBuildTip.gridLen : buildPreview.refCount; // the cells an inserter spans set its swing time; a miner's veins
+			prebuild.refArr = buildPreview.refArr;
 			buildPreview.objId = -factory.AddPrebuildDataWithComponents(prebuild);
 			if (buildPreview.desc.isInserter && this.pickTarget > 0)
 			{
@@ -359,6 +478,18 @@ public class PlayerAction_Build : PlayerAction
 			if (i > 0 && buildPreview.desc.isBelt)
 			{
 				factory.WriteObjectConn(this.buildPreviews[i - 1].objId, 0, true, buildPreview.objId, 1);
+			}
+			if (i == 0 && buildPreview.desc.isBelt && this.pickSlot >= 0)
+			{
+				factory.WriteObjectConn(buildPreview.objId, 1, false, this.pickTarget, this.pickSlot);
+			}
+			if (i == this.buildPreviews.Count - 1 && buildPreview.desc.isBelt && this.insertSlot >= 0)
+			{
+				factory.WriteObjectConn(buildPreview.objId, 0, true, this.insertTarget, this.insertSlot);
+			}
+			if (this.stackTarget > 0)
+			{
+				factory.WriteObjectConn(this.stackTarget, 15, true, buildPreview.objId, 14);
 			}
 		}
 		this.controller.cmd.stage = 0;
@@ -414,6 +545,12 @@ public class PlayerAction_Build : PlayerAction
 			return "与其他建筑碰撞".Translate();
 		case EBuildCondition.NotEnoughItem:
 			return "物品不足".Translate();
+		case EBuildCondition.NeedResource:
+			return "没有可开采的矿脉".Translate();
+		case EBuildCondition.NeedWater:
+			return "需要水源".Translate();
+		case EBuildCondition.TooFar:
+			return "距离太远".Translate();
 		}
 		return string.Empty;
 	}
@@ -488,6 +625,14 @@ public class PlayerAction_Build : PlayerAction
 	public int pickTarget;
 
 	public int insertTarget;
+
+	public int pickSlot;
+
+	public int insertSlot;
+
+	public int stackTarget;
+
+	public int inserterCells;
 
 	private Vector3[] snaps;
 
