@@ -114,7 +114,7 @@ public class FactoryTests : IDisposable
 		Assert.False(traffic.TryInsertItemAtHead(this.Belt(belts[0]), 1001));
 		Host.Frames(60);
 		Assert.Equal(1001, traffic.GetItemIdAtRear(this.Belt(belts[2])));
-		Assert.Equal(0, traffic.GetItemIdAtRear(this.Belt(belts[0])));
+		Assert.Equal(traffic.beltPool[this.Belt(belts[0])].segPathId, traffic.beltPool[this.Belt(belts[2])].segPathId); // one path along the line
 
 		int protoId = 0;
 		this.factory.DestructFinally(GameMain.mainPlayer, belts[1], ref protoId);

@@ -182,6 +182,9 @@ public class PlayerTests
 		int[] belts = Enumerable.Range(1, factory.entityCursor - 1).Where(i => factory.entityPool[i].id == i && factory.entityPool[i].beltId > 0).Select(i => factory.entityPool[i].beltId).ToArray();
 		Xunit.Assert.Equal(count, belts.Length);
 		Xunit.Assert.Equal(count - 1, belts.Count(b => factory.cargoTraffic.beltPool[b].outputId > 0));
+		CargoPath path = factory.cargoTraffic.GetCargoPath(factory.cargoTraffic.beltPool[belts[0]].segPathId); // one path along the line's belts
+		Xunit.Assert.Equal(count, path.belts.Count);
+		Xunit.Assert.True((path.pointPos[0] - path.pointPos[path.pathLength - 1]).magnitude > count - 2);
 		Xunit.Assert.True(player.mecha.coreEnergy < energy);
 		Xunit.Assert.Equal(player.mecha.droneCount, player.mecha.idleDroneCount);
 	}
@@ -230,6 +233,96 @@ public class PlayerTests
 		Xunit.Assert.Equal(boxes[1], factory.factorySystem.inserterPool[inserter].insertTarget);
 		Xunit.Assert.Equal(1101, factory.factorySystem.inserterPool[inserter].filter);
 		Xunit.Assert.Equal(LDB.items.Select(2011).prefabDesc.inserterSTT * cells, factory.factorySystem.inserterPool[inserter].stt); // its swing over the cells it spans
+	}
+
+	// A belt line dragged onto a splitter ends in one of its slots as its input; one dragged from the splitter starts in another as its output.
+	[Fact]
+	public void ABeltLineDraggedOntoASplitterAndOneDraggedFromItJoinItsSlots()
+	{
+		Player player = InHand(2001, 20);
+		PlanetFactory factory = player.factory;
+		Vector3 right;
+		Vector3 at = Ahead(player, 6f, out right);
+		int splitter = TestGame.Finish(TestGame.Place(2020, player.planetData.aux.Snap(at, true, false)));
+		Vector3 center = factory.entityPool[splitter].pos;
+		Vector3 top = center + center.normalized * 1.2f; // the pointer on the splitter's top
+		foreach (Vector3[] ends in new Vector3[][] { new Vector3[] { center - right * 4f, top }, new Vector3[] { top, center + right * 4f } })
+		{
+			MouseAt(ends[0]);
+			Click();
+			MouseAt(ends[1]);
+			Xunit.Assert.Equal(EBuildCondition.Ok, player.controller.actionBuild.condition);
+			Click();
+		}
+		Host.Frames(900);
+		SplitterComponent sp = factory.cargoTraffic.splitterPool[factory.entityPool[splitter].splitterId];
+		int[] ins = new int[] { sp.input0, sp.input1, sp.input2, sp.input3 }.Where(b => b > 0).ToArray();
+		int[] outs = new int[] { sp.output0, sp.output1, sp.output2, sp.output3 }.Where(b => b > 0).ToArray();
+		Xunit.Assert.Single(ins);
+		Xunit.Assert.Single(outs);
+		Xunit.Assert.True((factory.entityPool[factory.cargoTraffic.beltPool[ins[0]].entityId].pos - (center - right)).magnitude < 0.5f);
+		Xunit.Assert.Equal(0, factory.cargoTraffic.beltPool[ins[0]].outputId);
+		Xunit.Assert.Equal(0, factory.cargoTraffic.beltPool[outs[0]].backInputId);
+	}
+
+	// A box placed on a box stands on its top and takes its overflow.
+	[Fact]
+	public void ABoxPlacedOnABoxStacksOnIt()
+	{
+		Player player = InHand(2101, 2);
+		PlanetFactory factory = player.factory;
+		Vector3 right;
+		Vector3 spot = Ahead(player, 6f, out right);
+		MouseAt(spot);
+		Click();
+		Host.Frames(600);
+		int lower = factory.entityCursor - 1;
+		MouseAt(factory.entityPool[lower].pos);
+		Xunit.Assert.Equal(EBuildCondition.Ok, player.controller.actionBuild.condition);
+		Click();
+		Host.Frames(600);
+		int upper = factory.entityCursor - 1;
+		Xunit.Assert.True(factory.entityPool[upper].pos.magnitude > factory.entityPool[lower].pos.magnitude + 1.5f);
+		Xunit.Assert.Equal(factory.entityPool[upper].storageId, factory.factoryStorage.storagePool[factory.entityPool[lower].storageId].next);
+	}
+
+	// A miner clicked over a vein takes the veins under it and mines them into its count; away from veins it is refused, and so is a water
+	// pump on dry land; an inserter dragged over more than four cells is refused, its tip counting four.
+	[Fact]
+	public void AMinerTakesTheVeinsUnderItAndMinesThemWhereAPumpWithoutWaterAndALongInserterAreRefused()
+	{
+		Player player = InHand(2301, 1);
+		PlanetFactory factory = player.factory;
+		int vein = Enumerable.Range(1, factory.veinCursor - 1).Where(i => factory.veinPool[i].id == i && factory.veinPool[i].type != EVeinType.Oil && factory.veinPool[i].pos.magnitude > factory.planet.realRadius + 0.3f).OrderBy(i => (factory.veinPool[i].pos - player.position).sqrMagnitude).First();
+		Vector3 pos = factory.veinPool[vein].pos;
+		Vector3 look = Camera.main.transform.forward;
+		look -= pos.normalized * Vector3.Dot(look, pos.normalized);
+		player.position = (pos - look.normalized * 10f).normalized * factory.planet.realRadius; // the mecha ten metres before the vein, looking at it
+		Host.Frames(90);
+		player.package.AddItem(2306, 1, false);
+		player.SetHandItems(2306, 0, 0);
+		MouseAt(pos); // the vein's dry land
+		Xunit.Assert.Equal(EBuildCondition.NeedWater, player.controller.actionBuild.condition);
+		player.SetHandItems(2301, 0, 0);
+		MouseAt(player.position + look.normalized * 3f);
+		Click();
+		Xunit.Assert.Equal(EBuildCondition.NeedResource, player.controller.actionBuild.condition);
+		MouseAt(pos);
+		Xunit.Assert.Equal(EBuildCondition.Ok, player.controller.actionBuild.condition);
+		Click();
+		TestGame.Finish(TestGame.Place(2203, (pos + Vector3.Cross(pos, look).normalized * 3.5f).normalized * factory.planet.realRadius));
+		Host.Frames(1500);
+		MinerComponent miner = factory.factorySystem.minerPool.First(m => m.id > 0);
+		Xunit.Assert.Contains(vein, miner.veins.Take(miner.veinCount));
+		Xunit.Assert.True(miner.productCount > 0);
+
+		player.package.AddItem(2011, 1, false);
+		player.SetHandItems(2011, 0, 0);
+		MouseAt(player.position + look.normalized * 3f);
+		Click();
+		MouseAt(player.position + look.normalized * 3f + Vector3.Cross(pos, look).normalized * 6f);
+		Xunit.Assert.Equal(EBuildCondition.TooFar, player.controller.actionBuild.condition);
+		Xunit.Assert.Equal(4, UIRoot.instance.uiGame.inserterBuildTip.gridLen);
 	}
 
 	[Fact]
