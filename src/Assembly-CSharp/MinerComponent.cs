@@ -147,6 +147,10 @@ public struct MinerComponent
 					}
 				}
 				this.currentVeinIndex++;
+				if (this.currentVeinIndex >= this.veinCount)
+				{
+					this.currentVeinIndex = 0;
+				}
 				this.GetMinimumVeinAmount(factory, veinPool);
 			}
 			this.time -= this.period;

@@ -124,7 +124,15 @@ public class PlayerAction_Build : PlayerAction
 			return;
 		}
 		Vector3 start = (this.controller.cmd.stage == 1) ? this.dragStart : cursor;
-		int castEntityId = raycast.castEntity.id;
+		int castEntityId = 0; // the building under the cursor, through the trees and veins before it
+		for (int i = 0; i < raycast.castAllCount && (raycast.castAll[i].objType == EObjectType.Vegetable || raycast.castAll[i].objType == EObjectType.Vein || raycast.castAll[i].objType == EObjectType.Entity); i++)
+		{
+			if (raycast.castAll[i].objType == EObjectType.Entity)
+			{
+				castEntityId = raycast.castAll[i].objId;
+				break;
+			}
+		}
 		this.pickTarget = (this.controller.cmd.stage == 1) ? this.dragStartEntity : castEntityId;
 		this.insertTarget = (this.controller.cmd.stage == 1) ? castEntityId : 0;
 		this.stackTarget = 0;
