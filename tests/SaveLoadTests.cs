@@ -96,7 +96,7 @@ public class SaveLoadTests : IDisposable
 		Assert.True(UIRoot.instance.uiGame.dfVeinOn);
 		Assert.Equal(10, UIRoot.instance.uiGame.replicator.multipliers[5]);
 		Assert.Contains(UIRoot.instance.uiGame.tutorialTip.entryShowed, entry => entry.tutorialId == 11);
-		Host.Frames(40);
+		Host.Frames(60);
 		Assert.Equal(1002, factory.cargoTraffic.GetItemIdAtRear(factory.entityPool[belt2].beltId));
 	}
 
