@@ -101,7 +101,7 @@ public class SaveLoadTests : IDisposable
 		Assert.Equal(10, UIRoot.instance.uiGame.replicator.multipliers[5]);
 		Assert.Equal(2, GameMain.mainPlayer.mecha.forge.tasks[0].count); // the forge's task, its inputs already taken
 		Assert.Contains(UIRoot.instance.uiGame.tutorialTip.entryShowed, entry => entry.tutorialId == 11);
-		Host.Frames(40);
+		Host.Frames(60);
 		Assert.Equal(1002, factory.cargoTraffic.GetItemIdAtRear(factory.entityPool[belt2].beltId));
 	}
 
