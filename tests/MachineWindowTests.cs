@@ -36,38 +36,51 @@ public class MachineWindowTests
 		Host.Frames(1);
 	}
 
+	// The assembler window's recipe button opens the recipe picker beside the window, on screen; the recipe clicked there is set. Iron taken from the
+	// window's package grid into the hand goes into its serving box, and the powered assembler makes gears that its product button takes.
 	[Fact]
 	public void TheAssemblerWindowOpensOnTheInspectedAssemblerAndSetsTheRecipePicked()
 	{
 		TestGame.NewGame();
 		int entity = Build(2303, Near(6f));
+		int plant = Build(2204, Near(14f));
+		Build(2201, Near(10f));
+		for (int i = 0; i < 10; i++)
+			Factory.InsertInto(plant, 0, 1006);
 		Inspect(entity);
 		Assert.True(Game.assemblerWindow.active);
 		Assert.False(Game.minerWindow.active);
-		Assert.Equal(LDB.items.Select(2303).name, Game.assemblerWindow.transform.Find("titleText").GetComponent<Text>().text);
-		Click(Game.assemblerWindow, "recipeButton");
+		Assert.Equal(LDB.items.Select(2303).name, Game.assemblerWindow.transform.Find("title").GetComponent<Text>().text);
+		TestGame.ClickAt(Game.assemblerWindow.transform.Find("recipe/recipeButton").position);
 		Assert.True(UIRecipePicker.isOpened);
 		RectTransform icons = (RectTransform)Game.recipePicker.transform.Find("icons");
-		Input.SetMousePosition(icons.position + new Vector3(10f, -10f, 0f)); // the first recipe of the picker's grid
-		Host.Frames(1);
-		Input.SetMouseButton(0, true);
-		Host.Frames(1);
-		Input.SetMouseButton(0, false);
-		Host.Frames(1);
+		Rect screen = new Rect(0f, 0f, Screen.width, Screen.height);
+		Assert.True(screen.Contains(icons.TransformPoint(icons.rect.min)) && screen.Contains(icons.TransformPoint(icons.rect.max)));
+		Assert.True(icons.TransformPoint(icons.rect.max).x < ((RectTransform)Game.assemblerWindow.transform).TransformPoint(((RectTransform)Game.assemblerWindow.transform).rect.min).x);
+		TestGame.ClickAt(icons.position + new Vector3(10f, -10f, 0f)); // the first recipe of the picker's grid, the gear
 		Assert.False(UIRecipePicker.isOpened);
-		int recipeId = Factory.factorySystem.assemblerPool[Factory.entityPool[entity].assemblerId].recipeId;
-		Assert.Equal(ERecipeType.Assemble, LDB.recipes.Select(recipeId).Type);
+		ref AssemblerComponent assembler = ref Factory.factorySystem.assemblerPool[Factory.entityPool[entity].assemblerId];
+		Assert.Equal(1201, assembler.products[0]);
+
+		// iron from the window's package grid into the hand, then into the serving box
+		StorageComponent package = GameMain.mainPlayer.package;
+		package.AddItem(1101, 10, 0, 1);
+		Transform grid = Game.assemblerWindow.transform.Find("inventory/content");
+		TestGame.ClickAt(grid.position + new Vector3(25f, -25f, 0f));
+		Assert.Equal(1101, GameMain.mainPlayer.inhandItemId);
+		TestGame.ClickAt(Game.assemblerWindow.transform.Find("produce/serving/grid/content").position + new Vector3(25f, -25f, 0f));
+		Assert.Equal(0, GameMain.mainPlayer.inhandItemId);
+		Host.Frames(200);
+		Assert.True(assembler.produced[0] > 0);
 
 		// its products taken by their button go to the mecha's package, with a toast of the count got
-		ref AssemblerComponent assembler = ref Factory.factorySystem.assemblerPool[Factory.entityPool[entity].assemblerId];
-		assembler.produced[0] = 5;
-		Host.Frames(1);
-		int had = GameMain.mainPlayer.package.GetItemCount(assembler.products[0]);
-		Click(Game.assemblerWindow, "productButton0");
-		Assert.Equal(had + 5, GameMain.mainPlayer.package.GetItemCount(assembler.products[0]));
+		int made = assembler.produced[0];
+		int had = package.GetItemCount(1201);
+		TestGame.ClickAt(Game.assemblerWindow.transform.Find("produce/products/productButton0").position);
+		Assert.Equal(had + made, package.GetItemCount(1201));
 		Assert.Equal(0, assembler.produced[0]);
 		Host.Frames(2);
-		Assert.Contains(Host.Screen(), line => line.StartsWith("UI Root/uiGame/itemupTips/") && line.EndsWith(": + 5"));
+		Assert.Contains(Host.Screen(), line => line.StartsWith("UI Root/uiGame/itemupTips/") && line.EndsWith(": + " + made));
 		GameMain.mainPlayer.controller.actionInspect.InspectNothing();
 		Host.Frames(1);
 		Assert.False(Game.assemblerWindow.active);
