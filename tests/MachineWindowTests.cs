@@ -86,6 +86,47 @@ public class MachineWindowTests
 		Assert.False(Game.assemblerWindow.active);
 	}
 
+	// A player-built lab starts idle: its first matrix button makes it make electromagnetic matrices, the back button makes it idle again and its
+	// research button puts it and the lab stacked on it into research; matrices put in from the hand by the first button research the queued tech.
+	[Fact]
+	public void TheLabWindowChoosesAMatrixRecipeOrResearchAndTakesMatricesFromTheHand()
+	{
+		TestGame.NewGame();
+		GameHistoryData history = GameMain.history;
+		foreach (int pre in new int[] { 1001, 1002, 1201, 1401 })
+			history.UnlockTech(pre);
+		Assert.True(history.EnqueueTech(1411));
+		Vector3 pos = Near(6f);
+		int lower = Build(2901, pos);
+		int upperPrebuild = TestGame.Place(2901, pos * 1.02f);
+		Factory.WriteObjectConn(-upperPrebuild, 14, false, lower, 15);
+		int upper = TestGame.Finish(upperPrebuild);
+		int plant = Build(2204, Near(14f));
+		Build(2201, Near(10f));
+		for (int i = 0; i < 10; i++)
+			Factory.InsertInto(plant, 0, 1006);
+		LabComponent[] labs = Factory.factorySystem.labPool;
+		int lab = Factory.entityPool[lower].labId;
+		Inspect(lower);
+		Assert.True(Game.labWindow.active);
+		TestGame.ClickAt(Game.labWindow.transform.Find("items/0").position);
+		Assert.True(labs[lab].matrixMode);
+		Assert.Equal(6001, labs[lab].products[0]);
+		TestGame.ClickAt(Game.labWindow.transform.Find("back").position);
+		Assert.False(labs[lab].matrixMode);
+		TestGame.ClickAt(Game.labWindow.transform.Find("product").position);
+		Assert.True(labs[lab].researchMode);
+		Assert.True(labs[Factory.entityPool[upper].labId].researchMode);
+		GameMain.mainPlayer.SetHandItemId_Unsafe(6001);
+		GameMain.mainPlayer.SetHandItemCount_Unsafe(10);
+		TestGame.ClickAt(Game.labWindow.transform.Find("items/0").position);
+		Assert.Equal(0, GameMain.mainPlayer.inhandItemId);
+		long uploaded = history.techStates[1411].hashUploaded;
+		Host.Frames(120);
+		Assert.True(history.techStates[1411].hashUploaded > uploaded);
+		Assert.True(labs[Factory.entityPool[upper].labId].matrixServed[0] > 0); // the lower lab passes matrices up the stack
+	}
+
 	// Each building the game builds opens its own window (and only it) with no error while it updates; ending the inspection closes it.
 	[Fact]
 	public void EachBuildingOpensItsOwnWindow()
