@@ -1,5 +1,6 @@
 namespace Tests;
 
+using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -127,7 +128,8 @@ public class MachineWindowTests
 		Assert.True(labs[Factory.entityPool[upper].labId].matrixServed[0] > 0); // the lower lab passes matrices up the stack
 	}
 
-	// Each building the game builds opens its own window (and only it) with no error while it updates; ending the inspection closes it.
+	// Each building the game builds opens its own window (and only it) with no error while it updates, its buttons apart on screen and the
+	// groups of other kinds hidden; ending the inspection closes it.
 	[Fact]
 	public void EachBuildingOpensItsOwnWindow()
 	{
@@ -141,7 +143,8 @@ public class MachineWindowTests
 		Application.logMessageReceived += log;
 		(int item, ManualBehaviour window)[] buildings =
 		{
-			(2203, Game.powerGeneratorWindow), (2201, Game.powerNodeWindow), (2209, Game.powerExchangerWindow), (2301, Game.minerWindow),
+			(2203, Game.powerGeneratorWindow), (2204, Game.powerGeneratorWindow), (2205, Game.powerGeneratorWindow), (2206, Game.powerNodeWindow),
+			(2201, Game.powerNodeWindow), (2209, Game.powerExchangerWindow), (2301, Game.minerWindow),
 			(2901, Game.labWindow), (2314, Game.fractionateWindow), (2311, Game.ejectorWindow), (2312, Game.siloWindow), (2106, Game.tankWindow),
 			(2020, Game.splitterWindow), (2001, Game.beltWindow), (2103, Game.stationWindow), (2101, Game.storageWindow)
 		};
@@ -154,12 +157,20 @@ public class MachineWindowTests
 			Inspect(entity);
 			Host.Frames(3);
 			Assert.True(buildings[i].window.active, buildings[i].window.name);
-			Assert.Single(buildings, b => b.window.active);
+			Assert.Single(buildings.Select(b => b.window).Distinct(), w => w.active);
+			Vector3[] buttons = buildings[i].window.GetComponentsInChildren<Button>().Select(b => b.transform.position).ToArray();
+			if (i < 9 || buildings[i].item == 2020) // the generator, node, exchanger, miner, lab, fractionator and splitter windows
+			{
+				Assert.Equal(buttons.Length, buttons.Distinct().Count());
+				Assert.All(buttons, p => Assert.True(new Rect(0f, 0f, Screen.width, Screen.height).Contains(p)));
+			}
+			if (buildings[i].item == 2204) // a thermal plant shows no wind or light strength
+				Assert.False(Game.powerGeneratorWindow.transform.Find("strength").gameObject.activeSelf);
 			if (buildings[i].item == 2201) // the inspected tower's coverage is drawn around it
 				Assert.Contains(Game.powerGizmo.areas, area => area.gameObject.activeSelf && area.transform.localPosition == Factory.entityPool[entity].pos);
 			if (buildings[i].item == 2209)
 			{
-				Click(Game.powerExchangerWindow, "mode/charge"); // the exchanger's mode buttons set its target state
+				TestGame.ClickAt(Game.powerExchangerWindow.transform.Find("mode/charge").position); // the exchanger's mode buttons set its target state
 				Assert.Equal(1f, Factory.powerSystem.excPool[Factory.entityPool[entity].powerExcId].targetState);
 			}
 		}
@@ -180,12 +191,12 @@ public class MachineWindowTests
 		Assert.True(Game.powerGeneratorWindow.active);
 		GameMain.mainPlayer.SetHandItemId_Unsafe(1006); // five coal in hand
 		GameMain.mainPlayer.SetHandItemCount_Unsafe(5);
-		Click(Game.powerGeneratorWindow, "fuel/fuel-button");
+		TestGame.ClickAt(Game.powerGeneratorWindow.transform.Find("fuel/fuel-button").position);
 		ref PowerGeneratorComponent generator = ref Factory.powerSystem.genPool[Factory.entityPool[entity].powerGenId];
 		Assert.Equal(1006, generator.fuelId);
 		Assert.Equal(5, generator.fuelCount);
 		Assert.Equal(0, GameMain.mainPlayer.inhandItemId);
-		Click(Game.powerGeneratorWindow, "fuel/fuel-button");
+		TestGame.ClickAt(Game.powerGeneratorWindow.transform.Find("fuel/fuel-button").position);
 		Assert.Equal(0, generator.fuelId);
 		Assert.Equal(1006, GameMain.mainPlayer.inhandItemId);
 		Assert.Equal(5, GameMain.mainPlayer.inhandItemCount);
