@@ -289,6 +289,41 @@ public class MachineWindowTests
 		Assert.Equal(0, storage.GetItemCount(1101));
 	}
 
+	// With the package open beside the box, a stack clicked from the package into the box's grid fills the box, and a click takes it back; a press on
+	// the bans slider leaves open the slots left of it, and the tank window's switches turn by the pointer.
+	[Fact]
+	public void TheStorageWindowTakesAStackFromTheHandAndGivesItBackAndItsSliderBansSlots()
+	{
+		TestGame.NewGame();
+		Player player = GameMain.mainPlayer;
+		player.package.AddItem(1006, 20, 0, 1);
+		int entity = Build(2101, Near(6f));
+		StorageComponent storage = Factory.factoryStorage.storagePool[Factory.entityPool[entity].storageId];
+		Inspect(entity);
+		Press(KeyCode.E);
+		Vector3 package = Game.inventory.transform.Find("grid/content").position + new Vector3(25f, -25f, 0f);
+		Vector3 box = Game.storageWindow.transform.Find("grid/content").position + new Vector3(25f, -25f, 0f);
+		TestGame.ClickAt(package);
+		TestGame.ClickAt(box + new Vector3(100f, 0f, 0f));
+		Assert.Equal(0, player.inhandItemCount);
+		Assert.Equal(20, storage.grids[2].count);
+		TestGame.ClickAt(box + new Vector3(100f, 0f, 0f));
+		Assert.Equal(20, player.inhandItemCount);
+		TestGame.ClickAt(package + new Vector3(50f, 0f, 0f));
+		Assert.Equal(20, player.package.grids[1].count);
+		Assert.Equal(0, storage.GetItemCount(1006));
+		RectTransform bans = (RectTransform)Game.storageWindow.transform.Find("bans");
+		TestGame.ClickAt(bans.position + new Vector3(bans.rect.width * 0.25f - bans.rect.width * 0.5f, 0f, 0f)); // a quarter along: 8 of 30 open
+		Assert.Equal(storage.size - 8, storage.bans);
+
+		int tank = Build(2106, Near(12f));
+		Inspect(tank);
+		Assert.True(Game.tankWindow.active);
+		bool input = Factory.factoryStorage.tankPool[Factory.entityPool[tank].tankId].inputSwitch;
+		TestGame.ClickAt(Game.tankWindow.transform.Find("input").position);
+		Assert.NotEqual(input, Factory.factoryStorage.tankPool[Factory.entityPool[tank].tankId].inputSwitch);
+	}
+
 	// The game menu's statistics button opens the statistics window, whose product tab lists what the factory made.
 	[Fact]
 	public void TheStatisticsWindowListsAnItemTheFactoryProduced()
@@ -307,15 +342,29 @@ public class MachineWindowTests
 		Host.Frames(150);
 		Assert.Contains(Host.Screen(), line => line.StartsWith("UI Root/uiGame/production/") && line.EndsWith("itemName: " + LDB.items.Select(1201).name));
 		UIProductEntry gears = System.Array.Find(Game.production.GetComponentsInChildren<UIProductEntry>(), e => e.itemId == 1201);
-		Click(gears, "favorite1"); // a row's first favourite button marks its item, and the first filter lists only those
+		TestGame.ClickAt(gears.transform.Find("favorite1").position); // a row's first favourite button marks its item, and the first filter lists only those
 		Assert.Equal(1, GameMain.statistics.production.favoriteIds[1201]);
-		Click(Game.production, "favorite/1");
-		Host.Frames(1);
+		TestGame.ClickAt(Game.production.transform.Find("favorite/1").position);
 		Assert.Equal(new int[] { 1201 }, System.Array.ConvertAll(Game.production.transform.Find("product/list").GetComponentsInChildren<UIProductEntry>(), e => e.itemId));
 		string tabs = Game.production.transform.Find("vertical-tab").gameObject.activeSelf ? "vertical-tab/" : "horizontal-tab/";
-		Click(Game.production, tabs + "power"); // the power tab shows the planet's generation instead of the products
+		TestGame.ClickAt(Game.production.transform.Find(tabs + "power").position); // the power tab shows the planet's generation instead of the products
 		Assert.False(Game.production.transform.Find("product").gameObject.activeSelf);
 		Assert.Contains(Host.Screen(), line => line.StartsWith("UI Root/uiGame/production/power/generation/productText: ") && line.EndsWith(" M"));
+	}
+
+	// P switches the statistics window and H the tutorial window, as their game menu buttons do.
+	[Fact]
+	public void PAndHSwitchTheStatisticsAndTutorialWindows()
+	{
+		TestGame.NewGame();
+		Press(KeyCode.P);
+		Assert.True(Game.production.active);
+		Press(KeyCode.P);
+		Assert.False(Game.production.active);
+		Press(KeyCode.H);
+		Assert.True(Game.tutorialWindow.active);
+		Press(KeyCode.H);
+		Assert.False(Game.tutorialWindow.active);
 	}
 
 	// The build menu's keys and buttons put a building in hand: 2 opens the logistics category, F1 takes its first item, the belt, and a click on it
