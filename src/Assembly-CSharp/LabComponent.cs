@@ -82,6 +82,7 @@ public struct LabComponent
 			this.techId = _techId;
 			this.needs = new int[6];
 			this.matrixServed = matrixKept ?? new int[6];
+			this.matrixPoints = this.matrixPoints ?? new int[6]; // read by the lab window before the first research tick
 			return;
 		}
 		RecipeProto recipeProto = (recpId > 0) ? LDB.recipes.Select(recpId) : null;
