@@ -319,7 +319,7 @@ public class ProductionTests
 		Assert.True(mecha.energyChanges[2] > 0.0); // the charge is still counted when the energy panel and the tower's window read it
 		GameMain.mainPlayer.controller.actionInspect.SetInspectee(EObjectType.Entity, charger);
 		Host.Frames(2);
-		Assert.Contains(Host.Screen(), line => line == "UI Root/uiGame/powerNodeWindow/chargeStateValueText: " + StringTranslate.Translate("正在充电"));
+		Assert.Contains(Host.Screen(), line => line == "UI Root/uiGame/powerNodeWindow/charge/state: " + StringTranslate.Translate("正在充电"));
 		Host.Frames(380);
 		PowerExchangerComponent emptied = power.excPool[Factory.entityPool[discharging].powerExcId];
 		PowerExchangerComponent filled = power.excPool[Factory.entityPool[charging].powerExcId];
