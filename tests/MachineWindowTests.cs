@@ -1,5 +1,6 @@
 namespace Tests;
 
+using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -36,44 +37,99 @@ public class MachineWindowTests
 		Host.Frames(1);
 	}
 
+	// The assembler window's recipe button opens the recipe picker beside the window, on screen; the recipe clicked there is set. Iron taken from the
+	// window's package grid into the hand goes into its serving box, and the powered assembler makes gears that its product button takes.
 	[Fact]
 	public void TheAssemblerWindowOpensOnTheInspectedAssemblerAndSetsTheRecipePicked()
 	{
 		TestGame.NewGame();
 		int entity = Build(2303, Near(6f));
+		int plant = Build(2204, Near(14f));
+		Build(2201, Near(10f));
+		for (int i = 0; i < 10; i++)
+			Factory.InsertInto(plant, 0, 1006);
 		Inspect(entity);
 		Assert.True(Game.assemblerWindow.active);
 		Assert.False(Game.minerWindow.active);
-		Assert.Equal(LDB.items.Select(2303).name, Game.assemblerWindow.transform.Find("titleText").GetComponent<Text>().text);
-		Click(Game.assemblerWindow, "recipeButton");
+		Assert.Equal(LDB.items.Select(2303).name, Game.assemblerWindow.transform.Find("title").GetComponent<Text>().text);
+		TestGame.ClickAt(Game.assemblerWindow.transform.Find("recipe/recipeButton").position);
 		Assert.True(UIRecipePicker.isOpened);
 		RectTransform icons = (RectTransform)Game.recipePicker.transform.Find("icons");
-		Input.SetMousePosition(icons.position + new Vector3(10f, -10f, 0f)); // the first recipe of the picker's grid
-		Host.Frames(1);
-		Input.SetMouseButton(0, true);
-		Host.Frames(1);
-		Input.SetMouseButton(0, false);
-		Host.Frames(1);
+		Rect screen = new Rect(0f, 0f, Screen.width, Screen.height);
+		Assert.True(screen.Contains(icons.TransformPoint(icons.rect.min)) && screen.Contains(icons.TransformPoint(icons.rect.max)));
+		Assert.True(icons.TransformPoint(icons.rect.max).x < ((RectTransform)Game.assemblerWindow.transform).TransformPoint(((RectTransform)Game.assemblerWindow.transform).rect.min).x);
+		TestGame.ClickAt(icons.position + new Vector3(10f, -10f, 0f)); // the first recipe of the picker's grid, the gear
 		Assert.False(UIRecipePicker.isOpened);
-		int recipeId = Factory.factorySystem.assemblerPool[Factory.entityPool[entity].assemblerId].recipeId;
-		Assert.Equal(ERecipeType.Assemble, LDB.recipes.Select(recipeId).Type);
+		ref AssemblerComponent assembler = ref Factory.factorySystem.assemblerPool[Factory.entityPool[entity].assemblerId];
+		Assert.Equal(1201, assembler.products[0]);
+
+		// iron from the window's package grid into the hand, then into the serving box
+		StorageComponent package = GameMain.mainPlayer.package;
+		package.AddItem(1101, 10, 0, 1);
+		Transform grid = Game.assemblerWindow.transform.Find("inventory/content");
+		TestGame.ClickAt(grid.position + new Vector3(25f, -25f, 0f));
+		Assert.Equal(1101, GameMain.mainPlayer.inhandItemId);
+		TestGame.ClickAt(Game.assemblerWindow.transform.Find("produce/serving/grid/content").position + new Vector3(25f, -25f, 0f));
+		Assert.Equal(0, GameMain.mainPlayer.inhandItemId);
+		Host.Frames(200);
+		Assert.True(assembler.produced[0] > 0);
 
 		// its products taken by their button go to the mecha's package, with a toast of the count got
-		ref AssemblerComponent assembler = ref Factory.factorySystem.assemblerPool[Factory.entityPool[entity].assemblerId];
-		assembler.produced[0] = 5;
-		Host.Frames(1);
-		int had = GameMain.mainPlayer.package.GetItemCount(assembler.products[0]);
-		Click(Game.assemblerWindow, "productButton0");
-		Assert.Equal(had + 5, GameMain.mainPlayer.package.GetItemCount(assembler.products[0]));
+		int made = assembler.produced[0];
+		int had = package.GetItemCount(1201);
+		TestGame.ClickAt(Game.assemblerWindow.transform.Find("produce/products/productButton0").position);
+		Assert.Equal(had + made, package.GetItemCount(1201));
 		Assert.Equal(0, assembler.produced[0]);
 		Host.Frames(2);
-		Assert.Contains(Host.Screen(), line => line.StartsWith("UI Root/uiGame/itemupTips/") && line.EndsWith(": + 5"));
+		Assert.Contains(Host.Screen(), line => line.StartsWith("UI Root/uiGame/itemupTips/") && line.EndsWith(": + " + made));
 		GameMain.mainPlayer.controller.actionInspect.InspectNothing();
 		Host.Frames(1);
 		Assert.False(Game.assemblerWindow.active);
 	}
 
-	// Each building the game builds opens its own window (and only it) with no error while it updates; ending the inspection closes it.
+	// A player-built lab starts idle: its first matrix button makes it make electromagnetic matrices, the back button makes it idle again and its
+	// research button puts it and the lab stacked on it into research; matrices put in from the hand by the first button research the queued tech.
+	[Fact]
+	public void TheLabWindowChoosesAMatrixRecipeOrResearchAndTakesMatricesFromTheHand()
+	{
+		TestGame.NewGame();
+		GameHistoryData history = GameMain.history;
+		foreach (int pre in new int[] { 1001, 1002, 1201, 1401 })
+			history.UnlockTech(pre);
+		Assert.True(history.EnqueueTech(1411));
+		Vector3 pos = Near(6f);
+		int lower = Build(2901, pos);
+		int upperPrebuild = TestGame.Place(2901, pos * 1.02f);
+		Factory.WriteObjectConn(-upperPrebuild, 14, false, lower, 15);
+		int upper = TestGame.Finish(upperPrebuild);
+		int plant = Build(2204, Near(14f));
+		Build(2201, Near(10f));
+		for (int i = 0; i < 10; i++)
+			Factory.InsertInto(plant, 0, 1006);
+		LabComponent[] labs = Factory.factorySystem.labPool;
+		int lab = Factory.entityPool[lower].labId;
+		Inspect(lower);
+		Assert.True(Game.labWindow.active);
+		TestGame.ClickAt(Game.labWindow.transform.Find("items/0").position);
+		Assert.True(labs[lab].matrixMode);
+		Assert.Equal(6001, labs[lab].products[0]);
+		TestGame.ClickAt(Game.labWindow.transform.Find("back").position);
+		Assert.False(labs[lab].matrixMode);
+		TestGame.ClickAt(Game.labWindow.transform.Find("product").position);
+		Assert.True(labs[lab].researchMode);
+		Assert.True(labs[Factory.entityPool[upper].labId].researchMode);
+		GameMain.mainPlayer.SetHandItemId_Unsafe(6001);
+		GameMain.mainPlayer.SetHandItemCount_Unsafe(10);
+		TestGame.ClickAt(Game.labWindow.transform.Find("items/0").position);
+		Assert.Equal(0, GameMain.mainPlayer.inhandItemId);
+		long uploaded = history.techStates[1411].hashUploaded;
+		Host.Frames(120);
+		Assert.True(history.techStates[1411].hashUploaded > uploaded);
+		Assert.True(labs[Factory.entityPool[upper].labId].matrixServed[0] > 0); // the lower lab passes matrices up the stack
+	}
+
+	// Each building the game builds opens its own window (and only it) with no error while it updates, its buttons apart on screen and the
+	// groups of other kinds hidden; ending the inspection closes it.
 	[Fact]
 	public void EachBuildingOpensItsOwnWindow()
 	{
@@ -87,7 +143,8 @@ public class MachineWindowTests
 		Application.logMessageReceived += log;
 		(int item, ManualBehaviour window)[] buildings =
 		{
-			(2203, Game.powerGeneratorWindow), (2201, Game.powerNodeWindow), (2209, Game.powerExchangerWindow), (2301, Game.minerWindow),
+			(2203, Game.powerGeneratorWindow), (2204, Game.powerGeneratorWindow), (2205, Game.powerGeneratorWindow), (2206, Game.powerNodeWindow),
+			(2201, Game.powerNodeWindow), (2209, Game.powerExchangerWindow), (2301, Game.minerWindow),
 			(2901, Game.labWindow), (2314, Game.fractionateWindow), (2311, Game.ejectorWindow), (2312, Game.siloWindow), (2106, Game.tankWindow),
 			(2020, Game.splitterWindow), (2001, Game.beltWindow), (2103, Game.stationWindow), (2101, Game.storageWindow)
 		};
@@ -100,12 +157,20 @@ public class MachineWindowTests
 			Inspect(entity);
 			Host.Frames(3);
 			Assert.True(buildings[i].window.active, buildings[i].window.name);
-			Assert.Single(buildings, b => b.window.active);
+			Assert.Single(buildings.Select(b => b.window).Distinct(), w => w.active);
+			Vector3[] buttons = buildings[i].window.GetComponentsInChildren<Button>().Select(b => b.transform.position).ToArray();
+			if (i < 9 || buildings[i].item == 2020) // the generator, node, exchanger, miner, lab, fractionator and splitter windows
+			{
+				Assert.Equal(buttons.Length, buttons.Distinct().Count());
+				Assert.All(buttons, p => Assert.True(new Rect(0f, 0f, Screen.width, Screen.height).Contains(p)));
+			}
+			if (buildings[i].item == 2204) // a thermal plant shows no wind or light strength
+				Assert.False(Game.powerGeneratorWindow.transform.Find("strength").gameObject.activeSelf);
 			if (buildings[i].item == 2201) // the inspected tower's coverage is drawn around it
 				Assert.Contains(Game.powerGizmo.areas, area => area.gameObject.activeSelf && area.transform.localPosition == Factory.entityPool[entity].pos);
 			if (buildings[i].item == 2209)
 			{
-				Click(Game.powerExchangerWindow, "mode/charge"); // the exchanger's mode buttons set its target state
+				TestGame.ClickAt(Game.powerExchangerWindow.transform.Find("mode/charge").position); // the exchanger's mode buttons set its target state
 				Assert.Equal(1f, Factory.powerSystem.excPool[Factory.entityPool[entity].powerExcId].targetState);
 			}
 		}
@@ -126,12 +191,12 @@ public class MachineWindowTests
 		Assert.True(Game.powerGeneratorWindow.active);
 		GameMain.mainPlayer.SetHandItemId_Unsafe(1006); // five coal in hand
 		GameMain.mainPlayer.SetHandItemCount_Unsafe(5);
-		Click(Game.powerGeneratorWindow, "fuel/fuel-button");
+		TestGame.ClickAt(Game.powerGeneratorWindow.transform.Find("fuel/fuel-button").position);
 		ref PowerGeneratorComponent generator = ref Factory.powerSystem.genPool[Factory.entityPool[entity].powerGenId];
 		Assert.Equal(1006, generator.fuelId);
 		Assert.Equal(5, generator.fuelCount);
 		Assert.Equal(0, GameMain.mainPlayer.inhandItemId);
-		Click(Game.powerGeneratorWindow, "fuel/fuel-button");
+		TestGame.ClickAt(Game.powerGeneratorWindow.transform.Find("fuel/fuel-button").position);
 		Assert.Equal(0, generator.fuelId);
 		Assert.Equal(1006, GameMain.mainPlayer.inhandItemId);
 		Assert.Equal(5, GameMain.mainPlayer.inhandItemCount);
