@@ -41,10 +41,10 @@ public class TechTests
 		Input.SetMouseButton(0, false);
 		Host.Frames(1);
 		Assert.True(group.anchoredPosition.x > before.x && group.anchoredPosition.y > before.y);
-		Click(tree.nodes[1001]);
+		ClickAt(tree.nodes[1001]); // the lowest row: its start button shows below it, on screen
 		Assert.Same(tree.nodes[1001], tree.selected);
 		Host.Frames(30);
-		Assert.True(Host.Click("start-button"));
+		ClickAt(tree.nodes[1001].transform.Find("start-group/start-button"));
 		Assert.Equal(new int[] { 1001, 0 }, history.techQueue[0..2]);
 		Click(tree.nodes[1411]); // its pre-techs 1401 and 1002 are locked: they and theirs go first
 		Host.Frames(30);
