@@ -165,6 +165,8 @@ public class StartTests
 		Input.SetKey(KeyCode.Escape, false);
 		TestGame.ClickAt(At(UIRoot.instance.uiGame.escMenu, "button2"));
 		Xunit.Assert.True(UIRoot.instance.saveGameWindow.active);
+		TestGame.ClickAt(At(UIRoot.instance.uiGame.escMenu, "button3")); // the save window's background above it takes the click
+		Xunit.Assert.False(UIRoot.instance.loadGameWindow.active);
 		TestGame.ClickAt(At(UIRoot.instance.saveGameWindow, "cancel-button"));
 		Xunit.Assert.False(UIRoot.instance.saveGameWindow.active);
 		Xunit.Assert.False(GameMain.isPaused);

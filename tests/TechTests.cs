@@ -41,10 +41,10 @@ public class TechTests
 		Input.SetMouseButton(0, false);
 		Host.Frames(1);
 		Assert.True(group.anchoredPosition.x > before.x && group.anchoredPosition.y > before.y);
-		ClickAt(tree.nodes[1001]); // the lowest row: its start button shows below it, on screen
+		Click(tree.nodes[1001]);
 		Assert.Same(tree.nodes[1001], tree.selected);
 		Host.Frames(30);
-		ClickAt(tree.nodes[1001].transform.Find("start-group/start-button"));
+		Assert.True(Host.Click("start-button"));
 		Assert.Equal(new int[] { 1001, 0 }, history.techQueue[0..2]);
 		Click(tree.nodes[1411]); // its pre-techs 1401 and 1002 are locked: they and theirs go first
 		Host.Frames(30);
@@ -77,8 +77,13 @@ public class TechTests
 		Press(KeyCode.T);
 		ClickAt(tree.nodes[1001]); // the tree's lowest row, where the build menu's buttons stand behind it
 		Assert.Same(tree.nodes[1001], tree.selected);
+		Host.Frames(30);
+		RectTransform start = (RectTransform)tree.nodes[1001].transform.Find("start-group/start-button");
+		Assert.InRange(start.TransformPoint(start.rect.min).y, 0f, Screen.height); // shown below the node, on screen
+		ClickAt(start);
+		Assert.Equal(1001, history.techQueue[0]);
 		Press(KeyCode.T);
-		Assert.True(history.EnqueueTech(1001) && history.EnqueueTech(1201) && history.EnqueueTech(1002));
+		Assert.True(history.EnqueueTech(1201) && history.EnqueueTech(1002));
 		Host.Frames(1);
 		Assert.True(queue.active && queue.nodes[2].gameObject.activeSelf);
 		ClickAt(queue.nodes[2]); // opens the tree on that tech, and the bar leaves for it
