@@ -77,8 +77,13 @@ public class TechTests
 		Press(KeyCode.T);
 		ClickAt(tree.nodes[1001]); // the tree's lowest row, where the build menu's buttons stand behind it
 		Assert.Same(tree.nodes[1001], tree.selected);
+		Host.Frames(30);
+		RectTransform start = (RectTransform)tree.nodes[1001].transform.Find("start-group/start-button");
+		Assert.InRange(start.TransformPoint(start.rect.min).y, 0f, Screen.height); // shown below the node, on screen
+		ClickAt(start);
+		Assert.Equal(1001, history.techQueue[0]);
 		Press(KeyCode.T);
-		Assert.True(history.EnqueueTech(1001) && history.EnqueueTech(1201) && history.EnqueueTech(1002));
+		Assert.True(history.EnqueueTech(1201) && history.EnqueueTech(1002));
 		Host.Frames(1);
 		Assert.True(queue.active && queue.nodes[2].gameObject.activeSelf);
 		ClickAt(queue.nodes[2]); // opens the tree on that tech, and the bar leaves for it
