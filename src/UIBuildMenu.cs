@@ -150,6 +150,7 @@ public class UIBuildMenu : ManualBehaviour
     {
         sandPanel._Free();
         isKeyDownCallingAudio = false;
+        dblClickTime = -1.0; // a click in the game that ended is no first half of a double click in the next
         for (int i = 0; i < randRemindTips.Length; i++)
         {
             if (randRemindTips[i] != null)

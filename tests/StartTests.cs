@@ -9,6 +9,7 @@ public class StartTests
 	public StartTests()
 	{
 		Host.Start();
+		TestGame.EndGame(); // each test starts at the main menu, whatever the test before left running
 		Directory.CreateDirectory(GameConfig.gameSaveFolder);
 		foreach (string file in Directory.GetFiles(GameConfig.gameSaveFolder))
 		{
