@@ -150,9 +150,15 @@ public class PlayerTests
 	// a point on the ground d metres ahead of the mecha where the camera looks, and the direction to its right
 	static Vector3 Ahead(Player player, float d, out Vector3 right)
 	{
-		Vector3 point = (player.position + Camera.main.transform.forward * d).normalized * player.position.magnitude;
+		Vector3 point = Ground(player.position + Camera.main.transform.forward * d);
 		right = Vector3.Cross(player.position, point - player.position).normalized;
 		return point;
+	}
+
+	// the point on the ground at the planet's height above or below the given one
+	static Vector3 Ground(Vector3 point)
+	{
+		return point.normalized * GameMain.localPlanet.data.QueryModifiedHeight(point);
 	}
 
 	static int Alive(PlanetFactory factory)
@@ -170,7 +176,7 @@ public class PlayerTests
 		MouseAt(start);
 		Click();
 		Xunit.Assert.Equal(1, player.controller.cmd.stage);
-		MouseAt(start + right * 6f);
+		MouseAt(Ground(start + right * 6f));
 		Xunit.Assert.InRange(player.controller.actionBuild.buildPreviews.Count, 4, 8);
 		Click();
 		int count = Alive(factory);
@@ -195,7 +201,7 @@ public class PlayerTests
 		PlanetFactory factory = player.factory;
 		Vector3 right;
 		Vector3 from = Ahead(player, 6f, out right);
-		Vector3 to = from + right * 5f;
+		Vector3 to = Ground(from + right * 5f);
 		foreach (Vector3 spot in new Vector3[] { from, to })
 		{
 			MouseAt(spot);
@@ -250,7 +256,7 @@ public class PlayerTests
 		Xunit.Assert.Equal(1, Alive(factory));
 		Xunit.Assert.Equal(EBuildCondition.Collide, build.condition);
 		Click();
-		MouseAt(spot + right * 8f);
+		MouseAt(Ground(spot + right * 8f));
 		Xunit.Assert.Equal(EBuildCondition.NotEnoughItem, build.condition);
 		Click();
 		Xunit.Assert.Equal(1, Alive(factory));
@@ -272,10 +278,11 @@ public class PlayerTests
 		player.package.AddItem(1131, 10, false);
 		player.SetSandCount(1000000);
 		player.SetHandItems(1131, 0, 0);
-		MouseAt(spot - right * 4f);
+		MouseAt(Ground(spot - right * 4f));
 		Xunit.Assert.Equal(1f, tint.GetFloat("_ReformMode"));
+		int cells = build.reformIndices.Take(build.reformCount).Distinct().Count();
 		Click();
-		Xunit.Assert.Equal(9, player.package.GetItemCount(1131));
+		Xunit.Assert.Equal(10 - cells, player.package.GetItemCount(1131)); // one a cell paved
 		Xunit.Assert.True(player.sandCount < 1000000);
 		Xunit.Assert.NotEqual(0, factory.platformSystem.GetReformType(factory.platformSystem.GetReformIndexForPosition(build.reformCenter)));
 	}

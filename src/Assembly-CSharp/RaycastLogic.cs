@@ -50,12 +50,9 @@ public class RaycastLogic
 			return;
 		}
 		Ray ray = GameCamera.main.ScreenPointToRay(Input.mousePosition);
-		float ground = 800f;
-		float b = Vector3.Dot(ray.origin, ray.direction);
-		float c = ray.origin.sqrMagnitude - this.planet.realRadius * this.planet.realRadius;
-		if (b * b - c >= 0f && -b - Mathf.Sqrt(b * b - c) >= 0f && -b - Mathf.Sqrt(b * b - c) < ground)
+		float ground = this.CastGround(ray, 800f);
+		if (ground < 800f)
 		{
-			ground = -b - Mathf.Sqrt(b * b - c);
 			this.castHit.dist = ground;
 			this.castHit.point = ray.GetPoint(ground);
 			this.castHit.normal = this.castHit.point.normalized;
@@ -120,6 +117,51 @@ public class RaycastLogic
 			break;
 		}
 	}
+
+	// where the ray first meets the ground at the planet's heights (maxDist if nowhere before): stepped through the shell the heights lie in, then halved down to the crossing
+	private float CastGround(Ray ray, float maxDist)
+	{
+		PlanetRawData data = this.planet.data;
+		float top = this.planet.realRadius + RaycastLogic.kGroundShell;
+		float b = Vector3.Dot(ray.origin, ray.direction);
+		float disc = b * b - (ray.origin.sqrMagnitude - top * top);
+		if (data == null || disc < 0f || -b + Mathf.Sqrt(disc) < 0f)
+		{
+			return maxDist;
+		}
+		float far = Mathf.Min(maxDist, -b + Mathf.Sqrt(disc));
+		float near = Mathf.Max(0f, -b - Mathf.Sqrt(disc));
+		for (float t = near; t < far; t += 0.5f)
+		{
+			Vector3 p = ray.GetPoint(t);
+			if (p.magnitude <= this.GroundHeight(p))
+			{
+				float above = Mathf.Max(near, t - 0.5f);
+				for (int i = 0; i < 8; i++)
+				{
+					p = ray.GetPoint((above + t) * 0.5f);
+					if (p.magnitude <= this.GroundHeight(p))
+					{
+						t = (above + t) * 0.5f;
+					}
+					else
+					{
+						above = (above + t) * 0.5f;
+					}
+				}
+				return t;
+			}
+		}
+		return maxDist;
+	}
+
+	private float GroundHeight(Vector3 p)
+	{
+		return (this.planet.type == EPlanetType.Gas) ? this.planet.realRadius : (this.planet.data.QueryModifiedHeight(p) * this.planet.scale);
+	}
+
+	// the heights lie within this many metres of the planet's radius
+	private const float kGroundShell = 20f;
 
 	// a ray that misses the sphere around a collider misses it; a box is cast in its own frame, a sphere or a capsule as that sphere
 	private static bool Cast(Ray ray, ref ColliderData collider, out float dist, out Vector3 normal)
