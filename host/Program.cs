@@ -105,7 +105,9 @@ public static class Host
 		return Engine.objects.Where(o => o.activeInHierarchy).SelectMany(o => o.GetComponents<Text>())
 			.Select(t => PathOf(t.transform) + ": " + Flat(t.text))
 			.Concat(GUI.shown.Select(s => "GUI " + Flat(s)))
-			.Append(string.Format(CultureInfo.InvariantCulture, "tick {0} time {1:0.00}", GameMain.gameTick, GameMain.gameTime)).ToArray();
+			.Append(string.Format(CultureInfo.InvariantCulture, "tick {0} time {1:0.00}", GameMain.gameTick, GameMain.gameTime))
+			.Append(GameMain.mainPlayer == null || GameCamera.main == null ? "" : string.Format(CultureInfo.InvariantCulture, "view {0}, camera {1:0.0} m from the mecha looking {2:0} degrees down", UIGame.viewMode, Vector3.Distance(GameCamera.main.transform.position, GameMain.mainPlayer.position),
+				-Mathf.Asin(Vector3.Dot(GameCamera.main.transform.forward, GameCamera.main.transform.position.normalized)) * Mathf.Rad2Deg)).ToArray();
 	}
 
 	// The screen rectangle of each active UI object named name, by its path: left bottom right top, and the centre to point at.

@@ -42,6 +42,8 @@ public class GameCamera : MonoBehaviour
 	public void ResetAll3rdPersonCameraPoses()
 	{
 		this.thirdPersonPoser.ResetVars();
+		this.rtsPoser.Init();
+		this.buildPoser.Init();
 		Player mainPlayer = GameMain.mainPlayer;
 		if (mainPlayer != null && mainPlayer.cameraTarget != null)
 		{
@@ -101,15 +103,23 @@ public class GameCamera : MonoBehaviour
 			this.followPoser.follow = mainPlayer.cameraTarget;
 			this.followPoser.Calculate();
 			this.followPoser.cameraPose = GameCamera.PoseOf(this.followPoser);
-			this.thirdPersonPoser.Calculate();
-			this.thirdPersonPoser.transform.position = this.thirdPersonPoser.cameraPose.position;
-			this.thirdPersonPoser.transform.rotation = this.thirdPersonPoser.cameraPose.rotation;
+			int mode = (this.overrideGameMode >= 0) ? this.overrideGameMode : ((UIGame.viewMode == EViewMode.Build && !PlayerController.operationWhenBuild) ? 1 : 0);
+			RTSPoser poser = (mode == 1) ? this.buildPoser : this.rtsPoser;
+			((mode == 1) ? this.buildTarget : this.rtsTarget).position = this.followPoser.transform.position; // what the starmap opens around
+			poser.Calculate();
+			poser.transform.position = poser.cameraPose.position;
+			poser.transform.rotation = poser.cameraPose.rotation;
+			if (this.collisionPoser.prevPoser != poser)
+			{
+				this.collisionPoser.prevPoser = poser; // the ground is kept below the poser of the mode
+				this.collisionPoser.transform.SetParent(poser.transform, false);
+			}
 			this.collisionPoser.clampRadius = (GameMain.localPlanet != null) ? (GameMain.localPlanet.realRadius + 1f) : 0f;
 			this.collisionPoser.Calculate();
 			this.shakePoser.cameraPose = GameCamera.PoseOf(this.collisionPoser);
 			this.shakePoser.Calculate();
 			cameraPose = this.shakePoser.cameraPose;
-			this.gameBlender.index = 3;
+			this.gameBlender.index = mode;
 		}
 		cameraPose.ApplyTo(GameCamera.main);
 	}
@@ -158,7 +168,7 @@ public class GameCamera : MonoBehaviour
 	{
 		get
 		{
-			return this.thirdPersonPoser.yaw;
+			return this.rtsPoser.yaw;
 		}
 	}
 
@@ -166,7 +176,7 @@ public class GameCamera : MonoBehaviour
 	{
 		get
 		{
-			return this.thirdPersonPoser.dist;
+			return this.rtsPoser.dist;
 		}
 	}
 
@@ -174,7 +184,7 @@ public class GameCamera : MonoBehaviour
 	{
 		get
 		{
-			return -this.thirdPersonPoser.pitch;
+			return this.rtsPoser.pitch;
 		}
 	}
 

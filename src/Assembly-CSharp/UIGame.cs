@@ -253,7 +253,7 @@ public class UIGame : ManualBehaviour
 				array[i]._Update();
 			}
 		}
-		UIGame.viewMode = this.starmap.active ? EViewMode.Starmap : (this.globemap.active ? EViewMode.Globe : EViewMode.Normal);
+		UIGame.viewMode = this.starmap.active ? EViewMode.Starmap : (this.globemap.active ? EViewMode.Globe : ((GameMain.mainPlayer.controller.cmd.type == ECommand.Build) ? EViewMode.Build : EViewMode.Normal));
 		UIGame.viewModeReady = this.starmap.active ? this.starmap.isFullOpened : this.globemap.modeReady;
 		PlanetData planet = this.starmap.active ? this.starmap.viewPlanet : (this.globemap.active ? GameMain.localPlanet : null);
 		StarData star = (this.starmap.active && planet == null) ? this.starmap.viewStar : null;
