@@ -54,7 +54,7 @@ public class PlayerTests
 
 	static float Altitude(Player player)
 	{
-		return player.position.magnitude - player.planetData.realRadius;
+		return player.position.magnitude - player.planetData.data.QueryModifiedHeight(player.position);
 	}
 
 	[Fact]
@@ -288,12 +288,12 @@ public class PlayerTests
 	}
 
 	[Fact]
-	public void ARightClickOnAVeinWalksTheMechaThereAndMinesItIntoThePackageUntilTheStopKey()
+	public void QOverAVeinBelowTheRadiusTakesAMinerAndARightClickWalksTheMechaThereAndMinesItIntoThePackageUntilTheStopKey()
 	{
 		TestGame.NewGame(1);
 		Player player = GameMain.mainPlayer;
 		PlanetFactory factory = player.factory;
-		int vein = Enumerable.Range(1, factory.veinCursor - 1).Where(i => factory.veinPool[i].id == i && factory.veinPool[i].type != EVeinType.Oil && factory.veinPool[i].pos.magnitude > factory.planet.realRadius + 0.3f).OrderBy(i => (factory.veinPool[i].pos - player.position).sqrMagnitude).First();
+		int vein = Enumerable.Range(1, factory.veinCursor - 1).Where(i => factory.veinPool[i].id == i && factory.veinPool[i].type != EVeinType.Oil && factory.veinPool[i].pos.magnitude < factory.planet.realRadius - 1f).OrderBy(i => (factory.veinPool[i].pos - player.position).sqrMagnitude).First();
 		Vector3 pos = factory.veinPool[vein].pos;
 		int item = LDB.veins.Select((int)factory.veinPool[vein].type).MiningItem;
 		int amount = factory.veinPool[vein].amount;
@@ -304,6 +304,13 @@ public class PlayerTests
 		player.position = (pos - look.normalized * 10f).normalized * factory.planet.realRadius; // the mecha ten metres before the vein, looking at it
 		Host.Frames(90);
 		MouseAt(pos);
+		Xunit.Assert.Equal(ECommand.Mine, player.controller.cmd.type);
+		Press(KeyCode.Q);
+		Xunit.Assert.Equal(2301, player.inhandItemId);
+		Xunit.Assert.Equal(EViewMode.Build, UIGame.viewMode);
+		Click(1); // the miner put back
+		Click(1); // out of build mode
+		Host.Frames(2);
 		Xunit.Assert.Equal(ECommand.Mine, player.controller.cmd.type);
 		Click(1);
 		Xunit.Assert.Equal(EOrderType.Mine, player.currentOrder.type);
@@ -318,6 +325,59 @@ public class PlayerTests
 		Host.Frames(120);
 		Xunit.Assert.Equal(0, player.controller.actionMine.miningId);
 		Xunit.Assert.Equal(mined, player.package.GetItemCount(item));
+	}
+
+	static float CameraDistance()
+	{
+		return (Camera.main.transform.position - GameMain.mainPlayer.position).magnitude;
+	}
+
+	static void Scroll(float notches)
+	{
+		Input.SetScroll(notches);
+		Host.Frames(60);
+	}
+
+	// the wheel moves the ground camera (not while the prologue holds its distance), a middle drag turns it, and build mode moves to the build view where the options ask for it
+	[Fact]
+	public void TheWheelMovesTheGroundCameraADragTurnsItAndBuildModeMovesToTheBuildViewAndBack()
+	{
+		TestGame.NewGame(1);
+		Host.Frames(30);
+		float near = CameraDistance();
+		Scroll(-5f);
+		Xunit.Assert.True(CameraDistance() > near + 2f);
+		GameCamera.instance.rtsPoser.disableDist = true;
+		float far = CameraDistance();
+		Scroll(5f);
+		Xunit.Assert.Equal(far, CameraDistance(), 1);
+		GameCamera.instance.rtsPoser.disableDist = false;
+		Scroll(5f);
+		Xunit.Assert.True(CameraDistance() < far - 2f);
+
+		Vector3 forward = Camera.main.transform.forward;
+		Input.SetMousePosition(new Vector3(900f, 500f, 0f));
+		Input.SetKey(KeyCode.Mouse2, true);
+		Host.Frames(1);
+		Input.SetMousePosition(new Vector3(1000f, 500f, 0f));
+		Host.Frames(1);
+		Input.SetKey(KeyCode.Mouse2, false);
+		Host.Frames(60);
+		Xunit.Assert.InRange(Vector3.Angle(forward, Camera.main.transform.forward), 30f, 70f);
+
+		DSPGame.globalOption.buildingViewMode = 0;
+		DSPGame.globalOption.Apply();
+		float pitch = Vector3.Angle(Camera.main.transform.forward, -GameMain.mainPlayer.position);
+		Press(KeyCode.B);
+		Host.Frames(60);
+		Xunit.Assert.Equal(EViewMode.Build, UIGame.viewMode);
+		Xunit.Assert.True(Vector3.Angle(Camera.main.transform.forward, -GameMain.mainPlayer.position) < pitch - 10f);
+		Click(1);
+		Host.Frames(60);
+		Xunit.Assert.Equal(EViewMode.Normal, UIGame.viewMode);
+		Xunit.Assert.Equal(pitch, Vector3.Angle(Camera.main.transform.forward, -GameMain.mainPlayer.position), 0);
+		DSPGame.globalOption.buildingViewMode = 1;
+		DSPGame.globalOption.Apply();
 	}
 
 	[Fact]

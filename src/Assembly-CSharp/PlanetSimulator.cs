@@ -8,10 +8,11 @@ public class PlanetSimulator : MonoBehaviour
 		this.planetData = planet;
 		this.planetData.gameObject = base.gameObject;
 		base.gameObject.name = planet.displayName;
-		GameObject terrain = new GameObject("Terrain"); // the terrain's collider: a sphere of the planet's radius stands in for its mesh
+		GameObject terrain = new GameObject("Terrain"); // the terrain's collider: a sphere through the ground under the player stands in for its mesh
 		terrain.layer = 9;
 		terrain.transform.SetParent(base.transform, false);
-		terrain.AddComponent<SphereCollider>().radius = planet.realRadius;
+		this.terrainCollider = terrain.AddComponent<SphereCollider>();
+		this.terrainCollider.radius = planet.realRadius;
 	}
 
 	public void UpdateUniversalPosition(Vector3 playerLPos, VectorLF3 playerUPos, Vector3 cameraPos)
@@ -26,6 +27,7 @@ public class PlanetSimulator : MonoBehaviour
 			base.transform.localPosition = Vector3.zero;
 			base.transform.localRotation = Quaternion.identity;
 			base.transform.localScale = Vector3.one;
+			this.terrainCollider.radius = (localPlanet.type == EPlanetType.Gas || localPlanet.data == null) ? localPlanet.realRadius : (localPlanet.data.QueryModifiedHeight(playerLPos) * localPlanet.scale);
 			return;
 		}
 		VectorLF3 vectorLF = this.planetData.uPosition;
@@ -50,4 +52,6 @@ public class PlanetSimulator : MonoBehaviour
 	public static bool sOptionCastShadow = true;
 
 	public PlanetData planetData;
+
+	private SphereCollider terrainCollider;
 }
