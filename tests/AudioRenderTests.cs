@@ -148,13 +148,13 @@ public class AudioRenderTests : IDisposable
 	{
 		TestGame.NewGame();
 		PlanetFactory factory = GameMain.localPlanet.factory;
-		Host.Frames(30);
+		Host.Frames(120); // the mecha settles on the ground and the camera behind it
 		Vector3 screen = new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0f);
-		Ray ray = GameCamera.main.ScreenPointToRay(screen);
-		float radius = GameMain.localPlanet.realRadius + 0.2f;
-		float b = Vector3.Dot(ray.origin, ray.direction);
-		float far = -b - Mathf.Sqrt(b * b - ray.origin.sqrMagnitude + radius * radius);
-		int storage = Build(2101, ray.GetPoint(far));
+		Input.SetMousePosition(screen);
+		Host.Frames(2);
+		int storage = Build(2101, GameMain.mainPlayer.controller.cmd.raycast.castHit.point); // on the ground where the mouse ray meets it
+		Input.SetMousePosition(new Vector3(Screen.width - 1, Screen.height - 1, 0f));
+		Host.Frames(2);
 		BoxGizmo[] before = GameGizmo.gizmoGroup.GetComponentsInChildren<BoxGizmo>();
 		Input.SetMousePosition(screen);
 		Host.Frames(3);

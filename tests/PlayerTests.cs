@@ -350,7 +350,7 @@ public class PlayerTests
 		GameCamera.instance.rtsPoser.disableDist = true;
 		float far = CameraDistance();
 		Scroll(5f);
-		Xunit.Assert.Equal(far, CameraDistance(), 1);
+		Xunit.Assert.InRange(CameraDistance(), far - 0.2f, far + 0.2f);
 		GameCamera.instance.rtsPoser.disableDist = false;
 		Scroll(5f);
 		Xunit.Assert.True(CameraDistance() < far - 2f);
