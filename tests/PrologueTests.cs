@@ -13,7 +13,8 @@ public class PrologueTests
 		Xunit.Assert.Equal(data.galaxy.birthPlanetId, planet.id);
 		Xunit.Assert.Equal(planet.id, player.planetId);
 		Xunit.Assert.Equal(EMovementState.Walk, player.movementState);
-		Xunit.Assert.InRange(player.position.magnitude - Mathf.Max(planet.realRadius, planet.data.QueryModifiedHeight(player.position)), -1f, 3f); // on the landing place, or on the ground where it is higher
+		float ground = planet.data.QueryModifiedHeight(player.position);
+		Xunit.Assert.InRange(player.position.magnitude, ground - 1f, Mathf.Max(planet.realRadius, ground) + 3f); // on the landing place, or on the ground below it or higher
 		VegeData capsule = planet.factory.vegePool.First(v => v.id > 0 && v.protoId == GameScenarioLogic.SPACE_CAPSULE_VEGE_ID);
 		Xunit.Assert.InRange((capsule.pos - player.position).magnitude, 0f, 3f);
 	}

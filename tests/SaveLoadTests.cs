@@ -51,6 +51,7 @@ public class SaveLoadTests : IDisposable
 	public void AGameWithAFactoryAndItsUIChoicesSavedAndLoadedComesBackTheSameAndRunsOn()
 	{
 		TestGame.NewGame();
+		Host.Frames(120); // the mecha comes down from the landing place to the ground under it
 		PlanetFactory factory = GameMain.localPlanet.factory;
 		int box = Build(factory, 2101, At(factory, 0f));
 		factory.factoryStorage.storagePool[factory.entityPool[box].storageId].AddItem(1001, 30);

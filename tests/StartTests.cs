@@ -88,7 +88,8 @@ public class StartTests
 		Xunit.Assert.Equal(0, errors);
 		Xunit.Assert.True(GameMain.gameTick > 60L);
 		Xunit.Assert.Equal(GameMain.galaxy.birthPlanetId, GameMain.mainPlayer.planetId);
-		Xunit.Assert.InRange(GameMain.mainPlayer.position.magnitude - GameMain.localPlanet.realRadius, -1f, 3f);
+		float ground = GameMain.localPlanet.data.QueryModifiedHeight(GameMain.mainPlayer.position);
+		Xunit.Assert.InRange(GameMain.mainPlayer.position.magnitude, ground - 1f, Mathf.Max(GameMain.localPlanet.realRadius, ground) + 3f); // landed, on its way down to the ground at most
 		TestGame.EndGame();
 	}
 
