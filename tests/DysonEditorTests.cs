@@ -31,10 +31,11 @@ public class DysonEditorTests : System.IDisposable
 	{
 		TestGame.NewGame();
 		Press(KeyCode.Y);
-		Assert.True(Host.Click("layer-1"));
-		Assert.True(Host.Click("pause"));
-		Assert.True(Host.Click("grid-1")); // the graticule off: nodes go where clicked on the free sphere
-		Assert.True(Host.Click(tool));
+		foreach (string name in new[] { "layer-1", "pause", "grid-1", tool }) // the graticule off: nodes go where clicked on the free sphere
+		{
+			RectTransform rect = Find<RectTransform>(name); // the pointer at the button's place, where the screen shows it
+			TestGame.ClickAt(rect.TransformPoint(rect.rect.center));
+		}
 		Host.Frames(2);
 		return UIRoot.instance.uiGame.dysonmap;
 	}
