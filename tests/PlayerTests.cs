@@ -241,7 +241,7 @@ public class PlayerTests
 		Xunit.Assert.Equal(LDB.items.Select(2011).prefabDesc.inserterSTT * cells, factory.factorySystem.inserterPool[inserter].stt); // its swing over the cells it spans
 	}
 
-	// A belt line dragged onto a splitter ends in one of its slots as its input; one dragged from the splitter starts in another as its output.
+	// A belt line dragged onto a splitter ends in one of its slots as its input; each dragged from the splitter starts in another as its output.
 	[Fact]
 	public void ABeltLineDraggedOntoASplitterAndOneDraggedFromItJoinItsSlots()
 	{
@@ -252,20 +252,29 @@ public class PlayerTests
 		int splitter = TestGame.Finish(TestGame.Place(2020, player.planetData.aux.Snap(at, true, false)));
 		Vector3 center = factory.entityPool[splitter].pos;
 		Vector3 top = center + center.normalized * 1.2f; // the pointer on the splitter's top
-		foreach (Vector3[] ends in new Vector3[][] { new Vector3[] { center - right * 4f, top }, new Vector3[] { top, center + right * 4f } })
+		Vector3 leg = Vector3.zero;
+		foreach (Vector3[] ends in new Vector3[][] { new Vector3[] { Ground(center - right * 4f), top }, new Vector3[] { top, Ground(center + right * 4f) } })
 		{
 			MouseAt(ends[0]);
 			Click();
 			MouseAt(ends[1]);
 			Xunit.Assert.Equal(EBuildCondition.Ok, player.controller.actionBuild.condition);
+			leg = player.controller.actionBuild.buildPreviews[0].lpos - center;
 			Click();
 		}
+		Vector3 away = Vector3.Cross(right, center.normalized).normalized; // across the line in, off the side the first output leaves by
+		away *= -Mathf.Sign(Vector3.Dot(away, leg) + 0.01f);
+		MouseAt(top + leg.normalized * 0.8f); // a second output from the splitter's top pointed at its edge beside the first output's belt
+		Click();
+		MouseAt(Ground(center + away * 4f));
+		Xunit.Assert.Equal(EBuildCondition.Ok, player.controller.actionBuild.condition);
+		Click();
 		Host.Frames(900);
 		SplitterComponent sp = factory.cargoTraffic.splitterPool[factory.entityPool[splitter].splitterId];
 		int[] ins = new int[] { sp.input0, sp.input1, sp.input2, sp.input3 }.Where(b => b > 0).ToArray();
 		int[] outs = new int[] { sp.output0, sp.output1, sp.output2, sp.output3 }.Where(b => b > 0).ToArray();
 		Xunit.Assert.Single(ins);
-		Xunit.Assert.Single(outs);
+		Xunit.Assert.Equal(2, outs.Length);
 		Xunit.Assert.True((factory.entityPool[factory.cargoTraffic.beltPool[ins[0]].entityId].pos - (center - right)).magnitude < 0.5f);
 		Xunit.Assert.Equal(0, factory.cargoTraffic.beltPool[ins[0]].outputId);
 		Xunit.Assert.Equal(0, factory.cargoTraffic.beltPool[outs[0]].backInputId);

@@ -123,7 +123,6 @@ public class PlayerAction_Build : PlayerAction
 		{
 			return;
 		}
-		Vector3 start = (this.controller.cmd.stage == 1) ? this.dragStart : cursor;
 		int castEntityId = 0; // the building under the cursor, through the trees and veins before it
 		for (int i = 0; i < raycast.castAllCount && (raycast.castAll[i].objType == EObjectType.Vegetable || raycast.castAll[i].objType == EObjectType.Vein || raycast.castAll[i].objType == EObjectType.Entity); i++)
 		{
@@ -133,6 +132,12 @@ public class PlayerAction_Build : PlayerAction
 				break;
 			}
 		}
+		if (mode == 2 && castEntityId > 0 && factory.entityPool[castEntityId].beltId == 0 && this.FreeSlot(factory, castEntityId, this.controller.cmd.stage == 0, Vector3.zero) >= 0)
+		{
+			cursor = factory.entityPool[castEntityId].pos; // a belt line started or ended on a building's free slot runs from or to its middle, wherever its top is pointed
+			this.controller.cmd.target = cursor;
+		}
+		Vector3 start = (this.controller.cmd.stage == 1) ? this.dragStart : cursor;
 		this.pickTarget = (this.controller.cmd.stage == 1) ? this.dragStartEntity : castEntityId;
 		this.insertTarget = (this.controller.cmd.stage == 1) ? castEntityId : 0;
 		this.stackTarget = 0;
@@ -149,6 +154,7 @@ public class PlayerAction_Build : PlayerAction
 				this.AddPreview(itemProto, pos, rot, pos, rot);
 			}
 			this.PrepareBeltEnds(factory);
+			this.path = (this.controller.cmd.stage == 0) ? 0 : this.path; // each drag takes its bend from where it is first dragged
 		}
 		else
 		{
