@@ -28,6 +28,10 @@ public class UIGalaxySelect : ManualBehaviour
 		{
 			this.randomButton.onClick.AddListener(new UnityEngine.Events.UnityAction(this.OnRandomClick));
 		}
+		if (this.seedInput != null)
+		{
+			this.seedInput.onEndEdit.AddListener(new UnityEngine.Events.UnityAction<string>(this.OnSeedInputEndEdit));
+		}
 	}
 
 	protected override void _OnUnregEvent()
@@ -43,6 +47,10 @@ public class UIGalaxySelect : ManualBehaviour
 		if (this.randomButton != null)
 		{
 			this.randomButton.onClick.RemoveAllListeners();
+		}
+		if (this.seedInput != null)
+		{
+			this.seedInput.onEndEdit.RemoveAllListeners();
 		}
 	}
 
@@ -88,6 +96,16 @@ public class UIGalaxySelect : ManualBehaviour
 		this.SetSeed(new System.Random().Next(100000000), this.starCount);
 	}
 
+	public void OnSeedInputEndEdit(string text)
+	{
+		int seed;
+		if (int.TryParse(text, out seed) && seed >= 0 && seed < 100000000)
+		{
+			this.SetSeed(seed, this.starCount);
+		}
+		this.seedInput.text = "";
+	}
+
 	public void OnStartClick()
 	{
 		if (this.locked)
@@ -114,6 +132,8 @@ public class UIGalaxySelect : ManualBehaviour
 	public Button randomButton;
 
 	public Text seedText;
+
+	public InputField seedInput;
 
 	public Text starCountText;
 
