@@ -114,7 +114,7 @@ namespace UnityEngine.EventSystems
 			}
 			GameObject found = null;
 			UI.Graphic graphic = t.GetComponent<UI.Graphic>();
-			if (((graphic != null && graphic.raycastTarget) || t.GetComponent<IEventSystemHandler>() != null) && RectTransformUtility.RectangleContainsScreenPoint((RectTransform)t, point, null))
+			if (((graphic != null && graphic.enabled && graphic.raycastTarget) || t.GetComponent<IEventSystemHandler>() != null) && RectTransformUtility.RectangleContainsScreenPoint((RectTransform)t, point, null))
 			{
 				found = t.gameObject;
 			}
