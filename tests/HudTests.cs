@@ -235,6 +235,25 @@ public class HudTests
 		Xunit.Assert.False(tips.deleteKeyInHand.active);
 	}
 
+	// A building in hand shows the build mode's SHIFT tip; Escape opens the Esc menu over the paused game, which the tip leaves.
+	[Fact]
+	public void TheBuildModesShiftTipLeavesWhenEscapeOpensTheEscMenu()
+	{
+		TestGame.NewGame();
+		Player player = GameMain.mainPlayer;
+		UIKeyTips tips = UIRoot.instance.uiGame.keyTips;
+		player.package.AddItem(2101, 1);
+		player.SetHandItems(2101, 0);
+		Host.Frames(180);
+		Xunit.Assert.True(tips.shiftInBuildMode0.active);
+		Input.SetKey(KeyCode.Escape, true);
+		Host.Frames(1);
+		Input.SetKey(KeyCode.Escape, false);
+		Host.Frames(90);
+		Xunit.Assert.True(GameMain.isPaused);
+		Xunit.Assert.False(tips.shiftInBuildMode0.active);
+	}
+
 	// E opens the package; a click on a slot takes its stack into the hand, a click on another puts it there.
 	[Fact]
 	public void ThePackageGridTakesAStackIntoTheHandAndPutsItInAnotherSlot()

@@ -278,7 +278,7 @@ public class UIKeyTips : ManualBehaviour
         tabInBuildMode1.desired = inBuildMode && mode == 1 && itemProto != null && itemProto.ModelCount > 1 && !onGUI && !_du;
         shiftInBuildMode1.desired = inBuildMode && mode == 1 && itemProto != null && itemProto.prefabDesc.minerType == EMinerType.Vein;
         shiftInBuildMode2.desired = inBuildMode && mode == 2 && itemProto != null && itemProto.prefabDesc.isBelt;
-        shiftInBuildMode0.desired = (inBuildMode || inDestruct) && !shiftInBuildMode1.desired && !shiftInBuildMode2.desired;
+        shiftInBuildMode0.desired = (inBuildMode || inDestruct) && !GameMain.isPaused && !shiftInBuildMode1.desired && !shiftInBuildMode2.desired;
         rKeyInBuildMode2.desired = inBuildMode && mode == 2 && stage == 1 && !onGUI && !_du;
         mouseLeftInBuildMode2Stage0.desired = inBuildMode && mode == 2 && stage == 0 && !onGUI && !_du;
         mouseLeftInBuildMode2Stage1.desired = inBuildMode && mode == 2 && stage == 1 && !onGUI && !_du;
