@@ -235,6 +235,19 @@ public class HudTests
 		Xunit.Assert.False(tips.deleteKeyInHand.active);
 	}
 
+	// With a finished tech's result on screen, a click at the middle of the build menu's first category button opens it.
+	[Fact]
+	public void TheFirstCategoryButtonTakesAClickWhileATechsResultShows()
+	{
+		TestGame.NewGame();
+		UIBuildMenu menu = UIRoot.instance.uiGame.buildMenu;
+		GameMain.history.UnlockTech(1001);
+		Host.Frames(300);
+		Xunit.Assert.True(UIRoot.instance.uiGame.researchResult.active);
+		TestGame.ClickAt(menu.categoryButtons[1].transform.position);
+		Xunit.Assert.Equal(1, menu.currentCategory);
+	}
+
 	// A building in hand shows the build mode's SHIFT tip; Escape opens the Esc menu over the paused game, which the tip leaves.
 	[Fact]
 	public void TheBuildModesShiftTipLeavesWhenEscapeOpensTheEscMenu()
