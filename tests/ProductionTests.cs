@@ -291,6 +291,7 @@ public class ProductionTests
 	public void ExchangersEmptyAndFillAccumulatorsFromTheirBeltsAndAWirelessTowerChargesTheMechaBesideIt()
 	{
 		TestGame.NewGame();
+		Host.Frames(120); // the mecha comes down from the landing place to the ground under it
 		PowerSystem power = Factory.powerSystem;
 		Vector3 pos = At(0f, 0f);
 		int discharging = Build(2209, pos, -1);
@@ -307,7 +308,7 @@ public class ProductionTests
 		Assert.True(Factory.cargoTraffic.TryInsertItemAtHead(belts[1], 2206));
 		Mecha mecha = GameMain.mainPlayer.mecha;
 		mecha.coreEnergy = mecha.coreEnergyCap * 0.5;
-		int charger = Build(2202, GameMain.mainPlayer.position.normalized * GameMain.localPlanet.realRadius);
+		int charger = Build(2202, GameMain.mainPlayer.position);
 		double before = mecha.coreEnergy;
 		Host.Frames(60);
 		double unpowered = mecha.coreEnergy - before;

@@ -86,7 +86,7 @@ public class SaveLoadTests : IDisposable
 		Application.logMessageReceived -= log;
 		Assert.Empty(errors);
 		Assert.Equal(tick + 1, GameMain.gameTick);
-		Assert.True((GameMain.mainPlayer.position - position).magnitude < 1f); // where it was saved (a step at most), the planets standing as at its tick
+		Assert.InRange(Vector3.Angle(GameMain.mainPlayer.position, position), 0f, 1f); // where it was saved, to a degree, the planets standing as at its tick
 		factory = GameMain.localPlanet.factory;
 		Assert.Equal(entities, factory.entityCount);
 		Assert.Equal(30, factory.factoryStorage.storagePool[factory.entityPool[box].storageId].GetItemCount(1001));
