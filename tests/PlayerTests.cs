@@ -333,9 +333,9 @@ public class PlayerTests
 
 		player.package.AddItem(2011, 1, false);
 		player.SetHandItems(2011, 0, 0);
-		MouseAt(player.position + look.normalized * 3f);
+		MouseAt(Ground(player.position + look.normalized * 3f));
 		Click();
-		MouseAt(player.position + look.normalized * 3f + Vector3.Cross(pos, look).normalized * 6f);
+		MouseAt(Ground(player.position + look.normalized * 3f + Vector3.Cross(pos, look).normalized * 8f));
 		Xunit.Assert.Equal(EBuildCondition.TooFar, player.controller.actionBuild.condition);
 		Xunit.Assert.Equal(4, UIRoot.instance.uiGame.inserterBuildTip.gridLen);
 	}
