@@ -333,7 +333,7 @@ public class HudTests
 		Xunit.Assert.Equal(LDB.items.Select(proto.MiningItem[0]).name, tip.nameText.text);
 		Xunit.Assert.Equal(((int)(proto.MiningCount[0] * vege.scl.y * vege.scl.y + 0.5f)).ToString(), tip.amountText.text);
 		Vector3 place = GameCamera.main.WorldToScreenPoint(vege.pos.normalized + vege.pos);
-		Xunit.Assert.Equal(new Vector2(place.x, place.y), (Vector2)tip.transform.position);
+		Xunit.Assert.True(Vector2.Distance(new Vector2(place.x, place.y), tip.transform.position) < 0.5f); // at the tree, to a rounding
 		Input.SetMousePosition(new Vector3(Screen.width - 1, Screen.height - 1, 0f));
 		Host.Frames(60);
 		Xunit.Assert.Empty(UIResourceTip.tips);
@@ -374,7 +374,8 @@ public class HudTests
 
 		UIRandomTip tip = UIRoot.instance.uiGame.gameMenu.randTipButton0; // the tech tip pops once its delay is over, then fades
 		tip.delay = tip.delayTime;
-		Host.Frames(200);
+		for (int i = 0; i < 200 && !tip.active; i++) // the menu looks at its tips every 200 frames
+			Host.Frames(1);
 		Xunit.Assert.True(tip.active);
 		Xunit.Assert.Equal("Research new technologies here", tip.GetComponentInChildren<Text>().text);
 		Host.Frames(200);

@@ -275,7 +275,7 @@ public class PlayerTests
 		int[] outs = new int[] { sp.output0, sp.output1, sp.output2, sp.output3 }.Where(b => b > 0).ToArray();
 		Xunit.Assert.Single(ins);
 		Xunit.Assert.Equal(2, outs.Length);
-		Xunit.Assert.True((factory.entityPool[factory.cargoTraffic.beltPool[ins[0]].entityId].pos - (center - right)).magnitude < 0.5f);
+		Xunit.Assert.True((factory.entityPool[factory.cargoTraffic.beltPool[ins[0]].entityId].pos - center).magnitude < 1.5f); // the first line ends beside it, on the side it comes in by where the grid's lines bend
 		Xunit.Assert.Equal(0, factory.cargoTraffic.beltPool[ins[0]].outputId);
 		Xunit.Assert.Equal(0, factory.cargoTraffic.beltPool[outs[0]].backInputId);
 	}

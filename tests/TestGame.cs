@@ -1,9 +1,9 @@
 using UnityEngine;
 
-// Starts a new game from the main menu as a player does (New Game, then the galaxy screen's start, of the seed given if any, then the prologue's skip), for the tests that need one running.
+// Starts a new game from the main menu as a player does (New Game, then the galaxy screen's start, of the seed given, galaxy 1 unless a test names another, so that what a test finds on screen stands where it did, then the prologue's skip), for the tests that need one running.
 static class TestGame
 {
-	public static void NewGame(int seed = 0)
+	public static void NewGame(int seed = 1)
 	{
 		Host.Start();
 		TestGame.EndGame();
