@@ -66,19 +66,8 @@ public class UIRecipePicker : ManualBehaviour
 
 	protected override void _OnOpen()
 	{
-		Array.Clear(this.indexArray, 0, this.indexArray.Length);
-		Array.Clear(this.protoArray, 0, this.protoArray.Length);
 		this.iconImage.texture = GameMain.iconSet.texture;
-		RecipeProto[] dataArray = LDB.recipes.dataArray;
-		int num = 0;
-		for (int i = 0; i < dataArray.Length && num < this.protoArray.Length; i++)
-		{
-			if ((this.filter == ERecipeType.None || dataArray[i].Type == this.filter) && GameMain.history.RecipeUnlocked(dataArray[i].ID))
-			{
-				this.indexArray[num] = GameMain.iconSet.recipeIconIndex[dataArray[i].ID];
-				this.protoArray[num++] = dataArray[i];
-			}
-		}
+		UIRecipePicker.FillGrid(this.indexArray, this.protoArray, recipe => this.filter == ERecipeType.None || recipe.Type == this.filter);
 		this.indexBuffer.SetData(this.indexArray);
 		this.selectedProto = null;
 		base.transform.SetAsLastSibling();
@@ -97,23 +86,52 @@ public class UIRecipePicker : ManualBehaviour
 
 	protected override void _OnUpdate()
 	{
-		this.hoveredIndex = -1;
-		Vector2 vector;
-		if (UIRoot.ScreenPointIntoRect(Input.mousePosition, this.iconImage.rectTransform, out vector))
-		{
-			int num = Mathf.FloorToInt(vector.x / kGridSize);
-			int num2 = Mathf.FloorToInt(-vector.y / kGridSize);
-			if (num >= 0 && num2 >= 0 && num < colCount && num2 < rowCount && this.protoArray[num + num2 * colCount] != null)
-			{
-				this.hoveredIndex = num + num2 * colCount;
-			}
-		}
+		this.hoveredIndex = UIRecipePicker.CellUnderMouse(this.iconImage, this.protoArray);
 		this.selImage.gameObject.SetActive(this.hoveredIndex >= 0);
 		if (this.hoveredIndex >= 0)
 		{
-			this.selImage.rectTransform.anchoredPosition = new Vector2((float)(this.hoveredIndex % colCount * kGridSize - 1), (float)(-(this.hoveredIndex / colCount) * kGridSize + 1));
+			this.selImage.rectTransform.anchoredPosition = UIRecipePicker.CellPosition(this.hoveredIndex);
 			this.nameText.text = this.protoArray[this.hoveredIndex].name;
 		}
+	}
+
+	// a grid of recipe icons (the picker's, the replicator's): the unlocked recipes that match, in the table's order
+	public static void FillGrid(uint[] indexArray, RecipeProto[] protoArray, Func<RecipeProto, bool> match)
+	{
+		Array.Clear(indexArray, 0, indexArray.Length);
+		Array.Clear(protoArray, 0, protoArray.Length);
+		RecipeProto[] dataArray = LDB.recipes.dataArray;
+		int num = 0;
+		for (int i = 0; i < dataArray.Length && num < protoArray.Length; i++)
+		{
+			if (match(dataArray[i]) && GameMain.history.RecipeUnlocked(dataArray[i].ID))
+			{
+				indexArray[num] = GameMain.iconSet.recipeIconIndex[dataArray[i].ID];
+				protoArray[num++] = dataArray[i];
+			}
+		}
+	}
+
+	// the grid's cell under the mouse that holds a recipe, or -1
+	public static int CellUnderMouse(RawImage image, RecipeProto[] protoArray)
+	{
+		Vector2 vector;
+		if (UIRoot.ScreenPointIntoRect(Input.mousePosition, image.rectTransform, out vector))
+		{
+			int num = Mathf.FloorToInt(vector.x / kGridSize);
+			int num2 = Mathf.FloorToInt(-vector.y / kGridSize);
+			if (num >= 0 && num2 >= 0 && num < colCount && num + num2 * colCount < protoArray.Length && protoArray[num + num2 * colCount] != null)
+			{
+				return num + num2 * colCount;
+			}
+		}
+		return -1;
+	}
+
+	// where the selection frame of a cell stands in the grid
+	public static Vector2 CellPosition(int index)
+	{
+		return new Vector2((float)(index % colCount * kGridSize - 1), (float)(-(index / colCount) * kGridSize + 1));
 	}
 
 	private void OnBoxMouseDown(BaseEventData evtData)

@@ -13,8 +13,6 @@ public class UIReplicatorWindow : ManualBehaviour
 
 	private const int rowCount = 4;
 
-	private const int kGridSize = 46;
-
 	protected override void _OnCreate()
 	{
 		this.indexArray = new uint[colCount * rowCount];
@@ -31,19 +29,8 @@ public class UIReplicatorWindow : ManualBehaviour
 
 	protected override void _OnOpen()
 	{
-		Array.Clear(this.indexArray, 0, this.indexArray.Length);
-		Array.Clear(this.protoArray, 0, this.protoArray.Length);
 		this.recipeImage.texture = GameMain.iconSet.texture;
-		RecipeProto[] dataArray = LDB.recipes.dataArray;
-		int num = 0;
-		for (int i = 0; i < dataArray.Length && num < this.protoArray.Length; i++)
-		{
-			if (dataArray[i].Handcraft && GameMain.history.RecipeUnlocked(dataArray[i].ID))
-			{
-				this.indexArray[num] = GameMain.iconSet.recipeIconIndex[dataArray[i].ID];
-				this.protoArray[num++] = dataArray[i];
-			}
-		}
+		UIRecipePicker.FillGrid(this.indexArray, this.protoArray, recipe => recipe.Handcraft);
 		this.indexBuffer.SetData(this.indexArray);
 		base.transform.SetAsLastSibling();
 	}
@@ -66,7 +53,7 @@ public class UIReplicatorWindow : ManualBehaviour
 			this.multiValueText.text = string.Empty;
 			return;
 		}
-		this.selImage.rectTransform.anchoredPosition = new Vector2((float)(num % colCount * kGridSize - 1), (float)(-(num / colCount) * kGridSize + 1));
+		this.selImage.rectTransform.anchoredPosition = UIRecipePicker.CellPosition(num);
 		int multiplier = this.multiplier;
 		StringBuilder stringBuilder = new StringBuilder();
 		for (int i = 0; i < this.selectedRecipe.Items.Length; i++)
@@ -89,15 +76,10 @@ public class UIReplicatorWindow : ManualBehaviour
 
 	public void OnRecipeMouseDown(BaseEventData evtData)
 	{
-		Vector2 vector;
-		if (UIRoot.ScreenPointIntoRect(Input.mousePosition, this.recipeImage.rectTransform, out vector))
+		int num = UIRecipePicker.CellUnderMouse(this.recipeImage, this.protoArray);
+		if (num >= 0)
 		{
-			int num = Mathf.FloorToInt(vector.x / kGridSize);
-			int num2 = Mathf.FloorToInt(-vector.y / kGridSize);
-			if (num >= 0 && num2 >= 0 && num < colCount && num2 < rowCount && this.protoArray[num + num2 * colCount] != null)
-			{
-				this.selectedRecipe = this.protoArray[num + num2 * colCount];
-			}
+			this.selectedRecipe = this.protoArray[num];
 		}
 	}
 
