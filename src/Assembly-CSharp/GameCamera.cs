@@ -114,7 +114,7 @@ public class GameCamera : MonoBehaviour
 				this.collisionPoser.prevPoser = poser; // the ground is kept below the poser of the mode
 				this.collisionPoser.transform.SetParent(poser.transform, false);
 			}
-			this.collisionPoser.clampRadius = (GameMain.localPlanet != null) ? (((GameMain.localPlanet.type == EPlanetType.Gas || GameMain.localPlanet.data == null) ? GameMain.localPlanet.realRadius : (GameMain.localPlanet.data.QueryModifiedHeight(poser.cameraPose.position) * GameMain.localPlanet.scale)) + 1f) : 0f;
+			this.collisionPoser.clampRadius = (GameMain.localPlanet != null) ? (RaycastLogic.GroundHeight(GameMain.localPlanet, poser.cameraPose.position) + 1f) : 0f;
 			this.collisionPoser.Calculate();
 			this.shakePoser.cameraPose = GameCamera.PoseOf(this.collisionPoser);
 			this.shakePoser.Calculate();

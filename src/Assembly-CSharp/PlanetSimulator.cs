@@ -27,7 +27,7 @@ public class PlanetSimulator : MonoBehaviour
 			base.transform.localPosition = Vector3.zero;
 			base.transform.localRotation = Quaternion.identity;
 			base.transform.localScale = Vector3.one;
-			this.terrainCollider.radius = (localPlanet.type == EPlanetType.Gas || localPlanet.data == null) ? localPlanet.realRadius : (localPlanet.data.QueryModifiedHeight(playerLPos) * localPlanet.scale);
+			this.terrainCollider.radius = RaycastLogic.GroundHeight(localPlanet, playerLPos);
 			return;
 		}
 		VectorLF3 vectorLF = this.planetData.uPosition;

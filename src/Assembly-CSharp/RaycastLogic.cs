@@ -134,13 +134,13 @@ public class RaycastLogic
 		for (float t = near; t < far; t += 0.5f)
 		{
 			Vector3 p = ray.GetPoint(t);
-			if (p.magnitude <= this.GroundHeight(p))
+			if (p.magnitude <= RaycastLogic.GroundHeight(this.planet, p))
 			{
 				float above = Mathf.Max(near, t - 0.5f);
 				for (int i = 0; i < 8; i++)
 				{
 					p = ray.GetPoint((above + t) * 0.5f);
-					if (p.magnitude <= this.GroundHeight(p))
+					if (p.magnitude <= RaycastLogic.GroundHeight(this.planet, p))
 					{
 						t = (above + t) * 0.5f;
 					}
@@ -155,9 +155,10 @@ public class RaycastLogic
 		return maxDist;
 	}
 
-	private float GroundHeight(Vector3 p)
+	// the ground's distance from the planet's centre under a point: a gas giant's is its radius
+	public static float GroundHeight(PlanetData planet, Vector3 p)
 	{
-		return (this.planet.type == EPlanetType.Gas) ? this.planet.realRadius : (this.planet.data.QueryModifiedHeight(p) * this.planet.scale);
+		return (planet.type == EPlanetType.Gas || planet.data == null) ? planet.realRadius : (planet.data.QueryModifiedHeight(p) * planet.scale);
 	}
 
 	// the heights lie within this many metres of the planet's radius
