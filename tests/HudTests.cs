@@ -291,7 +291,7 @@ public class HudTests
 		Xunit.Assert.Equal(20, player.package.grids[14].count);
 	}
 
-	// Coal taken from the package and clicked into the mecha window's fuel grid goes into the reactor, which raises the core's energy.
+	// Coal taken from the package and clicked into the mecha window's fuel grid goes into the reactor, which raises the core's energy; ore is refused.
 	[Fact]
 	public void CoalPutIntoTheMechaWindowsFuelGridRaisesCoreEnergy()
 	{
@@ -307,6 +307,14 @@ public class HudTests
 			Host.Frames(1);
 		}
 		UIGame ui = UIRoot.instance.uiGame;
+		player.SetHandItemId_Unsafe(1001); // iron ore, which does not burn, stays in the hand with a tip
+		player.SetHandItemCount_Unsafe(5);
+		TestGame.ClickAt(ui.mechaWindow.transform.Find("fuel/content").position + new Vector3(75f, -25f, 0f));
+		Xunit.Assert.Equal(5, player.inhandItemCount);
+		Xunit.Assert.Equal(0, player.mecha.reactorStorage.GetItemCount(1001));
+		Xunit.Assert.Contains(Host.Screen(), line => line.EndsWith(": Only fuel can be placed here"));
+		player.SetHandItemId_Unsafe(0);
+		player.SetHandItemCount_Unsafe(0);
 		TestGame.ClickAt(ui.inventory.transform.Find("grid/content").position + new Vector3(25f, -25f, 0f));
 		TestGame.ClickAt(ui.mechaWindow.transform.Find("fuel/content").position + new Vector3(75f, -25f, 0f));
 		Xunit.Assert.Equal(0, player.inhandItemCount);

@@ -38,7 +38,8 @@ public class MachineWindowTests
 	}
 
 	// The assembler window's recipe button opens the recipe picker beside the window, on screen; the recipe clicked there is set. Iron taken from the
-	// window's package grid into the hand goes into its serving box, and the powered assembler makes gears that its product button takes.
+	// window's package grid into the hand goes into its serving box, where it stays when the window opens again, and the powered assembler makes gears
+	// that its product button takes.
 	[Fact]
 	public void TheAssemblerWindowOpensOnTheInspectedAssemblerAndSetsTheRecipePicked()
 	{
@@ -71,6 +72,11 @@ public class MachineWindowTests
 		Assert.Equal(1101, GameMain.mainPlayer.inhandItemId);
 		TestGame.ClickAt(Game.assemblerWindow.transform.Find("produce/serving/grid/content").position + new Vector3(25f, -25f, 0f));
 		Assert.Equal(0, GameMain.mainPlayer.inhandItemId);
+		int served = assembler.served[0];
+		GameMain.mainPlayer.controller.actionInspect.InspectNothing(); // the window closed and opened again keeps the iron served
+		Host.Frames(1);
+		Inspect(entity);
+		Assert.Equal(served, assembler.served[0]);
 		Host.Frames(200);
 		Assert.True(assembler.produced[0] > 0);
 

@@ -123,7 +123,6 @@ public class StorageComponent
 			this.grids[gridIndex].itemId = 0;
 			this.grids[gridIndex].count = 0;
 		}
-		this.NotifyStorageChange();
 	}
 
 	public void Free()
@@ -210,6 +209,10 @@ public class StorageComponent
 	public int AddItem(int itemId, int count, int startGrid, int gridCount)
 	{
 		if (itemId <= 0 || count <= 0)
+		{
+			return 0;
+		}
+		if (this.type == EStorageType.Fuel && (LDB.items.Select(itemId) == null || LDB.items.Select(itemId).HeatValue <= 0L))
 		{
 			return 0;
 		}
