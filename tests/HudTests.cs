@@ -20,14 +20,14 @@ public class HudTests
 	}
 
 	[Fact]
-	public void CreditsPagesShowInTurnFasterOnPlusAndTheScreenClosesAfterTheLast()
+	public void CreditsPagesShowInTurnFasterOnPlusAndTheScreenClosesAfterTheLastOrOnBack()
 	{
 		MainMenu();
 		Xunit.Assert.True(Host.Click("creditsButton"));
 		UICredits credits = UIRoot.instance.creditsScreen;
 		Xunit.Assert.True(credits.active);
-		Xunit.Assert.True(Host.Click("plus-button"));
-		Xunit.Assert.True(Host.Click("plus-button"));
+		TestGame.ClickAt(Find("plus-button").transform.position);
+		TestGame.ClickAt(Find("plus-button").transform.position);
 		List<string> shown = new List<string>();
 		int frames = 0;
 		for (; frames < 3000 && credits.active; frames++)
@@ -39,10 +39,10 @@ public class HudTests
 				shown.Add(page);
 				if (shown.Count == 2)
 				{
-					Xunit.Assert.True(Host.Click("pause-button")); // paused, the page waits
+					TestGame.ClickAt(Find("pause-button").transform.position); // paused, the page waits
 					Host.Frames(300);
 					Xunit.Assert.True(Find("page-2").activeSelf);
-					Xunit.Assert.True(Host.Click("pause-button"));
+					TestGame.ClickAt(Find("pause-button").transform.position);
 				}
 			}
 		}
@@ -50,6 +50,11 @@ public class HudTests
 		Xunit.Assert.Equal(new[] { "page-1", "page-2", "thanks-1", "thanks-2" }, shown);
 		Xunit.Assert.True(frames < 1000, "at three times the speed the pages take a third of their time: " + frames); // 18 s of pages and 12 s of scrolling
 
+		Xunit.Assert.True(Host.Click("creditsButton")); // the back button closes the screen on the first page
+		Host.Frames(60);
+		TestGame.ClickAt(Find("back-button").transform.position);
+		Host.Frames(30);
+		Xunit.Assert.False(credits.active);
 	}
 
 	[Fact]
