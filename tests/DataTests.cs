@@ -1,5 +1,6 @@
 namespace Tests;
 
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -22,6 +23,8 @@ public class DataTests
 		Assert.Equal(10000, LDB.items.Select(2106).prefabDesc.fluidStorageCount);
 	}
 
+	static Vector3 At(string name) => Engine.objects.First(o => o.name == name && o.activeInHierarchy).transform.position;
+
 	// On a first launch the tables load in GlobalObject's default language before the start applies the options' one; the names follow
 	// that, and a later switch in the options.
 	[Fact]
@@ -35,8 +38,8 @@ public class DataTests
 		Assert.Equal("Iron Ore", LDB.items.Select(1001).name);
 		Assert.True(Host.Click("optionsButton"));
 		Assert.True(Host.Click("tab-4"));
-		Assert.True(Host.Click("language-button"));
-		Assert.True(Host.Click("Français"));
+		TestGame.ClickAt(At("language-button")); // the list opens over the controls below it, where its items take the click
+		TestGame.ClickAt(At("Français"));
 		Host.Frames(1);
 		Assert.True(Host.Click("apply-button"));
 		Assert.Equal("Minerai de fer", LDB.items.Select(1001).name);

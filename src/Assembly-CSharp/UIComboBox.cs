@@ -33,7 +33,7 @@ public class UIComboBox : MonoBehaviour
 		this.CloseList();
 	}
 
-	// the button opens the list of the items, one button each (named by its text); a click on one picks it and closes the list
+	// the button opens the list of the items below it, one button each (named by its text); a click on one picks it and closes the list
 	public void OnButtonClick()
 	{
 		if (this.m_DropDownList.gameObject.activeSelf)
@@ -42,6 +42,7 @@ public class UIComboBox : MonoBehaviour
 			return;
 		}
 		this.m_DropDownList.gameObject.SetActive(true);
+		base.transform.SetAsLastSibling(); // the open list shows over the controls after it
 		for (int i = 0; i < this.Items.Count; i++)
 		{
 			Button button = UnityEngine.Object.Instantiate<Button>(this.m_ListItemRes, this.m_ListItemRes.transform.parent);
