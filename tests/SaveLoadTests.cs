@@ -185,12 +185,22 @@ public class SaveLoadTests : IDisposable
 		Assert.True(UIRoot.instance.saveGameWindow.active);
 		Host.Click("save-button");
 		Assert.Empty(Directory.GetFiles(GameConfig.gameSaveFolder));
-		Assert.True(Host.Click("name-input"));
-		Input.TypeText("base ");
-		Host.Frames(1);
-		Input.SetKey(KeyCode.Return, true);
-		Host.Frames(1);
-		Input.SetKey(KeyCode.Return, false);
+		Vector3 field = UIRoot.instance.saveGameWindow.transform.Find("name-input").position;
+		foreach (string typed in new[] { "alpha", "basex\b" }) // a click selects the field's text, which the first key replaces; Backspace takes one off
+		{
+			TestGame.ClickAt(field);
+			foreach (char c in typed)
+			{
+				Input.SetKey(KeyCode.Backspace, c == '\b');
+				Input.TypeText(c == '\b' ? "" : c.ToString());
+				Host.Frames(1);
+				Input.SetKey(KeyCode.Backspace, false);
+			}
+			Input.SetKey(KeyCode.Return, true);
+			Host.Frames(1);
+			Input.SetKey(KeyCode.Return, false);
+		}
+		Assert.Contains("UI Root/saveGameWindow/name-input/text: base", Host.Screen());
 		Assert.True(Host.Click("save-button"));
 		Assert.True(GameSave.SaveExist("base"));
 		Assert.Equal("base", GameMain.gameName);

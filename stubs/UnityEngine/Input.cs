@@ -319,7 +319,7 @@ namespace UnityEngine
 		{
 			get
 			{
-				return Input.typed;
+				return Input.pressed.Contains(KeyCode.Backspace) ? Input.typed + "\b" : Input.typed; // a Backspace as "\b", as Unity gives it
 			}
 		}
 

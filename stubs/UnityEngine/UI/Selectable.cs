@@ -124,7 +124,8 @@ namespace UnityEngine.UI
 		}
 	}
 
-	// a click focuses it (as the event system's selection); then the typed text goes in, backspace takes a character off, Return (typed or pressed) ends the edit
+	// a click focuses it (as the event system's selection) with its text selected, so that the first key replaces it; then the typed text goes in,
+	// backspace takes a character off, Return (typed or pressed) ends the edit; its text component shows the text
 	public class InputField : Selectable, IPointerClickHandler
 	{
 		public void OnPointerClick(PointerEventData eventData)
@@ -132,6 +133,7 @@ namespace UnityEngine.UI
 			if (this.interactable && EventSystem.current != null)
 			{
 				this.isFocused = true;
+				this.selectedAll = true;
 				EventSystem.current.SetSelectedGameObject(this.gameObject);
 			}
 		}
@@ -144,7 +146,12 @@ namespace UnityEngine.UI
 			}
 			foreach (char c in Input.inputString + (Input.GetKeyDown(KeyCode.Return) ? "\n" : ""))
 			{
-				if (c == '\b')
+				if (this.selectedAll && c != '\n' && c != '\r')
+				{
+					this.selectedAll = false;
+					this.text = (c == '\b') ? "" : c.ToString();
+				}
+				else if (c == '\b')
 				{
 					this.text = this.current.Length > 0 ? this.current.Substring(0, this.current.Length - 1) : "";
 				}
@@ -172,6 +179,10 @@ namespace UnityEngine.UI
 
 		private string current = "";
 
+		private bool selectedAll;
+
+		public Text textComponent;
+
 		public OnChangeEvent onValueChanged = new OnChangeEvent();
 
 		public SubmitEvent onEndEdit = new SubmitEvent();
@@ -194,6 +205,10 @@ namespace UnityEngine.UI
 				if (this.characterLimit > 0 && v.Length > this.characterLimit)
 				{
 					v = v.Substring(0, this.characterLimit);
+				}
+				if (this.textComponent != null)
+				{
+					this.textComponent.text = v;
 				}
 				if (v != this.current)
 				{
