@@ -49,6 +49,15 @@ public class DataTests
 		Assert.Equal("Iron Ore", LDB.items.Select(1001).name);
 	}
 
+	// Each prototype's name has its entry in the strings, so none shows its Chinese key.
+	[Fact]
+	public void EveryProtoNameIsTranslated()
+	{
+		Host.Start();
+		Proto[][] tables = { LDB.items.dataArray, LDB.recipes.dataArray, LDB.techs.dataArray, LDB.models.dataArray, LDB.veins.dataArray, LDB.veges.dataArray, LDB.themes.dataArray };
+		Assert.All(tables.SelectMany(t => t), p => Assert.NotEqual(p.Name, p.Name.Translate()));
+	}
+
 	[Fact]
 	public void ALanguageSwitchRetranslatesLocalizersAndMissingKeysStayAsTheyAre()
 	{

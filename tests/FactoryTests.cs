@@ -159,12 +159,16 @@ public class FactoryTests : IDisposable
 		Host.Frames(2);
 		UISplitterWindow window = UIRoot.instance.uiGame.splitterWindow;
 		Assert.True(window.active);
+		Assert.True(window.transform.Find("legends").position.y < window.transform.Find("beltDCircle").position.y); // the legend at the window's foot, clear of the circles
 		Action<string> click = path =>
 		{
 			((UnityEngine.EventSystems.IPointerClickHandler)window.transform.Find(path).GetComponentInChildren<UnityEngine.UI.Button>()).OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
 			Host.Frames(1);
 		};
 		click("beltCCircle");
+		Input.SetMousePosition(window.transform.Find("beltCCircle").position); // its tip says what a click on it does
+		Host.Frames(2);
+		Assert.Equal("Cancel the port's priority", UIRoot.instance.buttonTipTransform.GetComponentsInChildren<UnityEngine.UI.Text>()[1].text);
 		click("beltCFilterCircle");
 		Assert.True(UIItemPicker.isOpened);
 		Input.SetMousePosition(UIRoot.instance.uiGame.itemPicker.transform.Find("icons").position + new Vector3(10f, -56f, 0f)); // the iron ingot
