@@ -249,10 +249,10 @@ public class DysonTests : System.IDisposable
 		int net = power.consumerPool[planet.factory.entityPool[consumer].powerConId].networkId;
 		Assert.True(net > 0 && power.networkServes[net] > 0f);
 
-		// its window by the mouse, once the ion layer is known: the lens from the hand into its slot, the photon mode and back to power
+		// its window by the mouse, once the ion layer and the receiver's research are known: the lens from the hand into its slot, the photon mode and back to power
 		int gen = planet.factory.entityPool[receiver].powerGenId;
 		GameMain.history.UnlockTechFunction(17, 1.0, 1);
-		GameMain.history.itemUnlocked.Add(1208);
+		GameMain.history.UnlockTech(1504); // the receiver's research makes its photons known
 		GameMain.mainPlayer.position = planet.factory.entityPool[receiver].pos;
 		GameMain.mainPlayer.controller.actionInspect.SetInspectee(EObjectType.Entity, receiver);
 		Host.Frames(2);
