@@ -212,7 +212,8 @@ public class StorageComponent
 		{
 			return 0;
 		}
-		if (this.type == EStorageType.Fuel && (LDB.items.Select(itemId) == null || LDB.items.Select(itemId).HeatValue <= 0L))
+		ItemProto itemProto = LDB.items.Select(itemId);
+		if (this.type == EStorageType.Fuel && (itemProto == null || itemProto.HeatValue <= 0L))
 		{
 			return 0;
 		}
