@@ -417,6 +417,8 @@ public class HudTests
 		Host.Frames(1);
 		Xunit.Assert.Equal("75%", Find("music-volume-text").GetComponent<Text>().text);
 		Xunit.Assert.True(Host.Click("tab-4"));
+		TestGame.ClickAt(Find("tip-level-button").transform.position); // each item of the open list takes the click where it shows
+		TestGame.ClickAt(Find("Off").transform.position);
 		Xunit.Assert.True(Host.Click("language-button"));
 		Xunit.Assert.True(Host.Click("Français"));
 		Host.Frames(1);
@@ -431,6 +433,7 @@ public class HudTests
 		Xunit.Assert.Equal(200, saved.maxFps);
 		Xunit.Assert.Equal(0.75f, saved.musicVolume);
 		Xunit.Assert.Equal(Language.frFR, saved.language);
+		Xunit.Assert.Equal(0, saved.tipLevel);
 
 		Xunit.Assert.True(Host.Click("optionsButton")); // cancel leaves them
 		Xunit.Assert.Equal("Affichage", Find("tab-0").GetComponentInChildren<Text>().text);
