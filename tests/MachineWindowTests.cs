@@ -407,4 +407,27 @@ public class MachineWindowTests
 		Input.SetKey(key, false);
 		Host.Frames(1);
 	}
+
+	// The statistics window's power, research and Dyson tabs, each opened by its button, list their entries one below another below the combo
+	// boxes, as the product rows are, and these entries have no favourite buttons.
+	[Fact]
+	public void TheStatisticsPowerResearchAndDysonTabsListTheirEntriesOneBelowAnother()
+	{
+		TestGame.NewGame();
+		Press(KeyCode.P);
+		string tabs = Game.production.transform.Find("vertical-tab").gameObject.activeSelf ? "vertical-tab/" : "horizontal-tab/";
+		foreach (string tab in new[] { "power", "research", "dyson" })
+		{
+			TestGame.ClickAt(Game.production.transform.Find(tabs + tab).position);
+			Transform panel = Game.production.transform.Find(tab);
+			RectTransform time = (RectTransform)panel.Find("time");
+			float below = time.TransformPoint(time.rect.min).y;
+			foreach (RectTransform entry in panel.GetComponentsInChildren<UIProductEntry>().Select(e => e.rectTransform))
+			{
+				Assert.True(entry.TransformPoint(entry.rect.max).y <= below);
+				below = entry.TransformPoint(entry.rect.min).y;
+			}
+			Assert.Empty(panel.GetComponentsInChildren<UIButton>());
+		}
+	}
 }
