@@ -101,6 +101,29 @@ public class DysonEditorTests : System.IDisposable
 		Assert.Equal(ERenderPlace.Universe, DysonSphere.renderPlace);
 	}
 
+	// the tutorial tips, popped by then, stand clear of the orbit buttons
+	[Fact]
+	public void ANewOrbitTakesTheRadiusTypedInItsFieldAndShowsInTheOrbitList()
+	{
+		TestGame.NewGame();
+		Host.Frames(150);
+		Press(KeyCode.Y);
+		foreach (string name in new[] { "orbit-add", "input" }) // the first input is the radius's
+		{
+			RectTransform rect = Find<RectTransform>(name);
+			TestGame.ClickAt(rect.TransformPoint(rect.rect.center));
+		}
+		Input.TypeText("20000");
+		Press(KeyCode.Return);
+		foreach (string name in new[] { "add-ok", "orbit-2" })
+		{
+			RectTransform rect = Find<RectTransform>(name);
+			TestGame.ClickAt(rect.TransformPoint(rect.rect.center));
+		}
+		Assert.Equal(20000f, UIRoot.instance.uiGame.dysonmap.viewDysonSphere.swarm.orbits[2].radius);
+		Assert.Contains("UI Root/uiGame/dysonmap/left/dyson/orbit-info/id: Orbit 2", Host.Screen());
+	}
+
 	[Fact]
 	public void NodesAndAFrameArePlannedWhereClickedACrowdedNodeIsRefusedWithATipAndSelectShowsTheNode()
 	{
