@@ -262,16 +262,27 @@ public class ScenarioTests
 		Xunit.Assert.True(history.TutorialUnlocked(3));
 	}
 
+	static void ClickOn(string name)
+	{
+		TestGame.ClickAt(Engine.objects.First(o => o.name == name && o.activeInHierarchy).transform.position);
+	}
+
+	// the suggestion slides in at the screen's right edge: cancelled, then suggested again and started
 	[Fact]
-	public void AChosenStepTutorialRunsStepByStepAndIsMarkedFinished()
+	public void ASuggestedStepTutorialIsCancelledOrStartedByItsButtonsAndRunsStepByStepUntilMarkedFinished()
 	{
 		Host.Frames(150);
 		UITutorialManager manager = UIRoot.instance.uiGame.tutorialManager;
-		Xunit.Assert.True(Host.Click("entryButton"));
-		Host.Frames(1);
+		Vector3 tip = UIRoot.instance.uiGame.tutorialTip.entryShowed.First(e => e.tutorialId == 1).entryButton.transform.position;
+		TestGame.ClickAt(tip);
+		Host.Frames(30);
 		Xunit.Assert.Equal(UITutorialManager.TU_BASIC_OP, manager.suggestIndex);
-		Xunit.Assert.True(Host.Click("suggestStartButton"));
-		Host.Frames(1);
+		ClickOn("suggestCancelButton");
+		Xunit.Assert.Equal(0, manager.suggestIndex);
+		Host.Frames(30);
+		TestGame.ClickAt(tip);
+		Host.Frames(30);
+		ClickOn("suggestStartButton");
 		UITutorial tutorial = manager.currentTutorial;
 		Xunit.Assert.Equal(0, tutorial.stepIndex);
 		Press(KeyCode.T);
