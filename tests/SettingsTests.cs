@@ -1,6 +1,8 @@
 namespace Tests;
 
 using System.IO;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 [Collection("game")]
@@ -67,5 +69,28 @@ public class SettingsTests
 		GameOption oldVersion = default(GameOption);
 		oldVersion.LoadGlobal();
 		Assert.Equal(1f, oldVersion.camRotSensX);
+	}
+
+	static Transform Options(string path) => UIRoot.instance.optionWindow.transform.Find(path);
+
+	static void OpenOptions()
+	{
+		Host.Start();
+		TestGame.EndGame();
+		TestGame.ClickAt(UIRoot.instance.uiMainMenu.transform.Find("optionsButton").position);
+	}
+
+	[Fact]
+	public void EachOptionsTabOpensByAClickOnItFromEveryOther()
+	{
+		OpenOptions();
+		for (int from = 0; from < 5; from++)
+			for (int to = 0; to < 5; to++)
+			{
+				TestGame.ClickAt(Options("tabs/tab-" + from).position);
+				TestGame.ClickAt(Options("tabs/tab-" + to).position); // the slider under the chosen tab lets the pointer through
+				Assert.True(Options("page-" + to).gameObject.activeSelf);
+			}
+		TestGame.ClickAt(Options("cancel-button").position);
 	}
 }
