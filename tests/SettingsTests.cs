@@ -93,4 +93,21 @@ public class SettingsTests
 			}
 		TestGame.ClickAt(Options("cancel-button").position);
 	}
+
+	// Each list item takes the click at its text, below the list's button; the Gameplay page's default button takes its own.
+	[Fact]
+	public void AListItemIsPickedByAClickAtItsTextAndThePageDefaultSetsItBack()
+	{
+		OpenOptions();
+		TestGame.ClickAt(Options("page-0/resolution/resolution-button").position);
+		TestGame.ClickAt(Options("page-0/resolution/list/1600 x 900   60Hz").position);
+		Assert.StartsWith("1600 x 900", Options("page-0/resolution/text").GetComponent<Text>().text);
+		TestGame.ClickAt(Options("tabs/tab-2").position);
+		TestGame.ClickAt(Options("page-2/building-view/building-view-button").position);
+		TestGame.ClickAt(Options("page-2/building-view/list/Free").position);
+		Assert.Equal("Free", Options("page-2/building-view/text").GetComponent<Text>().text);
+		TestGame.ClickAt(Options("page-2/default-button").position);
+		Assert.Equal("Fixed", Options("page-2/building-view/text").GetComponent<Text>().text);
+		TestGame.ClickAt(Options("cancel-button").position);
+	}
 }
