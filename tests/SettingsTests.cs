@@ -110,4 +110,19 @@ public class SettingsTests
 		Assert.Equal("Fixed", Options("page-2/building-view/text").GetComponent<Text>().text);
 		TestGame.ClickAt(Options("cancel-button").position);
 	}
+
+	[Fact]
+	public void TheKeyListScrollsByTheWheelToItsLastEntry()
+	{
+		OpenOptions();
+		TestGame.ClickAt(Options("tabs/tab-3").position);
+		RectTransform viewport = (RectTransform)Options("page-3/viewport");
+		Input.SetMousePosition(viewport.position);
+		Input.SetScroll(-30f);
+		Host.Frames(1);
+		Transform content = Options("page-3/viewport/content");
+		Vector3 last = content.GetChild(content.childCount - 1).position + new Vector3(0f, -20f, 0f); // the middle of its row
+		Assert.True(RectTransformUtility.RectangleContainsScreenPoint(viewport, last, null));
+		TestGame.ClickAt(Options("cancel-button").position);
+	}
 }

@@ -103,12 +103,18 @@ namespace UnityEngine.EventSystems
 					this.pressed[b] = null;
 				}
 			}
+			data.scrollDelta = Input.mouseScrollDelta;
+			if (data.scrollDelta.y != 0f)
+			{
+				chain.Find(go => EventSystem.Send<IScrollHandler>(go, h => h.OnScroll(data)));
+			}
 		}
 
 		private static GameObject Hit(Transform t, Vector2 point)
 		{
 			CanvasGroup group = t.GetComponent<CanvasGroup>();
-			if (!t.gameObject.activeSelf || (group != null && !group.blocksRaycasts))
+			UI.Mask mask = t.GetComponent<UI.Mask>(); // clips the pointer to its rect, for its children too
+			if (!t.gameObject.activeSelf || (group != null && !group.blocksRaycasts) || (mask != null && !mask.IsRaycastLocationValid(point, null)))
 			{
 				return null;
 			}
@@ -212,5 +218,10 @@ namespace UnityEngine.EventSystems
 	public interface IPointerClickHandler : IEventSystemHandler
 	{
 		void OnPointerClick(PointerEventData eventData);
+	}
+
+	public interface IScrollHandler : IEventSystemHandler
+	{
+		void OnScroll(PointerEventData eventData);
 	}
 }
