@@ -125,4 +125,21 @@ public class SettingsTests
 		Assert.True(RectTransformUtility.RectangleContainsScreenPoint(viewport, last, null));
 		TestGame.ClickAt(Options("cancel-button").position);
 	}
+
+	// The window's background takes a click between its controls, which the Esc menu behind it no longer gets.
+	[Fact]
+	public void AClickBetweenTheOptionsControlsLeavesTheEscMenuBehind()
+	{
+		TestGame.NewGame();
+		Input.SetKey(KeyCode.Escape, true);
+		Host.Frames(1);
+		Input.SetKey(KeyCode.Escape, false);
+		Transform escMenu = UIRoot.instance.uiGame.escMenu.transform;
+		TestGame.ClickAt(escMenu.Find("button4").position);
+		Assert.True(UIRoot.instance.optionWindow.active);
+		TestGame.ClickAt(escMenu.Find("button2").position + new Vector3(-130f, 0f, 0f)); // beside the toggles, over Save Game
+		Assert.False(UIRoot.instance.saveGameWindow.active);
+		TestGame.ClickAt(Options("cancel-button").position);
+		TestGame.EndGame();
+	}
 }
