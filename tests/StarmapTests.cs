@@ -96,6 +96,36 @@ public class StarmapTests
 		Xunit.Assert.All(veins.Where(e => e.refId != 7), e => Xunit.Assert.Equal(birth.veinAmounts[e.refId].ToString("#,##0"), e.valueString.Trim()));
 	}
 
+	static Vector3 At(string name)
+	{
+		return Engine.objects.First(o => o.name == name && o.activeInHierarchy).transform.position;
+	}
+
+	[Fact]
+	public void TheStarmapsButtonsAtTheTopRightUnlockTheViewTurnItNorthAndQuit()
+	{
+		TestGame.NewGame();
+		UIStarmap starmap = UIRoot.instance.uiGame.starmap;
+		Press(KeyCode.V);
+		Host.Frames(60);
+		TestGame.ClickAt(At("lock-north-button"));
+		Xunit.Assert.False(starmap.lockNorth);
+		TestGame.ClickAt(At("lock-rotation-button"));
+		Xunit.Assert.False(starmap.lockRotation);
+		// the north button sets north while the pointer is on the gizmo that its camera draws behind the button
+		starmap.viewTargetURotWanted = Quaternion.Euler(20f, 30f, 40f);
+		TestGame.ClickAt(At("north-button"));
+		Xunit.Assert.Equal(0f, Mathf.DeltaAngle(0f, starmap.viewTargetURotWanted.eulerAngles.z), 2);
+		TestGame.ClickAt(At("lock-position-button"));
+		Host.Frames(2);
+		Xunit.Assert.Null(starmap.viewPlanet);
+		Xunit.Assert.False(UIRoot.instance.uiGame.planetDetail.active);
+		TestGame.ClickAt(At("quit-button"));
+		Host.Frames(60);
+		Xunit.Assert.False(starmap.active);
+		Xunit.Assert.Equal(EViewMode.Normal, UIGame.viewMode);
+	}
+
 	static string Readout()
 	{
 		int latd, latf, logd, logf;
