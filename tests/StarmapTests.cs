@@ -87,9 +87,9 @@ public class StarmapTests
 		int[] expected = Enumerable.Range(1, 6).Concat(Enumerable.Range(7, 8).Where(t => birth.veinAmounts[t] > 0)).ToArray();
 		Xunit.Assert.Equal(expected, veins.Select(e => e.refId));
 		string[] screen = Host.Screen();
-		Xunit.Assert.All(expected, t => Xunit.Assert.Contains(screen, l => l.EndsWith("planetDetail/entry(Clone)/labelText: " + LDB.items.Select(LDB.veins.Select(t).MiningItem).name)));
+		Xunit.Assert.All(expected, t => Xunit.Assert.Contains(screen, l => l.EndsWith("planetDetail/entries/entry(Clone)/labelText: " + LDB.items.Select(LDB.veins.Select(t).MiningItem).name)));
 		Xunit.Assert.All(veins, e => Xunit.Assert.Equal("Unknown", e.valueString));
-		Xunit.Assert.Contains(screen, l => l.EndsWith("planetDetail/entry(Clone)/valueText: Needs Universe Exploration Lv1"));
+		Xunit.Assert.Contains(screen, l => l.EndsWith("planetDetail/entries/entry(Clone)/valueText: Needs Universe Exploration Lv1"));
 
 		GameMain.history.universeObserveLevel = 1;
 		Host.Frames(30);
@@ -124,6 +124,29 @@ public class StarmapTests
 		Host.Frames(60);
 		Xunit.Assert.False(starmap.active);
 		Xunit.Assert.Equal(EViewMode.Normal, UIGame.viewMode);
+	}
+
+	[Fact]
+	public void AGasGiantClickedInTheStarmapDetailsItsCollectablesWhoseIconsTipHowTheyAreCollected()
+	{
+		TestGame.NewGame();
+		GameMain.history.universeObserveLevel = 2;
+		UIGame ui = UIRoot.instance.uiGame;
+		Press(KeyCode.V);
+		Host.Frames(60);
+		UIStarmapPlanet gas = ui.starmap.planetUIs.First(p => p.planet.type == EPlanetType.Gas);
+		System.Func<Vector3> at = () => ui.starmap.screenCamera.WorldToScreenPoint(gas.planetRenderer.transform.localPosition);
+		// the birth planet's view shows none of the other planets: the wheel draws back until the gas giant shows
+		for (int i = 0; i < 12 && !OnScreen(at()); i++)
+		{
+			Input.SetScroll(-5f);
+			Host.Frames(120);
+		}
+		TestGame.ClickAt(at());
+		Host.Frames(60);
+		Xunit.Assert.Same(gas.planet, ui.planetDetail.planet);
+		TestGame.ClickAt(ui.planetDetail.entries[0].transform.Find("iconButton").position);
+		Xunit.Assert.Contains(Host.Screen(), l => l.EndsWith("button-tip(Clone)/text: Collected by hand in orbit around the planet"));
 	}
 
 	static string Readout()
