@@ -47,6 +47,9 @@ public static class Host
 		root.launchSplash = game.GetComponent<VFPreload>(); // the launch splash loads the game's data
 		Engine.FillSerializedFields(root);
 		Engine.FillSerializedFields(ui.AddComponent<UIRealtimeTip>());
+		Text realtimeTip = ui.GetComponent<UIRealtimeTip>().tipText; // a label above the screen's middle that lets the pointer through
+		realtimeTip.raycastTarget = false;
+		realtimeTip.transform.localPosition = new Vector3(960f, 760f, 0f);
 		// the windows whose code reads a fixed layout are laid out by their prefabs (UI/<type>)
 		foreach (Component owner in new Component[] { root, root.uiGame })
 		{

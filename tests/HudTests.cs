@@ -19,6 +19,20 @@ public class HudTests
 		return Engine.objects.First(o => o.name == name && o.activeInHierarchy);
 	}
 
+	static Vector3 Middle(Component control)
+	{
+		RectTransform rect = (RectTransform)control.transform;
+		return rect.TransformPoint(rect.rect.center);
+	}
+
+	static void Press(KeyCode key)
+	{
+		Input.SetKey(key, true);
+		Host.Frames(1);
+		Input.SetKey(key, false);
+		Host.Frames(2);
+	}
+
 	[Fact]
 	public void CreditsPagesShowInTurnFasterOnPlusAndTheScreenClosesAfterTheLastOrOnBack()
 	{
@@ -251,6 +265,34 @@ public class HudTests
 		Xunit.Assert.True(UIRoot.instance.uiGame.researchResult.active);
 		TestGame.ClickAt(menu.categoryButtons[1].transform.position);
 		Xunit.Assert.Equal(1, menu.currentCategory);
+	}
+
+	// The planet globe's buttons at the bottom left open the starmap and the Dyson editor; above the build menu's foundation item its
+	// group's paint button picks painting over digging, with the foundation in hand.
+	[Fact]
+	public void TheGlobesButtonsOpenTheStarmapAndTheDysonEditorAndTheFoundationsPaintButtonPicksPainting()
+	{
+		TestGame.NewGame();
+		UIGame ui = UIRoot.instance.uiGame;
+		GameMain.history.UnlockTech(1502); // the Dyson sphere system brings the globe's Dyson button
+		GameMain.history.UnlockRecipe(49);
+		Host.Frames(120); // the globe comes with the game menu, a second into the game
+		TestGame.ClickAt(Middle(ui.planetGlobe.button2));
+		Xunit.Assert.True(ui.starmap.active);
+		Press(KeyCode.V);
+		TestGame.ClickAt(Middle(ui.planetGlobe.button1));
+		Xunit.Assert.True(ui.dysonmap.active);
+		Press(KeyCode.Y);
+
+		UIBuildMenu menu = ui.buildMenu;
+		TestGame.ClickAt(menu.categoryButtons[9].transform.position);
+		TestGame.ClickAt(menu.reformTypeButton1.transform.position);
+		Xunit.Assert.Equal(1, GameMain.mainPlayer.controller.actionBuild.reformType);
+		Vector3 paint = menu.reformTypeButton0.transform.position;
+		Xunit.Assert.True(new Rect(0f, 0f, Screen.width, Screen.height).Contains(paint)); // on the screen, where the pointer goes
+		TestGame.ClickAt(paint);
+		Xunit.Assert.Equal(0, GameMain.mainPlayer.controller.actionBuild.reformType);
+		Xunit.Assert.Equal(1131, GameMain.mainPlayer.inhandItemId);
 	}
 
 	// A building in hand shows the build mode's SHIFT tip; Escape opens the Esc menu over the paused game, which the tip leaves.
