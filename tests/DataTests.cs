@@ -23,6 +23,13 @@ public class DataTests
 		Assert.Equal(10000, LDB.items.Select(2106).prefabDesc.fluidStorageCount);
 	}
 
+	// A logistics station has no storage grid: its tip gives the power that it draws, as its model's.
+	[Fact]
+	public void ALogisticsStationsTipGivesItsPowerUseForNoStorageGrid()
+	{
+		Assert.Equal(new[] { "30.0MW", "60.0MW" }, new[] { 2103, 2104 }.Select(id => LDB.items.Select(id).GetPropValue(0, new System.Text.StringBuilder())));
+	}
+
 	static Vector3 At(string name) => Engine.objects.First(o => o.name == name && o.activeInHierarchy).transform.position;
 
 	// On a first launch the tables load in GlobalObject's default language before the start applies the options' one; the names follow
