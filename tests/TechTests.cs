@@ -105,6 +105,26 @@ public class TechTests
 	}
 
 	[Fact]
+	public void ASelectedNodesCostAndUnlockIconsShowTheirTipsOverTheNodeBelowAndItsEnqueueButtonQueuesIt()
+	{
+		TestGame.NewGame();
+		UITechTree tree = UIRoot.instance.uiGame.techTree;
+		Press(KeyCode.T);
+		ClickAt(tree.nodes[1102]); // the node below it comes later among the nodes
+		Host.Frames(30);
+		Transform node = tree.nodes[1102].transform;
+		foreach (string icon in new string[] { "cost-group/cost-0", "unlock-group/unlock-0" })
+		{
+			UIButton button = node.Find(icon).GetComponent<UIButton>();
+			Input.SetMousePosition(button.transform.position);
+			Host.Frames(2);
+			Assert.True(button.tipShowing, icon);
+		}
+		ClickAt(node.Find("start-group/enqueue-button"));
+		Assert.Equal(new int[] { 1001, 1002, 1412, 1102, 0 }, GameMain.history.techQueue[0..5]);
+	}
+
+	[Fact]
 	public void HashesFromTheMechaLabFinishTheTechUnlockItsRecipeAndOpenTheResultWindowThatTellsTheScenario()
 	{
 		TestGame.NewGame();

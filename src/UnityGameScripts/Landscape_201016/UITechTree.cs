@@ -84,6 +84,7 @@ public class UITechTree : ManualBehaviour
                 if (_selected != null)
                 {
                     _selected.selected = true;
+                    _selected.transform.SetAsLastSibling(); // its expanded panel over its neighbours
                     centerViewNode = _selected;
                     viewScaleTarget = 1f;
                 }
