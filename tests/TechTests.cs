@@ -105,6 +105,20 @@ public class TechTests
 	}
 
 	[Fact]
+	public void TheNodeAtTheScreensMiddleTakesItsClickAndTheTabsTurnThePages()
+	{
+		TestGame.NewGame();
+		UITechTree tree = UIRoot.instance.uiGame.techTree;
+		Press(KeyCode.T);
+		ClickAt(tree.nodes[1602]); // where the tabs' names and bars stood before they had their places
+		Assert.Same(tree.nodes[1602], tree.selected);
+		ClickAt(tree.transform.Find("tab-1"));
+		Assert.Equal(1, tree.page);
+		ClickAt(tree.transform.Find("tab-0"));
+		Assert.Equal(0, tree.page);
+	}
+
+	[Fact]
 	public void ASelectedNodesCostAndUnlockIconsShowTheirTipsOverTheNodeBelowAndItsEnqueueButtonQueuesIt()
 	{
 		TestGame.NewGame();
