@@ -128,14 +128,35 @@ public class TechTests
 		Host.Frames(30);
 		Transform node = tree.nodes[1102].transform;
 		foreach (string icon in new string[] { "cost-group/cost-0", "unlock-group/unlock-0" })
-		{
-			UIButton button = node.Find(icon).GetComponent<UIButton>();
-			Input.SetMousePosition(button.transform.position);
-			Host.Frames(2);
-			Assert.True(button.tipShowing, icon);
-		}
+			Assert.True(ShowsTip(node.Find(icon)), icon);
 		ClickAt(node.Find("start-group/enqueue-button"));
 		Assert.Equal(new int[] { 1001, 1002, 1412, 1102, 0 }, GameMain.history.techQueue[0..5]);
+	}
+
+	// Rests the pointer on the icon where it shows.
+	static bool ShowsTip(Transform icon)
+	{
+		Input.SetMousePosition(icon.position);
+		Host.Frames(2);
+		return icon.GetComponent<UIButton>().tipShowing;
+	}
+
+	[Fact]
+	public void TheLabsMatrixIconAndTheResultWindowsRecipeIconShowTheirTipsAndItsCloseButtonFadesItOut()
+	{
+		TestGame.NewGame();
+		Assert.True(GameMain.history.EnqueueTech(1001));
+		Host.Frames(30); // the lab slides in with the tech's matrices
+		UIMechaLabItem matrix = System.Array.Find(UIRoot.instance.uiGame.mechaLab.GetComponentsInChildren<UIMechaLabItem>(), item => item.itemId == 1102);
+		Assert.True(ShowsTip(matrix.transform.Find("icon")));
+		GameMain.history.UnlockTech(1001);
+		UIResearchResultWindow window = UIRoot.instance.uiGame.researchResult;
+		for (int i = 0; i < 300 && !window.ready; i++)
+			Host.Frames(1);
+		Assert.True(ShowsTip(window.transform.Find("content/item-1"))); // where the close button stood
+		ClickAt(window.transform.Find("content/close-button"));
+		Host.Frames(60);
+		Assert.False(window.active);
 	}
 
 	[Fact]
