@@ -26,8 +26,6 @@ namespace UnityEngine.UI
 
 	public class Mask : UIBehaviour
 	{
-		public bool showMaskGraphic = true;
-
 		public bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera)
 		{
 			return !this.isActiveAndEnabled || RectTransformUtility.RectangleContainsScreenPoint((RectTransform)this.transform, sp, eventCamera);
