@@ -296,8 +296,8 @@ public class ScenarioTests
 		Xunit.Assert.True(tutorial.finished);
 		Host.Frames(1);
 		Xunit.Assert.Contains(Host.Screen(), l => l.EndsWith("tutorialManager/completeText: Tutorial complete: Basic Controls"));
-		Xunit.Assert.True(Host.Click("tutorialDoneButton"));
-		Host.Frames(1);
+		Press(KeyCode.T); // the tree closed, the done button shows
+		ClickOn("tutorialDoneButton");
 		Xunit.Assert.Null(manager.currentTutorial);
 		Xunit.Assert.Equal(0, manager.suggestIndex);
 	}
