@@ -115,6 +115,8 @@ public class FactoryTests : IDisposable
 		Host.Frames(60);
 		Assert.Equal(1001, traffic.GetItemIdAtRear(this.Belt(belts[2])));
 		Assert.Equal(traffic.beltPool[this.Belt(belts[0])].segPathId, traffic.beltPool[this.Belt(belts[2])].segPathId); // one path along the line
+		BeltComponent head = traffic.beltPool[this.Belt(belts[0])];
+		Assert.Equal(this.factory.entityPool[belts[1]].pos, traffic.beltRenderingBatch[head.modelBatchIndex].nodePool[head.modelIndex].pos); // drawn up to the belt built after it
 
 		int protoId = 0;
 		this.factory.DestructFinally(GameMain.mainPlayer, belts[1], ref protoId);

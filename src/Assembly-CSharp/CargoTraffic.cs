@@ -357,14 +357,17 @@ public class CargoTraffic
 		if (inputId > 0)
 		{
 			this.LinkOutput(inputId, beltId);
+			this.AlterBeltRenderer(inputId);
 		}
 		if (leftInputId > 0)
 		{
 			this.LinkOutput(leftInputId, beltId);
+			this.AlterBeltRenderer(leftInputId);
 		}
 		if (rightInputId > 0)
 		{
 			this.LinkOutput(rightInputId, beltId);
+			this.AlterBeltRenderer(rightInputId);
 		}
 		if (outputId > 0 && this.beltPool[outputId].backInputId == 0 && this.beltPool[outputId].leftInputId != beltId && this.beltPool[outputId].rightInputId != beltId)
 		{
