@@ -110,8 +110,9 @@ public struct FractionateComponent
 				}
 			}
 		}
-		if (this.need == 0 && this.needCurrCount == 0 && this.productCurrCount == 0 && this.oriProductCurrCount == 0)
+		if (this.need != 0 && this.needCurrCount == 0 && this.productCurrCount == 0 && this.oriProductCurrCount == 0)
 		{
+			this.need = 0;
 			this.product = 0;
 		}
 		signPool[this.entityId].iconId0 = (uint)this.need;
