@@ -129,9 +129,10 @@ public class PlanetTransport
 		{
 			int added = package.AddItemStacked(5001 + i, counts[i]);
 			UIItemup.Up(5001 + i, added);
+			counts[i] -= added;
 		}
-		stationComponent.idleDroneCount = 0;
-		stationComponent.idleShipCount = 0;
+		stationComponent.idleDroneCount = counts[0];
+		stationComponent.idleShipCount = counts[1];
 		if (stationComponent.warperCount > 0)
 		{
 			int added = package.AddItemStacked(1210, stationComponent.warperCount);
