@@ -354,6 +354,7 @@ public class StorageComponent
 	{
 		int end = useBan ? (this.size - this.bans) : this.size;
 		GRID[] items = new GRID[end];
+		GRID[] backup = (GRID[])this.grids.Clone();
 		int itemCount = 0;
 		for (int i = 0; i < end; i++)
 		{
@@ -363,12 +364,23 @@ public class StorageComponent
 			}
 			this.grids[i].itemId = 0;
 			this.grids[i].count = 0;
-			this.grids[i].stackSize = 0;
+			if (this.grids[i].filter == 0)
+			{
+				this.grids[i].stackSize = 0;
+			}
 		}
 		Array.Sort(items, 0, itemCount, System.Collections.Generic.Comparer<GRID>.Create((GRID a, GRID b) => a.itemId.CompareTo(b.itemId)));
+		bool placedAll = true;
 		for (int i = 0; i < itemCount; i++)
 		{
-			this.AddItem(items[i].itemId, items[i].count, 0, end);
+			if (this.AddItem(items[i].itemId, items[i].count, 0, end) < items[i].count)
+			{
+				placedAll = false;
+			}
+		}
+		if (!placedAll)
+		{
+			Array.Copy(backup, this.grids, backup.Length);
 		}
 		this.NotifyStorageChange();
 	}
