@@ -344,7 +344,7 @@ public class UIOptionWindow : ManualBehaviour
 		{
 			num = this.uiLayoutHeights[0];
 		}
-		if (num != this.tempOption.resolution.height && this.tempOption.uiLayoutHeight == DSPGame.globalOption.uiLayoutHeight)
+		if (DSPGame.globalOption.resolution.height != this.tempOption.resolution.height && this.tempOption.uiLayoutHeight == DSPGame.globalOption.uiLayoutHeight)
 		{
 			int num2 = this.tempOption.resolution.height;
 			for (int j = 0; j < 2; j++)
