@@ -394,7 +394,9 @@ public class DysonShell
         int nodeIndex = nodeIndexMap[vertAttr[vertexIndex]];
         nodecps[nodeIndex] -= cellpoint;
         cellPoint -= cellpoint;
-        vertRecycle[vertRecycleCursor++] = vertexIndex;
+        if (Array.IndexOf(vertRecycle, vertexIndex, 0, vertRecycleCursor) < 0)
+            vertRecycle[vertRecycleCursor++] = vertexIndex;
+        buffer.SetData(vertcps);
         return true;
     }
 
