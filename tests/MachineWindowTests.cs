@@ -374,7 +374,8 @@ public class MachineWindowTests
 	}
 
 	// The build menu's keys and buttons put a building in hand: 2 opens the logistics category, F1 takes its first item, the belt, and a click on it
-	// puts it back; X is the remove mode; 9 opens the foundation's group, whose dig button takes it in hand to dig.
+	// puts it back; X is the remove mode; 9 opens the foundation's group, whose dig button takes it in hand to dig. A stack held with the package full
+	// stays in hand.
 	[Fact]
 	public void TheBuildMenuKeysAndButtonsPutTheBeltInHand()
 	{
@@ -398,6 +399,15 @@ public class MachineWindowTests
 		TestGame.ClickAt(Game.buildMenu.reformTypeButton1.transform.position);
 		Assert.Equal(1, GameMain.mainPlayer.controller.actionBuild.reformType);
 		Assert.Equal(1131, GameMain.mainPlayer.inhandItemId);
+
+		// with the package full, the stack held stays in hand when another item is taken, as it has nowhere to go
+		GameMain.mainPlayer.package.AddItem(1005, GameMain.mainPlayer.package.size * 1000);
+		GameMain.mainPlayer.SetHandItemId_Unsafe(1101);
+		GameMain.mainPlayer.SetHandItemCount_Unsafe(5);
+		Press(KeyCode.Alpha2);
+		Press(KeyCode.F1);
+		Assert.Equal(1101, GameMain.mainPlayer.inhandItemId);
+		Assert.Equal(5, GameMain.mainPlayer.inhandItemCount);
 	}
 
 	static void Press(KeyCode key)

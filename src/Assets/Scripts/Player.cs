@@ -140,6 +140,7 @@ public class Player
             if (!this.PutHandItems())
             {
                 UIRealtimeTip.Popup("无法添加物品".Translate(), true, 0);
+                return;
             }
         }
         inhandItemId = 0;
