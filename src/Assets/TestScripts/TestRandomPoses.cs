@@ -77,7 +77,7 @@ public class TestRandomPoses : MonoBehaviour
 					if (num10 >= 1E-08)
 					{
 						double num11 = Math.Sqrt(num10);
-						num9 = (num9 * (this.maxStepLength - this.minStepLength) + this.minDist) / num11;
+						num9 = (num9 * (this.maxStepLength - this.minStepLength) + this.minStepLength) / num11;
 						VectorLF3 vectorLF = new VectorLF3(num6 * num9, num7 * num9, num8 * num9);
 						if (!this.CheckCollision(this.points, vectorLF, this.minDist))
 						{
@@ -114,7 +114,7 @@ public class TestRandomPoses : MonoBehaviour
 							if (num19 >= 1E-08)
 							{
 								double num20 = Math.Sqrt(num19);
-								num18 = (num18 * (this.maxStepLength - this.minStepLength) + this.minDist) / num20;
+								num18 = (num18 * (this.maxStepLength - this.minStepLength) + this.minStepLength) / num20;
 								VectorLF3 vectorLF2 = new VectorLF3(this.drunk[j].x + num15 * num18, this.drunk[j].y + num16 * num18, this.drunk[j].z + num17 * num18);
 								if (!this.CheckCollision(this.points, vectorLF2, this.minDist))
 								{
