@@ -19,6 +19,7 @@ namespace UniverseBox
         public Texture2D[] brushTextures;
 
         float timeSinceLastSave;
+        bool loadFailed;
 
         void Start() => LoadDocument();
 
@@ -33,6 +34,7 @@ namespace UniverseBox
             // 保存
             if (Input.GetKey(KeyCode.LeftShift) && Input.GetKeyDown(KeyCode.S))
             {
+                loadFailed = false;
                 SaveDocument();
             }
             timeSinceLastSave += Time.deltaTime;
@@ -157,12 +159,18 @@ namespace UniverseBox
                 }
                 catch (System.Exception e)
                 {
+                    loadFailed = true;
                     Debug.LogError("文档读取失败\r\n" + e);
                 }
             }
         }
         void SaveDocument()
         {
+            if (loadFailed)
+            {
+                Debug.LogError("文档读取失败，文档未保存。");
+                return;
+            }
             if (string.IsNullOrEmpty(docPath))
             {
                 Debug.Log("路径为空，文档未保存。");
