@@ -11,7 +11,7 @@ public static class LayerOperation
             for (int i = 0; i < childNum; i++)
             {
                 Transform child = obj.transform.GetChild(i);
-                child.gameObject.layer = layer;
+                child.gameObject.SetLayer(layer, true);
             }
         }
     }
