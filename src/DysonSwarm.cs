@@ -540,6 +540,12 @@ public class DysonSwarm
         this.sailCursor = 0;
         this.sailRecycleCursor = 0;
         Array.Clear(this.sailInfos, 0, this.sailInfos.Length);
+        Array.Clear(this.expiryOrder, 0, this.expiryOrder.Length);
+        this.expiryCursor = 0;
+        this.expiryEnding = 0;
+        Array.Clear(this.absorbOrder, 0, this.absorbOrder.Length);
+        this.absorbCursor = 0;
+        this.absorbEnding = 0;
         this.tmpSolarSail[0].SetEmpty();
         if (this.swarmBuffer != null)
             this.swarmBuffer.Release();
