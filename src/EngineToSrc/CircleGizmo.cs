@@ -223,7 +223,7 @@ public class CircleGizmo : GizmoBase
 		{
 			base.transform.localScale = new Vector3(radius * 2f, radius * 2f, radius * 2f);
 		}
-		float num2 = Mathf.Pow(Mathf.Clamp01((fadeOutTime - destroyTime) / fadeOutTime) * Mathf.Clamp01(time / fadeInTime), 2f);
+		float num2 = Mathf.Pow(((fadeOutTime > 0f) ? Mathf.Clamp01((fadeOutTime - destroyTime) / fadeOutTime) : 1f) * ((fadeInTime > 0f) ? Mathf.Clamp01(time / fadeInTime) : 1f), 2f);
 		if (closed)
 		{
 			if (fadeOutScale != 1f)
