@@ -108,6 +108,7 @@ public static class GameSave
                 }
                 File.Move(tmpFile, slot0File);
             }
+            GlobalObject.SaveOpCounter();
             return true;
         }
         GlobalObject.SaveOpCounter();
