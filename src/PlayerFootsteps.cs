@@ -26,7 +26,7 @@ public class PlayerFootsteps : MonoBehaviour
     {
         AnimationState runFast = animator.runFast;
         AnimationState runSlow = animator.runSlow;
-        float vol = Mathf.Max(1f, Mathf.Pow(runSlow.weight + runFast.weight, 2f));
+        float vol = Mathf.Min(1f, Mathf.Pow(runSlow.weight + runFast.weight, 2f));
         bool footSoundReady = (runFast.enabled || runSlow.enabled) && vol > 0.15f && player.movementState == EMovementState.Walk && GameMain.gameTick > 10;
         if (footSoundReady && player.controller.actionWalk.isGrounded)
         {
