@@ -1556,7 +1556,7 @@ public class PowerSystem
 			powerNetwork.energyExchanged = excInputDone - excOutputDone;
 			supply += accDischarged;
 			netRequired += accCharged;
-			energyUsed += ((supply > netRequired) ? powerCon : supply);
+			energyUsed += ((supply > netRequired) ? netRequired : supply);
 			long overflow = ((excOutputDone > netRequired) ? (excOutputDone - netRequired) : 0);
 			double consumerRatio = ((supply >= netRequired) ? 1.0 : ((double)supply / (double)netRequired));
 			netRequired += excInputDone - overflow;
