@@ -17,6 +17,10 @@ namespace GALRIDOR
 		{
 			get
 			{
+				if (this.samples == null)
+				{
+					this.ValidateSamples();
+				}
 				return this._length;
 			}
 		}
