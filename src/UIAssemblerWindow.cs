@@ -250,7 +250,7 @@ public class UIAssemblerWindow : ManualBehaviour
         {
             return;
         }
-        this.resetButton.button.interactable = false;
+        this.resetButton.button.interactable = (assemblerComponent.recipeId > 0);
         if (assemblerComponent.recipeId > 0)
         {
             int num = assemblerComponent.served.Length;

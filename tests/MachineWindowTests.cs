@@ -39,7 +39,7 @@ public class MachineWindowTests
 
 	// The assembler window's recipe button opens the recipe picker beside the window, on screen; the recipe clicked there is set. Iron taken from the
 	// window's package grid into the hand goes into its serving box, where it stays when the window opens again, and the powered assembler makes gears
-	// that its product button takes.
+	// that its product button takes; its reset button gives back what is served and clears the recipe.
 	[Fact]
 	public void TheAssemblerWindowOpensOnTheInspectedAssemblerAndSetsTheRecipePicked()
 	{
@@ -88,6 +88,12 @@ public class MachineWindowTests
 		Assert.Equal(0, assembler.produced[0]);
 		Host.Frames(2);
 		Assert.Contains(Host.Screen(), line => line.StartsWith("UI Root/uiGame/itemupTips/") && line.EndsWith(": + " + made));
+
+		// the reset button gives the iron served back to the package and clears the recipe
+		int iron = package.GetItemCount(1101) + assembler.served[0] + (assembler.replicating ? assembler.requireCounts[0] : 0);
+		TestGame.ClickAt(Game.assemblerWindow.transform.Find("produce/resetButton").position);
+		Assert.Equal(0, assembler.recipeId);
+		Assert.Equal(iron, package.GetItemCount(1101));
 		GameMain.mainPlayer.controller.actionInspect.InspectNothing();
 		Host.Frames(1);
 		Assert.False(Game.assemblerWindow.active);
