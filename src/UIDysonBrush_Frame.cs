@@ -459,7 +459,7 @@ public class UIDysonBrush_Frame : UIDysonBrush
         int tmpCount = _tmp_vector_list.Count;
         if(tmpCount >= 3)
         {
-            lastp = _tmp_vector_list[(int)(tmpCount - 0.25f)];
+            lastp = _tmp_vector_list[(int)(tmpCount * 0.5f)];
         }
         for(int i = 1; i < layer.nodeCursor; i++)
         {
