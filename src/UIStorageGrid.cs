@@ -1031,6 +1031,8 @@ public class UIStorageGrid : ManualBehaviour
 
 				if(itemId == 0)
 				{
+					splitGrid = -1;
+					multiSplit = false;
 					return;
 				}
 
