@@ -105,14 +105,14 @@ public static class StringBuilderUtility
         {
             deccnt = 9;
         }
-        uint value = (uint)(Mathf.RoundToInt(valuef * pow10[deccnt]));
+        ulong value = (ulong)System.Math.Round(valuef * pow10[deccnt]);
         // 0不显示小数点
         if (deccnt == 0)
         {
             int digitCount = 0;
             for (int i = index + length - 1; i >= index; --i)
             {
-                uint charIndex = value % 10;
+                ulong charIndex = value % 10;
                 if (value > 0 || digitCount == 0)
                 {
                     str[i] = numChars[charIndex];
@@ -131,7 +131,7 @@ public static class StringBuilderUtility
             int afterDotDigitCount = -deccnt;
             for (int i = index + length - 1; i >= index; --i)
             {
-                uint charIndex = value % 10;
+                ulong charIndex = value % 10;
                 if (value > 0 || afterDotDigitCount <= 0)
                 {
                     str[i] = numChars[charIndex];
