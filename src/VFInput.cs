@@ -464,7 +464,7 @@ public static class VFInput
 			{
 				VFInput.onGUIOperate = VFInput.onGUI;
 			}
-			GameObject currentSelectedGameObject = EventSystem.current.currentSelectedGameObject;
+			GameObject currentSelectedGameObject = (EventSystem.current != null) ? EventSystem.current.currentSelectedGameObject : null;
 			VFInput.inputing = (currentSelectedGameObject != null && currentSelectedGameObject.GetComponent<InputField>() != null);
             VFInput.inScrollView = (uiGame.production.isPointEnter || uiGame.tutorialWindow.isPointEnter);
 		}
