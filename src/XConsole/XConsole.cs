@@ -17,7 +17,7 @@ public class XConsole : MonoBehaviour
     private bool auto_fill;
     private bool history_fill;
 
-    private Rect consoleRect = new Rect(Screen.width - 820, 10, 800, 880);
+    private Rect consoleRect;
 
     private string consoleText = string.Empty;
     private string commandText = string.Empty;
@@ -38,6 +38,7 @@ public class XConsole : MonoBehaviour
 
     private void Awake()
     {
+        consoleRect = new Rect(Screen.width - 820, 10, 800, 880);
         InitCommands();
         RegisterCommands();
     }
