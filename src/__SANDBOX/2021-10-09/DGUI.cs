@@ -90,11 +90,13 @@ public static class DGUI
         Camera cam = Camera.main;
         if (cam == null) {
             GUI.BeginGroup(new Rect(-500, -500, 0, 0));
+            GUI.EndGroup();
             return;
         }
         Vector3 screenPos = cam.WorldToScreenPoint(pos);
         if (screenPos.z < 0.1f) {
             GUI.BeginGroup(new Rect(-500, -500, 0, 0));
+            GUI.EndGroup();
             return;
         }
         ofs.x += screenPos.x;
@@ -304,7 +306,7 @@ public static class DGUI
         BeginIndentBlock();
         Field("Pool Cursor", poolCursor);
         Field("Pool Capacity", poolCapacity);
-        if (poolCapacity == 0) { return; }
+        if (poolCapacity == 0) { EndIndentBlock(); return; }
         MarkColor();
         float f = alpha;
         GUILayout.Space(2);
