@@ -265,6 +265,17 @@ public class DysonTests : System.IDisposable
 		Assert.Equal(1208, power.genPool[gen].productId);
 		Host.Frames(12);
 		Assert.DoesNotContain(Host.Screen(), line => line.Contains("<color=\"#\">") || line.Contains("NaN") || line.Contains("∞"));
+
+		// a receiver making power, its setting copied onto this one, takes the photons made back to the package once
+		int other = Build(2208, dir - Vector3.Cross(dir, Vector3.right).normalized * 0.04f);
+		power.genPool[gen].productCount = 2f;
+		int photons = GameMain.mainPlayer.package.GetItemCount(1208);
+		planet.factory.CopyEntitySetting(other);
+		planet.factory.PasteEntitySetting(receiver);
+		Assert.Equal(0, power.genPool[gen].productId);
+		Assert.Equal(photons + 2, GameMain.mainPlayer.package.GetItemCount(1208));
+		Assert.Equal(0f, power.genPool[gen].productCount);
+		Press(window.Find("gamma/mode2"));
 		Press(window.Find("gamma/mode1"));
 		Assert.Equal(0, power.genPool[gen].productId);
 	}

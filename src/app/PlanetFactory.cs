@@ -2638,6 +2638,7 @@ public class PlanetFactory
                 if (productId != 0 && num > 0)
                 {
                     int num2 = package.AddItemStacked(productId, num);
+                    this.powerSystem.genPool[powerGenId].productCount -= num2;
                     if (num2 < num)
                     {
                         UIRealtimeTip.Popup("背包已满".Translate(), true, 0);
