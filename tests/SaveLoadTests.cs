@@ -220,6 +220,21 @@ public class SaveLoadTests : IDisposable
 		WaitRunning();
 		Assert.Equal("base", GameMain.gameName);
 		Assert.Equal(tick + 1, GameMain.gameTick);
+
+		// a name typed with a space after it is that of the save it trims to, which the save button asks before overwriting
+		Assert.True(GameSave.SaveCurrentGame("other"));
+		Esc();
+		Assert.True(Host.Click("button2"));
+		Host.Frames(1);
+		TestGame.ClickAt(field);
+		Input.TypeText("other ");
+		Host.Frames(1);
+		Input.SetKey(KeyCode.Return, true);
+		Host.Frames(1);
+		Input.SetKey(KeyCode.Return, false);
+		Assert.True(Host.Click("save-button"));
+		Assert.Contains(Host.Screen(), line => line.EndsWith("Overwrite the save \"other\"?"));
+		Assert.True(Host.Click("messageButton1"));
 	}
 
 	[Fact]

@@ -328,7 +328,7 @@ public class UISaveGameWindow : ManualBehaviour
 				this.nameInput.text = CommonUtils.ValidFileName(text);
 				this.nameInput.text = this.nameInput.text.Trim();
 				this.inputEventLock = false;
-				if ((this.selected = this.FindEntry(text)) != null && !GameMain.gameName.Equals(text))
+				if ((this.selected = this.FindEntry(this.nameInput.text)) != null && !GameMain.gameName.Equals(this.nameInput.text))
 						{
 						this.saveButtonText.text = StringTranslate.Translate("覆盖存档");
 						}
