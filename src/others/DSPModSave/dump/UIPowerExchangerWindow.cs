@@ -347,6 +347,10 @@ public class UIPowerExchangerWindow : ManualBehaviour
         }
         else if (this.player.inhandItemId == 0 && this.player.inhandItemCount == 0)
         {
+            if (itemId != powerExchangerComponent.emptyId && itemId != powerExchangerComponent.fullId)
+            {
+                return;
+            }
             int count = (itemId == powerExchangerComponent.emptyId) ? powerExchangerComponent.emptyCount : powerExchangerComponent.fullCount;
             if (VFInput.control || VFInput.shift)
             {
