@@ -179,6 +179,7 @@ public class EditorHistory
                         m_Undos.RemoveAt(i);
                     }
                     m_Redos.AddRange(m_RedoCaches);
+                    m_RedoCaches.Clear();
                 }
             }
             _redo();
