@@ -253,7 +253,10 @@ public class UIStationWindow : ManualBehaviour
             this._Close();
             return;
         }
-        EventSystem.current.SetSelectedGameObject(null);
+        if (EventSystem.current != null)
+        {
+            EventSystem.current.SetSelectedGameObject(null);
+        }
         ItemProto protoData = LDB.items.Select(this.factory.entityPool[sc.entityId].protoId);
         if (protoData == null)
         {
