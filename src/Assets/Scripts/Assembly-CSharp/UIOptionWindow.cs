@@ -328,22 +328,6 @@ public class UIOptionWindow : ManualBehaviour
 	
 	private void ApplyOptions()
 	{
-		int num = DSPGame.globalOption.resolution.height;
-		for (int i = 0; i < 2; i++)
-		{
-			if (num > this.uiLayoutHeights[this.uiLayoutHeights.Length - 1])
-			{
-				num /= 2;
-			}
-			else
-			{
-				break;
-			}
-		}
-		if (num < this.uiLayoutHeights[0])
-		{
-			num = this.uiLayoutHeights[0];
-		}
 		if (DSPGame.globalOption.resolution.height != this.tempOption.resolution.height && this.tempOption.uiLayoutHeight == DSPGame.globalOption.uiLayoutHeight)
 		{
 			int num2 = this.tempOption.resolution.height;
