@@ -619,7 +619,7 @@ public class UIStarmap : ManualBehaviour
 				}
 				if (mainPlayer.mecha.thrusterLevel >= 3)
 				{
-					num2 = (double)mainPlayer.mecha.maxWarpSpeed * 0.01;
+					num2 = (double)mainPlayer.mecha.maxWarpSpeed;
 				}
 				float num3 = (float)(num / num2);
 				if (mainPlayer.planetId != 0)

@@ -64,6 +64,21 @@ public class StarmapTests
 		Xunit.Assert.EndsWith("starDetail/nameText: " + star.star.displayName, TextOf("starDetail/nameText"));
 		Xunit.Assert.Equal(star.star.planets.Select(p => p.displayName), starmap.planetUIs.Select(p => p.planet.displayName));
 
+		// with the warp drive, a planet of that star is as many seconds away as the warp speed takes, as the star is
+		Mecha mecha = GameMain.mainPlayer.mecha;
+		mecha.thrusterLevel = 3;
+		Host.Frames(90);
+		UIStarmapPlanet planet = starmap.planetUIs.FirstOrDefault(p =>
+		{
+			Input.SetMousePosition(starmap.screenCamera.WorldToScreenPoint(p.planetRenderer.transform.localPosition));
+			Host.Frames(3);
+			return starmap.mouseHoverPlanet == p; // not one that the star hides
+		});
+		Xunit.Assert.NotNull(planet);
+		double away = (planet.planet.uPosition - GameMain.mainPlayer.uPosition).magnitude - planet.planet.realRadius - 50.0;
+		int seconds = (int)((float)(away / mecha.maxWarpSpeed) + Mathf.Clamp01((800f - (GameMain.mainPlayer.position.magnitude - GameMain.localPlanet.realRadius)) / 800f) * 20f);
+		Xunit.Assert.EndsWith(string.Format("Distance {0:0.00} ly | Fastest: {1}", away / 2400000.0, seconds < 60 ? seconds + "s" : seconds / 60 + "m " + seconds % 60 + "s"), TextOf("cursor-view/text"));
+
 		Press(KeyCode.V);
 		Host.Frames(30);
 		Application.logMessageReceived -= log;
