@@ -99,5 +99,17 @@ public class LogisticsTests : System.IDisposable
 		transport.SetStationStorage(to.id, 0, 1002, 5000, ELogisticStorage.Demand, ELogisticStorage.None, GameMain.mainPlayer.package);
 		Assert.Equal(0, to.storage[0].count);
 		Assert.True(GameMain.mainPlayer.package.GetItemCount(1001) > 0);
+
+		// the take-back button, shown while the pointer is on the item, keeps in the slot what a full package cannot hold
+		player.SetHandItemId_Unsafe(1002);
+		player.SetHandItemCount_Unsafe(30);
+		Press(row.Find("item"));
+		Assert.Equal(30, to.storage[0].count);
+		player.package.AddItemStacked(1001, 100000);
+		Input.SetMousePosition(((RectTransform)row.Find("item")).TransformPoint(Vector3.zero));
+		Host.Frames(2);
+		Press(row.Find("item/take-back"));
+		Assert.Equal(1002, to.storage[0].itemId);
+		Assert.Equal(30, to.storage[0].count);
 	}
 }

@@ -153,7 +153,12 @@ public class PlanetTransport
 		{
 			int added = package.AddItemStacked(storage[storageIdx].itemId, storage[storageIdx].count);
 			UIItemup.Up(storage[storageIdx].itemId, added);
-			storage[storageIdx].count = 0;
+			storage[storageIdx].count -= added;
+			if (storage[storageIdx].count > 0)
+			{
+				UIRealtimeTip.Popup(StringTranslate.Translate("背包已满"), true, 0);
+				return;
+			}
 		}
 		if (storage[storageIdx].itemId != itemId)
 		{
