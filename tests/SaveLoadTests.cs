@@ -59,6 +59,9 @@ public class SaveLoadTests : IDisposable
 		int belt1 = Build(factory, 2001, At(factory, 5f), belt0);
 		int belt2 = Build(factory, 2001, At(factory, 6f), belt1);
 		Assert.True(factory.cargoTraffic.TryInsertItemAtHead(factory.entityPool[belt0].beltId, 1002));
+		StationComponent collector = factory.transport.stationPool[factory.entityPool[Build(factory, 2103, At(factory, -30f))].stationId];
+		collector.isCollector = true;
+		collector.collectionIds = new int[] { 1120, 1121 };
 		GameMain.history.UnlockTech(1001);
 		GameMain.mainPlayer.controller.actionBuild.reformSize = 7;
 		UIRoot.instance.uiGame.dfVeinOn = true;
@@ -90,6 +93,9 @@ public class SaveLoadTests : IDisposable
 		factory = GameMain.localPlanet.factory;
 		Assert.Equal(entities, factory.entityCount);
 		Assert.Equal(30, factory.factoryStorage.storagePool[factory.entityPool[box].storageId].GetItemCount(1001));
+		collector = factory.transport.stationPool[collector.id];
+		Assert.True(collector.isCollector);
+		Assert.Equal(new int[] { 1120, 1121 }, collector.collectionIds);
 		Assert.True(GameMain.history.TechUnlocked(1001));
 		Assert.Equal(mod, GameMain.localPlanet.data.GetModLevel(GameMain.localPlanet.data.QueryIndex(At(factory, 0f))));
 		int[] ids = new int[16];

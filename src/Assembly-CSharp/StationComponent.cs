@@ -319,7 +319,7 @@ public class StationComponent
 
 	public void Export(BinaryWriter w)
 	{
-		w.Write(0);
+		w.Write(1);
 		w.Write(this.id);
 		w.Write(this.entityId);
 		w.Write(this.pcId);
@@ -347,6 +347,12 @@ public class StationComponent
 		w.Write(this.planetId);
 		w.Write(this.name ?? string.Empty);
 		w.Write(this.isStellar);
+		w.Write(this.isCollector);
+		w.Write((this.collectionIds != null) ? this.collectionIds.Length : 0);
+		for (int i = 0; this.collectionIds != null && i < this.collectionIds.Length; i++)
+		{
+			w.Write(this.collectionIds[i]);
+		}
 		w.Write(this.energy);
 		w.Write(this.energyMax);
 		w.Write(this.idleDroneCount);
@@ -359,7 +365,7 @@ public class StationComponent
 
 	public void Import(BinaryReader r)
 	{
-		r.ReadInt32();
+		int version = r.ReadInt32();
 		this.id = r.ReadInt32();
 		this.entityId = r.ReadInt32();
 		this.pcId = r.ReadInt32();
@@ -387,6 +393,15 @@ public class StationComponent
 		this.planetId = r.ReadInt32();
 		this.name = r.ReadString();
 		this.isStellar = r.ReadBoolean();
+		if (version >= 1)
+		{
+			this.isCollector = r.ReadBoolean();
+			this.collectionIds = new int[r.ReadInt32()];
+			for (int i = 0; i < this.collectionIds.Length; i++)
+			{
+				this.collectionIds[i] = r.ReadInt32();
+			}
+		}
 		this.energy = r.ReadInt64();
 		this.energyMax = r.ReadInt64();
 		this.idleDroneCount = r.ReadInt32();
